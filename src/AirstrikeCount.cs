@@ -1,0 +1,45 @@
+using UnityEngine;
+
+[CreateAssetMenu(menuName = "Award Conditions/Airstrike Count")]
+public class AirstrikeCount : AwardCondition
+{
+	[SerializeField] private int _count;
+
+	public override string GetFullAwardDescription()
+	{
+		return SingletonBehaviour<PlayerProfile>.HasInstance && !IsAwarded
+			? $"{AwardDescription} [{Mathf.Max(SingletonBehaviour<PlayerProfile>.Instance.GetMetric(name), 0)} of {_count}]"
+			: AwardDescription;
+	}
+
+	protected override bool OnEvaluate()
+	{
+		return SingletonBehaviour<PlayerProfile>.Instance.GetMetric(name) >= _count;
+	}
+
+	public override void OnRegister()
+	{
+		base.OnRegister();
+		SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.onAirstrikeKill.AddListener(HandleAirstrikeKill);
+	}
+
+	public override void OnDeregister()
+	{
+		base.OnDeregister();
+		if (SingletonBehaviour<PlayerManager>.HasInstance)
+		{
+			SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.onAirstrikeKill.RemoveListener(HandleAirstrikeKill);
+		}
+	}
+
+	public override void OnClearMetrics()
+	{
+		SingletonBehaviour<PlayerProfile>.Instance.ClearMetric(name);
+	}
+
+	private void HandleAirstrikeKill(Unit unit)
+	{
+		SingletonBehaviour<PlayerProfile>.Instance.IncreaseMetric(name, 1);
+		Evaluate(ScenarioStatus.Pending);
+	}
+}

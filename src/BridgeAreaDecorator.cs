@@ -1,0 +1,6 @@
+using UnityEngine;
+using UnityEngine.Assertions;
+
+public class BridgeAreaDecorator : MonoBehaviour
+{
+}

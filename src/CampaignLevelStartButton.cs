@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class CampaignLevelStartButton : ButtonBehaviour
+{
+    protected override void OnClicked()
+    {
+        GetComponentInParent<CampaignLevelMenu>().OnStartLevelClicked();
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+
+public class ClosePauseMenuButton : ButtonBehaviour
+{
+    protected override void OnClicked()
+    {
+        UIManager.Instance.PauseMenu.RemoveFromQueue();
+    }
+}

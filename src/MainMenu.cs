@@ -1,0 +1,10 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// Title screen.
+/// </summary>
+public class MainMenu : Dialog
+{
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class OpenIntelMapButton : ButtonBehaviour
+{
+    protected override void OnClicked()
+    {
+        UIManager.Instance.IntelMap.AddToQueue();
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public abstract class ScenarioActionBehaviour : MonoBehaviour, IScenarioEventExecuteListener
+{
+    public abstract void OnMyScenarioEventExecute();
+    public abstract void OnMyScenarioEventExecuteCompleted();
+}

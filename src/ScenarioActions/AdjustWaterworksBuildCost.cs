@@ -1,0 +1,38 @@
+using UnityEngine;
+
+namespace ScenarioActions
+{
+    public class AdjustWaterworksBuildCost : ScenarioActionBehaviour
+    {
+        [SerializeField]
+        private AdjustmentValue _adjustmentValue;
+
+        public override void OnMyScenarioEventExecute()
+        {
+            int amount = this._adjustmentValue.SampleInteger(true);
+            BuildWaterworksAction[] unitBuildAction = SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.GetUnitBehaviours<BuildWaterworksAction>();
+            for (int i = 0; i < unitBuildAction.Length; i++)
+            {
+                unitBuildAction[i].PoliticalPointsCost += amount;
+            }
+            UnitBuilder[] builders = SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.GetStructureBehaviours<UnitBuilder>();
+            for (int i = 0; i < builders.Length; i++)
+            {
+                var l = builders[i].BuildablePrefabs;
+                foreach (var p in l)
+                {
+                    BuildWaterworksAction bwa = p.GetComponent<BuildWaterworksAction>();
+                    if (bwa != null)
+                    {
+                        bwa.PoliticalPointsCost += amount;
+                    }
+                }
+            }
+        }
+
+        public override void OnMyScenarioEventExecuteCompleted()
+        {
+
+        }
+    }
+}

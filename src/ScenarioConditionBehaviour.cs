@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public abstract class ScenarioConditionBehaviour : MonoBehaviour, IScenarioEventCondition
+{
+    public abstract bool ScenarioEventCanExecute();
+}

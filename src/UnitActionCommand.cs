@@ -1,0 +1,4 @@
+public abstract class UnitActionCommand : Command
+{
+    public abstract Unit Unit { get; }
+}
