@@ -1,7 +1,6 @@
 using System;
 using Retro;
 using UnityEngine;
-using UnityEngine.Assertions;
 using UnityEngine.Events;
 
 public class AirSupport : MonoBehaviour, IAnimationRouterTarget, ISpawnable

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using Retro;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public interface IIndirectCombatAnimator
 {

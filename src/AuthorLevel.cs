@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Brimstone;
 using UnityEngine;
 
 public class AuthorLevel : LevelBuilder

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
+using FastPlane = ReliefMap.FastPlane;
 
 [AddComponentMenu("bbDecals/Decals/Free Form")]
 public class BBDecalFreeForm : BBDecalBase

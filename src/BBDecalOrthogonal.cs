@@ -1,4 +1,5 @@
 using UnityEngine;
+using FastPlane = ReliefMap.FastPlane;
 
 [AddComponentMenu("bbDecals/Decals/Orthogonal Decal")]
 public class BBDecalOrthogonal : BBDecalBase

@@ -1,9 +1,8 @@
 using UnityEngine;
+using FastPlane = ReliefMap.FastPlane;
 using System.Collections.Generic;
 using Retro.Collections;
-using Retro.ThirdParty;
 using UnityEngine.Serialization;
-using BBDecalExtensions;
 
 
 [AddComponentMenu("bbDecals/Decals/Orthogonal N-Gon Decal")]

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using Retro;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 public class BridgeDecorator : Decorator 
 {

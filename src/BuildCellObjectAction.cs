@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections;
-using Retro.Augmentations;
 using InControl;
 using System;
-using EasyRoads3Dv3;
 
 
 /// <summary>

@@ -1,9 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
-using Retro.Augmentations;
 using InControl;
-using EasyRoads3Dv3;
 
 /// <summary>
 /// An action performed by a unit that causes a road to be built on the map.

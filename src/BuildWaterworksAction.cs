@@ -1,5 +1,4 @@
 using UnityEngine;
-using Retro.Augmentations;
 using InControl;
 
 public class BuildWaterworksAction : BuildCellObjectAction

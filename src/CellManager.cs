@@ -307,9 +307,9 @@ public class CellManager : SingletonBehaviour<CellManager>
 		_grid.GetCellsInRadius(cells, cell.Coordinate, radius, includeCenterCell);
 	}
 
-	public void GetCellsInRadius(List<Cell> cells, HexCoordinate coordinate, int radius, bool includeCenterCell = true)
+	public void GetCellsInRadius(List<Cell> results, HexCoordinate center, int radius, bool includeCenter = true)
 	{
-		_grid.GetCellsInRadius(cells, coordinate, radius, includeCenterCell);
+		_grid.GetCellsInRadius(results, center, radius, includeCenter);
 	}
 	
 	[System.Obsolete("Use the non-allocating method instead")]

@@ -1,4 +1,5 @@
 using UnityEngine;
+using PopupDialog = UIManager.PopupDialog;
 
 public class ClosePopupDialogButton : ButtonBehaviour
 {

@@ -1,11 +1,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Ext;
 
 using UnityEngine;
 
-using Retro.Augmentations;
 
 /// <summary>
 /// Represents an action that will allow a unit to either collect or deliver goods to a structure.

@@ -1,14 +1,11 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Ext;
 using System.Linq;
 
 using UnityEngine;
 
-using Retro.Augmentations;
 using Retro.Collections;
-using Retro.Conditions;
 
 [RequireComponent(typeof(FollowAction))]
 public class ConvoyAction : TargetableUnitAction, ITraversalRateOverride, IOmissionSource, IFollowListener, IInterruptListener

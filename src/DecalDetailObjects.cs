@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Retro.ThirdParty;
 
 [ExecuteInEditMode]
 public class DecalDetailObjects : MonoBehaviour

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Retro.ThirdParty;
 using UnityEngine;
 using UnityEngine.Serialization;
 

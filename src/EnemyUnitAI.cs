@@ -72,7 +72,7 @@ public class EnemyUnitAI : UnitAI, IDetectableListener, IDetectorListener, ICell
 			case AIState.ExecutingMission:
 
 				// Abort mission without cancelling directives? Set to idle and act on a new mission
-				if (_currentMission.Status == MissionStatus.Cancelled)
+				if (_currentMission.Status == UnitMission.MissionStatus.Cancelled)
 				{
 					_currentState = AIState.NothingToDo;
 					yield break;
@@ -90,7 +90,7 @@ public class EnemyUnitAI : UnitAI, IDetectableListener, IDetectorListener, ICell
 				}
 
 				// Otherwise, continue the mission at hand
-				if (_currentMission.Status == MissionStatus.Active)
+				if (_currentMission.Status == UnitMission.MissionStatus.Active)
 				{
 					yield return _currentMission.ExecuteNextTurn();
 				}

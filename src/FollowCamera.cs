@@ -1,6 +1,5 @@
 using System.Collections;
 using Retro;
-using M8;
 using UnityEngine.Serialization;
 using UnityEngine;
 

@@ -54,7 +54,7 @@ public class GarrisonedUnitElement : MonoBehaviour
         }
 
         // This is the "rotate transport" button which only shows up for structures
-        if (garrisonBase is Headquarters && unit.Army == ArmyName.Blue_Army && unit.CurrentStorage.CellObject is Structure)
+        if (garrisonBase is Headquarters && unit.Army == ArmyType.USArmy && unit.CurrentStorage.CellObject is Structure)
         {
             _rotateButton.gameObject.SetActive(true);
 

@@ -387,7 +387,7 @@ public class HumanPlayer : Player
             var wait25ms = new WaitForSeconds(0.125f);
             var wait50ms = new WaitForSeconds(0.500f);
             while (_waitingForContinueSequenceConfirmation && unit.AI.HasMission &&
-                unit.AI.CurrentMissionStatus == UnitAI.MissionStatus.Pending)
+                unit.AI.CurrentMissionStatus == UnitMission.MissionStatus.Pending)
             {
                 yield return null;
             }
@@ -398,7 +398,7 @@ public class HumanPlayer : Player
             }
 
             // while we waiting for the user to tap the unit...
-            if (unit.AI.HasMission && unit.AI.CurrentMissionStatus == UnitAI.MissionStatus.Pending)
+            if (unit.AI.HasMission && unit.AI.CurrentMissionStatus == UnitMission.MissionStatus.Pending)
             {
                 // view on unit the continue will affect
                 float deltaTime = Time.time;

@@ -1,4 +1,4 @@
-using Insurgency.ImageEffects.HighlightWorld;
+using Insurgency.ImageEffects;
 using System;
 using System.Collections.Generic;
 using UnityEngine;

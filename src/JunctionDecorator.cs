@@ -5,6 +5,7 @@ public enum JunctionType
 {
     Road        = 0,
     Highway     = 1,
+    Bridge, BridgeHighway, Lake, River,
 
     MAX
 }

@@ -557,7 +557,7 @@ public class MoveAction : PathedUnitAction, IOmissionSource, IMouseOverInfo, IIn
 
         // Fly helicopter in air if it's launching a move action
         HelicopterLanding helicopterLanding;
-        if (Unit.UnitCategory == UnitCategory.Aircraft && Unit.CurrentOccupancyType == PrimaryOccupancyType.Surface && _unit.TryGetComponent(out helicopterLanding))
+        if (Unit.UnitCategory == UnitCategory.Aircraft && Unit.CurrentOccupancyType == OccupancyType.Ground && _unit.TryGetComponent(out helicopterLanding))
         {
             // Move order will queue for next turn so no need to start execution right now, leave that to CommandManager
             CommandManager.Instance.AddCommand(new SelfTargetingUnitActionCommand(helicopterLanding), _unit.Player);

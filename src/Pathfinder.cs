@@ -438,7 +438,7 @@ public class Pathfinder : SingletonBehaviour<Pathfinder>, IInitializable
         if (_traversabilities[x, y] == Traversability.Unchecked)
         {
             // NOTE: The result of CanOccupyCell() is cached
-            if (unit.MoveAction.CanOccupyCell(cell, allowEnemyOccupancy: false))
+            if (unit.MoveAction.CanOccupyCell(cell, ignoreOccupancy: false))
             {
                 // A mine the unit's player has detected blocks the cell, unless the unit is invulnerable to mines
                 if (!isInvulnerableToMines && cell.HasMine && cell.Mine.Detectable.IsDetectedBy(unit.Player))

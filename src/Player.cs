@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Brimstone;
 using UnityEngine;
 using UnityEngine.Events;
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Brimstone;
 using UnityEngine;
 
 public class PoliticalEventData : MonoBehaviour

@@ -10,7 +10,6 @@ using Random = UnityEngine.Random;
 using Mathf = UnityEngine.Mathf;
 using Vector2 = UnityEngine.Vector2;
 using Vector3 = UnityEngine.Vector3;
-using RetroMath = Retro.ThirdPersonCharacter.Maths;
 
 [ExecuteInEditMode]
 public class ProceduralLevel : LevelBuilder

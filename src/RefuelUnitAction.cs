@@ -1,8 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using System.Collections.Generic;
-using CycDefTypes;
-using Delegates;
 
 public class RefuelUnitAction : PathedUnitAction
 {

@@ -157,6 +157,21 @@ public class ReliefMap : MonoBehaviour
 		}
 	}
 
+	static bool IntersectTriangle(FastPlane plane, Vector3 a, Vector3 b, Vector3 c, List<Segment> segments, out Bounds segmentBounds)
+	{
+		var points = new List<Vector3>(3);
+		Vector3 point;
+		if (GetSegmentPlaneIntersection(plane, a, b, out point)) points.Add(point);
+		if (GetSegmentPlaneIntersection(plane, b, c, out point) && !points.Contains(point)) points.Add(point);
+		if (GetSegmentPlaneIntersection(plane, c, a, out point) && !points.Contains(point)) points.Add(point);
+		segmentBounds = default(Bounds);
+		if (points.Count != 2) return false;
+		segments.Add(new Segment(points[0], points[1]));
+		segmentBounds = new Bounds(points[0], Vector3.zero);
+		segmentBounds.Encapsulate(points[1]);
+		return true;
+	}
+
 	static bool GetSegmentPlaneIntersection(FastPlane plane, Vector3 p1, Vector3 p2, out Vector3 result)
 	{
 		var d1 = plane.GetDistanceToPoint(p1);
@@ -709,6 +724,8 @@ public class ReliefMap : MonoBehaviour
 			this._normal = normal.normalized;
 			_distance = distance;
 		}
+
+		public FastPlane(Vector3 normal, Vector3 point) : this(normal, -Vector3.Dot(normal.normalized, point)) { }
 
 		public float distance { get { return _distance; } set { _distance = value; } }
 		public Vector3 normal { get { return _normal; } set { _normal = value.normalized; } }

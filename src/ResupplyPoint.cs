@@ -196,7 +196,7 @@ public class ResupplyPoint : StructureBehaviour, ITurnListener
             for (int i = 0; i < storedUnits.Count; i++)
             {
                 AmmoConsumer ammoConsumer = storedUnits[i].AmmoConsumer;
-                if (ammoConsumer != null && !ammoConsumer.IsGoodsFull && ammoConsumer.AmmoSource == AmmoSource.Limited)
+                if (ammoConsumer != null && !ammoConsumer.IsGoodsFull && ammoConsumer.AmmoSource == AmmoStorageSource.Local)
                 {
                     Debug.Log(ammoConsumer);
                     var amountToWithdraw = Mathf.Min(ammoConsumer.MaxGoodsAmount - ammoConsumer.CurrentGoodsAmount, _ammoStorage.CurrentGoodsAmount);

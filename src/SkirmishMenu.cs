@@ -77,7 +77,7 @@ public class SkirmishMenu : Dialog
         _politicalDefeatSetting = new Setting(_politicalDefeatContainer, typeof(SkirmishData.ToggleType), _skirmishToggleButtonPrefab);
         _electionsSetting = new Setting(_electionsContainer, typeof(SkirmishData.ToggleType), _skirmishToggleButtonPrefab);
         _newspaperSetting = new Setting(_newspaperContainer, typeof(SkirmishData.ToggleType), _skirmishToggleButtonPrefab);
-        _turnCountSetting.BindCanvasGroupInteractable(_victoryTypeSetting, (int) SkirmishData.VictoryType.Turns);
+        _turnCountSetting.BindCanvasGroupInteractable(_victoryTypeSetting, (int) SkirmishData.VictoryType.Number_Of_Turns);
 
         _skirmishData = new SkirmishData();
         _skirmishData.ResetToClassic();
@@ -142,7 +142,7 @@ public class SkirmishMenu : Dialog
     {
         addedChar = char.ToLower(addedChar);
 
-        if (SkirmishData.KEY_CODE_LETTERS.IndexOf(addedChar) < 0)
+        if (SkirmishData.alphaNumericChars.IndexOf(addedChar) < 0)
         {
             return '\0';
         }

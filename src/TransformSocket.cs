@@ -9,7 +9,7 @@ public class TransformSocket {
 	[SerializeField]
 	private string _path;
 
-	public Transform GetTransform(Transform fallback) {
+	public Transform GetTransform(Transform fallback = null) {
 		if (_root == null) {
 			if (fallback != null && !string.IsNullOrEmpty (_path)) {
 				Debug.LogWarningFormat ("Missing socket: '{0} > {1}'", fallback.name, _path);

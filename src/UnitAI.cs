@@ -1,6 +1,5 @@
 using System.Collections;
 using System.Collections.Generic;
-using Delegates;
 using UnityEngine;
 
 [RequireComponent(typeof(Unit))]
@@ -21,7 +20,7 @@ public abstract class UnitAI : UnitBehaviour, ICustomSavable
         }
     }
 
-    public MissionStatus CurrentMissionStatus
+    public UnitMission.MissionStatus CurrentMissionStatus
     {
         get
         {

@@ -36,7 +36,7 @@ public class UnitHealer : StructureBehaviour, ITurnListener
             var units = _structure.Cell.GetAllUnits(_structure.Player);
             for (int i = 0; i < units.Count; i++)
             {
-                if (units[i].CurrentOccupancyType == CellOccupancyType.Controlling)
+                if (units[i].CurrentOccupancyType == OccupancyType.Ground)
                 {
                     TryHealUnit(units[i]);
                 }

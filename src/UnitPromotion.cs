@@ -1,4 +1,3 @@
-using CycDefTypes;
 using UnityEngine;
 
 public class UnitPromotion : UnitBehaviour, ICombatStrengthModifier

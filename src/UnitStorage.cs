@@ -43,7 +43,7 @@ public class UnitStorage : CellObjectBehaviour, IStatusIconDisplayer, IOmissionS
         GetComponents(_storageListeners);
     }
 
-    public bool CanStoreUnit(Unit unit, bool checkTrainingStatus)
+    public bool CanStoreUnit(Unit unit, bool checkTrainingStatus = true)
     {
         return !IsFull && ValidStorableUnit(unit, checkTrainingStatus);
     }

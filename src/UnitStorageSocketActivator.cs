@@ -1,5 +1,4 @@
 using UnityEngine;
-using Delegates;
 [RequireComponent(typeof(UnitStorage))]
 public class UnitStorageSocketActivator : CellObjectBehaviour, IUnitStorageListener, IUnitStoredListener, IInitializable
 {

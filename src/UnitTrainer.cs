@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Delegates;
 
 [RequireComponent(typeof(Unit))]
 public class UnitTrainer : UnitBehaviour, IGarrisonOption, ITurnListener, IOmissionSource, ISavablePost, ITooltip

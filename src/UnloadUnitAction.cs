@@ -1,5 +1,3 @@
-using CycDefTypes;
-using Delegates;
 using System.Collections;
 using UnityEngine;
 

@@ -49,7 +49,7 @@ namespace ScenarioActions
                 obj.transform.rotation = rotation;
 
                 // Wait until unit is spawned, even after a frame the unit can still be spawning
-                while (unit.State == UnitState.Spawning)
+                while (unit.State == CellObjectState.Initializing)
                 {
                     yield return null;
                 }

@@ -1,0 +1,142 @@
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.UI;
+
+/// <summary>The popup of a selected base: its name and garrisoned units, and a picker for units or goods to load.</summary>
+public class BaseDialog : UIManager.PopupDialog
+{
+    [SerializeField]
+    private Text _baseNameText;
+    [SerializeField]
+    private RectTransform _unitContainer;
+    [SerializeField]
+    private GarrisonedUnitElement _unitElementPrefab;
+    [SerializeField]
+    private GameObject _pickerRoot;
+    [SerializeField]
+    private Text _pickerTitleText;
+    [SerializeField]
+    private RectTransform _pickerContainer;
+    [SerializeField]
+    private Button _pickerButtonPrefab;
+
+    private Base _base;
+    private ChildPool<GarrisonedUnitElement> _unitElements;
+    private ChildPool<Button> _pickerButtons;
+
+    public Base Base
+    {
+        get { return _base; }
+    }
+
+    public bool ShowingPicker
+    {
+        get { return _pickerRoot.activeSelf; }
+    }
+
+    public void Populate(Base garrisonBase)
+    {
+        _base = garrisonBase;
+        ClosePicker();
+        RefreshDialog();
+        AddToQueue();
+    }
+
+    public void RefreshDialog()
+    {
+        if (_base == null)
+        {
+            return;
+        }
+
+        if (_unitElements == null)
+        {
+            _unitElements = new ChildPool<GarrisonedUnitElement>(_unitContainer, _unitElementPrefab.gameObject, 0);
+            _unitElementPrefab.gameObject.SetActive(false);
+        }
+
+        _baseNameText.text = _base.BaseName;
+        _unitElements.Clear();
+        for (int i = 0; i < _base.GarrisonedUnits.Count; i++)
+        {
+            _unitElements.Add().Setup(_base.GarrisonedUnits[i], _base);
+        }
+    }
+
+    public void OnUnitBuilt(Unit unit)
+    {
+        RefreshDialog();
+    }
+
+    public void ShowLoadUnits(List<SelectableObject> units, UnityAction<SelectableObject> callback)
+    {
+        ShowPicker("Load Unit", units, unit => unit.name, callback);
+    }
+
+    public void ShowGoods(Unit unit, List<GoodsStorage> goods, UnityAction<GoodsStorage> callback)
+    {
+        ShowPicker("Load goods onto " + unit.name, goods, storage => string.Format("{0} ({1}/{2})", storage.GoodsType, storage.CurrentGoodsAmount, storage.MaxGoodsAmount), callback);
+    }
+
+    public override void OnShowDialog()
+    {
+        _isShowing = true;
+        gameObject.SetActive(true);
+    }
+
+    public override void OnHideDialog()
+    {
+        _isShowing = false;
+        ClosePicker();
+        gameObject.SetActive(false);
+    }
+
+    // The guard first cancels an open picker, then closes the dialog.
+    public override void OnGuardClicked()
+    {
+        if (ShowingPicker)
+        {
+            ClosePicker();
+        }
+        else
+        {
+            RemoveFromQueue();
+        }
+    }
+
+    private void ShowPicker<T>(string title, List<T> options, System.Func<T, string> getLabel, UnityAction<T> callback)
+    {
+        if (_pickerButtons == null)
+        {
+            _pickerButtons = new ChildPool<Button>(_pickerContainer, _pickerButtonPrefab.gameObject, 0);
+            _pickerButtonPrefab.gameObject.SetActive(false);
+        }
+
+        _pickerTitleText.text = title;
+        _pickerButtons.Clear();
+        for (int i = 0; i < options.Count; i++)
+        {
+            T option = options[i];
+            Button button = _pickerButtons.Add();
+            button.GetComponentInChildren<Text>(true).text = getLabel(option);
+            button.onClick.RemoveAllListeners();
+            button.onClick.AddListener(() =>
+            {
+                ClosePicker();
+                callback(option);
+            });
+        }
+
+        _pickerRoot.SetActive(true);
+        if (!IsInQueue)
+        {
+            AddToQueue();
+        }
+    }
+
+    private void ClosePicker()
+    {
+        _pickerRoot.SetActive(false);
+    }
+}

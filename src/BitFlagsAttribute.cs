@@ -1,0 +1,6 @@
+using UnityEngine;
+
+/// <summary>Shows an int field as a row of bit flags.</summary>
+public class BitFlagsAttribute : PropertyAttribute
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>The kinds of marker drawn on highlighted cells.</summary>
+public enum CellMarkerType
+{
+    Target,
+    Attack
+}

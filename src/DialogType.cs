@@ -1,0 +1,8 @@
+/// <summary>How a dialog stacks when shown (see DialogManager.PushDialog).</summary>
+public enum DialogType
+{
+    Root,
+    Primary,
+    SinglePopup,
+    MultiPopup
+}

@@ -1,0 +1,6 @@
+/// <summary>The curves Easing.Ease can apply.</summary>
+public enum EasingType
+{
+    Linear,
+    CubicOut
+}

@@ -1,0 +1,5 @@
+/// <summary>Told when its unit breaks down.</summary>
+public interface IBreakdownListener
+{
+    void OnBreakdown();
+}

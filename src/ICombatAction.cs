@@ -1,0 +1,5 @@
+/// <summary>A unit action that attacks.</summary>
+public interface ICombatAction
+{
+    Unit Unit { get; }
+}

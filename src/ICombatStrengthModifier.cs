@@ -1,0 +1,5 @@
+/// <summary>Changes a combat strength (attacking or defending).</summary>
+public interface ICombatStrengthModifier
+{
+    float ModifyCombatStrength(float inputStrength);
+}

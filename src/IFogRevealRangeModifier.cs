@@ -1,0 +1,5 @@
+/// <summary>Changes how far its unit clears the fog of war.</summary>
+public interface IFogRevealRangeModifier
+{
+    int ModifiyFogRevealRange(int input);
+}

@@ -1,0 +1,5 @@
+/// <summary>Decides whether a unit may leave its garrison now.</summary>
+public interface IGarrisonRule
+{
+    bool CanDegarrison();
+}

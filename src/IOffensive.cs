@@ -1,0 +1,5 @@
+/// <summary>An enemy offensive that launches when its conditions hold.</summary>
+public interface IOffensive
+{
+    bool TryLaunchOffensive();
+}

@@ -1,0 +1,5 @@
+/// <summary>Something that describes itself in a tooltip.</summary>
+public interface ITooltip
+{
+    string GetTooltipText();
+}

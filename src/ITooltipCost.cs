@@ -1,0 +1,5 @@
+/// <summary>Something that describes its cost in a tooltip.</summary>
+public interface ITooltipCost
+{
+    string GetCostTooltip();
+}

@@ -1,0 +1,5 @@
+/// <summary>A UI element that displays one cell object.</summary>
+public interface IUnitInfo
+{
+    void SetCellObject(CellObject cellObject);
+}

@@ -1,0 +1,6 @@
+/// <summary>Which enemy faction an opium crop recruits for.</summary>
+public enum OpiumSpawnType
+{
+    Militia,
+    Taliban
+}

@@ -1,0 +1,7 @@
+/// <summary>The political stance of an election candidate.</summary>
+public enum Policy
+{
+    Conservative,
+    Moderate,
+    Liberal
+}

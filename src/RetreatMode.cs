@@ -1,0 +1,6 @@
+/// <summary>Whether a unit disbands when it retreats, or falls back a few cells to the east.</summary>
+public enum RetreatMode
+{
+    Disband,
+    Retreat
+}

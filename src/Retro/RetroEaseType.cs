@@ -1,0 +1,39 @@
+namespace Retro
+{
+    /// <summary>The named ease functions of RetroEase.</summary>
+    public enum RetroEaseType
+    {
+        Linear,
+        SmoothStep,
+        BackIn,
+        BackOut,
+        BackInOut,
+        BounceIn,
+        BounceOut,
+        BounceInOut,
+        CircIn,
+        CircOut,
+        CircInOut,
+        CubicIn,
+        CubicOut,
+        CubicInOut,
+        ElasticIn,
+        ElasticOut,
+        ElasticInOut,
+        ExpoIn,
+        ExpoOut,
+        ExpoInOut,
+        QuadIn,
+        QuadOut,
+        QuadInOut,
+        QuartIn,
+        QuartOut,
+        QuartInOut,
+        QuintIn,
+        QuintOut,
+        QuintInOut,
+        SineIn,
+        SineOut,
+        SineInOut
+    }
+}

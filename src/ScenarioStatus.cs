@@ -1,0 +1,7 @@
+/// <summary>The outcome of a scenario or of one of its objectives.</summary>
+public enum ScenarioStatus
+{
+    Pending,
+    Completed,
+    Failed
+}

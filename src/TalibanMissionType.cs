@@ -1,0 +1,7 @@
+/// <summary>The missions the Taliban launch (probabilities are indexed in this order).</summary>
+public enum TalibanMissionType
+{
+    Ambush,
+    VehicleAttack,
+    InfrastructureAttack
+}

@@ -1,0 +1,7 @@
+/// <summary>Where the enemy places mines and ambushes (probabilities are indexed in this order).</summary>
+public enum TargetLocation
+{
+    Highway,
+    Road,
+    Village
+}

@@ -1,0 +1,12 @@
+namespace TerrainDesigner
+{
+    /// <summary>
+    /// A builder that runs the terrain modifiers on its object over a map.
+    /// </summary>
+    public interface ITerrainBuilder
+    {
+        int Seed { get; }
+
+        void UpdateModifiers();
+    }
+}

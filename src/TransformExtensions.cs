@@ -1,0 +1,28 @@
+using System.Text;
+using UnityEngine;
+
+/// <summary>Transform helpers.</summary>
+public static class TransformExtensions
+{
+    // The names from below root (or from the top of the hierarchy) down to the transform, joined by '/', as Transform.Find takes them.
+    public static string GetPath(this Transform transform, Transform root = null)
+    {
+        StringBuilder path = new StringBuilder();
+        for (Transform current = transform; current != null && current != root; current = current.parent)
+        {
+            path.Insert(0, path.Length > 0 ? current.name + "/" : current.name);
+        }
+
+        return path.ToString();
+    }
+
+    public static float GetLocalWidth(this RectTransform transform)
+    {
+        return transform.rect.width;
+    }
+
+    public static float GetLocalHeight(this RectTransform transform)
+    {
+        return transform.rect.height;
+    }
+}

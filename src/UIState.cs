@@ -1,0 +1,9 @@
+/// <summary>The state of the in-game UI (see UIManager).</summary>
+public enum UIState
+{
+    Default,
+    Playing,
+    GameScreen,
+    PopupDialog,
+    CPUTurn
+}

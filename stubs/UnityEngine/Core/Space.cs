@@ -1,0 +1,5 @@
+// Stand-in for UnityEngine.Space: the frame Transform.Rotate/Translate work in.
+namespace UnityEngine
+{
+    public enum Space { World = 0, Self = 1 }
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.ISerializationCallbackReceiver: hooks JsonUtility calls around (de)serialization.
+namespace UnityEngine
+{
+    public interface ISerializationCallbackReceiver
+    {
+        void OnBeforeSerialize();
+        void OnAfterDeserialize();
+    }
+}

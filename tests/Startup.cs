@@ -1,0 +1,29 @@
+// The engine stand-in is one static world: tests run one at a time, each from a clean loop, saves in a temporary folder.
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Tests
+{
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly string DataPath = Path.Combine(Path.GetTempPath(), "insurgency-tests-" + Guid.NewGuid().ToString("N"));
+
+        protected GameTest()
+        {
+            Directory.CreateDirectory(DataPath);
+            Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+            PlayerLoop.Reset();
+            Example.Scenes.Register();
+        }
+
+        public void Dispose()
+        {
+            PlayerLoop.Reset();
+            Directory.Delete(DataPath, true);
+        }
+    }
+}
