@@ -12,7 +12,7 @@ namespace Example
             Scenes.Register();
             SceneManager.LoadScene(Scenes.Entry);
             bool refused = PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.DrmFailed, 3000);
-            Console.WriteLine(refused
+            System.Console.WriteLine(refused
                 ? "Loaded scene \"DRMFailed\": the licence check refused (start the game through Steam)."
                 : "The entry scene did not finish.");
             return refused ? 0 : 1;

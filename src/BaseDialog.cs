@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.UI;
 
-/// <summary>The popup of a selected base: its name and garrisoned units, and a picker for units or goods to load.</summary>
+/// <summary>The popup of a selected base: its name, the units it can build for political points, its garrisoned units, and a picker for units or goods to load.</summary>
 public class BaseDialog : UIManager.PopupDialog
 {
     [SerializeField]
@@ -12,6 +12,10 @@ public class BaseDialog : UIManager.PopupDialog
     private RectTransform _unitContainer;
     [SerializeField]
     private GarrisonedUnitElement _unitElementPrefab;
+    [SerializeField]
+    private RectTransform _buildContainer;
+    [SerializeField]
+    private Button _buildButtonPrefab;
     [SerializeField]
     private GameObject _pickerRoot;
     [SerializeField]
@@ -24,6 +28,7 @@ public class BaseDialog : UIManager.PopupDialog
     private Base _base;
     private ChildPool<GarrisonedUnitElement> _unitElements;
     private ChildPool<Button> _pickerButtons;
+    private ChildPool<Button> _buildButtons;
 
     public Base Base
     {
@@ -62,6 +67,8 @@ public class BaseDialog : UIManager.PopupDialog
         {
             _unitElements.Add().Setup(_base.GarrisonedUnits[i], _base);
         }
+
+        RefreshBuildButtons();
     }
 
     public void OnUnitBuilt(Unit unit)
@@ -103,6 +110,43 @@ public class BaseDialog : UIManager.PopupDialog
         {
             RemoveFromQueue();
         }
+    }
+
+    // One button per unit the base can build, with its current cost; disabled when it cannot be afforded.
+    private void RefreshBuildButtons()
+    {
+        if (_buildButtons == null)
+        {
+            _buildButtons = new ChildPool<Button>(_buildContainer, _buildButtonPrefab.gameObject, 0);
+            _buildButtonPrefab.gameObject.SetActive(false);
+        }
+
+        _buildButtons.Clear();
+        if (!_base.HasUnitBuilder)
+        {
+            return;
+        }
+
+        HumanPlayer player = PlayerManager.Instance.HumanPlayer;
+        foreach (GameObject prefab in _base.UnitBuilder.BuildablePrefabs)
+        {
+            UnitBuildCost buildCost = prefab.GetComponent<UnitBuildCost>();
+            int cost = buildCost != null ? buildCost.GetCurrentCost() : 0;
+            Button button = _buildButtons.Add();
+            button.GetComponentInChildren<Text>(true).text = string.Format("{0} {1}", prefab.name, Symbol.GetCostString(cost));
+            button.interactable = player.CanSpendPoliticalPoints(cost, buildCost != null && buildCost.PoliticalPointsAllowDeficitSpend);
+            button.onClick.RemoveAllListeners();
+            button.onClick.AddListener(() => BuildUnit(prefab, buildCost));
+        }
+    }
+
+    private void BuildUnit(GameObject prefab, UnitBuildCost buildCost)
+    {
+        if (buildCost == null || buildCost.TrySpend())
+        {
+            CommandManager.Instance.AddCommand(new BuildUnitCommand(prefab, _base.Structure.Cell, _base.UnitBuilder), PlayerManager.Instance.HumanPlayer);
+        }
+        RefreshDialog();
     }
 
     private void ShowPicker<T>(string title, List<T> options, System.Func<T, string> getLabel, UnityAction<T> callback)

@@ -71,4 +71,11 @@ public static class CollectionExtensions
     {
         return Array.AsReadOnly(array);
     }
+
+    // Replaces the list's content with the collection's items.
+    public static void CopyTo<T>(this IEnumerable<T> items, List<T> list)
+    {
+        list.Clear();
+        list.AddRange(items);
+    }
 }

@@ -8,11 +8,6 @@ public struct DialogReference
     [SerializeField]
     private string _typeName;
 
-    public DialogReference(string typeName)
-    {
-        _typeName = typeName;
-    }
-
     public string TypeName
     {
         get { return _typeName; }

@@ -63,7 +63,7 @@ public class GameCamera : SingletonBehaviour<GameCamera>, IInitializable
         _initialized = true;
     }
 
-    public Coroutine GoTo(Vector3 position, bool instant)
+    public Coroutine GoTo(Vector3 position, bool instant = false)
     {
         return StartCoroutine(MoveCameraRoutine(position, instant));
     }

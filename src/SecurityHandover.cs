@@ -198,7 +198,7 @@ public class SecurityHandover : SingletonBehaviour<SecurityHandover>, IInitializ
             Withdraw();
             LaunchWaterworksOffensive();
 
-            PlayerManager.Instance.HumanPlayer.onTurnEnd.RemoveListener(Evaluate);
+            PlayerManager.Instance.NeutralPlayer.onTurnStart.RemoveListener(Evaluate);
         }
     }
 

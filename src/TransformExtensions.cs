@@ -16,6 +16,14 @@ public static class TransformExtensions
         return path.ToString();
     }
 
+    // Back to the parent's origin: no local offset, rotation or scale.
+    public static void Reset(this Transform transform)
+    {
+        transform.localPosition = Vector3.zero;
+        transform.localRotation = Quaternion.identity;
+        transform.localScale = Vector3.one;
+    }
+
     public static float GetLocalWidth(this RectTransform transform)
     {
         return transform.rect.width;

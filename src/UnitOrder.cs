@@ -54,6 +54,7 @@ public class UnitOrder
     private float _turnCost;
     private float _turnPoints;
 
+    // Unless told, the path may stop beside the target when the action can be performed from a neighbouring cell.
     public UnitOrder(PathedUnitAction action, Cell fromCell, Cell toCell, ITargetable target, bool allowDirectCombat = false, bool? allowAdjacentDestination = null)
     {
         _unit = action.Unit;

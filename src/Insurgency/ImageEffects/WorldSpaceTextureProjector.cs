@@ -1,4 +1,5 @@
 using UnityEngine;
+using UnityStandardAssets.ImageEffects;
 using UnityEngine.Serialization;
 
 namespace Insurgency.ImageEffects

@@ -31,6 +31,7 @@ namespace UnityEngine
         public bool GetBool(string name) => GetBool(StringToHash(name));
         public bool GetBool(int id) => _bools.TryGetValue(id, out var v) && v;
         public void SetFloat(string name, float value) => _floats[StringToHash(name)] = value;
+        public void SetFloat(string name, float value, float dampTime, float deltaTime) => SetFloat(name, value);
         public float GetFloat(string name) => _floats.TryGetValue(StringToHash(name), out var v) ? v : 0f;
         public void SetInteger(string name, int value) => _ints[StringToHash(name)] = value;
         public int GetInteger(string name) => _ints.TryGetValue(StringToHash(name), out var v) ? v : 0;

@@ -5,6 +5,7 @@ namespace UnityEngine
 {
     public sealed class GUISkin : ScriptableObject
     {
+        public GUIStyle label = new GUIStyle();
         public GUIStyle button = new GUIStyle();
         public GUIStyle horizontalSlider = new GUIStyle();
         public GUIStyle horizontalSliderThumb = new GUIStyle();
@@ -23,6 +24,7 @@ namespace UnityEngine
         public GUIStyleState focused = new GUIStyleState();
         public float fixedWidth;
         public float fixedHeight;
+        public int fontSize;
     }
 
     [Serializable]

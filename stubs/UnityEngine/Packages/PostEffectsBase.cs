@@ -1,43 +1,41 @@
-// Stand-in for UnityStandardAssets.ImageEffects.PostEffectsBase (Standard Assets): support checks and material creation for image effects.
-namespace UnityStandardAssets.ImageEffects
+// Stand-in for Standard Assets' PostEffectsBase: support checks and material creation for image effects. Global namespace as in the
+// older Standard Assets: src/Insurgency/ImageEffects derives from it without importing UnityStandardAssets.ImageEffects.
+using UnityEngine;
+
+public class PostEffectsBase : MonoBehaviour
 {
-    using UnityEngine;
+    protected bool isSupported = true;
 
-    public class PostEffectsBase : MonoBehaviour
+    public virtual bool CheckResources()
     {
-        protected bool isSupported = true;
+        Debug.LogWarning("CheckResources () for " + ToString() + " should be overwritten.");
+        return isSupported;
+    }
 
-        public virtual bool CheckResources()
-        {
-            Debug.LogWarning("CheckResources () for " + ToString() + " should be overwritten.");
-            return isSupported;
-        }
+    // Every effect is supported: nothing is rendered here.
+    protected bool CheckSupport(bool needDepth)
+    {
+        isSupported = true;
+        return isSupported;
+    }
 
-        // Every effect is supported: nothing is rendered here.
-        protected bool CheckSupport(bool needDepth)
+    protected Material CheckShaderAndCreateMaterial(Shader s, Material m2Create)
+    {
+        if (s == null)
         {
-            isSupported = true;
-            return isSupported;
+            Debug.Log("Missing shader in " + ToString());
+            enabled = false;
+            return null;
         }
+        if (m2Create != null && m2Create.shader == s)
+        {
+            return m2Create;
+        }
+        return new Material(s) { hideFlags = HideFlags.DontSave };
+    }
 
-        protected Material CheckShaderAndCreateMaterial(Shader s, Material m2Create)
-        {
-            if (s == null)
-            {
-                Debug.Log("Missing shader in " + ToString());
-                enabled = false;
-                return null;
-            }
-            if (m2Create != null && m2Create.shader == s)
-            {
-                return m2Create;
-            }
-            return new Material(s) { hideFlags = HideFlags.DontSave };
-        }
-
-        protected void ReportAutoDisable()
-        {
-            Debug.LogWarning("The image effect " + ToString() + " has been disabled as it's not supported on the current platform.");
-        }
+    protected void ReportAutoDisable()
+    {
+        Debug.LogWarning("The image effect " + ToString() + " has been disabled as it's not supported on the current platform.");
     }
 }

@@ -99,10 +99,12 @@ namespace UnityEngine
                 Vector3 p = ray.GetPoint(t);
                 return p.y - pos.y - terrainData.GetInterpolatedHeight((p.x - pos.x) / size.x, (p.z - pos.z) / size.z);
             }
+            if (Above(t0) < 0f) return false; // starts under the ground
+            // Steps of half a height sample across the ground; a vertical ray needs one step.
             Vector3 scale = terrainData.heightmapScale;
-            float step = Mathf.Max(0.5f * Mathf.Min(scale.x, scale.z), 1e-3f);
-            float prev = t0, prevAbove = Above(t0);
-            if (prevAbove < 0f) return false; // starts under the ground
+            float across = new Vector2(ray.direction.x, ray.direction.z).magnitude;
+            float step = across < 1e-6f ? t1 - t0 : Mathf.Max(0.5f * Mathf.Min(scale.x, scale.z) / across, 1e-4f);
+            float prev = t0;
             for (float t = t0; t < t1;)
             {
                 t = Mathf.Min(t + step, t1);

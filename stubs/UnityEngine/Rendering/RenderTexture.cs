@@ -37,6 +37,7 @@ namespace UnityEngine
         public void Release() { _created = false; _pixels = null; }
         public bool IsCreated() => _created;
         public void DiscardContents() { }
+        public void DiscardContents(bool discardColor, bool discardDepth) { }
 
         public static RenderTexture GetTemporary(int width, int height) => GetTemporary(width, height, 0);
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer) => GetTemporary(width, height, depthBuffer, RenderTextureFormat.Default);

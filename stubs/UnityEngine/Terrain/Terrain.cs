@@ -15,6 +15,9 @@ namespace UnityEngine
         public float heightmapPixelError { get; set; } = 5f;
         public float detailObjectDistance { get; set; } = 80f;
         public float treeDistance { get; set; } = 5000f;
+        public float treeBillboardDistance { get; set; } = 50f;
+        public float treeLODBiasMultiplier { get; set; } = 1f;
+        public int treeMaximumFullLODCount { get; set; } = 50;
 
         // The last enabled terrain.
         public static Terrain activeTerrain
