@@ -69,6 +69,12 @@ namespace UnityEngine
             return new Ray(transform.position + dir * nearClipPlane, dir);
         }
 
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
+        }
+
         public Ray ScreenPointToRay(Vector3 position)
             => ViewportPointToRay(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
     }

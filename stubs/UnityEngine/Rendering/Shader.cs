@@ -9,8 +9,6 @@ namespace UnityEngine
         static readonly Dictionary<string, Shader> _shaders = new Dictionary<string, Shader>();
         internal static readonly PropertyStore Globals = new PropertyStore();
 
-        public bool isSupported => true;
-
         public static Shader Find(string name)
         {
             if (!_shaders.TryGetValue(name, out var shader)) _shaders[name] = shader = new Shader { name = name };

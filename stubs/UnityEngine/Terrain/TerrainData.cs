@@ -62,13 +62,26 @@ namespace UnityEngine
             return Mathf.Lerp(a, b, ty);
         }
 
-        // Surface normal from the slope of the interpolated heights over one sample spacing.
+        // Normal at a height sample from the slope to its neighbours (one-sided at the edges).
+        Vector3 SampleNormal(int x, int y)
+        {
+            int x0 = Math.Max(x - 1, 0), x1 = Math.Min(x + 1, _resolution - 1), y0 = Math.Max(y - 1, 0), y1 = Math.Min(y + 1, _resolution - 1);
+            Vector3 cell = heightmapScale;
+            float dx = x1 > x0 ? (GetHeight(x1, y) - GetHeight(x0, y)) / ((x1 - x0) * cell.x) : 0f;
+            float dz = y1 > y0 ? (GetHeight(x, y1) - GetHeight(x, y0)) / ((y1 - y0) * cell.z) : 0f;
+            return new Vector3(-dx, 1f, -dz).normalized;
+        }
+
+        // The sample normals interpolated bilinearly at normalized (x, y).
         public Vector3 GetInterpolatedNormal(float x, float y)
         {
-            float du = 1f / Math.Max(1, _resolution - 1);
-            float dx = GetInterpolatedHeight(x + du, y) - GetInterpolatedHeight(x - du, y);
-            float dz = GetInterpolatedHeight(x, y + du) - GetInterpolatedHeight(x, y - du);
-            return new Vector3(-dx / (2f * du * _size.x), 1f, -dz / (2f * du * _size.z)).normalized;
+            float fx = Mathf.Clamp01(x) * (_resolution - 1), fy = Mathf.Clamp01(y) * (_resolution - 1);
+            int x0 = Math.Min((int)fx, Math.Max(0, _resolution - 2)), y0 = Math.Min((int)fy, Math.Max(0, _resolution - 2));
+            float tx = fx - x0, ty = fy - y0;
+            int x1 = Math.Min(x0 + 1, _resolution - 1), y1 = Math.Min(y0 + 1, _resolution - 1);
+            Vector3 a = Vector3.Lerp(SampleNormal(x0, y0), SampleNormal(x1, y0), tx);
+            Vector3 b = Vector3.Lerp(SampleNormal(x0, y1), SampleNormal(x1, y1), tx);
+            return Vector3.Lerp(a, b, ty).normalized;
         }
 
         public TreeInstance[] treeInstances { get => (TreeInstance[])_trees.Clone(); set => _trees = (TreeInstance[])value.Clone(); }
