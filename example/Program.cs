@@ -1,5 +1,5 @@
 // The start: plays Unity's part. It builds the scenes the game loads by name, loads the entry scene and runs the player loop.
-using System;
+// `skirmish <map code or seed> <rounds>` starts behind the licence check, at the menu, and plays a skirmish (Skirmish.cs).
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -10,6 +10,9 @@ namespace Example
         public static int Main(string[] args)
         {
             Scenes.Register();
+            if (args.Length > 0 && args[0] == "skirmish")
+                return Skirmish.Play(args.Length > 1 ? args[1] : "", args.Length > 2 ? int.Parse(args[2]) : 1, System.Console.In);
+
             SceneManager.LoadScene(Scenes.Entry);
             bool refused = PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.DrmFailed, 3000);
             System.Console.WriteLine(refused

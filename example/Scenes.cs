@@ -15,6 +15,10 @@ namespace Example
         {
             SceneManager.RegisterBuilder(Entry, BuildEntry);
             SceneManager.RegisterBuilder(DrmFailed, BuildDrmFailed);
+            Prefabs.Build();
+            SceneManager.RegisterBuilder(Menu, MenuScene.Build);
+            SceneManager.RegisterBuilder(MenuScene.Base, BaseScene.Build);
+            SceneManager.RegisterBuilder(MenuScene.Skirmish, SkirmishLevel.Build);
         }
 
         /// <summary>The splash: EntrySceneManager with its texts, fade overlay and canvas group.</summary>

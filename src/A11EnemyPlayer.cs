@@ -537,7 +537,7 @@ public class A11EnemyPlayer : EnemyPlayer
 
         int chosenIndex = RandomUtils.ChooseIndex(probabilities);
         targets = possibleTargetLocations[chosenIndex];
-        targets.Sort((a, b) => UnityEngine.Random.Range(-1, 2));
+        targets.Shuffle();
 
         Cell targetCell = null;
 

@@ -89,6 +89,7 @@ public class DecoratorManager : SingletonBehaviour<DecoratorManager>
     public T Create<T>(T _decorator, Vector3 position) where T : Decorator
     {
         T decorator = Instantiate(_decorator, position, Quaternion.identity, transform);
+        decorator.OnSpawn();
         _decorators.Add(decorator);
         MarkDirty();
         return decorator;

@@ -252,6 +252,7 @@ public class History : SingletonBehaviour<History>, ICustomSavable
 
 	public void RegisterMine(Cell cell)
 	{
+		InitializeContactPoints();
 		var contact = _contactHistory.GetCell (cell.Coordinate);
 		// if cell doesnt exist, create new contactpoint and add it to grid
 		if (contact == null)

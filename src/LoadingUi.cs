@@ -34,6 +34,7 @@ public class LoadingUi : MonoBehaviour
         {
             SetProgress(0.9f);
             SaveController.Instance.Load();
+            Initializer.Initialize();
         }
         SaveController.loadingGame = string.Empty;
 

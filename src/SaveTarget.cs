@@ -99,6 +99,7 @@ public class SaveTarget : MonoBehaviour, IInitializable, ICellObjectLifetime {
 
     public void SetSaveObject(SaveObject saveObject) {
         _saveObject = saveObject;
+        Initializer.Register(this, _initializationOrder);
         _saveIndex = saveObject.index;
         gameObject.SetActive(saveObject.active);
         transform.position = saveObject.p;

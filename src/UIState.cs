@@ -2,7 +2,7 @@
 public enum UIState
 {
     Default,
-    Playing,
+    Playing = Default,
     GameScreen,
     PopupDialog,
     CPUTurn

@@ -1,0 +1,241 @@
+// The base scene: what every mission holds besides its level (managers, players, scenario, camera, UI and HUD).
+using System.Collections.Generic;
+using Insurgency.ImageEffects;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using UnityStandardAssets.ImageEffects;
+
+namespace Example
+{
+    public static class BaseScene
+    {
+        public const string ObjectiveKey = "hold";
+
+        public static void Build()
+        {
+            new GameObject("BaseSceneManager").AddComponent<BaseSceneManager>();
+            var managers = new GameObject("Managers");
+            managers.AddComponent<CellManager>();
+            managers.AddComponent<DecoratorManager>();
+            managers.AddComponent<Pathfinder>();
+            managers.AddComponent<CommandManager>();
+            managers.AddComponent<History>();
+            managers.AddComponent<SaveController>();
+            managers.AddComponent<VoiceOverManager>();
+            managers.AddComponent<NameGenerator>().Set("_rules", new NameGenerator.MaskedFormatterRule[0]);
+            managers.AddComponent<HotkeyManager>().Set("_hudActions", new A11HUDActions());
+            managers.AddComponent<SelectionManager>().Set("_selectionPrefab", Prefabs.Selection);
+            BuildInkPot(managers);
+            BuildFactories();
+            BuildPlayers();
+            BuildScenario();
+            BuildCamera();
+            new GameObject("EventSystem").AddComponent<EventSystem>();
+            BuildUi();
+        }
+
+        static void BuildInkPot(GameObject managers)
+        {
+            Sprite sprite = Wiring.Sprite();
+            managers.AddComponent<InkPot>()
+                .Set("_pingSwatches", new List<InkPot.PingSwatch>())
+                .Set("_turnMarkerSprites", new List<Sprite>(Wiring.PerEnum(typeof(TurnMarkerType), sprite)))
+                .Set("_selectionReticuleColors", Wiring.PerEnum(typeof(PlayerType), Color.white))
+                .Set("_contactPinColors", new List<Color>(Wiring.PerEnum(typeof(ContactType), Color.red)))
+                .Set("_contactPinSprites", new List<Sprite>(Wiring.PerEnum(typeof(ContactType), sprite)))
+                .Set("_statusIconLevels", new List<Color>(Wiring.PerEnum(typeof(StatusIconLevel), Color.white)))
+                .Set("_statusTypeIcon", new List<Sprite>(Wiring.PerEnum(typeof(StatusType), sprite)))
+                .Set("_junctionColors", new List<Color>(Wiring.PerEnum(typeof(JunctionType), Color.grey)))
+                .Set("_armyFlags", new List<Sprite>(Wiring.PerEnum(typeof(ArmyType), sprite)))
+                .Set("_armyFlagTextures", new List<Texture2D>(Wiring.PerEnum(typeof(ArmyType), new Texture2D(1, 1))))
+                .Set("_goodsIcons", new List<Sprite>(Wiring.PerEnum(typeof(GoodsType), sprite)))
+                .Set("_playerRanks", new List<Sprite>(Wiring.PerEnum(typeof(Rank), sprite)))
+                .Set("_enemyRanks", new List<Sprite>(Wiring.PerEnum(typeof(Rank), sprite)));
+        }
+
+        /// <summary>ObjectFactory with the prototypes spawned by name; SoundFactory with no clips (sounds play silent).</summary>
+        static void BuildFactories()
+        {
+            var categories = new List<string> { "Default", "Effects", "Difficulty" };
+            var prototypes = new List<ObjectFactory.ObjectFactoryPrototype>();
+            foreach (GameObject prototype in Prefabs.FactoryPrototypes)
+                prototypes.Add(new ObjectFactory.ObjectFactoryPrototype(prototype, prototype.GetComponent<ScenarioModifier>() != null ? 2 : 1));
+            new GameObject("ObjectFactory").AddComponent<ObjectFactory>()
+                .Set("_factoryPrototypes", prototypes)
+                .Set("_categories", categories)
+                .Set("_objectProxies", new List<ObjectFactory.ObjectProxy>());
+
+            var sounds = new GameObject("SoundFactory");
+            var source = Wiring.Add<AudioSource>(sounds, "DefaultSource");
+            sounds.AddComponent<SoundFactory>()
+                .Set("factoryPrototypes", new List<SoundFactoryPrototype>())
+                .Set("channels", new List<SoundFactoryChannel>())
+                .Set("_defaultPrefabSource", source)
+                .Set("_soundFactoryEvent", new SoundFactoryEvent());
+        }
+
+        /// <summary>PlayerManager with the human (input, abilities), enemy (unit and mine prefabs, mission odds) and neutral (allegiance) players.</summary>
+        static void BuildPlayers()
+        {
+            var manager = new GameObject("PlayerManager");
+            manager.AddComponent<PlayerManager>();
+
+            var human = Wiring.Child(manager, "HumanPlayer");
+            human.AddComponent<A11HumanPlayer>().Set("_politicalPointsAllocationPerTurn", 100);
+            human.AddComponent<PlayerInput>();
+            human.AddComponent<AirstrikePlayerAbility>()
+                .Set("_displayName", "Airstrike").Set("_icon", Wiring.Sprite())
+                .Set("_startingPoliticalPointCost", 500).Set("_additionalCostPerUse", 250).Set("_cooldownTurns", 2);
+            human.AddComponent<SupplyDropPlayerAbility>()
+                .Set("_displayName", "Supply Drop").Set("_icon", Wiring.Sprite())
+                .Set("_startingPoliticalPointCost", 300).Set("_additionalCostPerUse", 100).Set("_cooldownTurns", 2);
+
+            var enemy = Wiring.Child(manager, "EnemyPlayer");
+            enemy.AddComponent<A11EnemyPlayer>()
+                .Set("_militiaSpawnProbability", 50)
+                .Set("_talibanSpawnProbability", 30)
+                .Set("_militiaMissionProbabilities", Wiring.PerEnum(typeof(MilitiaMissionType), 1f))
+                .Set("_militiaIEDTargetProbabilities", Wiring.PerEnum(typeof(TargetLocation), 1f))
+                .Set("_talibanMissionProbabilities", Wiring.PerEnum(typeof(TalibanMissionType), 1f))
+                .Set("_talibanAmbushTargetProbabilities", Wiring.PerEnum(typeof(TargetLocation), 1f))
+                .Set("_talibanInfrastructureTargetProbabilities", Wiring.PerEnum(typeof(InfrastructureTarget), 1f))
+                .Set("_militiaInfantryPrefab", Prefabs.MilitiaInfantry)
+                .Set("_talibanInfantryPrefab", Prefabs.TalibanInfantry)
+                .Set("_talibanVehiclePrefab", Prefabs.TalibanVehicle)
+                .Set("_minePrefabs", Prefabs.Mines);
+
+            var neutral = Wiring.Child(manager, "NeutralPlayer");
+            neutral.AddComponent<A11NeutralPlayer>()
+                .Set("_allegianceFlags", Wiring.PerEnum(typeof(ArmyType), new Texture2D(1, 1)))
+                .Set("_allegianceRanges", new[] { 60, 50, 40, 30, 0 });
+            foreach (GameObject player in new[] { human, enemy, neutral })
+                player.AddComponent<SaveTarget>();
+        }
+
+        /// <summary>Scenario (grid covering the whole procedural level with its padding, turns, one objective) and the politics and weather beside it.</summary>
+        static void BuildScenario()
+        {
+            var go = new GameObject("Scenario");
+            var objective = new ScenarioObjective()
+                .Set("_key", ObjectiveKey)
+                .Set("_title", "Win the hearts and minds of the province");
+            go.AddComponent<Scenario>()
+                .Set("_mapGridWidth", 90)
+                .Set("_mapGridHeight", 70)
+                .Set("_scenarioObjectives", new List<ScenarioObjective> { objective });
+
+            var newspaper = ScriptableObject.CreateInstance<NewspaperData>()
+                .Set("_image", Wiring.Sprite())
+                .Set("_headline", "Province handed over")
+                .Set("_bullets", new List<string>());
+            Sprite notice = Wiring.Sprite();
+            go.AddComponent<Elections>()
+                .Set("_timelineNoticeSprite", notice)
+                .Set("_candidates", new ElectionCandidate[0])
+                .Set("_conservativePortraits", new Sprite[0])
+                .Set("_liberalPortraits", new Sprite[0])
+                .Set("_handlers", new ElectionEventHandler[0])
+                .Set("_waterworksOffensive", new WaterworksOffensive[0])
+                .Set("_FOBOffensive", new FOBOffensive[0])
+                .Set("_IEDOffensive", new IEDOffensive[0]);
+            var targets = new List<SecurityHandover.RatioTarget>();
+            foreach (int turn in new[] { 10, 20, 30 })
+                targets.Add(new SecurityHandover.RatioTarget(turn, turn * 2)
+                    .Set("_timelineNoticeSprite", notice)
+                    .Set("_timelineNoticeText", "Afghan army target: " + turn * 2 + "%"));
+            go.AddComponent<SecurityHandover>()
+                .Set("_timelineNoticeSprite", notice)
+                .Set("_timelineNoticeText", "US withdrawal")
+                .Set("_targets", targets.ToArray())
+                .Set("_newspaperData", newspaper)
+                .Set("_waterworksOffensive", new WaterworksOffensive[0]);
+            go.AddComponent<PoliticalDefeat>()
+                .Set("_objectiveKey", ObjectiveKey)
+                .Set("_newspaperData", newspaper);
+            go.AddComponent<Weather>().Set("_noticeSprite", notice);
+
+            var environment = new GameObject("Environment");
+            var sun = Wiring.Add<Light>(environment, "Sun");
+            environment.AddComponent<EnvironmentController>().Set("sun", sun);
+            environment.AddComponent<TimeOfDay>()
+                .Set("_sunAngleCurve", AnimationCurve.Linear(0f, -90f, 24f, 270f))
+                .Set("_sunTintColor", new Gradient())
+                .Set("_intensity", AnimationCurve.Linear(0f, 1f, 24f, 1f))
+                .Set("_ambientColor", new Gradient())
+                .Set("_ambientIntensity", AnimationCurve.Linear(0f, 1f, 24f, 1f))
+                .Set("_sunBase", sun.transform);
+        }
+
+        /// <summary>The main camera: strategy pan/zoom, follow, fog of war, world highlight and a blur child.</summary>
+        static void BuildCamera()
+        {
+            var go = new GameObject("Main Camera");
+            go.tag = "MainCamera";
+            go.transform.position = new Vector3(0f, 60f, -40f);
+            go.transform.rotation = Quaternion.Euler(55f, 0f, 0f);
+            go.AddComponent<Camera>();
+            go.AddComponent<AudioListener>();
+            StrategyCamera strategy = go.AddComponent<StrategyCamera>()
+                .Set("_panSettings", new StrategyCamera.PanSettings())
+                .Set("_zoomSettings", new StrategyCamera.ZoomSettings())
+                .Set("onPanned", new MoveEvent());
+            go.AddComponent<FogOfWar>();
+            go.AddComponent<HighlightWorld>();
+            go.AddComponent<FollowCamera>().Set("_strategyCamera", strategy);
+            go.AddComponent<GameCamera>();
+            Wiring.Add<BlurOptimized>(go, "Blur");
+        }
+
+        /// <summary>UIManager with every display and dialog it holds, the HUD and its end-turn button.</summary>
+        static void BuildUi()
+        {
+            var canvas = new GameObject("Canvas");
+            Canvas uiCanvas = canvas.AddComponent<Canvas>();
+            canvas.AddComponent<RectTransform>();
+            var hud = Wiring.Child(canvas, "HUD");
+            CanvasGroup hudGroup = hud.AddComponent<CanvasGroup>();
+            var controls = Wiring.Child(hud, "PlayerControls").AddComponent<RectTransform>();
+            var endTurn = Wiring.Child(hud, "EndTurnButton");
+            Wiring.Add<Text>(endTurn, "Label").text = "END TURN";
+            Wiring.Add<Tooltip>(endTurn, "Tooltip");
+            endTurn.AddComponent<EndTurnButton>().Set("_animator", endTurn.AddComponent<Animator>());
+            Hotkey(endTurn, A11HUDActions.Action.EndTurn);
+            Hotkey(Wiring.Add<JumpToHeadquatersButton>(hud, "JumpToHQButton").gameObject, A11HUDActions.Action.CenterOnHQ);
+            Hotkey(Wiring.Add<OpenIntelMapButton>(hud, "IntelMapButton").gameObject, A11HUDActions.Action.IntelMap);
+
+            // Buttons whose onClick the Inspector points at SelectionManager.
+            SelectionManager selection = Object.FindObjectOfType<SelectionManager>();
+            HudButton(hud, "NextUnitButton", A11HUDActions.Action.NextUnit).onClick.AddListener(selection.TrySelectNextUnit);
+            HudButton(hud, "SkipUnitButton", A11HUDActions.Action.SkipUnit).onClick.AddListener(selection.TrySelectNextUnit);
+            HudButton(hud, "PreviousUnitButton", A11HUDActions.Action.PreviousUnit).onClick.AddListener(selection.TrySelectPreviousUnit);
+            var human = Object.FindObjectOfType<A11HumanPlayer>();
+            AirstrikePlayerAbility airstrike = human.GetComponent<AirstrikePlayerAbility>();
+            SupplyDropPlayerAbility supply = human.GetComponent<SupplyDropPlayerAbility>();
+            HudButton(hud, "AirstrikeButton", A11HUDActions.Action.AirstrikeAbility).onClick.AddListener(() => selection.SelectPlayerAbility(airstrike));
+            HudButton(hud, "SupplyDropButton", A11HUDActions.Action.SupplyAbility).onClick.AddListener(() => selection.SelectPlayerAbility(supply));
+            Wiring.Ui<UnitActionBar>(controls.gameObject, "UnitActionBar");
+
+            UIManager ui = Wiring.Fill(canvas.AddComponent<UIManager>()
+                .Set("_canvas", uiCanvas)
+                .Set("_hudCanvasGroup", hudGroup)
+                .Set("_playerControls", new[] { controls })
+                .Set("_previewMaterial", Wiring.Material()));
+            var tooltip = ((Component)ui.Get("_tooltipDisplay")).gameObject;
+            Wiring.Add<Image>(tooltip, "Background");
+            Wiring.Add<Text>(tooltip, "Text");
+        }
+
+        static Button HudButton(GameObject hud, string name, A11HUDActions.Action action)
+        {
+            var button = Wiring.Add<Button>(hud, name);
+            Hotkey(button.gameObject, action);
+            return button;
+        }
+
+        static void Hotkey(GameObject button, A11HUDActions.Action action)
+        {
+            button.AddComponent<HudButtonHotkey>().Set("_key", action);
+        }
+    }
+}

@@ -1,0 +1,281 @@
+// The campaign level scenes: an authored hex map (AuthorLevel) with its structures and units placed, and the Scenario with its objectives and scripted events.
+using System.Collections.Generic;
+using ProceduralLevelBuilder;
+using ScenarioActions;
+using ScenarioConditions;
+using ScenarioEvents;
+using TerrainDesigner;
+using UnityEngine;
+
+namespace Example
+{
+    public static class CampaignLevel
+    {
+        const int Width = 40, Height = 30, Padding = 2;
+
+        static readonly HexCoordinate HqCell = new HexCoordinate(-8, 8, 0);
+        static readonly HexCoordinate CaveCell = new HexCoordinate(12, -16, 4);
+
+        /// <summary>Level 1: reinforce and hold the district. Turn 1: an election and a coming storm; turn 2: reinforcements and a political event; won on turn 3.</summary>
+        public static void BuildLevel1()
+        {
+            BuildMap(Vector3.zero);
+            GameObject scenario = BuildScenario(5, 3000, Objective("reinforce", "Bring four rifle platoons into the district", ""),
+                Objective("hold", "Hold the headquarters until the elders meet (turn 3)", ""));
+
+            GameObject reinforcements = Zone("ReinforcementZone", HqCell.GetCoordinateInDirection(HexCoordinate.Direction.East), 2);
+            var events = new GameObject("ScenarioEvents");
+            events.AddComponent<SaveTarget>();
+            GameObject briefing = Event<OnGameSetup>(events, "Briefing");
+            SpawnUs(briefing, Prefabs.UsUnits[UnitType.SpecialForces], Zone("PatrolZone", new HexCoordinate(-2, 3, -1), 0), 1, "Patrol @");
+            SpawnEnemy(briefing, Prefabs.TalibanInfantry, Zone("CaveZone", CaveCell.GetCoordinateInDirection(HexCoordinate.Direction.West), 1), 1);
+            briefing.AddComponent<LogMessage>().Set("_message", "Operation First Light: the district elders meet on turn 3. Reinforcements arrive on turn 2.");
+            briefing.AddComponent<AddTimelineNotice>().Set("_turn", 2).Set("_text", "Reinforcements").Set("_sprite", CampaignAssets.TimelineSprites.FindSprite("Reinforcements"));
+
+            GameObject arrival = Event<OnPlayerTurn>(events, "Reinforcements").GetComponent<OnPlayerTurn>()
+                .Set("_evaluateOnTurnPhase", TurnPhase.Start).Set("_evaluateOnPlayerMask", EnumMask.GetMask(PlayerType.Human)).Set("_evaluateFromTurn", 2).gameObject;
+            SpawnUs(arrival, Prefabs.UsUnits[UnitType.Infantry], reinforcements, 2, "Reinforcement @");
+            arrival.AddComponent<LogMessage>().Set("_message", "Two rifle platoons have reached the headquarters.");
+
+            GameObject news = Event<OnPlayerTurn>(events, "News").GetComponent<OnPlayerTurn>()
+                .Set("_evaluateOnTurnPhase", TurnPhase.Start).Set("_evaluateOnPlayerMask", EnumMask.GetMask(PlayerType.Human)).Set("_evaluateFromTurn", 2).gameObject;
+            news.AddComponent<SpawnPoliticalEvent>().Set("_eventDeck", new List<PoliticalEventData> { CampaignAssets.PoliticalEvents });
+            news.AddComponent<LogMessage>().Set("_message", "The papers at home report on the operation.");
+
+            GameObject unrest = Event<OnPlayerTurn>(events, "ElectionAndStorm").GetComponent<OnPlayerTurn>()
+                .Set("_evaluateOnTurnPhase", TurnPhase.Start).Set("_evaluateOnPlayerMask", EnumMask.GetMask(PlayerType.Human)).gameObject;
+            unrest.AddComponent<SpawnElection>();
+            unrest.AddComponent<SpawnStorm>();
+            unrest.AddComponent<LogMessage>().Set("_message", "The province votes for a new governor, and a sand storm is coming.");
+
+            GameObject reinforced = Event<OnPlayerTurn>(events, "Reinforced").GetComponent<OnPlayerTurn>()
+                .Set("_evaluateOnTurnPhase", TurnPhase.End).Set("_evaluateOnPlayerMask", EnumMask.GetMask(PlayerType.Human)).gameObject;
+            Filter infantry = reinforced.AddComponent<Filter>().Defaults()
+                .Set("_byType", CellObjectType.Unit)
+                .Set("_byArmyMask", EnumMask.GetMask(ArmyType.USArmy))
+                .Set("_byUnitMask", EnumMask.GetMask(UnitType.Infantry))
+                .Set("_setKeywordForCount", new SetKeyword("filterCount").Set("_setKeyword", true));
+            reinforced.AddComponent<IfCountFilterObjects>().Set("_filter", infantry).Set("_triggerOnCount", new Interval(Interval.TopologyType.Closed, 4, 100));
+            reinforced.AddComponent<SetObjectiveStatus>().Set("_objectiveKey", "reinforce").Set("_status", ScenarioStatus.Completed);
+            reinforced.AddComponent<LogMessage>().Set("_message", "{filterCount} rifle platoons hold the district.");
+
+            GameObject held = Event<OnPlayerTurn>(events, "Held").GetComponent<OnPlayerTurn>()
+                .Set("_evaluateOnTurnPhase", TurnPhase.Start).Set("_evaluateOnPlayerMask", EnumMask.GetMask(PlayerType.Human)).Set("_evaluateFromTurn", 3).gameObject;
+            held.AddComponent<SetObjectiveStatus>().Set("_objectiveKey", "hold").Set("_status", ScenarioStatus.Completed);
+            held.AddComponent<LogMessage>().Set("_message", "The elders have met: the district is ours.");
+
+            LoseOnHqDestroyed(events, "hold");
+            LoseOnFinalTurn(events, "hold");
+            LoseOnBankruptcy(events, "hold");
+            PoliticalDefeat(scenario, "hold");
+        }
+
+        /// <summary>Level 2: destroy the Taliban cave within two turns; Taliban fighters come at the headquarters, the papers report on the second turn (a countdown). Lost when the turns run out.</summary>
+        public static void BuildLevel2()
+        {
+            BuildMap(Vector3.zero);
+            GameObject scenario = BuildScenario(2, 2000, Objective("cave", "Destroy the Taliban cave in the hills", ""));
+            GameObject attackers = Zone("AttackZone", new HexCoordinate(-3, 6, -3), 1);
+
+            var events = new GameObject("ScenarioEvents");
+            events.AddComponent<SaveTarget>();
+            GameObject briefing = Event<OnGameSetup>(events, "Briefing");
+            briefing.AddComponent<LogMessage>().Set("_message", "Operation Long Night: the cave must fall before the end of turn 2.");
+            SpawnEnemy(briefing, Prefabs.TalibanInfantry, attackers, 2);
+
+            GameObject destroyed = Event<OnStructureDestroyed>(events, "CaveDestroyed").GetComponent<OnStructureDestroyed>()
+                .Set("_byArmyMask", EnumMask.GetMask(ArmyType.Taliban))
+                .Set("_byStructureMask", (StructureType)EnumMask.Everything).gameObject;
+            destroyed.AddComponent<SetObjectiveStatus>().Set("_objectiveKey", "cave").Set("_status", ScenarioStatus.Completed);
+
+            GameObject news = Event<OnPlayerTurn>(events, "News").GetComponent<OnPlayerTurn>()
+                .Set("_evaluateOnTurnPhase", TurnPhase.Start).Set("_evaluateOnPlayerMask", EnumMask.GetMask(PlayerType.Human)).gameObject;
+            news.AddComponent<IfCountdown>().Set("_count", 2);
+            news.AddComponent<SpawnPoliticalEvent>().Set("_eventDeck", new List<PoliticalEventData> { CampaignAssets.PoliticalEvents });
+
+            LoseOnHqDestroyed(events, "cave");
+            LoseOnFinalTurn(events, "cave");
+            PoliticalDefeat(scenario, "cave");
+        }
+
+        #region Map
+
+        /// <summary>Terrain, its builders and the AuthorLevel whose cells are painted: plains, a road from the headquarters to the village, a highway, a lake, hills with a cave.</summary>
+        static void BuildMap(Vector3 origin)
+        {
+            var terrainObject = new GameObject("Terrain");
+            terrainObject.transform.position = origin + new Vector3(-350f, 0f, -225f);
+            Terrain terrain = terrainObject.AddComponent<Terrain>();
+            terrain.terrainData = new TerrainData { heightmapResolution = 129, size = new Vector3(700f, 150f, 450f) };
+            TerrainBuilder builder = terrainObject.AddComponent<TerrainBuilder>()
+                .Set("_defaultMaterial", Wiring.Material())
+                .SetNew("_mapResolution", "Low")
+                .Set("_textureResolution", 128);
+            terrainObject.AddComponent<VegetationBuilder>()
+                .Set("_layerDensity", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 0.5f)))
+                .Set("_clumpDistance", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 2f)))
+                .Set("_textureResolution", 128)
+                .SetNew("_detailPrototypes")
+                .SetNew("_doodadDefinitions");
+            new GameObject("TerrainManager").AddComponent<TerrainManager>().Set("_terrainBuilder", builder);
+
+            var grid = new HexGrid<ProceduralCell>(Width + Padding * 2, Height + Padding * 4, Vector2.zero);
+            var painted = new Dictionary<HexCoordinate, ProceduralCellType>();
+            painted[HqCell] = ProceduralCellType.HQ;
+            painted[new HexCoordinate(0, 0, 0)] = ProceduralCellType.Village;
+            painted[new HexCoordinate(4, -8, 4)] = ProceduralCellType.Village;
+            painted[new HexCoordinate(-4, 10, -6)] = ProceduralCellType.Village;
+            for (HexCoordinate c = HqCell.GetCoordinateInDirection(HexCoordinate.Direction.East); c.X < 0; c = c.GetCoordinateInDirection(HexCoordinate.Direction.East))
+                painted[c] = ProceduralCellType.Road;
+            for (int x = -14; x <= 14; x++)
+                painted[new HexCoordinate(x, -x + 8, -8)] = ProceduralCellType.Highway;
+            foreach (HexCoordinate c in new[] { new HexCoordinate(-10, 0, 10), new HexCoordinate(-9, -1, 10), new HexCoordinate(-10, -1, 11) })
+                painted[c] = ProceduralCellType.Lake;
+            for (int dx = -2; dx <= 2; dx++)
+                for (int dz = -2; dz <= 2; dz++)
+                    if (System.Math.Abs(dx + dz) <= 2)
+                        painted[new HexCoordinate(CaveCell.X + dx, -CaveCell.X - dx - CaveCell.Z - dz, CaveCell.Z + dz)] = ProceduralCellType.Mountains;
+            painted[CaveCell] = ProceduralCellType.Cave;
+
+            var cells = new List<ProceduralCell>();
+            for (int x = 0; x < grid.Width; x++)
+            {
+                for (int y = 0; y < grid.Height; y++)
+                {
+                    HexCoordinate coordinate = grid.GetCoordinate(x, y);
+                    var cell = new ProceduralCell(coordinate, 1f);
+                    cell.type = painted.TryGetValue(coordinate, out ProceduralCellType type) ? type : ProceduralCellType.Plains;
+                    cells.Add(cell);
+                }
+            }
+
+            new GameObject("AuthorLevel").AddComponent<AuthorLevel>()
+                .Set("_width", Width)
+                .Set("_height", Height)
+                .Set("_padding", Padding)
+                .Set("_material", Wiring.Material())
+                .Set("_baseMapResolution", 128)
+                .Set("_allCells", cells)
+                .Set("_activeCells", new List<ProceduralCell>())
+                .Set("_cellPrefabs", Prefabs.CellPrefabs);
+        }
+
+        /// <summary>Units come onto the map through scenario actions (CellManager has no grid while the level scene wakes).</summary>
+        static void SpawnUs(GameObject scenarioEvent, Unit prefab, GameObject zone, int count, string name)
+        {
+            scenarioEvent.AddComponent<SpawnHumanUnitsInZone>().Defaults()
+                .Set("_zone", zone.GetComponent<Zone>())
+                .Set("_unitPrefab", prefab)
+                .Set("_count", CampaignAssets.Adjustment(OperationType.Increase, count, count))
+                .Set("_setName", new OptionalString(name).Set("_useValue", true))
+                .Set("_startingDirection", HexCoordinate.Direction.East);
+        }
+
+        static void SpawnEnemy(GameObject scenarioEvent, Unit prefab, GameObject zone, int count)
+        {
+            scenarioEvent.AddComponent<SpawnEnemyUnitsInZone>().Defaults()
+                .Set("_zone", zone.GetComponent<Zone>())
+                .Set("_unitPrefab", prefab)
+                .Set("_count", CampaignAssets.Adjustment(OperationType.Increase, count, count));
+        }
+
+        static GameObject Zone(string name, HexCoordinate centre, int radius)
+        {
+            var go = new GameObject(name);
+            go.transform.position = centre.GetCartesian();
+            go.AddComponent<Zone>().Set("_radius", radius);
+            return go;
+        }
+
+        #endregion
+
+        #region Scenario
+
+        static ScenarioObjective Objective(string key, string title, string showOn)
+        {
+            return new ScenarioObjective().Set("_key", key).Set("_title", title).Set("_showOn", showOn);
+        }
+
+        /// <summary>The Scenario (grid, turns, points, objectives) with the politics and weather beside it, and the time of day.</summary>
+        static GameObject BuildScenario(int maxTurns, int politicalPoints, params ScenarioObjective[] objectives)
+        {
+            var go = new GameObject("Scenario");
+            go.AddComponent<Scenario>()
+                .Set("_mapGridWidth", Width)
+                .Set("_mapGridHeight", Height)
+                .Set("_maxTurns", maxTurns)
+                .Set("_startingPoliticalPoints", politicalPoints)
+                .Set("_startingHeartsAndMinds", 45)
+                .Set("_scenarioObjectives", new List<ScenarioObjective>(objectives));
+            go.AddComponent<Elections>()
+                .Set("_maxElections", 2)
+                .Set("_electionDuration", 1)
+                .Set("_baseVotingScoreVillageVariation", new Interval(Interval.TopologyType.Closed, -5, 5))
+                .Set("_timelineNoticeText", "Election result")
+                .Set("_timelineNoticeSprite", CampaignAssets.TimelineSprites.FindSprite("Election"))
+                .Set("_candidates", CampaignAssets.Candidates)
+                .Set("_conservativePortraits", CampaignAssets.Portraits)
+                .Set("_liberalPortraits", CampaignAssets.Portraits)
+                .Set("_handlers", CampaignAssets.ElectionHandlers)
+                .Set("_waterworksOffensive", CampaignAssets.WaterworksOffensives)
+                .Set("_FOBOffensive", CampaignAssets.FobOffensives)
+                .Set("_IEDOffensive", CampaignAssets.IedOffensives);
+            go.AddComponent<SaveTarget>();
+            go.AddComponent<Weather>().Set("_arrivalDelay", 1).Set("_noticeSprite", CampaignAssets.TimelineSprites.FindSprite("Storm"));
+
+            var environment = new GameObject("Environment");
+            var sun = Wiring.Add<Light>(environment, "Sun");
+            environment.AddComponent<EnvironmentController>().Set("sun", sun);
+            environment.AddComponent<TimeOfDay>()
+                .Set("_sunAngleCurve", AnimationCurve.Linear(0f, -90f, 24f, 270f))
+                .Set("_sunTintColor", new Gradient())
+                .Set("_intensity", AnimationCurve.Linear(0f, 1f, 24f, 1f))
+                .Set("_ambientColor", new Gradient())
+                .Set("_ambientIntensity", AnimationCurve.Linear(0f, 1f, 24f, 1f))
+                .Set("_sunBase", sun.transform);
+            return go;
+        }
+
+        static void PoliticalDefeat(GameObject scenario, string objectiveKey)
+        {
+            scenario.AddComponent<PoliticalDefeat>()
+                .Set("_objectiveKey", objectiveKey)
+                .Set("_newspaperData", CampaignAssets.DefeatWarning)
+                .Set("_minConsecutiveTurns", 3);
+        }
+
+        /// <summary>A scenario event of type T on its own GameObject under the events root (its conditions and actions go beside it).</summary>
+        static GameObject Event<T>(GameObject root, string name) where T : ScenarioEvent
+        {
+            var go = Wiring.Child(root, name);
+            go.AddComponent<T>().Defaults();
+            return go;
+        }
+
+        static void LoseOnHqDestroyed(GameObject events, string objectiveKey)
+        {
+            GameObject lost = Event<OnStructureDestroyed>(events, "HeadquartersLost").GetComponent<OnStructureDestroyed>()
+                .Set("_byArmyMask", EnumMask.GetMask(ArmyType.USArmy))
+                .Set("_byStructureMask", (StructureType)EnumMask.Everything).gameObject;
+            lost.AddComponent<SetObjectiveStatus>().Set("_objectiveKey", objectiveKey).Set("_status", ScenarioStatus.Failed);
+            lost.AddComponent<LogMessage>().Set("_message", "The headquarters has fallen.");
+        }
+
+        static void LoseOnFinalTurn(GameObject events, string objectiveKey)
+        {
+            GameObject final = Event<OnFinalTurnCompleted>(events, "OutOfTime");
+            final.AddComponent<SetObjectiveStatus>().Set("_objectiveKey", objectiveKey).Set("_status", ScenarioStatus.Failed);
+            final.AddComponent<LogMessage>().Set("_message", "Time has run out for the operation.");
+        }
+
+        static void LoseOnBankruptcy(GameObject events, string objectiveKey)
+        {
+            GameObject broke = Event<OnPlayerTurn>(events, "Bankrupt").GetComponent<OnPlayerTurn>()
+                .Set("_evaluateOnTurnPhase", TurnPhase.End).Set("_evaluateOnPlayerMask", EnumMask.GetMask(PlayerType.Human)).gameObject;
+            broke.AddComponent<IfPoliticalPointsInRange>().Set("_targetRange", new Interval(Interval.TopologyType.Closed, -100000, -1)).Set("_minConsecutiveTurns", 2);
+            broke.AddComponent<SetObjectiveStatus>().Set("_objectiveKey", objectiveKey).Set("_status", ScenarioStatus.Failed);
+        }
+
+        #endregion
+    }
+}

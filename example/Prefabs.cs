@@ -1,0 +1,327 @@
+// The prefabs the scenes and the game's code hold: units, mines, structures (one per level cell type), ObjectFactory prototypes and UI prefabs. Art is blank.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace Example
+{
+    public static class Prefabs
+    {
+        public static GameObject Persistent;
+        public static LoadingUi LoadingUi;
+        public static GameObject Selection;
+        public static Dictionary<UnitType, Unit> UsUnits;
+        public static Unit MilitiaInfantry, TalibanInfantry, TalibanVehicle;
+        public static Mine[] Mines;
+        public static GameObject Headquarters, ForwardOperatingBase, Waterworks, Village, Cave, Road, Highway, River, Lake, RoadBridge, HighwayBridge;
+        public static List<GameObject> CellPrefabs;
+        public static List<GameObject> FactoryPrototypes;
+
+        /// <summary>Makes every prefab anew (the stand-in's world is reset between runs).</summary>
+        public static void Build()
+        {
+            LoadingUi = MenuScene.BuildLoadingUiPrefab();
+            Persistent = MenuScene.BuildPersistentPrefab(LoadingUi);
+
+            Selection = PlayerLoop.CreatePrefab("SelectionReticule");
+            Wiring.Child(Selection, "Projector").AddComponent<Projector>().material = Wiring.Material();
+
+            BuildUnits();
+            BuildMines();
+            BuildStructures();
+            EquipLogistics();
+            BuildFactoryPrototypes();
+        }
+
+        #region Units
+
+        static void BuildUnits()
+        {
+            UsUnits = new Dictionary<UnitType, Unit>();
+            Unit infantry = UsUnit("Rifle Platoon", UnitType.Infantry, UnitCategory.Infantry, 2, 3, 1, 2);
+            infantry.gameObject.AddComponent<RationConsumer>().Set("_startingStockAmount", 5);
+            Unit specialForces = UsUnit("Special Forces", UnitType.SpecialForces, UnitCategory.Infantry, 2, 3, 2, 3);
+            specialForces.gameObject.AddComponent<RationConsumer>().Set("_startingStockAmount", 5);
+            specialForces.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite()).Set("_detectionRangeBonus", 1);
+            specialForces.gameObject.AddComponent<SnipeAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 2);
+            Unit mrap = UsUnit("MRAP", UnitType.MineProtectedPersonnelCarrierVehicle, UnitCategory.Vehicle, 3, 4, 1, 2);
+            mrap.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
+            mrap.gameObject.AddComponent<MineDetector>().Set("_detectionRange", 1);
+            mrap.gameObject.AddComponent<MineSweepAction>().Set("_icon", Wiring.Sprite()).Set("_sweepRadius", 1);
+            Unit artillery = UsUnit("Howitzer", UnitType.TowedArtillery, UnitCategory.Artillery, 2, 2, 0, 1);
+            artillery.gameObject.AddComponent<AmmoConsumer>().Set("_startingStockAmount", 5);
+            artillery.gameObject.AddComponent<IndirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 4).Set("_combatStrength", 2);
+            Unit apache = UsUnit("Apache", UnitType.AttackHelicopter, UnitCategory.Aircraft, 2, 6, 2, 3, OccupancyType.Air);
+            apache.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
+            apache.gameObject.AddComponent<AirstrikeAction>().Set("_icon", Wiring.Sprite());
+            foreach (var lift in new[] { (UnitType.MediumLiftHelicopter, "Black Hawk"), (UnitType.HeavyLiftHelicopter, "Chinook") })
+            {
+                Unit helicopter = UsUnit(lift.Item2, lift.Item1, UnitCategory.Aircraft, 2, 6, 0, 2, OccupancyType.Air);
+                helicopter.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
+                helicopter.gameObject.AddComponent<UnitStorage>().Set("_garrisonOptionIcon", Wiring.Sprite()).Set("_numSpaces", 2);
+                helicopter.gameObject.AddComponent<LoadUnitAction>().Set("_icon", Wiring.Sprite());
+                helicopter.gameObject.AddComponent<UnloadUnitAction>().Set("_icon", Wiring.Sprite());
+                helicopter.gameObject.AddComponent<HelicopterLanding>().Set("_icon", Wiring.Sprite());
+            }
+
+            MilitiaInfantry = EnemyUnit("Militia", UnitType.Infantry, UnitCategory.Infantry, ArmyType.Militia, 1, 3, 1);
+            MilitiaInfantry.gameObject.AddComponent<IntimidateAction>().Set("_icon", Wiring.Sprite());
+            TalibanInfantry = EnemyUnit("Taliban Fighters", UnitType.Infantry, UnitCategory.Infantry, ArmyType.Taliban, 2, 3, 1);
+            TalibanInfantry.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite());
+            TalibanVehicle = EnemyUnit("Technical", UnitType.MineProtectedPersonnelCarrierVehicle, UnitCategory.Vehicle, ArmyType.Taliban, 2, 4, 2);
+        }
+
+        static Unit UsUnit(string title, UnitType type, UnitCategory category, int health, int moves, int strength, int detection, OccupancyType occupancy = OccupancyType.Ground)
+        {
+            Unit unit = NewUnit(title, type, category, ArmyType.USArmy, health, moves, strength, detection, occupancy);
+            GameObject go = unit.gameObject;
+            go.AddComponent<HumanUnitAI>();
+            go.AddComponent<UnitPromotion>();
+            go.AddComponent<VillageVisitor>();
+            go.AddComponent<UnitBuildCost>().Set("_baseCost", 500).Set("_increasePerUnit", 100).Set("_maxCost", 1500);
+            go.AddComponent<AffectedByMountains>();
+            go.AddComponent<MoveToHQAction>().Set("_icon", Wiring.Sprite());
+            UsUnits[type] = unit;
+            return unit;
+        }
+
+        static Unit EnemyUnit(string title, UnitType type, UnitCategory category, ArmyType army, int health, int moves, int strength)
+        {
+            Unit unit = NewUnit(title, type, category, army, health, moves, strength, 2, OccupancyType.Ground);
+            unit.gameObject.AddComponent<EnemyUnitAI>();
+            return unit;
+        }
+
+        /// <summary>What every unit carries: Unit, action points, health, detection, saving, moving and close combat.</summary>
+        static Unit NewUnit(string title, UnitType type, UnitCategory category, ArmyType army, int health, int moves, int strength, int detection, OccupancyType occupancy)
+        {
+            var go = PlayerLoop.CreatePrefab(title);
+            Unit unit = go.AddComponent<Unit>()
+                .Set("_title", title)
+                .Set("_subtitle", army + " " + category)
+                .Set("_unitIcon", Wiring.Sprite())
+                .Set("_portraitIcon", Wiring.Sprite())
+                .Set("_unitType", type)
+                .Set("_category", category)
+                .Set("_isSoftTarget", category == UnitCategory.Infantry)
+                .Set("_primaryOccupancyType", occupancy)
+                .Set("_army", army);
+            go.AddComponent<ActionPoints>().Set("_startingPoints", 2);
+            go.AddComponent<Health>().Set("_maxHealth", health).Set("_startingHealth", health);
+            go.AddComponent<Detector>().Set("_detectionRange", detection);
+            go.AddComponent<SaveTarget>();
+            go.AddComponent<BasicPathMovementAnimator>();
+            go.AddComponent<MoveAction>().Set("_icon", Wiring.Sprite()).Set("_traversalRates", TraversalRates(category, moves));
+            if (strength > 0)
+                go.AddComponent<DirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatStrength", strength);
+            return unit;
+        }
+
+        /// <summary>Cells per action point on each terrain type (0: impassable); aircraft fly over everything.</summary>
+        static int[] TraversalRates(UnitCategory category, int moves)
+        {
+            int[] rates = Wiring.PerEnum(typeof(TerrainType), moves);
+            if (category == UnitCategory.Aircraft)
+                return rates;
+            rates[(int)TerrainType.Mountains] = category == UnitCategory.Infantry ? 1 : 0;
+            rates[(int)TerrainType.River] = 0;
+            rates[(int)TerrainType.Rocks] = category == UnitCategory.Infantry ? 2 : 1;
+            rates[(int)TerrainType.Road] = moves + 1;
+            rates[(int)TerrainType.Highway] = moves + 2;
+            return rates;
+        }
+
+        #endregion
+
+        static void BuildMines()
+        {
+            Mines = new Mine[2];
+            foreach (MineType type in new[] { MineType.IED, MineType.BoobyTrap })
+            {
+                var go = PlayerLoop.CreatePrefab(type.ToString());
+                Mines[(int)type] = go.AddComponent<Mine>()
+                    .Set("_mineType", type)
+                    .Set("_army", ArmyType.Militia)
+                    .Set("_portraitIcon", Wiring.Sprite())
+                    .Set("_favourSpawningOnNearbyRoads", type == MineType.IED);
+                go.AddComponent<Detectable>();
+                go.AddComponent<SaveTarget>();
+            }
+        }
+
+        /// <summary>The MRAP builds (roads, bridges, waterworks, FOBs) and, with the Black Hawk, carries goods.</summary>
+        static void EquipLogistics()
+        {
+            GameObject mrap = UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle].gameObject;
+            Build<BuildRoadAction>(mrap, Road, 50, TerrainType.Plains, TerrainType.Crop, TerrainType.Rocks);
+            Build<BuildBridgeAction>(mrap, RoadBridge, 200, TerrainType.River);
+            Build<BuildWaterworksAction>(mrap, Waterworks, 500, TerrainType.Plains, TerrainType.Crop);
+            Build<BuildFOBAction>(mrap, ForwardOperatingBase, 1000, TerrainType.Plains, TerrainType.Crop);
+            foreach (GameObject carrier in new[] { mrap, UsUnits[UnitType.MediumLiftHelicopter].gameObject })
+            {
+                carrier.AddComponent<GoodsTransport>();
+                carrier.AddComponent<CollectGoodsAction>().Set("_icon", Wiring.Sprite()).Set("_goodsType", GoodsType.Supply);
+                carrier.AddComponent<DeliverGoodsAction>().Set("_icon", Wiring.Sprite()).Set("_goodsType", GoodsType.Supply);
+                carrier.AddComponent<DropGoodsAction>().Set("_icon", Wiring.Sprite());
+            }
+        }
+
+        static void Build<T>(GameObject unit, GameObject structure, int cost, params TerrainType[] terrain) where T : BuildCellObjectAction
+        {
+            int mask = 0;
+            foreach (TerrainType type in terrain)
+                mask |= 1 << (int)type;
+            unit.AddComponent<T>()
+                .Set("_icon", Wiring.Sprite())
+                .Set("_prefab", structure.GetComponent<Structure>())
+                .Set("_structurePrefab", structure)
+                .Set("_buildableTerrainMask", (TerrainType)mask)
+                .Set("_politicalPointsCost", cost);
+        }
+
+        #region Structures
+
+        static void BuildStructures()
+        {
+            Headquarters = NewStructure("Headquarters", ArmyType.USArmy, StructureType.Village);
+            Headquarters.AddComponent<Headquarters>()
+                .Set("_baseName", "Camp Bastion")
+                .Set("_maxTrainedUnits", Wiring.PerEnum(typeof(UnitCategory), 2));
+            var starting = new List<GameObjectAmount>();
+            foreach (UnitType type in new[] { UnitType.Infantry, UnitType.Infantry, UnitType.MineProtectedPersonnelCarrierVehicle, UnitType.TowedArtillery })
+                starting.Add(new GameObjectAmount().Set("_gameObject", UsUnits[type].gameObject).Set("_amount", 1));
+            Headquarters.AddComponent<Garrison>()
+                .Set("_startingUnits", starting.ToArray())
+                .Set("_garrisonOptionIcon", Wiring.Sprite())
+                .Set("_numSpaces", 8);
+            var buildable = new List<GameObject>();
+            foreach (Unit unit in UsUnits.Values)
+                buildable.Add(unit.gameObject);
+            Headquarters.AddComponent<UnitBuilder>().Set("_unitPrefabs", buildable);
+            Headquarters.AddComponent<UnitHealer>();
+            Headquarters.AddComponent<RationStorage>().Set("_infiniteStorage", true);
+            Headquarters.AddComponent<FuelStorage>().Set("_infiniteStorage", true);
+            Headquarters.AddComponent<AmmoStorage>().Set("_infiniteStorage", true);
+            Headquarters.AddComponent<SupplyStorage>().Set("_infiniteStorage", true);
+            Headquarters.AddComponent<AidStorage>().Set("_infiniteStorage", true);
+            Headquarters.AddComponent<ResupplyPoint>().Set("_emergencyResupplyRadius", 3);
+            Headquarters.AddComponent<DefensibleStructure>();
+
+            ForwardOperatingBase = NewStructure("Forward Operating Base", ArmyType.USArmy, StructureType.Village);
+            ForwardOperatingBase.AddComponent<ForwardOperatingBase>()
+                .Set("_baseName", "FOB")
+                .Set("_maxTrainedUnits", Wiring.PerEnum(typeof(UnitCategory), 1));
+            ForwardOperatingBase.AddComponent<Garrison>().Set("_startingUnits", new GameObjectAmount[0]).Set("_garrisonOptionIcon", Wiring.Sprite()).Set("_numSpaces", 4);
+            ForwardOperatingBase.AddComponent<RationStorage>().Set("_maxAmount", 10).Set("_startingAmount", 5);
+            ForwardOperatingBase.AddComponent<ResupplyPoint>();
+            ForwardOperatingBase.AddComponent<DefensibleStructure>();
+
+            Waterworks = NewStructure("Waterworks", ArmyType.Neutral, StructureType.Village);
+            Waterworks.AddComponent<Waterworks>();
+
+            Village = NewStructure("Village", ArmyType.Neutral, StructureType.Village);
+            var hm = Wiring.Child(Village, "HeartsAndMinds");
+            Village.AddComponent<Village>().Set("_hmDisplay", hm).Set("_hmCounter", Wiring.Add<UnityEngine.UI.Text>(hm, "Counter"));
+            Village.AddComponent<AidStorage>().Set("_maxAmount", 5);
+            Village.AddComponent<HighwayAccessChain>();
+
+            Cave = NewStructure("Cave", ArmyType.Taliban, StructureType.Village);
+            Cave.AddComponent<Cave>();
+
+            Road = Junction<Road>("Road", StructureType.Road, JunctionType.Road);
+            Highway = Junction<Highway>("Highway", StructureType.Road, JunctionType.Highway);
+            RoadBridge = Junction<Bridge>("Bridge", StructureType.Road, JunctionType.Bridge);
+            HighwayBridge = Junction<Bridge>("Highway Bridge", StructureType.Road, JunctionType.BridgeHighway);
+            HighwayBridge.GetComponent<Bridge>().Set("_isHighway", true);
+            foreach (GameObject road in new[] { Road, Highway, RoadBridge, HighwayBridge })
+                road.AddComponent<HighwayAccessChain>();
+            River = Junction<River>("River", StructureType.River, JunctionType.River);
+            Lake = Junction<Lake>("Lake", StructureType.River, JunctionType.Lake);
+            foreach (GameObject bridge in new[] { RoadBridge, HighwayBridge })
+            {
+                var decorator = PlayerLoop.CreatePrefab(bridge.name + " Decorator");
+                Wiring.Child(decorator, "Graphic");
+                bridge.GetComponent<Bridge>().Set("_bridgeDecorator", decorator.AddComponent<BridgeDecorator>()
+                    .Set("_bridgeGraphic", decorator.transform.GetChild(0).gameObject));
+            }
+
+            CellPrefabs = new List<GameObject>(new GameObject[System.Enum.GetNames(typeof(ProceduralCellType)).Length]);
+            CellPrefabs[(int)ProceduralCellType.Cave] = Cave;
+            CellPrefabs[(int)ProceduralCellType.Highway] = Highway;
+            CellPrefabs[(int)ProceduralCellType.HighwayBridge] = HighwayBridge;
+            CellPrefabs[(int)ProceduralCellType.Road] = Road;
+            CellPrefabs[(int)ProceduralCellType.RoadBridge] = RoadBridge;
+            CellPrefabs[(int)ProceduralCellType.River] = River;
+            CellPrefabs[(int)ProceduralCellType.Lake] = Lake;
+            CellPrefabs[(int)ProceduralCellType.Village] = Village;
+            CellPrefabs[(int)ProceduralCellType.HQ] = Headquarters;
+        }
+
+        static GameObject NewStructure(string title, ArmyType army, StructureType type)
+        {
+            var go = PlayerLoop.CreatePrefab(title);
+            go.AddComponent<Structure>()
+                .Set("_title", title)
+                .Set("_structureType", type)
+                .Set("_autoName", type == StructureType.Village)
+                .Set("_portraitIcon", Wiring.Sprite())
+                .Set("_army", army);
+            go.AddComponent<SelectableObject>();
+            go.AddComponent<Health>().Set("_maxHealth", 3).Set("_startingHealth", 3);
+            go.AddComponent<SaveTarget>();
+            return go;
+        }
+
+        /// <summary>A road, highway, bridge, river or lake cell with its decorator prefab (its decal and road definition are art, left blank: nothing is drawn).</summary>
+        static GameObject Junction<T>(string title, StructureType type, JunctionType junction) where T : Junction
+        {
+            GameObject go = NewStructure(title, ArmyType.Neutral, type);
+            var decorator = PlayerLoop.CreatePrefab(title + " Decorator");
+            go.AddComponent<T>().Set("_decoratorPrefab", decorator.AddComponent<RoadDecorator>().Set("_junctionType", junction));
+            return go;
+        }
+
+        #endregion
+
+        /// <summary>The prototypes the code spawns by name: aircraft, crate, effects and one ScenarioModifier per difficulty.</summary>
+        static void BuildFactoryPrototypes()
+        {
+            FactoryPrototypes = new List<GameObject>();
+            foreach (string name in new[] { "F16", "Warthog", "Hercules" })
+            {
+                var go = PlayerLoop.CreatePrefab(name);
+                Wiring.Fill(go.AddComponent<AirSupport>());
+                if (name == "F16")
+                    go.AddComponent<F16Effect>();
+                if (name == "Hercules")
+                    go.AddComponent<HerculesEffect>()
+                        .Set("_dropCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f))
+                        .Set("_dropCurvePlane", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+                FactoryPrototypes.Add(go);
+            }
+            FactoryPrototypes.Add(PlayerLoop.CreatePrefab("SupplyCrate"));
+            FactoryPrototypes.Add(PlayerLoop.CreatePrefab("F16AirstrikeExplosion"));
+            var explosion = PlayerLoop.CreatePrefab("ExplosionMine");
+            explosion.AddComponent<MineEffect>();
+            FactoryPrototypes.Add(explosion);
+            var sweep = PlayerLoop.CreatePrefab("MineSweepEffect");
+            sweep.AddComponent<MineSweeperEffect>();
+            FactoryPrototypes.Add(sweep);
+            foreach (string name in new[] { "RPGEffect", "ClaymoreEffect" })
+            {
+                var go = PlayerLoop.CreatePrefab(name);
+                Wiring.Fill(go.AddComponent<BasicProjectileEffect>());
+                FactoryPrototypes.Add(go);
+            }
+            foreach (Difficulty difficulty in System.Enum.GetValues(typeof(Difficulty)))
+            {
+                var go = PlayerLoop.CreatePrefab(difficulty.ToString());
+                int harder = (int)difficulty - (int)Difficulty.Normal;
+                go.AddComponent<ScenarioModifier>()
+                    .Set("_militiaSpawnProbabilityModifier", 10 * harder)
+                    .Set("_talibanSpawnProbabilityModifier", 10 * harder)
+                    .Set("_enemyCombatModifier", harder);
+                FactoryPrototypes.Add(go);
+            }
+        }
+    }
+}

@@ -1,0 +1,74 @@
+// The skirmish level scene: the procedural level (seeded by the base scene) on its terrain, with the terrain and vegetation builders.
+using System.Collections.Generic;
+using ProceduralLevelBuilder;
+using TerrainDesigner;
+using UnityEngine;
+
+namespace Example
+{
+    public static class SkirmishLevel
+    {
+        public static void Build()
+        {
+            var terrainObject = new GameObject("Terrain");
+            terrainObject.transform.position = new Vector3(-600f, 0f, -350f);
+            var data = new TerrainData { heightmapResolution = 129, size = new Vector3(1200f, 200f, 700f) };
+            Terrain terrain = terrainObject.AddComponent<Terrain>();
+            terrain.terrainData = data;
+            terrainObject.AddComponent<TerrainCollider>().terrainData = data;
+            TerrainBuilder builder = terrainObject.AddComponent<TerrainBuilder>()
+                .Set("_defaultMaterial", Wiring.Material())
+                .SetNew("_mapResolution", "Low")
+                .Set("_textureResolution", 128);
+            terrainObject.AddComponent<VegetationBuilder>()
+                .Set("_layerDensity", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 0.5f)))
+                .Set("_clumpDistance", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 2f)))
+                .Set("_textureResolution", 128)
+                .SetNew("_detailPrototypes")
+                .SetNew("_doodadDefinitions");
+            Trees(terrainObject.GetComponent<VegetationBuilder>());
+            terrainObject.AddComponent<TerrainDesigner.Modifiers.TerrainNormalize>();
+            new GameObject("TerrainManager").AddComponent<TerrainManager>().Set("_terrainBuilder", builder);
+
+            new GameObject("ProceduralLevel").AddComponent<ProceduralLevel>()
+                .Set("_rangeValidation", new ProceduralLevel.RangeValidation())
+                .Set("_highwayCosts", Costs(50f, 1f, 100f, 0.5f, 1f, 10f, 100f))
+                .Set("_hqAccessCosts", Costs(50f, 1f, 100f, 0.5f, 0.5f, 10f, 100f))
+                .Set("_riverCosts", Costs(20f, 1f, 50f, 5f, 5f, 0f, 100f))
+                .Set("_roadCosts", Costs(30f, 1f, 100f, 0.2f, 0.2f, 8f, 0.5f))
+                .Set("_caves", new CaveSpawn { maxCaves = 3 })
+                .Set("_maxHighwayConnections", 2)
+                .Set("_materials", new List<Material> { Wiring.Material(), Wiring.Material() })
+                .Set("_baseMapResolution", 128)
+                .Set("_allCells", new List<ProceduralCell>())
+                .Set("_activeCells", new List<ProceduralCell>())
+                .Set("_cellPrefabs", Prefabs.CellPrefabs);
+        }
+
+        /// <summary>One tree kind for the green (watered) cells and one for the dry mountains (blank prefabs).</summary>
+        static void Trees(VegetationBuilder vegetation)
+        {
+            var definitions = (System.Collections.IList)vegetation.Get("_doodadDefinitions");
+            foreach (VegetationBuilder.DetailLayer layer in new[] { VegetationBuilder.DetailLayer.Vegetation, VegetationBuilder.DetailLayer.Mountains })
+                definitions.Add(System.Activator.CreateInstance(definitions.GetType().GetGenericArguments()[0])
+                    .Set("_layer", layer)
+                    .Set("_prototypes", new List<GameObject> { PlayerLoop.CreatePrefab(layer + "Tree") })
+                    .Set("_heightScale", new FloatRange(0.8f, 1.2f))
+                    .Set("_widthScale", new FloatRange(0.8f, 1.2f)));
+        }
+
+        /// <summary>Path costs per cell type (as ProceduralCellType orders them): mountains, plains, cliffs, roads and highway, water, villages and the HQ.</summary>
+        static ProceduralCosts Costs(float mountains, float plains, float cliffs, float highway, float road, float water, float village)
+        {
+            var costs = new List<float> { mountains, plains, cliffs, cliffs, highway, highway, road, road, water, water * 10f, village, village, village };
+            return new ProceduralCosts
+            {
+                turnCost = 1f,
+                outOfBoundsCost = 1000f,
+                additionalCostFactor = 1f,
+                costs = costs,
+                adjacencyCosts = new List<float>(new float[costs.Count]),
+            };
+        }
+    }
+}
