@@ -21,6 +21,7 @@ namespace Example
             managers.AddComponent<Pathfinder>();
             managers.AddComponent<CommandManager>();
             managers.AddComponent<History>();
+            managers.AddComponent<SaveTarget>().Set("_prefab", "");
             managers.AddComponent<SaveController>();
             managers.AddComponent<VoiceOverManager>();
             managers.AddComponent<NameGenerator>().Set("_rules", new NameGenerator.MaskedFormatterRule[0]);
@@ -29,7 +30,6 @@ namespace Example
             BuildInkPot(managers);
             BuildFactories();
             BuildPlayers();
-            BuildScenario();
             BuildCamera();
             new GameObject("EventSystem").AddComponent<EventSystem>();
             BuildUi();
@@ -110,11 +110,11 @@ namespace Example
                 .Set("_allegianceFlags", Wiring.PerEnum(typeof(ArmyType), new Texture2D(1, 1)))
                 .Set("_allegianceRanges", new[] { 60, 50, 40, 30, 0 });
             foreach (GameObject player in new[] { human, enemy, neutral })
-                player.AddComponent<SaveTarget>();
+                player.AddComponent<SaveTarget>().Set("_prefab", "");
         }
 
         /// <summary>Scenario (grid covering the whole procedural level with its padding, turns, one objective) and the politics and weather beside it.</summary>
-        static void BuildScenario()
+        public static void BuildScenario()
         {
             var go = new GameObject("Scenario");
             var objective = new ScenarioObjective()
@@ -124,6 +124,7 @@ namespace Example
                 .Set("_mapGridWidth", 90)
                 .Set("_mapGridHeight", 70)
                 .Set("_scenarioObjectives", new List<ScenarioObjective> { objective });
+            go.AddComponent<SaveTarget>().Set("_prefab", "");
 
             var newspaper = ScriptableObject.CreateInstance<NewspaperData>()
                 .Set("_image", Wiring.Sprite())
@@ -185,6 +186,12 @@ namespace Example
             go.AddComponent<FollowCamera>().Set("_strategyCamera", strategy);
             go.AddComponent<GameCamera>();
             Wiring.Add<BlurOptimized>(go, "Blur");
+
+            // The intel map's relief: a camera looking down on the level renders the contours texture (shaders are art).
+            var contours = new GameObject("ContoursCamera");
+            contours.transform.position = new Vector3(0f, 500f, 0f);
+            contours.AddComponent<Camera>().enabled = false;
+            contours.AddComponent<Insurgency.Contours>().Set("_autoBounds", true).Set("_resolution", 64).Set("_terrainShader", Shader.Find("Hidden/Relief"));
         }
 
         /// <summary>UIManager with every display and dialog it holds, the HUD and its end-turn button.</summary>
@@ -215,6 +222,7 @@ namespace Example
             HudButton(hud, "AirstrikeButton", A11HUDActions.Action.AirstrikeAbility).onClick.AddListener(() => selection.SelectPlayerAbility(airstrike));
             HudButton(hud, "SupplyDropButton", A11HUDActions.Action.SupplyAbility).onClick.AddListener(() => selection.SelectPlayerAbility(supply));
             Wiring.Ui<UnitActionBar>(controls.gameObject, "UnitActionBar");
+            controls.gameObject.SetActive(false); // hidden until the human's turn shows it, so the action bar listens once the game has started
 
             UIManager ui = Wiring.Fill(canvas.AddComponent<UIManager>()
                 .Set("_canvas", uiCanvas)
@@ -224,6 +232,10 @@ namespace Example
             var tooltip = ((Component)ui.Get("_tooltipDisplay")).gameObject;
             Wiring.Add<Image>(tooltip, "Background");
             Wiring.Add<Text>(tooltip, "Text");
+            CampaignMenus.BuildPauseMenu(ui.PauseMenu, hud);
+            CampaignMenus.BuildElectionDialog(ui.ElectionDialog);
+            ui.IntelMap.Timeline.Set("_timelineSpriteLibrary", CampaignAssets.TimelineSprites).gameObject.AddComponent<SaveTarget>().Set("_prefab", "");
+            Wiring.Add<Text>(((Button)ui.EventLog.Get("_messagePrefab")).gameObject, "Text");
         }
 
         static Button HudButton(GameObject hud, string name, A11HUDActions.Action action)

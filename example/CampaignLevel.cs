@@ -117,6 +117,8 @@ namespace Example
                 .Set("_textureResolution", 128)
                 .SetNew("_detailPrototypes")
                 .SetNew("_doodadDefinitions");
+            terrainObject.AddComponent<TerrainCollider>().terrainData = terrain.terrainData;
+            terrainObject.AddComponent<TerrainDesigner.Modifiers.TerrainNormalize>();
             new GameObject("TerrainManager").AddComponent<TerrainManager>().Set("_terrainBuilder", builder);
 
             var grid = new HexGrid<ProceduralCell>(Width + Padding * 2, Height + Padding * 4, Vector2.zero);

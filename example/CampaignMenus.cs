@@ -80,6 +80,7 @@ namespace Example
             var start = Wiring.Child(go, "StartLevelButton");
             Wiring.Add<Text>(start, "Label").text = "START";
             Styled(start.AddComponent<CampaignLevelStartButton>().Button);
+            Wiring.Add<CampaignUnlockButton>(go, "UnlockButton");
             return menu;
         }
 

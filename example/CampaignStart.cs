@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -100,14 +99,13 @@ namespace Example
         /// <summary>Plays rounds from the current turn: the input lines, the popups a player answers, the end-turn button; a summary after each round and the debrief at the end.</summary>
         static int Play(int rounds, Queue<string> lines)
         {
-            MethodInfo perform = typeof(Skirmish).GetMethod("Perform", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
             HumanPlayer human = PlayerManager.Instance.HumanPlayer;
             for (int round = 0; round < rounds && !GameManager.Instance.GameOver; round++)
             {
                 int turn = human.CurrentTurn;
                 AnswerPopups();
                 while (lines.Count > 0 && human.IsActive)
-                    perform.Invoke(null, new object[] { lines.Dequeue() });
+                    Skirmish.Perform(lines.Dequeue());
                 for (int click = 0; click < 3 && human.IsActive && human.CurrentTurn == turn && !GameManager.Instance.GameOver; click++)
                 {
                     PlayerLoop.RunUntil(() => !CommandManager.Instance.IsCurrentlyExecuting, MaxFrames);

@@ -34,6 +34,7 @@ namespace Example
             Wiring.Add<Button>(main.gameObject, "LoadButton").onClick.AddListener(load.GoTo);
             Wiring.Add<Button>(main.gameObject, "SettingsButton").onClick.AddListener(settings.GoTo);
             Wiring.Add<ContinueGameButton>(main.gameObject, "ContinueButton").Set("_isSkirmish", true);
+            CampaignMenus.Build(dialogs, main.gameObject);
 
             object initial = new DialogReference();
             initial.Set("_typeName", nameof(MainMenu));
@@ -118,11 +119,6 @@ namespace Example
                 .Set("_opposingForces", new OpposingForceData[0])
                 .Set("_sceneReference", Wiring.Scene(Skirmish));
             skirmish.name = "SkirmishLevelData";
-            var campaign = ScriptableObject.CreateInstance<CampaignData>()
-                .Set("_title", "Operation Helmand")
-                .Set("_levels", new LevelData[0])
-                .Set("_awards", new AwardCondition[0]);
-            campaign.name = "USCampaign";
 
             prefab.AddComponent<GameManager>()
                 .Set("_baseScene", Wiring.Scene(Base))
@@ -130,11 +126,19 @@ namespace Example
                 .Set("_skirmishLevelData", skirmish)
                 .Set("_loadingUiPrefab", loadingUi)
                 .Set("_flagSprites", Wiring.PerEnum(typeof(ArmyType), Wiring.Sprite()))
-                .Set("_campaigns", new List<CampaignData> { campaign });
+                .Set("_campaigns", new List<CampaignData> { CampaignAssets.Campaign });
             prefab.AddComponent<PlayerProfile>()
                 .Set("_rankScores", new[] { 0, 20, 50, 100, 200, 400 })
                 .Set("_rankNames", new[] { "Second Lieutenant", "First Lieutenant", "Captain", "Major", "Lieutenant Colonel", "Colonel" })
                 .Set("_uniformScene", Wiring.Scene("Uniform"));
+            prefab.AddComponent<AudioInitializer>()
+                .Set("_audioMixer", new UnityEngine.Audio.AudioMixer())
+                .Set("_channels", new List<AudioInitializer.Channel>
+                {
+                    new AudioInitializer.Channel { parameter = "MasterVolume", defaultValue = 1f },
+                    new AudioInitializer.Channel { parameter = "MusicVolume", defaultValue = 0.7f },
+                    new AudioInitializer.Channel { parameter = "SfxVolume", defaultValue = 1f },
+                });
             return prefab;
         }
 

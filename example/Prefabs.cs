@@ -108,7 +108,7 @@ namespace Example
             go.AddComponent<ActionPoints>().Set("_startingPoints", 2);
             go.AddComponent<Health>().Set("_maxHealth", health).Set("_startingHealth", health);
             go.AddComponent<Detector>().Set("_detectionRange", detection);
-            go.AddComponent<SaveTarget>();
+            go.AddComponent<SaveTarget>().Set("_prefab", title).Set("_replaceOnLoad", true);
             go.AddComponent<BasicPathMovementAnimator>();
             go.AddComponent<MoveAction>().Set("_icon", Wiring.Sprite()).Set("_traversalRates", TraversalRates(category, moves));
             if (strength > 0)
@@ -144,7 +144,7 @@ namespace Example
                     .Set("_portraitIcon", Wiring.Sprite())
                     .Set("_favourSpawningOnNearbyRoads", type == MineType.IED);
                 go.AddComponent<Detectable>();
-                go.AddComponent<SaveTarget>();
+                go.AddComponent<SaveTarget>().Set("_prefab", go.name).Set("_replaceOnLoad", true);
             }
         }
 
@@ -226,6 +226,9 @@ namespace Example
 
             Cave = NewStructure("Cave", ArmyType.Taliban, StructureType.Village);
             Cave.AddComponent<Cave>();
+            // Auto-named with a count ("Village 1", ...): each has its own name, which a save finds it by.
+            foreach (GameObject named in new[] { Village, Cave })
+                named.GetComponent<Structure>().Set("_title", named.name + " #");
 
             Road = Junction<Road>("Road", StructureType.Road, JunctionType.Road);
             Highway = Junction<Highway>("Highway", StructureType.Road, JunctionType.Highway);
@@ -267,7 +270,7 @@ namespace Example
                 .Set("_army", army);
             go.AddComponent<SelectableObject>();
             go.AddComponent<Health>().Set("_maxHealth", 3).Set("_startingHealth", 3);
-            go.AddComponent<SaveTarget>();
+            go.AddComponent<SaveTarget>().Set("_prefab", "");
             return go;
         }
 
@@ -282,10 +285,14 @@ namespace Example
 
         #endregion
 
-        /// <summary>The prototypes the code spawns by name: aircraft, crate, effects and one ScenarioModifier per difficulty.</summary>
+        /// <summary>The prototypes the code spawns by name: units and mines (a save loads them back by name), aircraft, crate, effects and one ScenarioModifier per difficulty.</summary>
         static void BuildFactoryPrototypes()
         {
             FactoryPrototypes = new List<GameObject>();
+            foreach (Unit unit in new List<Unit>(UsUnits.Values) { MilitiaInfantry, TalibanInfantry, TalibanVehicle })
+                FactoryPrototypes.Add(unit.gameObject);
+            foreach (Mine mine in Mines)
+                FactoryPrototypes.Add(mine.gameObject);
             foreach (string name in new[] { "F16", "Warthog", "Hercules" })
             {
                 var go = PlayerLoop.CreatePrefab(name);

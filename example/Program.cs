@@ -1,5 +1,6 @@
 // The start: plays Unity's part. It builds the scenes the game loads by name, loads the entry scene and runs the player loop.
-// `skirmish <map code or seed> <rounds>` starts behind the licence check, at the menu, and plays a skirmish (Skirmish.cs).
+// `skirmish <map code or seed> <rounds>` starts behind the licence check, at the menu, and plays a skirmish (Skirmish.cs);
+// `campaign <level number> <rounds>` plays a campaign level, `load <save file> <rounds>` a saved game (CampaignStart.cs).
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -12,6 +13,10 @@ namespace Example
             Scenes.Register();
             if (args.Length > 0 && args[0] == "skirmish")
                 return Skirmish.Play(args.Length > 1 ? args[1] : "", args.Length > 2 ? int.Parse(args[2]) : 1, System.Console.In);
+            if (args.Length > 0 && args[0] == "campaign")
+                return CampaignStart.Campaign(args);
+            if (args.Length > 0 && args[0] == "load")
+                return CampaignStart.Load(args);
 
             SceneManager.LoadScene(Scenes.Entry);
             bool refused = PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.DrmFailed, 3000);

@@ -15,6 +15,7 @@ namespace Example
         {
             SceneManager.RegisterBuilder(Entry, BuildEntry);
             SceneManager.RegisterBuilder(DrmFailed, BuildDrmFailed);
+            CampaignStart.Register();
             Prefabs.Build();
             SceneManager.RegisterBuilder(Menu, MenuScene.Build);
             SceneManager.RegisterBuilder(MenuScene.Base, BaseScene.Build);

@@ -72,7 +72,7 @@ namespace Example
         }
 
         /// <summary>Runs frames until done; a popup that opens meanwhile (newspaper, election, intel map) is read and closed with Escape, as a player would.</summary>
-        static bool RunUntil(Func<bool> done)
+        public static bool RunUntil(Func<bool> done)
         {
             for (int frame = 0; frame < MaxFrames; frame++)
             {
@@ -90,14 +90,14 @@ namespace Example
             return done();
         }
 
-        static bool HumanTurn(int turn)
+        public static bool HumanTurn(int turn)
         {
             return PlayerManager.HasInstance && PlayerManager.Instance.HasCurrentPlayer && PlayerManager.Instance.HumanPlayer.IsActive
                 && PlayerManager.Instance.HumanPlayer.CurrentTurn == turn;
         }
 
         /// <summary>One input line, given to Input as frames pass.</summary>
-        static void Perform(string line)
+        public static void Perform(string line)
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             switch (words[0])
@@ -130,7 +130,7 @@ namespace Example
         }
 
         /// <summary>Clicks the active button of that name, as a player would.</summary>
-        static void Click(string name)
+        public static void Click(string name)
         {
             foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
             {

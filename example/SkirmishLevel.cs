@@ -43,6 +43,7 @@ namespace Example
                 .Set("_allCells", new List<ProceduralCell>())
                 .Set("_activeCells", new List<ProceduralCell>())
                 .Set("_cellPrefabs", Prefabs.CellPrefabs);
+            BaseScene.BuildScenario();
         }
 
         /// <summary>One tree kind for the green (watered) cells and one for the dry mountains (blank prefabs).</summary>

@@ -77,7 +77,7 @@ namespace Example
                     if (info.GetCustomAttribute<NonSerializedAttribute>() != null || (!info.IsPublic && info.GetCustomAttribute<SerializeField>() == null))
                         continue;
                     object value = info.GetValue(component);
-                    if (value is UnityEngine.Object o ? o != null : value != null)
+                    if ((value is UnityEngine.Object o ? o != null : value != null) && !(value is IList { Count: 0 } && info.GetCustomAttribute<EnumIndexedAttribute>() != null))
                         continue;
                     object made = Make(component.gameObject, info.Name, info.FieldType, depth, info.GetCustomAttribute<EnumIndexedAttribute>()?.enumType);
                     if (made != null)
@@ -158,7 +158,15 @@ namespace Example
         public static GameObject EditorReset(GameObject go)
         {
             foreach (Component component in go.GetComponents<Component>())
-                component.GetType().GetMethod("Reset", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null)?.Invoke(component, null);
+                for (Type type = component.GetType(); type != null; type = type.BaseType)
+                {
+                    MethodInfo reset = type.GetMethod("Reset", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    if (reset != null)
+                    {
+                        reset.Invoke(component, null);
+                        break;
+                    }
+                }
             return go;
         }
 

@@ -149,8 +149,10 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
+            // As Unity does: the object's own components count even when it is inactive; only inactive children are skipped.
             results.Clear();
-            CollectChildren(this, includeInactive, results);
+            Collect(this, results);
+            foreach (Transform child in m_transform.m_children) CollectChildren(child.gameObject, includeInactive, results);
         }
 
         static void CollectChildren<T>(GameObject go, bool includeInactive, List<T> results)
