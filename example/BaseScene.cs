@@ -27,6 +27,8 @@ namespace Example
             managers.AddComponent<NameGenerator>().Set("_rules", new NameGenerator.MaskedFormatterRule[0]);
             managers.AddComponent<HotkeyManager>().Set("_hudActions", new A11HUDActions());
             managers.AddComponent<SelectionManager>().Set("_selectionPrefab", Prefabs.Selection);
+            managers.AddComponent<DebugOptions>();
+            managers.AddComponent<Console>();
             BuildInkPot(managers);
             BuildFactories();
             BuildPlayers();
@@ -86,10 +88,10 @@ namespace Example
             human.AddComponent<PlayerInput>();
             human.AddComponent<AirstrikePlayerAbility>()
                 .Set("_displayName", "Airstrike").Set("_icon", Wiring.Sprite())
-                .Set("_startingPoliticalPointCost", 500).Set("_additionalCostPerUse", 250).Set("_cooldownTurns", 2);
+                .Set("_startingPoliticalPointCost", 500).Set("_additionalCostPerUse", 250).Set("_cooldownTurns", 2).Set("_commandIssuedSoundCue", "SFX_Airstrike");
             human.AddComponent<SupplyDropPlayerAbility>()
                 .Set("_displayName", "Supply Drop").Set("_icon", Wiring.Sprite())
-                .Set("_startingPoliticalPointCost", 300).Set("_additionalCostPerUse", 100).Set("_cooldownTurns", 2);
+                .Set("_startingPoliticalPointCost", 300).Set("_additionalCostPerUse", 100).Set("_cooldownTurns", 2).Set("_commandIssuedSoundCue", "SFX_Supply_Drop").Set("_completeSFX", "SFX_Supply_Drop_Complete");
 
             var enemy = Wiring.Child(manager, "EnemyPlayer");
             enemy.AddComponent<A11EnemyPlayer>()
@@ -210,6 +212,9 @@ namespace Example
             Hotkey(endTurn, A11HUDActions.Action.EndTurn);
             Hotkey(Wiring.Add<JumpToHeadquatersButton>(hud, "JumpToHQButton").gameObject, A11HUDActions.Action.CenterOnHQ);
             Hotkey(Wiring.Add<OpenIntelMapButton>(hud, "IntelMapButton").gameObject, A11HUDActions.Action.IntelMap);
+            var badge = Wiring.Child(canvas, "BadgeNotification");
+            badge.AddComponent<Animator>();
+            badge.AddComponent<BadgeNotificationElement>().Set("_title", Wiring.Add<Text>(badge, "Title")).Set("_icon", Wiring.Add<Image>(badge, "Icon")).Set("_achievementSound", "SFX_Achievement");
 
             // Buttons whose onClick the Inspector points at SelectionManager.
             SelectionManager selection = Object.FindObjectOfType<SelectionManager>();
@@ -222,6 +227,7 @@ namespace Example
             HudButton(hud, "AirstrikeButton", A11HUDActions.Action.AirstrikeAbility).onClick.AddListener(() => selection.SelectPlayerAbility(airstrike));
             HudButton(hud, "SupplyDropButton", A11HUDActions.Action.SupplyAbility).onClick.AddListener(() => selection.SelectPlayerAbility(supply));
             Wiring.Ui<UnitActionBar>(controls.gameObject, "UnitActionBar");
+            Wiring.Ui<ObjectiveDisplay>(hud, "ObjectiveDisplay");
             controls.gameObject.SetActive(false); // hidden until the human's turn shows it, so the action bar listens once the game has started
 
             UIManager ui = Wiring.Fill(canvas.AddComponent<UIManager>()
@@ -232,10 +238,16 @@ namespace Example
             var tooltip = ((Component)ui.Get("_tooltipDisplay")).gameObject;
             Wiring.Add<Image>(tooltip, "Background");
             Wiring.Add<Text>(tooltip, "Text");
+            var baseDialog = (Component)ui.Get("_baseDialog");
+            Wiring.Ui<GarrisonedUnitTrainingDisplay>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "TrainingDisplay");
+            foreach (string button in new[] { "_buildButtonPrefab", "_pickerButtonPrefab" })
+                Wiring.Add<Text>(((Component)baseDialog.Get(button)).gameObject, "Label");
             CampaignMenus.BuildPauseMenu(ui.PauseMenu, hud);
             CampaignMenus.BuildElectionDialog(ui.ElectionDialog);
             ui.IntelMap.Timeline.Set("_timelineSpriteLibrary", CampaignAssets.TimelineSprites).gameObject.AddComponent<SaveTarget>().Set("_prefab", "");
             Wiring.Add<Text>(((Button)ui.EventLog.Get("_messagePrefab")).gameObject, "Text");
+            foreach (string placed in new[] { "_attackPrompt", "_combatChanceDisplay" })
+                ((Component)ui.Get(placed)).gameObject.AddComponent<RectTransform>();
         }
 
         static Button HudButton(GameObject hud, string name, A11HUDActions.Action action)

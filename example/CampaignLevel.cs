@@ -160,6 +160,19 @@ namespace Example
                 .Set("_allCells", cells)
                 .Set("_activeCells", new List<ProceduralCell>())
                 .Set("_cellPrefabs", Prefabs.CellPrefabs);
+            Dressing(terrainObject, new HexCoordinate(0, 0, 0), new HexCoordinate(4, -8, 4), new HexCoordinate(-4, 10, -6));
+        }
+
+        /// <summary>The level's dressing: civilians around the villages' markers, dropped onto the ground (the terrain is tagged as ground).</summary>
+        static void Dressing(GameObject ground, params HexCoordinate[] villages)
+        {
+            ground.tag = Tag.MountainGround;
+            var markers = new GameObject("VillageMarkers");
+            foreach (HexCoordinate village in villages)
+                Wiring.Child(markers, "Marker").transform.position = village.GetCartesian();
+            var dressing = new GameObject("Dressing");
+            Wiring.Child(dressing, "Civilians");
+            dressing.AddComponent<CiviliansDistribution>().Set("VillagesParent", markers).Set("VillagerPrefab", PlayerLoop.CreatePrefab("Villager"));
         }
 
         /// <summary>Units come onto the map through scenario actions (CellManager has no grid while the level scene wakes).</summary>

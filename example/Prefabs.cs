@@ -45,7 +45,7 @@ namespace Example
             specialForces.gameObject.AddComponent<SnipeAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 2);
             Unit mrap = UsUnit("MRAP", UnitType.MineProtectedPersonnelCarrierVehicle, UnitCategory.Vehicle, 3, 4, 1, 2);
             mrap.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
-            mrap.gameObject.AddComponent<MineDetector>().Set("_detectionRange", 1);
+            mrap.gameObject.AddComponent<MineDetector>().Set("_detectionRange", 1).Set("_detectionType", DetectionType.Intel);
             mrap.gameObject.AddComponent<MineSweepAction>().Set("_icon", Wiring.Sprite()).Set("_sweepRadius", 1);
             Unit artillery = UsUnit("Howitzer", UnitType.TowedArtillery, UnitCategory.Artillery, 2, 2, 0, 1);
             artillery.gameObject.AddComponent<AmmoConsumer>().Set("_startingStockAmount", 5);
@@ -76,7 +76,7 @@ namespace Example
             GameObject go = unit.gameObject;
             go.AddComponent<HumanUnitAI>();
             go.AddComponent<UnitPromotion>();
-            go.AddComponent<VillageVisitor>();
+            go.AddComponent<VillageVisitor>().Set("_revealIntel", true).Set("_revealAllegiance", true);
             go.AddComponent<UnitBuildCost>().Set("_baseCost", 500).Set("_increasePerUnit", 100).Set("_maxCost", 1500);
             go.AddComponent<AffectedByMountains>();
             go.AddComponent<MoveToHQAction>().Set("_icon", Wiring.Sprite());
@@ -112,7 +112,7 @@ namespace Example
             go.AddComponent<BasicPathMovementAnimator>();
             go.AddComponent<MoveAction>().Set("_icon", Wiring.Sprite()).Set("_traversalRates", TraversalRates(category, moves));
             if (strength > 0)
-                go.AddComponent<DirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatStrength", strength);
+                go.AddComponent<DirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatStrength", strength).Set("_actionPointCost", 0); // the attack spends all points itself
             return unit;
         }
 
@@ -143,7 +143,7 @@ namespace Example
                     .Set("_army", ArmyType.Militia)
                     .Set("_portraitIcon", Wiring.Sprite())
                     .Set("_favourSpawningOnNearbyRoads", type == MineType.IED);
-                go.AddComponent<Detectable>();
+                go.AddComponent<Detectable>().Set("_detectionMask", EnumMask.GetMask(DetectionType.Combat, DetectionType.Intel)); // hidden from sight: intel and mine detectors find it
                 go.AddComponent<SaveTarget>().Set("_prefab", go.name).Set("_replaceOnLoad", true);
             }
         }
@@ -159,8 +159,11 @@ namespace Example
             foreach (GameObject carrier in new[] { mrap, UsUnits[UnitType.MediumLiftHelicopter].gameObject })
             {
                 carrier.AddComponent<GoodsTransport>();
-                carrier.AddComponent<CollectGoodsAction>().Set("_icon", Wiring.Sprite()).Set("_goodsType", GoodsType.Supply);
-                carrier.AddComponent<DeliverGoodsAction>().Set("_icon", Wiring.Sprite()).Set("_goodsType", GoodsType.Supply);
+                foreach (GoodsType goods in new[] { GoodsType.Supply, GoodsType.Aid })
+                {
+                    carrier.AddComponent<CollectGoodsAction>().Set("_icon", Wiring.Sprite()).Set("_goodsType", goods);
+                    carrier.AddComponent<DeliverGoodsAction>().Set("_icon", Wiring.Sprite()).Set("_goodsType", goods);
+                }
                 carrier.AddComponent<DropGoodsAction>().Set("_icon", Wiring.Sprite());
             }
         }
@@ -175,7 +178,8 @@ namespace Example
                 .Set("_prefab", structure.GetComponent<Structure>())
                 .Set("_structurePrefab", structure)
                 .Set("_buildableTerrainMask", (TerrainType)mask)
-                .Set("_politicalPointsCost", cost);
+                .Set("_politicalPointsCost", cost)
+                .Set("_adjacencyRule", AdjacencyRule.NeighbouringCellsOnly);
         }
 
         #region Structures
@@ -247,6 +251,11 @@ namespace Example
                     .Set("_bridgeGraphic", decorator.transform.GetChild(0).gameObject));
             }
 
+            // The cell under a base, village, road or river takes its terrain type (roads speed units up, rivers stop them).
+            foreach (var (prefab, terrain) in new[] { (Headquarters, TerrainType.Base), (ForwardOperatingBase, TerrainType.Base), (Village, TerrainType.Village), (Road, TerrainType.Road),
+                (RoadBridge, TerrainType.Road), (Highway, TerrainType.Highway), (HighwayBridge, TerrainType.Highway), (River, TerrainType.River), (Lake, TerrainType.River) })
+                prefab.AddComponent<ChangeTerrainType>().Set("_newTerrainType", terrain);
+
             CellPrefabs = new List<GameObject>(new GameObject[System.Enum.GetNames(typeof(ProceduralCellType)).Length]);
             CellPrefabs[(int)ProceduralCellType.Cave] = Cave;
             CellPrefabs[(int)ProceduralCellType.Highway] = Highway;
@@ -296,15 +305,20 @@ namespace Example
             foreach (string name in new[] { "F16", "Warthog", "Hercules" })
             {
                 var go = PlayerLoop.CreatePrefab(name);
-                Wiring.Fill(go.AddComponent<AirSupport>());
-                if (name == "F16")
-                    go.AddComponent<F16Effect>();
-                if (name == "Hercules")
-                    go.AddComponent<HerculesEffect>()
-                        .Set("_dropCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f))
-                        .Set("_dropCurvePlane", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+                Wiring.Fill(go.AddComponent<AirSupport>().Set("_effectOrigin", new TransformSocket())
+                    .Set("_effect", name == "F16" ? "F16Effect" : name == "Hercules" ? "HerculesEffect" : ""));
+                Wiring.Child(go, "Model").AddComponent<AnimationEventRouter>().Set("_targetBase", go).gameObject.AddComponent<FlightClip>();
                 FactoryPrototypes.Add(go);
             }
+            // The effects the aircraft spawn at their "DoAction" event: the F16's strike, the Hercules' crate drop.
+            var strike = PlayerLoop.CreatePrefab("F16Effect");
+            strike.AddComponent<F16Effect>();
+            var drop = PlayerLoop.CreatePrefab("HerculesEffect");
+            drop.AddComponent<HerculesEffect>()
+                .Set("_dropCurve", AnimationCurve.Linear(0f, 1f, 1f, 0f))
+                .Set("_dropCurvePlane", AnimationCurve.Linear(0f, 0f, 1f, 1f));
+            FactoryPrototypes.Add(strike);
+            FactoryPrototypes.Add(drop);
             FactoryPrototypes.Add(PlayerLoop.CreatePrefab("SupplyCrate"));
             FactoryPrototypes.Add(PlayerLoop.CreatePrefab("F16AirstrikeExplosion"));
             var explosion = PlayerLoop.CreatePrefab("ExplosionMine");

@@ -11,6 +11,7 @@ namespace Example
         public static int Main(string[] args)
         {
             Scenes.Register();
+            Random.InitState(1); // Unity seeds it from the clock; a fixed seed makes a run and its input lines repeat.
             if (args.Length > 0 && args[0] == "skirmish")
                 return Skirmish.Play(args.Length > 1 ? args[1] : "", args.Length > 2 ? int.Parse(args[2]) : 1, System.Console.In);
             if (args.Length > 0 && args[0] == "campaign")

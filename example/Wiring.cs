@@ -151,6 +151,8 @@ namespace Example
                 Add<UnityEngine.UI.Text>(go, "Label");
                 Add<Tooltip>(go, "Tooltip");
             }
+            if (go.GetComponent<GarrisonedUnitOptionButton>() != null)
+                Add<UnityEngine.UI.Image>(go, "Icon");
             return go;
         }
 
