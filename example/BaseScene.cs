@@ -56,7 +56,7 @@ namespace Example
                 .Set("_enemyRanks", new List<Sprite>(Wiring.PerEnum(typeof(Rank), sprite)));
         }
 
-        /// <summary>ObjectFactory with the prototypes spawned by name; SoundFactory with no clips (sounds play silent).</summary>
+        /// <summary>ObjectFactory with the prototypes spawned by name; SoundFactory with a channel and blank clips for the end-turn sound and a bark.</summary>
         static void BuildFactories()
         {
             var categories = new List<string> { "Default", "Effects", "Difficulty" };
@@ -71,10 +71,15 @@ namespace Example
             var sounds = new GameObject("SoundFactory");
             var source = Wiring.Add<AudioSource>(sounds, "DefaultSource");
             sounds.AddComponent<SoundFactory>()
-                .Set("factoryPrototypes", new List<SoundFactoryPrototype>())
-                .Set("channels", new List<SoundFactoryChannel>())
+                .Set("factoryPrototypes", new List<SoundFactoryPrototype> { Sound("SFX_End_Turn", 0.5f), Sound("Bark_Enemy_Destroyed", 1f), Sound("SFX_Warthog_Flyby", 1f), Sound("SFX_Warthog_Airstrike", 1f) })
+                .Set("channels", new List<SoundFactoryChannel> { new SoundFactoryChannel("SFX", "SfxVolume", 1f) })
                 .Set("_defaultPrefabSource", source)
                 .Set("_soundFactoryEvent", new SoundFactoryEvent());
+        }
+
+        static SoundFactoryPrototype Sound(string name, float seconds)
+        {
+            return new SoundFactoryPrototype { name = name, clips = { AudioClip.Create(name, (int)(seconds * 44100), 1, 44100, false) } };
         }
 
         /// <summary>PlayerManager with the human (input, abilities), enemy (unit and mine prefabs, mission odds) and neutral (allegiance) players.</summary>
@@ -238,6 +243,7 @@ namespace Example
             var tooltip = ((Component)ui.Get("_tooltipDisplay")).gameObject;
             Wiring.Add<Image>(tooltip, "Background");
             Wiring.Add<Text>(tooltip, "Text");
+            Wiring.Ui<UnitNameDisplay>(((Component)ui.Get("_selectedObjectDisplay")).gameObject, "UnitName"); // click the name to rename
             var baseDialog = (Component)ui.Get("_baseDialog");
             Wiring.Ui<GarrisonedUnitTrainingDisplay>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "TrainingDisplay");
             foreach (string button in new[] { "_buildButtonPrefab", "_pickerButtonPrefab" })

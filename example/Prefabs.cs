@@ -29,6 +29,7 @@ namespace Example
             BuildMines();
             BuildStructures();
             EquipLogistics();
+            EquipMilitia();
             BuildFactoryPrototypes();
         }
 
@@ -42,17 +43,22 @@ namespace Example
             Unit specialForces = UsUnit("Special Forces", UnitType.SpecialForces, UnitCategory.Infantry, 2, 3, 2, 3);
             specialForces.gameObject.AddComponent<RationConsumer>().Set("_startingStockAmount", 5);
             specialForces.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite()).Set("_detectionRangeBonus", 1);
-            specialForces.gameObject.AddComponent<SnipeAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 2);
+            specialForces.gameObject.AddComponent<SnipeAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 2).Set("_canAttackCategoryMask", (UnitCategory)(1 << (int)UnitCategory.Infantry));
+            infantry.gameObject.AddComponent<UpgradePromotedUnitAction>().Set("_icon", Wiring.Sprite()).Set("_newUnitPrefab", specialForces.gameObject);
             Unit mrap = UsUnit("MRAP", UnitType.MineProtectedPersonnelCarrierVehicle, UnitCategory.Vehicle, 3, 4, 1, 2);
             mrap.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
             mrap.gameObject.AddComponent<MineDetector>().Set("_detectionRange", 1).Set("_detectionType", DetectionType.Intel);
             mrap.gameObject.AddComponent<MineSweepAction>().Set("_icon", Wiring.Sprite()).Set("_sweepRadius", 1);
+            mrap.gameObject.AddComponent<HealAction>().Set("_icon", Wiring.Sprite()).Set("_politicalPointsCost", 100).Set("_canRepairStructures", true).Set("_repairStructureCost", 100).Set("_adjacencyRule", AdjacencyRule.NeighbouringCellsOnly);
+            mrap.gameObject.AddComponent<FollowAction>().Set("_canFollow", true).Set("_canLead", true);
+            mrap.gameObject.AddComponent<ConvoyAction>().Set("_icon", Wiring.Sprite());
+            mrap.gameObject.AddComponent<RefuelUnitAction>().Set("_icon", Wiring.Sprite()).Set("_adjacencyRule", AdjacencyRule.NeighbouringCellsOnly);
             Unit artillery = UsUnit("Howitzer", UnitType.TowedArtillery, UnitCategory.Artillery, 2, 2, 0, 1);
             artillery.gameObject.AddComponent<AmmoConsumer>().Set("_startingStockAmount", 5);
             artillery.gameObject.AddComponent<IndirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 4).Set("_combatStrength", 2);
             Unit apache = UsUnit("Apache", UnitType.AttackHelicopter, UnitCategory.Aircraft, 2, 6, 2, 3, OccupancyType.Air);
             apache.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
-            apache.gameObject.AddComponent<AirstrikeAction>().Set("_icon", Wiring.Sprite());
+            apache.gameObject.AddComponent<AirstrikeAction>().Set("_icon", Wiring.Sprite()).Set("_attackRadius", 3);
             foreach (var lift in new[] { (UnitType.MediumLiftHelicopter, "Black Hawk"), (UnitType.HeavyLiftHelicopter, "Chinook") })
             {
                 Unit helicopter = UsUnit(lift.Item2, lift.Item1, UnitCategory.Aircraft, 2, 6, 0, 2, OccupancyType.Air);
@@ -76,10 +82,11 @@ namespace Example
             GameObject go = unit.gameObject;
             go.AddComponent<HumanUnitAI>();
             go.AddComponent<UnitPromotion>();
-            go.AddComponent<VillageVisitor>().Set("_revealIntel", true).Set("_revealAllegiance", true);
+            go.AddComponent<VillageVisitor>().Set("_revealIntel", category == UnitCategory.Infantry).Set("_revealAllegiance", category == UnitCategory.Infantry);
             go.AddComponent<UnitBuildCost>().Set("_baseCost", 500).Set("_increasePerUnit", 100).Set("_maxCost", 1500);
             go.AddComponent<AffectedByMountains>();
             go.AddComponent<MoveToHQAction>().Set("_icon", Wiring.Sprite());
+            Wiring.Child(go, "Model").AddComponent<OpacityAnimator>();
             UsUnits[type] = unit;
             return unit;
         }
@@ -156,6 +163,10 @@ namespace Example
             Build<BuildBridgeAction>(mrap, RoadBridge, 200, TerrainType.River);
             Build<BuildWaterworksAction>(mrap, Waterworks, 500, TerrainType.Plains, TerrainType.Crop);
             Build<BuildFOBAction>(mrap, ForwardOperatingBase, 1000, TerrainType.Plains, TerrainType.Crop);
+            GameObject pit = NewStructure("Artillery Pit", ArmyType.USArmy, StructureType.Village);
+            pit.AddComponent<FOBExtension>().Set("_extensionType", FOBExtensionType.ArtilleryPit);
+            pit.AddComponent<ArtilleryPit>();
+            Build<BuildFOBExtensionAction>(mrap, pit, 500, TerrainType.Plains, TerrainType.Crop);
             foreach (GameObject carrier in new[] { mrap, UsUnits[UnitType.MediumLiftHelicopter].gameObject })
             {
                 carrier.AddComponent<GoodsTransport>();
@@ -166,6 +177,19 @@ namespace Example
                 }
                 carrier.AddComponent<DropGoodsAction>().Set("_icon", Wiring.Sprite());
             }
+        }
+
+        /// <summary>The militia plants IEDs and opium fields (its IED and opium missions look for these build actions).</summary>
+        static void EquipMilitia()
+        {
+            GameObject opium = NewStructure("Opium Field", ArmyType.Militia, StructureType.OpiumCrop);
+            opium.AddComponent<OpiumCrop>();
+            foreach (CellObject prefab in new CellObject[] { Mines[(int)MineType.IED], opium.GetComponent<Structure>() })
+                MilitiaInfantry.gameObject.AddComponent<BuildCellObjectAction>()
+                    .Set("_icon", Wiring.Sprite())
+                    .Set("_prefab", prefab)
+                    .Set("_structurePrefab", prefab.gameObject)
+                    .Set("_buildableTerrainMask", (TerrainType)EnumMask.Everything);
         }
 
         static void Build<T>(GameObject unit, GameObject structure, int cost, params TerrainType[] terrain) where T : BuildCellObjectAction
@@ -306,7 +330,7 @@ namespace Example
             {
                 var go = PlayerLoop.CreatePrefab(name);
                 Wiring.Fill(go.AddComponent<AirSupport>().Set("_effectOrigin", new TransformSocket())
-                    .Set("_effect", name == "F16" ? "F16Effect" : name == "Hercules" ? "HerculesEffect" : ""));
+                    .Set("_effect", name == "Hercules" ? "HerculesEffect" : "F16Effect")); // the A-10's strafing shown as the F16's strike
                 Wiring.Child(go, "Model").AddComponent<AnimationEventRouter>().Set("_targetBase", go).gameObject.AddComponent<FlightClip>();
                 FactoryPrototypes.Add(go);
             }

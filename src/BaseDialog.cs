@@ -50,7 +50,8 @@ public class BaseDialog : UIManager.PopupDialog
 
     public void RefreshDialog()
     {
-        if (_base == null)
+        // Rows made while the dialog is hidden would not wake up; OnShowDialog refreshes it.
+        if (_base == null || !gameObject.activeInHierarchy)
         {
             return;
         }
@@ -90,6 +91,7 @@ public class BaseDialog : UIManager.PopupDialog
     {
         _isShowing = true;
         gameObject.SetActive(true);
+        RefreshDialog();
     }
 
     public override void OnHideDialog()

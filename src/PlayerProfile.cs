@@ -87,7 +87,7 @@ public class PlayerProfile : SingletonBehaviour<PlayerProfile>
 
     public bool HasSeenAward(AwardType awardType)
     {
-        return GetAwardOrder(awardType) > _profileData.SeenCount;
+        return GetAwardOrder(awardType) <= _profileData.SeenCount;
     }
 
     public int GetAwardOrder(AwardType awardType)

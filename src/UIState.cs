@@ -3,7 +3,7 @@ public enum UIState
 {
     Default,
     Playing = Default,
-    GameScreen,
+    GameScreen = Default,
     PopupDialog,
     CPUTurn
 }

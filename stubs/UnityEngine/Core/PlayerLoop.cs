@@ -1,5 +1,5 @@
 // Stand-in only (no Unity counterpart by this name): the player loop that plays Unity's part - object registry,
-// Awake/OnEnable/Start/Update/LateUpdate/FixedUpdate/OnDisable/OnDestroy, coroutines, deferred Destroy, frame clock.
+// Awake/OnEnable/Start/Update/LateUpdate/FixedUpdate/OnDisable/OnDestroy/OnTransformChildrenChanged, coroutines, deferred Destroy, frame clock.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -61,6 +61,7 @@ namespace UnityEngine
             s_coroutines.Clear();
             SceneManager.ResetScenes();
             Time.Reset();
+            Input.Reset();
         }
 
         /// <summary>A GameObject outside every scene (an asset): it and what is added under it get no messages until instantiated.</summary>
@@ -87,7 +88,7 @@ namespace UnityEngine
         #region messages
         sealed class Messages
         {
-            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy;
+            public MethodInfo Awake, OnEnable, Start, Update, LateUpdate, FixedUpdate, OnDisable, OnDestroy, OnTransformChildrenChanged;
             public bool EditMode, Ticks;
         }
 
@@ -98,7 +99,7 @@ namespace UnityEngine
             {
                 Awake = Find(type, "Awake"), OnEnable = Find(type, "OnEnable"), Start = Find(type, "Start"),
                 Update = Find(type, "Update"), LateUpdate = Find(type, "LateUpdate"), FixedUpdate = Find(type, "FixedUpdate"),
-                OnDisable = Find(type, "OnDisable"), OnDestroy = Find(type, "OnDestroy"),
+                OnDisable = Find(type, "OnDisable"), OnDestroy = Find(type, "OnDestroy"), OnTransformChildrenChanged = Find(type, "OnTransformChildrenChanged"),
                 EditMode = type.IsDefined(typeof(ExecuteInEditMode), true)
             };
             m.Ticks = m.Start != null || m.Update != null || m.LateUpdate != null || m.FixedUpdate != null;
@@ -124,6 +125,14 @@ namespace UnityEngine
             try { return method.Invoke(target, null); }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
             return null;
+        }
+
+        // Tells the enabled behaviours of a live object that its children changed (a child was added or removed).
+        internal static void ChildrenChanged(Transform parent)
+        {
+            if (parent == null || !Live(parent.gameObject)) return;
+            foreach (Component c in parent.gameObject.GetComponents<Component>())
+                if (!(c is Behaviour b) || b.enabled) Send(c, m => m.OnTransformChildrenChanged);
         }
 
         static bool Live(GameObject go) => go.activeInHierarchy && go.m_scene.loaded && !go.m_scene.building;

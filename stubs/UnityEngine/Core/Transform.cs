@@ -81,6 +81,7 @@ namespace UnityEngine
             if (p == m_parent) return;
             Vector3 pos = position, scale = lossyScale;
             Quaternion rot = rotation;
+            Transform old = m_parent;
             m_parent?.m_children.Remove(this);
             m_parent = p;
             p?.m_children.Add(this);
@@ -94,6 +95,8 @@ namespace UnityEngine
             Changed();
             if (p != null) PlayerLoop.MoveToScene(gameObject, p.gameObject.m_scene);
             PlayerLoop.RefreshTree(gameObject);
+            PlayerLoop.ChildrenChanged(old);
+            PlayerLoop.ChildrenChanged(p);
         }
 
         static float Div(float a, float b) => b == 0f ? 0f : a / b;

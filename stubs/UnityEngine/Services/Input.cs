@@ -28,6 +28,16 @@ namespace UnityEngine
             else if (!pressed && _held.Remove(key)) _upFrame[key] = Time.frameCount;
         }
 
+        // A fresh loop (PlayerLoop.Reset) starts with no input: frame numbers start again, so old presses must not count.
+        internal static void Reset()
+        {
+            _held.Clear();
+            _downFrame.Clear();
+            _upFrame.Clear();
+            _axes.Clear();
+            mousePosition = Vector3.zero;
+        }
+
         public static void SetMouseButton(int button, bool pressed) => SetKey(KeyCode.Mouse0 + button, pressed);
 
         public static void SetAxis(string axisName, float value) { _axes[axisName] = value; }

@@ -89,7 +89,8 @@ namespace UnityEngine
             if (obj == null) return string.Empty;
             var sb = new StringBuilder();
             Type t = obj.GetType();
-            if (IsEngineObject(t) || IsCustom(t)) WriteObject(sb, obj, prettyPrint, 0);
+            // the object passed in need not be [Serializable] itself (as in Unity); the custom types of its fields must
+            if (IsEngineObject(t) || IsCustom(t) || (!t.IsPrimitive && !t.IsEnum && t != typeof(string) && !(t.Namespace ?? "").StartsWith("System"))) WriteObject(sb, obj, prettyPrint, 0);
             else sb.Append("{}");
             return sb.ToString();
         }
