@@ -1,0 +1,293 @@
+// Jobs 42-45, 49-51, 53, 58, 62, 65, 68-70, 72 (goods, supply, political points, defeat, abilities and their effects, villages, fog, modifiers, pooling, cheats, console) and the rules beneath them.
+using System.Linq;
+using System.Reflection;
+using Example;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class EconomyTests : GameTest
+    {
+        [Fact]
+        public void TurnAllowanceAndSpendingShowOnTheResourceDisplay()
+        {
+            Play.Skirmish("15");
+            HumanPlayer human = PlayerManager.Instance.HumanPlayer;
+            Assert.True(human.TrySpendPoliticalPoints(1000, PoliticalPointsCause.Reinforcements, false));
+            Play.EndTurn();
+            Assert.Equal(9100, human.PoliticalPoints);
+            Assert.Equal(Symbol.PP + " 9100", ((Text)UIManager.Instance.ResourceDisplay.Get("_politicalPointsText")).text);
+            Assert.Equal(100, History.Instance.GetPoliticalPointsDelta(2, PoliticalPointsCause.Political));
+        }
+
+        [Fact]
+        public void PoliticalPointsStayInTheirBoundsAndUnaffordableSpendingIsRefused()
+        {
+            Play.Campaign(1);
+            HumanPlayer human = PlayerManager.Instance.HumanPlayer;
+            human.GainPoliticalPoints(100000, PoliticalPointsCause.Political);
+            Assert.Equal(10000, human.PoliticalPoints);
+            human.LosePoliticalPoints(-50, PoliticalPointsCause.Political);
+            Assert.Equal(10000, human.PoliticalPoints);
+            Assert.True(human.TrySpendPoliticalPoints(9000, PoliticalPointsCause.Reinforcements, false));
+            Assert.False(human.TrySpendPoliticalPoints(1001, PoliticalPointsCause.Reinforcements, false));
+            Assert.Equal(1000, human.PoliticalPoints);
+            Assert.Contains("Insufficient Political Points", Play.EventLog());
+            Assert.True((float)UIManager.Instance.ResourceDisplay.Get("_feedbackTime") > 0f);
+            Assert.True(human.TrySpendPoliticalPoints(100000, PoliticalPointsCause.Reinforcements, true));
+            Assert.Equal(-2500, human.PoliticalPoints);
+            Assert.Equal(-2500, History.Instance.GetPoliticalPoints(1));
+            Assert.Equal(-109000, History.Instance.GetPoliticalPointsDelta(1, PoliticalPointsCause.Reinforcements));
+        }
+
+        [Fact]
+        public void RationsRunOutFarFromBaseAndAreRestockedNearIt()
+        {
+            Play.Campaign(1);
+            Unit patrol = Play.Units("Patrol Alpha")[0];
+            var rations = patrol.GetComponent<RationConsumer>();
+            rations.ConsumeGoods(rations.CurrentGoodsAmount);
+            Play.EndTurn();
+            Assert.Equal(1, patrol.Health.CurrentHealth);
+            Assert.Equal(0, rations.CurrentGoodsAmount);
+
+            Unit near = Play.Units("Reinforcement Alpha")[0];
+            var nearRations = near.GetComponent<RationConsumer>();
+            Assert.True(near.Cell.Coordinate.DistanceTo(Object.FindObjectOfType<Headquarters>().Structure.Cell.Coordinate) <= 3);
+            nearRations.ConsumeGoods(nearRations.CurrentGoodsAmount);
+            Play.EndTurn();
+            Assert.Equal(nearRations.MaxGoodsAmount, nearRations.CurrentGoodsAmount);
+            Assert.Equal(near.Health.MaxHealth, near.Health.CurrentHealth);
+        }
+
+        [Fact]
+        public void AidCollectedAtHeadquartersIsDeliveredToAVillage()
+        {
+            Play.Campaign(1);
+            Unit mrap = Play.Units("MRAP")[0];
+            var transport = mrap.GetComponent<GoodsTransport>();
+            mrap.GetComponents<CollectGoodsAction>().First(a => a.GoodsType == GoodsType.Aid).OnGarrisonOptionButtonPressed();
+            Assert.True(transport.HasStoredGoods(GoodsType.Aid));
+
+            Village village = Object.FindObjectsOfType<Village>().First(v => v.GetComponent<Structure>().Cell.Coordinate.Equals(new HexCoordinate(-4, 10, -6)));
+            int hm = village.HeartsAndMinds;
+            DeliverGoodsAction deliver = mrap.GetComponents<DeliverGoodsAction>().First(a => a.GoodsType == GoodsType.Aid);
+            SelectionManager.Instance.SelectObject(mrap.SelectableObject);
+            SelectionManager.Instance.SelectUnitAction(deliver);
+            ITargetable target = deliver.GetTargetAtCell(village.GetComponent<Structure>().Cell);
+            Assert.Same(village.GetComponent<Structure>(), target);
+            Assert.True(deliver.CalculatePath(target));
+            deliver.OnTargetClicked(target);
+            Play.Settle();
+            for (int turn = 0; turn < 2 && transport.HasAnyStoredGoods; turn++)
+                Play.EndTurn();
+            Assert.False(transport.HasAnyStoredGoods);
+            Assert.True(village.HeartsAndMinds > hm);
+            Assert.True(History.Instance.GetHeartsAndMindsDelta(PlayerManager.Instance.HumanPlayer.CurrentTurn, HeartsAndMindsCause.Aid)
+                + History.Instance.GetHeartsAndMindsDelta(PlayerManager.Instance.HumanPlayer.CurrentTurn - 1, HeartsAndMindsCause.Aid) > 0);
+        }
+
+        [Fact]
+        public void GoodsAreConsumedOnlyOnTheMapAndStockStaysWithinItsBounds()
+        {
+            Play.Campaign(1);
+            Unit stored = Play.Units("Rifle Platoon")[0];
+            Assert.True(stored.IsStored);
+            var storedRations = stored.GetComponent<RationConsumer>();
+            int storedStock = storedRations.CurrentGoodsAmount;
+            Unit patrol = Play.Units("Patrol Alpha")[0];
+            var rations = patrol.GetComponent<RationConsumer>();
+            rations.ConsumeGoods(100);
+            Assert.Equal(0, rations.CurrentGoodsAmount);
+            rations.RecieveGoods(GoodsType.Rations, 100);
+            Assert.Equal(rations.MaxGoodsAmount, rations.CurrentGoodsAmount);
+            Assert.False(rations.CanRecieveGoodsNow(GoodsType.Fuel));
+
+            Play.EndTurn();
+            Assert.Equal(storedStock, storedRations.CurrentGoodsAmount);
+            Assert.Equal(rations.MaxGoodsAmount - 1, rations.CurrentGoodsAmount);
+            Assert.Equal(patrol.Health.MaxHealth, patrol.Health.CurrentHealth);
+            rations.SetStockAmount(-3);
+            Play.Settle();
+            Assert.Equal(0, rations.CurrentGoodsAmount);
+            Assert.Equal(patrol.Health.MaxHealth - 1, patrol.Health.CurrentHealth);
+        }
+
+        [Fact]
+        public void SupplyDropRestocksTheUnitClickedAndCostsMoreNextTime()
+        {
+            Play.Campaign(1);
+            HumanPlayer human = PlayerManager.Instance.HumanPlayer;
+            int points = human.PoliticalPoints;
+            Unit patrol = Play.Units("Patrol Alpha")[0];
+            var rations = patrol.GetComponent<RationConsumer>();
+            rations.ConsumeGoods(rations.CurrentGoodsAmount);
+            var supply = human.GetAbility<SupplyDropPlayerAbility>();
+
+            Play.Tap("SupplyDropButton");
+            Assert.Same(supply, SelectionManager.Instance.SelectedPlayerAbility);
+            Play.ClickAt(patrol.transform.position);
+            GameObject crate = null;
+            float lowest = float.MaxValue;
+            Assert.True(PlayerLoop.RunUntil(() =>
+            {
+                crate = crate ?? GameObject.Find("SupplyCrate(Clone)");
+                lowest = crate != null ? Mathf.Min(lowest, crate.transform.position.y) : lowest;
+                return crate != null && !crate.activeSelf && !CommandManager.Instance.IsCurrentlyExecuting;
+            }, 2000));
+            Assert.True(lowest < patrol.transform.position.y - 1.5f);
+            Assert.Equal(rations.MaxGoodsAmount, rations.CurrentGoodsAmount);
+            Assert.Equal(points - 300, human.PoliticalPoints);
+            Assert.Equal(400, supply.PoliticalPointsCost);
+            Assert.Equal(2, supply.CooldownTurnsRemaining);
+            Assert.False(supply.IsAvailable);
+            Assert.Null(SelectionManager.Instance.SelectedPlayerAbility);
+        }
+
+        [Fact]
+        public void GodModeAirstrikeKillsTheDetectedTargetAndCostsMoreNextTime()
+        {
+            Play.Campaign(1);
+            Object.FindObjectOfType<DebugOptions>().Set("_godMode", true);
+            HumanPlayer human = PlayerManager.Instance.HumanPlayer;
+            human.TryAccquireIntel(true, false, Play.Units("Patrol Alpha")[0].Cell, ArmyType.Taliban);
+            PlayerLoop.RunFrames(2);
+            Unit taliban = PlayerManager.Instance.EnemyPlayer.AllUnits.Single(u => u.Detectable.IsDetectedBy(PlayerType.HumanPlayer));
+            int points = human.PoliticalPoints;
+            var airstrike = human.GetAbility<AirstrikePlayerAbility>();
+
+            Play.Tap("AirstrikeButton");
+            Play.ClickAt(taliban.transform.position);
+            Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("F16AirstrikeExplosion(Clone)") != null, 2000));
+            Play.Settle();
+            Assert.True(taliban == null || !taliban.IsAlive);
+            Assert.DoesNotContain(taliban, PlayerManager.Instance.EnemyPlayer.AllUnits);
+            Assert.Equal(points - 500, human.PoliticalPoints);
+            Assert.Equal(750, airstrike.PoliticalPointsCost);
+            Assert.Equal(airstrike.CooldownTurns, airstrike.CooldownTurnsRemaining);
+            Assert.False(airstrike.IsAvailable);
+        }
+
+        [Fact]
+        public void NegativePointsForConsecutiveTurnsWarnThenFailTheObjective()
+        {
+            Play.Skirmish("15");
+            Object.FindObjectOfType<PoliticalDefeat>().Set("_minConsecutiveTurns", 2);
+            PlayerManager.Instance.HumanPlayer.LosePoliticalPoints(20000, PoliticalPointsCause.Political);
+            Assert.Contains("NewspaperDialog: Province handed over", Play.EndTurn());
+            Assert.False(PoliticalDefeat.Instance.IsPoliticalDefeat);
+            Play.EndTurn();
+            Assert.True(PoliticalDefeat.Instance.IsPoliticalDefeat);
+            Assert.Equal(ScenarioStatus.Failed, Scenario.Instance.GetObjective(BaseScene.ObjectiveKey).ScenarioStatus);
+            Assert.True(PlayerLoop.RunUntil(() => GameManager.Instance.GameOver, 2000));
+        }
+
+        [Fact]
+        public void DifficultyFromTheFactoryTunesTheScenarioUntilRecycled()
+        {
+            Play.Campaign(1);
+            int militia = Scenario.Instance.MilitiaSpawnProbabilityModifier;
+            GameObject hard = ObjectFactory.Prefetch(Difficulty.Hard.ToString()).Position(new Vector3(5f, 0f, 7f)).Spawn().gameObject;
+            Assert.True(hard.activeInHierarchy);
+            Assert.Equal(new Vector3(5f, 0f, 7f), hard.transform.position);
+            Assert.Equal(militia + 10, Scenario.Instance.MilitiaSpawnProbabilityModifier);
+            ObjectFactory.Recycle(hard);
+            Assert.False(hard.activeSelf);
+            Assert.Equal(militia, Scenario.Instance.MilitiaSpawnProbabilityModifier);
+
+            GameObject crate = ObjectFactory.Prefetch("SupplyCrate").Spawn().gameObject;
+            Assert.True(crate.activeSelf);
+            Assert.True(ObjectFactory.RecycleAllInCategory("Effects") > 0);
+            Assert.False(crate.activeSelf);
+        }
+
+        [Fact]
+        public void InfiniteSupplyCheatKeepsRations()
+        {
+            Play.Campaign(1);
+            Unit patrol = Play.Units("Patrol Alpha")[0];
+            int stock = patrol.GetComponent<RationConsumer>().CurrentGoodsAmount;
+            Object.FindObjectOfType<DebugOptions>().Set("_infiniteSupply", true);
+            Play.EndTurn();
+            Assert.Equal(stock, patrol.GetComponent<RationConsumer>().CurrentGoodsAmount);
+            Object.FindObjectOfType<DebugOptions>().Set("_infiniteSupply", false);
+            Play.EndTurn();
+            Assert.Equal(stock - 1, patrol.GetComponent<RationConsumer>().CurrentGoodsAmount);
+        }
+
+        [Fact]
+        public void InspectorMenuCheatsKillPromoteAndSwayVillages()
+        {
+            Play.Campaign(1);
+            Unit enemy = PlayerManager.Instance.EnemyPlayer.AllUnits.First();
+            Menu(enemy.Health, "Kill");
+            Play.Settle();
+            Assert.True(enemy == null || enemy.Health.IsDead);
+
+            var promotion = Play.Units("Patrol Alpha")[0].GetComponent<UnitPromotion>();
+            int rank = promotion.CurrentRank;
+            Menu(promotion, "Promote");
+            Assert.Equal(rank + 1, promotion.CurrentRank);
+
+            Village village = Object.FindObjectsOfType<Village>().First();
+            int hm = village.HeartsAndMinds;
+            Menu(village, "Increase Hearts And Minds");
+            Assert.Equal(hm + 1, village.HeartsAndMinds);
+            Menu(village, "Decrease Hearts And Minds");
+            Assert.Equal(hm, village.HeartsAndMinds);
+
+            var console = Object.FindObjectOfType<Console>();
+            Assert.Contains(console.logs, l => l.logString.StartsWith("========= Storm: 2") && l.type == LogType.Log);
+            Input.SetKey(KeyCode.BackQuote, true);
+            PlayerLoop.RunFrame();
+            Input.SetKey(KeyCode.BackQuote, false);
+            Assert.True(console.showConsoleButton);
+        }
+
+        [Fact]
+        public void VisitingAVillageWinsHeartsAndMinds()
+        {
+            Play.Campaign(1);
+            Unit patrol = Play.Units("Patrol Alpha")[0];
+            Village village = Object.FindObjectsOfType<Village>().First(v => v.GetComponent<Structure>().Cell.Coordinate.Equals(new HexCoordinate(0, 0, 0)));
+            int hm = village.HeartsAndMinds;
+            SelectionManager.Instance.SelectObject(patrol.SelectableObject);
+            Play.ClickAt(village.GetComponent<Structure>().Cell.Position);
+            Play.Settle();
+            Assert.Same(village.GetComponent<Structure>().Cell, patrol.Cell);
+            Assert.True(village.HeartsAndMinds > hm);
+            Assert.True(History.Instance.GetHeartsAndMindsDelta(1) > 0);
+        }
+
+        [Fact]
+        public void UnitsRevealTheFogWithinTheirRangeAndIntelDetectsHiddenEnemies()
+        {
+            Play.Campaign(1);
+            Unit patrol = Play.Units("Patrol Alpha")[0];
+            HexCoordinate hq = Object.FindObjectOfType<Headquarters>().Structure.Cell.Coordinate;
+            Assert.Equal(3, patrol.GetComponent<Detector>().GetCurrentDetectionRange());
+            Cell edge = CellManager.Instance.AllCells.First(c => c.Coordinate.DistanceTo(patrol.Cell.Coordinate) == 2 && c.Coordinate.DistanceTo(hq) > 7);
+            Cell beyond = CellManager.Instance.AllCells.First(c => c.Coordinate.DistanceTo(patrol.Cell.Coordinate) == 3 && c.Coordinate.DistanceTo(hq) > 8);
+            PlayerLoop.RunFrames(100);
+            Assert.True(edge.IsRevealed);
+            Assert.Equal(0f, edge.FogLevel);
+            Assert.False(beyond.IsRevealed);
+            Assert.Equal(1f, beyond.FogLevel);
+
+            Detectable[] taliban = PlayerManager.Instance.EnemyPlayer.AllUnits.Select(u => u.GetComponent<Detectable>()).ToArray();
+            Assert.DoesNotContain(taliban, d => d.IsDetectedBy(PlayerType.HumanPlayer));
+            PlayerManager.Instance.HumanPlayer.TryAccquireIntel(true, false, patrol.Cell, ArmyType.Taliban);
+            PlayerLoop.RunFrames(2);
+            Assert.Single(taliban, d => d.IsDetectedBy(PlayerType.HumanPlayer));
+        }
+
+        /// <summary>Calls the [ContextMenu] method of that name, as the Inspector's menu does.</summary>
+        static void Menu(Component component, string item)
+        {
+            component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
+                .First(m => m.GetCustomAttribute<ContextMenu>()?.menuItem == item).Invoke(component, null);
+        }
+    }
+}
