@@ -97,6 +97,9 @@ namespace Example
             human.AddComponent<SupplyDropPlayerAbility>()
                 .Set("_displayName", "Supply Drop").Set("_icon", Wiring.Sprite())
                 .Set("_startingPoliticalPointCost", 300).Set("_additionalCostPerUse", 100).Set("_cooldownTurns", 2).Set("_commandIssuedSoundCue", "SFX_Supply_Drop").Set("_completeSFX", "SFX_Supply_Drop_Complete");
+            human.AddComponent<DroneReconPlayerAbility>()
+                .Set("_displayName", "Drone Recon").Set("_icon", Wiring.Sprite())
+                .Set("_startingPoliticalPointCost", 200).Set("_additionalCostPerUse", 50).Set("_cooldownTurns", 2).Set("_commandIssuedSoundCue", "SFX_Drone");
 
             var enemy = Wiring.Child(manager, "EnemyPlayer");
             enemy.AddComponent<A11EnemyPlayer>()
@@ -231,6 +234,8 @@ namespace Example
             SupplyDropPlayerAbility supply = human.GetComponent<SupplyDropPlayerAbility>();
             HudButton(hud, "AirstrikeButton", A11HUDActions.Action.AirstrikeAbility).onClick.AddListener(() => selection.SelectPlayerAbility(airstrike));
             HudButton(hud, "SupplyDropButton", A11HUDActions.Action.SupplyAbility).onClick.AddListener(() => selection.SelectPlayerAbility(supply));
+            DroneReconPlayerAbility drone = human.GetComponent<DroneReconPlayerAbility>();
+            HudButton(hud, "DroneButton", A11HUDActions.Action.DroneAbility).onClick.AddListener(() => selection.SelectPlayerAbility(drone));
             Wiring.Ui<UnitActionBar>(controls.gameObject, "UnitActionBar");
             Wiring.Ui<ObjectiveDisplay>(hud, "ObjectiveDisplay");
             controls.gameObject.SetActive(false); // hidden until the human's turn shows it, so the action bar listens once the game has started

@@ -81,6 +81,7 @@ namespace Example
             Unit unit = NewUnit(title, type, category, ArmyType.USArmy, health, moves, strength, detection, occupancy);
             GameObject go = unit.gameObject;
             go.AddComponent<HumanUnitAI>();
+            go.AddComponent<RevealWhileNotStored>().Setup(DetectionType.Opponent, PlayerType.HumanPlayer); // seen (so clickable) by its own player while on the map
             go.AddComponent<UnitPromotion>();
             go.AddComponent<VillageVisitor>().Set("_revealIntel", category == UnitCategory.Infantry).Set("_revealAllegiance", category == UnitCategory.Infantry);
             go.AddComponent<UnitBuildCost>().Set("_baseCost", 500).Set("_increasePerUnit", 100).Set("_maxCost", 1500);

@@ -320,7 +320,7 @@ namespace Tests
             return cell.TerrainType == terrain && !cell.HasStructure && !cell.HasMine && cell.GetAllUnits().Count == 0;
         }
 
-        static void StartSkirmish(string seed)
+        internal static void StartSkirmish(string seed)
         {
             SceneManager.LoadScene(Scenes.Menu);
             PlayerLoop.RunFrames(3);

@@ -1,0 +1,61 @@
+// Jobs 19 and 50: selecting and ordering with the mouse through PlayerInput, the drone recon ability.
+using System.Linq;
+using Example;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class SelectionTests : GameTest
+    {
+        [Fact]
+        public void ClickingACellMovesTheSelectedPlatoonAndClickingAUnitSelectsIt()
+        {
+            TurnTests.StartSkirmish("7");
+            Skirmish.Perform("key Period");
+            Unit platoon = SelectionManager.Instance.SelectedUnit;
+            Assert.NotNull(platoon);
+            Assert.Equal(new HexCoordinate(-32, 45, -13), platoon.Cell.Coordinate);
+            Cell target = CellManager.Instance.GetCellAtPosition(new HexCoordinate(-30, 43, -13));
+
+            MouseClick(target.Position);
+            Skirmish.Perform("wait 300");
+            Assert.Equal(target, platoon.Cell);
+
+            Skirmish.Perform("click right");
+            PlayerLoop.RunFrame();
+            Assert.Null(SelectionManager.Instance.SelectedObject);
+            MouseClick(platoon.transform.position);
+            Assert.Same(platoon, SelectionManager.Instance.SelectedUnit);
+        }
+
+        [Fact]
+        public void DroneReconRevealsEnemyMinesWithinItsRadius()
+        {
+            OrderTests.StartSkirmish();
+            Cell target = OrderTests.FreeCell(TerrainType.Plains);
+            Mine near = OrderTests.PlaceMine(target);
+            Mine far = OrderTests.PlaceMine(CellManager.Instance.AllCells.First(c => OrderTests.Free(c, TerrainType.Plains) && c.Coordinate.DistanceTo(target.Coordinate) == 5));
+            HumanPlayer human = PlayerManager.Instance.HumanPlayer;
+            Assert.False(near.Detectable.IsDetectedBy(human));
+            int points = human.PoliticalPoints;
+
+            Skirmish.Perform("key F7");
+            Assert.IsType<DroneReconPlayerAbility>(SelectionManager.Instance.SelectedPlayerAbility);
+            MouseClick(CellManager.Instance.GetNeighbours(target).First().Position);
+            OrderTests.RunUntilIdle();
+            PlayerLoop.RunFrame();
+            Assert.True(near.Detectable.IsDetectedBy(human));
+            Assert.False(far.Detectable.IsDetectedBy(human));
+            Assert.Equal(points - 200, human.PoliticalPoints);
+        }
+
+        /// <summary>Points the mouse at the world position as the main camera shows it and left-clicks.</summary>
+        static void MouseClick(Vector3 world)
+        {
+            Vector3 screen = Camera.main.WorldToScreenPoint(world);
+            Skirmish.Perform("mouse " + screen.x + " " + screen.y);
+            Skirmish.Perform("click");
+        }
+    }
+}
