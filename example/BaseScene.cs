@@ -166,6 +166,12 @@ namespace Example
                 .Set("_newspaperData", newspaper);
             go.AddComponent<Weather>().Set("_noticeSprite", notice);
 
+            BuildEnvironment();
+        }
+
+        /// <summary>The sun and the time of day that turns it.</summary>
+        internal static void BuildEnvironment()
+        {
             var environment = new GameObject("Environment");
             var sun = Wiring.Add<Light>(environment, "Sun");
             environment.AddComponent<EnvironmentController>().Set("sun", sun);

@@ -103,23 +103,7 @@ namespace Example
         /// <summary>Terrain, its builders and the AuthorLevel whose cells are painted: plains, a road from the headquarters to the village, a highway, a lake, hills with a cave.</summary>
         static void BuildMap(Vector3 origin)
         {
-            var terrainObject = new GameObject("Terrain");
-            terrainObject.transform.position = origin + new Vector3(-350f, 0f, -225f);
-            Terrain terrain = terrainObject.AddComponent<Terrain>();
-            terrain.terrainData = new TerrainData { heightmapResolution = 129, size = new Vector3(700f, 150f, 450f) };
-            TerrainBuilder builder = terrainObject.AddComponent<TerrainBuilder>()
-                .Set("_defaultMaterial", Wiring.Material())
-                .SetNew("_mapResolution", "Low")
-                .Set("_textureResolution", 128);
-            terrainObject.AddComponent<VegetationBuilder>()
-                .Set("_layerDensity", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 0.5f)))
-                .Set("_clumpDistance", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 2f)))
-                .Set("_textureResolution", 128)
-                .SetNew("_detailPrototypes")
-                .SetNew("_doodadDefinitions");
-            terrainObject.AddComponent<TerrainCollider>().terrainData = terrain.terrainData;
-            terrainObject.AddComponent<TerrainDesigner.Modifiers.TerrainNormalize>();
-            new GameObject("TerrainManager").AddComponent<TerrainManager>().Set("_terrainBuilder", builder);
+            GameObject terrainObject = SkirmishLevel.Terrain(origin + new Vector3(-350f, 0f, -225f), new Vector3(700f, 150f, 450f)).gameObject;
 
             var grid = new HexGrid<ProceduralCell>(Width + Padding * 2, Height + Padding * 4, Vector2.zero);
             var painted = new Dictionary<HexCoordinate, ProceduralCellType>();
@@ -238,16 +222,7 @@ namespace Example
             go.AddComponent<SaveTarget>();
             go.AddComponent<Weather>().Set("_arrivalDelay", 1).Set("_noticeSprite", CampaignAssets.TimelineSprites.FindSprite("Storm"));
 
-            var environment = new GameObject("Environment");
-            var sun = Wiring.Add<Light>(environment, "Sun");
-            environment.AddComponent<EnvironmentController>().Set("sun", sun);
-            environment.AddComponent<TimeOfDay>()
-                .Set("_sunAngleCurve", AnimationCurve.Linear(0f, -90f, 24f, 270f))
-                .Set("_sunTintColor", new Gradient())
-                .Set("_intensity", AnimationCurve.Linear(0f, 1f, 24f, 1f))
-                .Set("_ambientColor", new Gradient())
-                .Set("_ambientIntensity", AnimationCurve.Linear(0f, 1f, 24f, 1f))
-                .Set("_sunBase", sun.transform);
+            BaseScene.BuildEnvironment();
             return go;
         }
 

@@ -10,25 +10,7 @@ namespace Example
     {
         public static void Build()
         {
-            var terrainObject = new GameObject("Terrain");
-            terrainObject.transform.position = new Vector3(-600f, 0f, -350f);
-            var data = new TerrainData { heightmapResolution = 129, size = new Vector3(1200f, 200f, 700f) };
-            Terrain terrain = terrainObject.AddComponent<Terrain>();
-            terrain.terrainData = data;
-            terrainObject.AddComponent<TerrainCollider>().terrainData = data;
-            TerrainBuilder builder = terrainObject.AddComponent<TerrainBuilder>()
-                .Set("_defaultMaterial", Wiring.Material())
-                .SetNew("_mapResolution", "Low")
-                .Set("_textureResolution", 128);
-            terrainObject.AddComponent<VegetationBuilder>()
-                .Set("_layerDensity", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 0.5f)))
-                .Set("_clumpDistance", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 2f)))
-                .Set("_textureResolution", 128)
-                .SetNew("_detailPrototypes")
-                .SetNew("_doodadDefinitions");
-            Trees(terrainObject.GetComponent<VegetationBuilder>());
-            terrainObject.AddComponent<TerrainDesigner.Modifiers.TerrainNormalize>();
-            new GameObject("TerrainManager").AddComponent<TerrainManager>().Set("_terrainBuilder", builder);
+            Trees(Terrain(new Vector3(-600f, 0f, -350f), new Vector3(1200f, 200f, 700f)));
 
             new GameObject("ProceduralLevel").AddComponent<ProceduralLevel>()
                 .Set("_rangeValidation", new ProceduralLevel.RangeValidation())
@@ -47,6 +29,30 @@ namespace Example
         }
 
         /// <summary>One tree kind for the green (watered) cells and one for the dry mountains (blank prefabs).</summary>
+        /// <summary>The level's terrain with its collider, terrain and vegetation builders and a modifier, and the TerrainManager over it.</summary>
+        internal static VegetationBuilder Terrain(Vector3 position, Vector3 size)
+        {
+            var terrainObject = new GameObject("Terrain");
+            terrainObject.transform.position = position;
+            var data = new TerrainData { heightmapResolution = 129, size = size };
+            Terrain terrain = terrainObject.AddComponent<Terrain>();
+            terrain.terrainData = data;
+            terrainObject.AddComponent<TerrainCollider>().terrainData = data;
+            TerrainBuilder builder = terrainObject.AddComponent<TerrainBuilder>()
+                .Set("_defaultMaterial", Wiring.Material())
+                .SetNew("_mapResolution", "Low")
+                .Set("_textureResolution", 128);
+            VegetationBuilder vegetation = terrainObject.AddComponent<VegetationBuilder>()
+                .Set("_layerDensity", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 0.5f)))
+                .Set("_clumpDistance", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 2f)))
+                .Set("_textureResolution", 128)
+                .SetNew("_detailPrototypes")
+                .SetNew("_doodadDefinitions");
+            terrainObject.AddComponent<TerrainDesigner.Modifiers.TerrainNormalize>();
+            new GameObject("TerrainManager").AddComponent<TerrainManager>().Set("_terrainBuilder", builder);
+            return vegetation;
+        }
+
         static void Trees(VegetationBuilder vegetation)
         {
             var definitions = (System.Collections.IList)vegetation.Get("_doodadDefinitions");
