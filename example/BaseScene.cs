@@ -50,7 +50,7 @@ namespace Example
                 .Set("_statusTypeIcon", new List<Sprite>(Wiring.PerEnum(typeof(StatusType), sprite)))
                 .Set("_junctionColors", new List<Color>(Wiring.PerEnum(typeof(JunctionType), Color.grey)))
                 .Set("_armyFlags", new List<Sprite>(Wiring.PerEnum(typeof(ArmyType), sprite)))
-                .Set("_armyFlagTextures", new List<Texture2D>(Wiring.PerEnum(typeof(ArmyType), new Texture2D(1, 1))))
+                .Set("_armyFlagTextures", new List<Texture2D>(System.Array.ConvertAll(Wiring.PerEnum(typeof(ArmyType), 0), i => new Texture2D(1, 1))))
                 .Set("_goodsIcons", new List<Sprite>(Wiring.PerEnum(typeof(GoodsType), sprite)))
                 .Set("_playerRanks", new List<Sprite>(Wiring.PerEnum(typeof(Rank), sprite)))
                 .Set("_enemyRanks", new List<Sprite>(Wiring.PerEnum(typeof(Rank), sprite)));
@@ -71,7 +71,7 @@ namespace Example
             var sounds = new GameObject("SoundFactory");
             var source = Wiring.Add<AudioSource>(sounds, "DefaultSource");
             sounds.AddComponent<SoundFactory>()
-                .Set("factoryPrototypes", new List<SoundFactoryPrototype> { Sound("SFX_End_Turn", 0.5f), Sound("Bark_Enemy_Destroyed", 1f), Sound("SFX_Warthog_Flyby", 1f), Sound("SFX_Warthog_Airstrike", 1f) })
+                .Set("factoryPrototypes", new List<SoundFactoryPrototype> { Sound("SFX_End_Turn", 0.5f), Sound("Bark_Enemy_Destroyed", 1f), Sound("SFX_Warthog_Flyby", 1f), Sound("SFX_Warthog_Airstrike", 1f), Sound("SFX_Snipe", 1f) })
                 .Set("channels", new List<SoundFactoryChannel> { new SoundFactoryChannel("SFX", "SfxVolume", 1f) })
                 .Set("_defaultPrefabSource", source)
                 .Set("_soundFactoryEvent", new SoundFactoryEvent());

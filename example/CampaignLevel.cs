@@ -147,7 +147,8 @@ namespace Example
             Dressing(terrainObject, new HexCoordinate(0, 0, 0), new HexCoordinate(4, -8, 4), new HexCoordinate(-4, 10, -6));
         }
 
-        /// <summary>The level's dressing: civilians around the villages' markers, dropped onto the ground (the terrain is tagged as ground).</summary>
+        /// <summary>The level's dressing: civilians around the villages' markers, dropped onto the ground (the terrain is tagged as ground);
+        /// and the props and decals an author scatters over the ground through the distributions' public methods.</summary>
         static void Dressing(GameObject ground, params HexCoordinate[] villages)
         {
             ground.tag = Tag.MountainGround;
@@ -155,8 +156,19 @@ namespace Example
             foreach (HexCoordinate village in villages)
                 Wiring.Child(markers, "Marker").transform.position = village.GetCartesian();
             var dressing = new GameObject("Dressing");
-            Wiring.Child(dressing, "Civilians");
+            foreach (string group in new[] { "Civilians", "Props", "Decals", "EnvDust" })
+                Wiring.Child(dressing, group);
             dressing.AddComponent<CiviliansDistribution>().Set("VillagesParent", markers).Set("VillagerPrefab", PlayerLoop.CreatePrefab("Villager"));
+            dressing.AddComponent<PropsDistribution>().Set("BoundryLimitX", 300).Set("BoundryLimitZ", 200)
+                .Set("MountainTreesMaxHeight", 60f).Set("GroundTreesMaxHeight", 20f).Set("InstantiatePercentage", 0.3f).Set("InstantiatePercentageThick", 0.1f)
+                .Set("TreeList", new[] { PlayerLoop.CreatePrefab("rock") }).Set("RockScaleMin", 0.5f).Set("RockScaleMax", 2f)
+                .Set("PropBunchRadiusMax", 4f).Set("PropBunchDensityMin", 1).Set("PropBunchDensityMax", 4).Set("AvoidVillageDistance", 20f)
+                .Set("HighwayParent", new GameObject("Highway")).Set("VillagesParent", markers).Set("ParentDistribution", dressing);
+            var soil = PlayerLoop.CreatePrefab("Soil03 Decal");
+            soil.AddComponent<BBDecalOrthogonal>();
+            dressing.AddComponent<DecalsDistribution>().Set("DecalsAmount", 4).Set("DecalList", new[] { soil }).Set("MinScale", 1f).Set("MaxScale", 3f)
+                .Set("MaxHeightDecalsSpawn", 20f).Set("MinDistanceFromOther", 30).Set("VillagerDecalPrefab", soil).Set("EnvDust01", PlayerLoop.CreatePrefab("Dust"))
+                .Set("ParentDistribution", dressing);
         }
 
         /// <summary>Units come onto the map through scenario actions (CellManager has no grid while the level scene wakes).</summary>

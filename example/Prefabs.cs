@@ -43,7 +43,8 @@ namespace Example
             Unit specialForces = UsUnit("Special Forces", UnitType.SpecialForces, UnitCategory.Infantry, 2, 3, 2, 3);
             specialForces.gameObject.AddComponent<RationConsumer>().Set("_startingStockAmount", 5);
             specialForces.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite()).Set("_detectionRangeBonus", 1);
-            specialForces.gameObject.AddComponent<SnipeAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 2).Set("_canAttackCategoryMask", (UnitCategory)(1 << (int)UnitCategory.Infantry));
+            specialForces.gameObject.AddComponent<SnipeAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 2).Set("_canAttackCategoryMask", (UnitCategory)(1 << (int)UnitCategory.Infantry)).Set("_indirectCombatType", IndirectCombatType.Snipe);
+            specialForces.GetComponentInChildren<OpacityAnimator>(true).gameObject.AddComponent<SquadAnimator>().Set("_animatedSoldierPrefab", Soldier()).Set("_infantryType", InfantryAnimator.InfantryType.US_SF);
             infantry.gameObject.AddComponent<UpgradePromotedUnitAction>().Set("_icon", Wiring.Sprite()).Set("_newUnitPrefab", specialForces.gameObject);
             Unit mrap = UsUnit("MRAP", UnitType.MineProtectedPersonnelCarrierVehicle, UnitCategory.Vehicle, 3, 4, 1, 2);
             mrap.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
@@ -56,6 +57,10 @@ namespace Example
             Unit artillery = UsUnit("Howitzer", UnitType.TowedArtillery, UnitCategory.Artillery, 2, 2, 0, 1);
             artillery.gameObject.AddComponent<AmmoConsumer>().Set("_startingStockAmount", 5);
             artillery.gameObject.AddComponent<IndirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 4).Set("_combatStrength", 2);
+            GameObject gun = artillery.GetComponentInChildren<OpacityAnimator>(true).gameObject; // the gun turns toward its target and fires from its muzzle
+            var muzzle = new TransformSocket();
+            muzzle.SetSocket(artillery.transform, Wiring.Child(gun, "Muzzle").transform);
+            artillery.gameObject.AddComponent<ArtilleryAnimator>().Set("_pivot", gun.transform).Set("_muzzleOrigin", muzzle).Set("_indirectCombatMuzzleEffect", "ArtilleryMuzzleFlash").Set("_indirectCombatHitEffect", "ArtilleryExplosion");
             Unit apache = UsUnit("Apache", UnitType.AttackHelicopter, UnitCategory.Aircraft, 2, 6, 2, 3, OccupancyType.Air);
             apache.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
             apache.gameObject.AddComponent<AirstrikeAction>().Set("_icon", Wiring.Sprite()).Set("_attackRadius", 3);
@@ -67,6 +72,8 @@ namespace Example
                 helicopter.gameObject.AddComponent<LoadUnitAction>().Set("_icon", Wiring.Sprite());
                 helicopter.gameObject.AddComponent<UnloadUnitAction>().Set("_icon", Wiring.Sprite());
                 helicopter.gameObject.AddComponent<HelicopterLanding>().Set("_icon", Wiring.Sprite());
+                Wiring.Fill(Animated<HelicopterAnimator>(helicopter)).Set("_moveSpeed", 10f).Set("_turnSpeed", 180f).Set("_pitchSpeed", 2f).Set("_rollSpeed", 2f)
+                    .Set("_visualSocket", new TransformSocket()).Set("_weaponSocket", new TransformSocket()).Set("_directAttackWeaponSocket", new TransformSocket());
             }
 
             MilitiaInfantry = EnemyUnit("Militia", UnitType.Infantry, UnitCategory.Infantry, ArmyType.Militia, 1, 3, 1);
@@ -74,6 +81,9 @@ namespace Example
             TalibanInfantry = EnemyUnit("Taliban Fighters", UnitType.Infantry, UnitCategory.Infantry, ArmyType.Taliban, 2, 3, 1);
             TalibanInfantry.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite());
             TalibanVehicle = EnemyUnit("Technical", UnitType.MineProtectedPersonnelCarrierVehicle, UnitCategory.Vehicle, ArmyType.Taliban, 2, 4, 2);
+            foreach (Unit vehicle in new[] { mrap, TalibanVehicle })
+                Animated<VehicleAnimator>(vehicle).Set("_directCombatHitEffect", "VehicleHitEffect")
+                    .Set("_turretSocket", new TransformSocket()).Set("_directMuzzleSocket", new TransformSocket()).Set("_indirectMuzzleSocket", new TransformSocket());
         }
 
         static Unit UsUnit(string title, UnitType type, UnitCategory category, int health, int moves, int strength, int detection, OccupancyType occupancy = OccupancyType.Ground)
@@ -92,11 +102,35 @@ namespace Example
             return unit;
         }
 
+        /// <summary>An animated soldier of a squad: its model holds the five weapons and one US_SF variation of each body part.</summary>
+        static GameObject Soldier()
+        {
+            var go = PlayerLoop.CreatePrefab("Soldier");
+            GameObject model = Wiring.Child(go, "Model");
+            model.AddComponent<Animator>();
+            foreach (string part in new[] { "carbine", "sniper", "flamethrower", "metaldetector", "rpg-7", "US_SF_arms01", "US_SF_head01", "US_SF_helmet01", "US_SF_lowerbody01", "US_SF_upperbody01", "US_SF_mic01", "US_SF_shemagh01", "US_SF_beard01", "US_SF_sunglasses01" })
+                Wiring.Add<SkinnedMeshRenderer>(model, part).sharedMaterial = Wiring.Material();
+            go.AddComponent<InfantryAnimator>().Set("_runSpeed", new FloatRange(10f, 12f)).Set("_turnSpeed", 36f).Set("_attackTime", new FloatRange(0.5f, 1f))
+                .Set("_infantrySoundBoard", new InfantryAnimator.InfantrySoundBoard { gunFireSound = new List<string>(Wiring.PerEnum(typeof(InfantryAnimator.InfantryType), "SFX_Gunfire")), grenadeSound = "SFX_Grenade", mineSweepSound = "SFX_Mine_Sweep", snipeSound = "SFX_Snipe", rpgSound = "SFX_RPG" });
+            go.AddComponent<InfantryVariation>();
+            go.AddComponent<Ragdoll>().Set("_activatedColliders", new List<Collider>()).Set("_deactivatedColliders", new List<Collider>()).Set("_activateForces", new List<Ragdoll.RagdollForces>());
+            return go;
+        }
+
         static Unit EnemyUnit(string title, UnitType type, UnitCategory category, ArmyType army, int health, int moves, int strength)
         {
             Unit unit = NewUnit(title, type, category, army, health, moves, strength, 2, OccupancyType.Ground);
             unit.gameObject.AddComponent<EnemyUnitAI>();
             return unit;
+        }
+
+        /// <summary>The unit's own animator (T, with its Animator) on its model, in place of the plain per-cell mover.</summary>
+        static T Animated<T>(Unit unit) where T : Component
+        {
+            Object.DestroyImmediate(unit.GetComponent<BasicPathMovementAnimator>());
+            GameObject model = unit.transform.Find("Model")?.gameObject ?? Wiring.Child(unit.gameObject, "Model");
+            model.AddComponent<Animator>();
+            return model.AddComponent<T>();
         }
 
         /// <summary>What every unit carries: Unit, action points, health, detection, saving, moving and close combat.</summary>
@@ -118,6 +152,8 @@ namespace Example
             go.AddComponent<Detector>().Set("_detectionRange", detection);
             go.AddComponent<SaveTarget>().Set("_prefab", title).Set("_replaceOnLoad", true);
             go.AddComponent<BasicPathMovementAnimator>();
+            go.AddComponent<DissappearOnDeath>(); // a killed unit bursts and sinks into the ground
+            go.AddComponent<ParticlesOnDeath>().Set("_deathParticlesPrefab", "UnitDeathExplosion").Set("_transformSocket", new TransformSocket());
             go.AddComponent<MoveAction>().Set("_icon", Wiring.Sprite()).Set("_traversalRates", TraversalRates(category, moves));
             if (strength > 0)
                 go.AddComponent<DirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatStrength", strength).Set("_actionPointCost", 0); // the attack spends all points itself
@@ -168,6 +204,10 @@ namespace Example
             pit.AddComponent<FOBExtension>().Set("_extensionType", FOBExtensionType.ArtilleryPit);
             pit.AddComponent<ArtilleryPit>();
             Build<BuildFOBExtensionAction>(mrap, pit, 500, TerrainType.Plains, TerrainType.Crop);
+            GameObject yard = NewStructure("Maintenance Yard", ArmyType.USArmy, StructureType.MaintenanceYard);
+            yard.AddComponent<FOBExtension>().Set("_extensionType", FOBExtensionType.MaintenanceYard);
+            yard.AddComponent<RefuelPoint>();
+            Build<BuildFOBExtensionAction>(mrap, yard, 500, TerrainType.Plains, TerrainType.Crop);
             foreach (GameObject carrier in new[] { mrap, UsUnits[UnitType.MediumLiftHelicopter].gameObject })
             {
                 carrier.AddComponent<GoodsTransport>();
@@ -211,6 +251,11 @@ namespace Example
 
         static void BuildStructures()
         {
+            // The flag each base and village plants: its cloth shows the army's flag.
+            var flag = PlayerLoop.CreatePrefab("Flag");
+            var cloth = new TransformSocket();
+            cloth.SetSocket(flag.transform, Wiring.Add<MeshRenderer>(flag, "Cloth").transform);
+            flag.AddComponent<FlagRenderer>().Set("_flagSocket", cloth).Set("_flagPoleSocket", new TransformSocket());
             Headquarters = NewStructure("Headquarters", ArmyType.USArmy, StructureType.Village);
             Headquarters.AddComponent<Headquarters>()
                 .Set("_baseName", "Camp Bastion")
@@ -248,6 +293,10 @@ namespace Example
             Waterworks.AddComponent<Waterworks>();
 
             Village = NewStructure("Village", ArmyType.Neutral, StructureType.Village);
+            foreach (GameObject flown in new[] { Headquarters, ForwardOperatingBase, Village })
+                Wiring.Child(flown, "FlagPole").AddComponent<PlaceFlag>().flag_prefab = flag;
+            Headquarters.AddComponent<ChangeFlagStatus>();
+            ForwardOperatingBase.AddComponent<ChangeFlagStatus>();
             var hm = Wiring.Child(Village, "HeartsAndMinds");
             Village.AddComponent<Village>().Set("_hmDisplay", hm).Set("_hmCounter", Wiring.Add<UnityEngine.UI.Text>(hm, "Counter"));
             Village.AddComponent<AidStorage>().Set("_maxAmount", 5);
@@ -346,6 +395,8 @@ namespace Example
             FactoryPrototypes.Add(drop);
             FactoryPrototypes.Add(PlayerLoop.CreatePrefab("SupplyCrate"));
             FactoryPrototypes.Add(PlayerLoop.CreatePrefab("F16AirstrikeExplosion"));
+            foreach (string name in new[] { "VehicleHitEffect", "ArtilleryMuzzleFlash", "ArtilleryExplosion", "UnitDeathExplosion" })
+                FactoryPrototypes.Add(PlayerLoop.CreatePrefab(name));
             var explosion = PlayerLoop.CreatePrefab("ExplosionMine");
             explosion.AddComponent<MineEffect>();
             FactoryPrototypes.Add(explosion);

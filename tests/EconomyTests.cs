@@ -63,6 +63,29 @@ namespace Tests
         }
 
         [Fact]
+        public void MaintenanceYardRefuelsTheVehicleOnItAtTurnEndFromTheFobsSupply()
+        {
+            OrderTests.StartSkirmish();
+            Cell hq = Object.FindObjectOfType<Headquarters>().Structure.Cell;
+            Unit mrap = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], OrderTests.FreeCell(TerrainType.Plains, c => c.Coordinate.DistanceTo(hq.Coordinate) > 6));
+            Cell site = OrderTests.Neighbour(mrap.Cell);
+            OrderTests.Order(mrap, mrap.GetComponent<BuildFOBAction>(), site);
+            var supply = site.Structure.GetComponent<RationStorage>();
+            mrap.ActionPoints.OnTurnStart();
+            Cell yard = CellManager.Instance.GetNeighbours(site).First(c => OrderTests.Free(c, TerrainType.Plains) && c.Coordinate.DistanceTo(mrap.Cell.Coordinate) <= 1);
+            OrderTests.Order(mrap, mrap.GetComponents<BuildFOBExtensionAction>()[1], yard);
+            Assert.Equal(StructureType.MaintenanceYard, yard.Structure.StructureType);
+            Unit dry = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], yard);
+            dry.GoodsConsumer.SetStockAmount(1);
+            int stock = supply.CurrentGoodsAmount;
+
+            Play.EndTurn();
+
+            Assert.Equal(dry.GoodsConsumer.MaxGoodsAmount - 1, dry.GoodsConsumer.CurrentGoodsAmount); // filled at the yard's turn end, then the turn's fuel used
+            Assert.Equal(stock - 1, supply.CurrentGoodsAmount);
+        }
+
+        [Fact]
         public void AidCollectedAtHeadquartersIsDeliveredToAVillage()
         {
             Play.Campaign(1);
@@ -201,6 +224,18 @@ namespace Tests
             Assert.True(crate.activeSelf);
             Assert.True(ObjectFactory.RecycleAllInCategory("Effects") > 0);
             Assert.False(crate.activeSelf);
+
+            // A spawner in a spawned prefab spawns its prototype under itself; a disabled one spawns nothing.
+            var holder = new GameObject("Holder");
+            holder.transform.position = new Vector3(3f, 0f, 4f);
+            var spawner = holder.AddComponent<ObjectFactorySpawner>().Set("_spawnObject", "SupplyCrate").Set("_doParent", true);
+            spawner.OnSpawn();
+            Assert.Equal(1, holder.transform.childCount);
+            Assert.True(holder.transform.GetChild(0).gameObject.activeSelf);
+            Assert.Equal(holder.transform.position, holder.transform.GetChild(0).position);
+            spawner.enabled = false;
+            spawner.OnSpawn();
+            Assert.Equal(1, holder.transform.childCount);
         }
 
         [Fact]

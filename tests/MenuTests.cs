@@ -48,6 +48,17 @@ namespace Tests
         }
 
         [Fact]
+        public void MenuOpensAndClosesItsAnimator()
+        {
+            var menu = new GameObject("Menu").AddComponent<Menu>();
+            Animator animator = Wiring.Add<Animator>(menu.gameObject, "Panel");
+            menu.OnShow();
+            Assert.True(animator.GetBool("Open"));
+            menu.OnHide();
+            Assert.False(animator.GetBool("Open"));
+        }
+
+        [Fact]
         public void DialogStackFollowsDialogTypes()
         {
             OpenMenu();

@@ -1,4 +1,4 @@
-// Jobs 33 (FOB extensions, artillery pit), 35 (convoy), 36 (repair, refuel), 38 (upgrade): orders given as OrderTests gives them, through SelectionManager and the action's target click.
+// Jobs 33 (FOB extensions, artillery pit), 35 (convoy), 36 (repair, refuel), 38 (upgrade), 28 (snipe): orders given as OrderTests gives them, through SelectionManager and the action's target click.
 using System.Linq;
 using Example;
 using UnityEngine;
@@ -108,6 +108,31 @@ namespace Tests
             Assert.Equal(target, leader.Cell);
             Assert.True(PlayerLoop.RunUntil(() => follower.Cell == leader.GetComponent<FollowAction>().TrailCell, 1000)); // it follows in the leader's tracks after the order ends
             Assert.Equal(1, follower.Cell.Coordinate.DistanceTo(target.Coordinate));
+        }
+
+        [Fact]
+        public void SnipeKillsMilitiaOutrightAndWoundsOtherInfantryAtRange()
+        {
+            StartSkirmish();
+            new GameObject("DebugOptions").AddComponent<DebugOptions>().Set("_godMode", true);
+            Unit sniper = Spawn(Prefabs.UsUnits[UnitType.SpecialForces], FreeCell(TerrainType.Plains));
+            var at2 = CellManager.Instance.AllCells.Where(c => c.Coordinate.DistanceTo(sniper.Cell.Coordinate) == 2 && Free(c, c.TerrainType)).ToList();
+            Unit taliban = Spawn(Prefabs.TalibanInfantry, at2[0]), militia = Spawn(Prefabs.MilitiaInfantry, at2[1]), technical = Spawn(Prefabs.TalibanVehicle, at2[2]);
+            var snipe = sniper.GetComponent<SnipeAction>();
+            int snipes = 0;
+            sniper.Player.onUnitPerformedSnipe.AddListener(u => snipes++);
+            Assert.False(snipe.CanAttackUnitNow(technical)); // infantry only
+            Assert.False(snipe.CanAttackStructureNow(Object.FindObjectOfType<Headquarters>().GetComponent<Structure>()));
+
+            Order(sniper, snipe, taliban.Cell);
+            Assert.Equal(taliban.Health.MaxHealth - 1, taliban.Health.CurrentHealth);
+            Assert.False(snipe.CanBePerformedNow()); // once per turn
+
+            sniper.ActionPoints.OnTurnStart(); // its next turn, without playing the enemy's
+            snipe.OnTurnStart();
+            Order(sniper, snipe, militia.Cell);
+            Assert.True(militia.Health.IsDead);
+            Assert.Equal(2, snipes);
         }
     }
 }

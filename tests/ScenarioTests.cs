@@ -87,6 +87,9 @@ namespace Tests
             Assert.Empty(Play.Units("Rifle Platoon"));
             Assert.Equal(ArmyType.AfghanArmy, Assert.Single(human.AllUnits).Army);
             Assert.Equal(ArmyType.AfghanArmy, Object.FindObjectOfType<Headquarters>().Structure.Army);
+            var block = new MaterialPropertyBlock();
+            Object.FindObjectOfType<Headquarters>().GetComponentInChildren<FlagRenderer>().GetComponentInChildren<Renderer>().GetPropertyBlock(block);
+            Assert.Same(InkPot.Instance.GetArmyFlagTexture(ArmyType.AfghanArmy), block.GetTexture("_MainTex"));
             var listeners = (List<System.Delegate>)typeof(UnityEngine.Events.UnityEventBase).GetField("_listeners", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
                 .GetValue(PlayerManager.Instance.NeutralPlayer.onTurnStart);
             Assert.DoesNotContain(listeners, d => d.Target == handover);

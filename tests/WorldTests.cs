@@ -67,6 +67,22 @@ namespace Tests
                 Assert.Equal(Terrain.activeTerrain.SampleHeight(civilian.position), civilian.position.y, 1);
                 Assert.Contains(Object.FindObjectsOfType<Village>(), v => Vector3.Distance(v.transform.position, civilian.position) < 15f);
             }
+
+            Transform dressing = civilians.parent, markers = GameObject.Find("VillageMarkers").transform;
+            var decals = dressing.GetComponent<DecalsDistribution>();
+            decals.GetVillagePosition(markers.gameObject);
+            decals.SpawnRandomDecals(); // then the props
+            Transform placed = dressing.Find("Decals"), props = dressing.Find("Props");
+            Assert.Equal(markers.childCount + 4, placed.childCount);
+            Assert.Equal(4, dressing.Find("EnvDust").childCount);
+            foreach (Transform decal in placed)
+                Assert.All(placed.Cast<Transform>().Where(d => d != decal), d => Assert.True(Vector3.Distance(d.position.WithY(0f), decal.position.WithY(0f)) >= 30f));
+            Assert.NotEmpty(props);
+            foreach (Transform prop in props)
+            {
+                Assert.Equal(Terrain.activeTerrain.SampleHeight(prop.position), prop.position.y, 1);
+                Assert.All(markers.Cast<Transform>(), m => Assert.True(Vector3.Distance(m.position.WithY(0f), prop.position.WithY(0f)) > 12f));
+            }
         }
 
         [Fact]
@@ -99,6 +115,19 @@ namespace Tests
             TreeInstance[] trees = terrain.terrainData.treeInstances;
             Assert.Contains(trees, t => t.prototypeIndex == 0);
             Assert.Contains(trees, t => t.prototypeIndex == 1);
+
+            // An aircraft's model is lifted to keep its clearance over the terrain ahead, never lowered.
+            var aircraft = new GameObject("Aircraft");
+            aircraft.SetActive(false);
+            aircraft.transform.position = cells.First(c => c.type == ProceduralCellType.Mountains).position.WithY(0f);
+            Transform model = Wiring.Child(aircraft, "Model").transform;
+            aircraft.AddComponent<CheckHeight>().Set("_checkSocket", new TransformSocket()).Set("_moveTransform", model);
+            aircraft.SetActive(true);
+            PlayerLoop.RunFrame();
+            Assert.Equal(terrain.SampleHeight(aircraft.transform.position + Vector3.up) + 20f, model.localPosition.y, 2);
+            model.localPosition = new Vector3(0f, 500f, 0f);
+            PlayerLoop.RunFrame();
+            Assert.Equal(500f, model.localPosition.y);
         }
 
         [Fact]
@@ -283,6 +312,18 @@ namespace Tests
             finally
             {
                 Application.logMessageReceived -= record;
+            }
+
+            Application.isPlaying = false;
+            try
+            {
+                HeightTester tester = new GameObject("HeightTester").AddComponent<HeightTester>();
+                PlayerLoop.RunFrame();
+                Assert.Equal(1f, tester.Get("_flatness"));
+            }
+            finally
+            {
+                Application.isPlaying = true;
             }
 
             var path = new GameObject("FlightPath");
