@@ -160,7 +160,7 @@ namespace Example
                 .Set("_timelineNoticeText", "US withdrawal")
                 .Set("_targets", targets.ToArray())
                 .Set("_newspaperData", newspaper)
-                .Set("_waterworksOffensive", new WaterworksOffensive[0]);
+                .Set("_waterworksOffensive", CampaignAssets.WaterworksOffensives); // the Taliban strike as the coalition withdraws
             go.AddComponent<PoliticalDefeat>()
                 .Set("_objectiveKey", ObjectiveKey)
                 .Set("_newspaperData", newspaper);
@@ -202,6 +202,12 @@ namespace Example
             go.AddComponent<FollowCamera>().Set("_strategyCamera", strategy);
             go.AddComponent<GameCamera>();
             Wiring.Add<BlurOptimized>(go, "Blur");
+            // A post-processing profile per quality level (the profiles are art, left blank).
+            var qualitySets = new List<VisualQualityChecker.QualitySet>();
+            foreach (string level in System.Enum.GetNames(typeof(GameSettings.QualityLevel)))
+                qualitySets.Add(new VisualQualityChecker.QualitySet { profile = ScriptableObject.CreateInstance<UnityEngine.PostProcessing.PostProcessingProfile>() });
+            go.AddComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>();
+            go.AddComponent<VisualQualityChecker>().Set("_qualitySets", qualitySets);
 
             // The intel map's relief: a camera looking down on the level renders the contours texture (shaders are art).
             var contours = new GameObject("ContoursCamera");
@@ -257,6 +263,7 @@ namespace Example
             Wiring.Ui<UnitNameDisplay>(((Component)ui.Get("_selectedObjectDisplay")).gameObject, "UnitName"); // click the name to rename
             var baseDialog = (Component)ui.Get("_baseDialog");
             Wiring.Ui<GarrisonedUnitTrainingDisplay>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "TrainingDisplay");
+            Wiring.Ui<DegarrisonElementAction>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "DegarrisonButton"); // a row's button: select (ungarrison) or unload the unit
             foreach (string button in new[] { "_buildButtonPrefab", "_pickerButtonPrefab" })
                 Wiring.Add<Text>(((Component)baseDialog.Get(button)).gameObject, "Label");
             CampaignMenus.BuildPauseMenu(ui.PauseMenu, hud);
@@ -265,6 +272,7 @@ namespace Example
             Wiring.Add<Text>(((Button)ui.EventLog.Get("_messagePrefab")).gameObject, "Text");
             foreach (string placed in new[] { "_attackPrompt", "_combatChanceDisplay" })
                 ((Component)ui.Get(placed)).gameObject.AddComponent<RectTransform>();
+            ((Component)ui.IntelMap.Get("_iconPrefab")).gameObject.AddComponent<RectTransform>(); // placed on the map by its anchors
         }
 
         static Button HudButton(GameObject hud, string name, A11HUDActions.Action action)

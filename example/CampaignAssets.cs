@@ -91,7 +91,32 @@ namespace Example
                 .Set("_sourceMineMask", BitField.Nothing);
             var minHm = Award<MinHeartsAndMinds>(AwardType.MinHeartsAndMinds, "Hard Lesson", "Let the province's hearts and minds fall below 20.", AwardCondition.EvaluateType.GameOver)
                 .Set("_minHeartsAndMinds", 20);
-            return new AwardCondition[] { complete, victories, casualties, minHm };
+            int us = BitField.GetMask(ArmyType.USArmy);
+            var counted = new AwardCondition[] // counted as the game's events come
+            {
+                Award<AirstrikeCount>(AwardType.AirstrikeCount, "Air Medal", "Destroy a Taliban unit from the air.", AwardCondition.EvaluateType.Event).Set("_count", 1),
+                Award<DeliveredAidCount>(AwardType.DeliveredAidCount, "Humanitarian Service Medal", "Deliver aid to villages twice.", AwardCondition.EvaluateType.Event).Set("_count", 2),
+                Award<DisarmedMineCount>(AwardType.DisarmedMineCount, "Explosive Ordnance Badge", "Disarm an IED.", AwardCondition.EvaluateType.Event).Set("_count", 1),
+                Award<HealedUnitCount>(AwardType.HealedUnitCount, "Combat Medical Badge", "Heal a wounded rifle platoon.", AwardCondition.EvaluateType.Event).Set("_count", 1).Set("_armyMask", us).Set("_unitMask", BitField.GetMask(UnitType.Infantry)),
+                Award<OperationalUnitCount>(AwardType.OperationalUnitCount, "Meritorious Unit Commendation", "Field eight units by the second turn.", AwardCondition.EvaluateType.Event).Set("_count", 8).Set("_armyMask", us).Set("_unitMask", BitField.Everything).Set("_turnLimit", 2),
+                Award<SnipeActionCount>(AwardType.SnipeActionCount, "Sniper Badge", "Take a sniper's shot.", AwardCondition.EvaluateType.Event).Set("_count", 1),
+                Award<TrainedUnitCount>(AwardType.TrainedUnitCount, "Army Service Ribbon", "Train a platoon.", AwardCondition.EvaluateType.Event).Set("_count", 1).Set("_armyMask", BitField.Everything).Set("_unitMask", BitField.Everything),
+                Award<UnitHandoverCount>(AwardType.UnitHandoverCount, "Afghanistan Campaign Medal", "Hand a unit over to the Afghan army.", AwardCondition.EvaluateType.Event).Set("_count", 1).Set("_unitMask", BitField.Everything),
+            };
+            var atGameOver = new AwardCondition[] // judged on the state the mission ends in
+            {
+                Award<StructureCount>(AwardType.StructureCount, "Meritorious Service Medal", "End a mission holding a base.", AwardCondition.EvaluateType.GameOver)
+                    .Set("_targets", new[] { Make<StructureCount.CountTarget>("_count", 1, "_armyMask", us, "_structureMask", BitField.Everything) }),
+                Award<UnitCount>(AwardType.UnitCount, "Army Commendation Medal", "End a mission with eight units.", AwardCondition.EvaluateType.GameOver)
+                    .Set("_targets", new[] { Make<UnitCount.CountTarget>("_count", 8, "_armyMask", us, "_unitMask", BitField.Everything) }),
+                Award<IncreasingHM>(AwardType.IncreasingHM, "Civil Actions Medal", "Win hearts and minds on the second turn.", AwardCondition.EvaluateType.GameOver).Set("_amount", 1).Set("_turnCount", 0),
+                Award<MaxVillageHM>(AwardType.MaxVillageHM, "Friend of the Elders", "Win a village's hearts and minds to 90.", AwardCondition.EvaluateType.GameOver).Set("_heartsAndMindsThreshold", 90).Set("_villageCount", 1),
+                Award<RankAndScore>(AwardType.RankAndScore, "Legion of Merit", "End a mission with 2000 political points.", AwardCondition.EvaluateType.GameOver).Set("_minRank", Rank.SecondLieutenant).Set("_minPoliticalPoints", 2000),
+            };
+            var awards = new List<AwardCondition> { complete, victories, casualties, minHm };
+            awards.AddRange(counted);
+            awards.AddRange(atGameOver);
+            return awards.ToArray();
         }
 
         static T Award<T>(AwardType type, string title, string description, AwardCondition.EvaluateType evaluateOn) where T : AwardCondition

@@ -158,6 +158,7 @@ namespace Example
             var dressing = new GameObject("Dressing");
             foreach (string group in new[] { "Civilians", "Props", "Decals", "EnvDust" })
                 Wiring.Child(dressing, group);
+            dressing.transform.Find("Civilians").gameObject.AddComponent<RequiresQualityLevel>().Set("_minimumQualityLevel", GameSettings.QualityLevel.Medium); // shown from medium quality up
             dressing.AddComponent<CiviliansDistribution>().Set("VillagesParent", markers).Set("VillagerPrefab", PlayerLoop.CreatePrefab("Villager"));
             dressing.AddComponent<PropsDistribution>().Set("BoundryLimitX", 300).Set("BoundryLimitZ", 200)
                 .Set("MountainTreesMaxHeight", 60f).Set("GroundTreesMaxHeight", 20f).Set("InstantiatePercentage", 0.3f).Set("InstantiatePercentageThick", 0.1f)

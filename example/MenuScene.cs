@@ -104,6 +104,13 @@ namespace Example
         static SettingsMenu BuildSettingsMenu(GameObject dialogs)
         {
             var go = Wiring.Child(dialogs, "SettingsMenu");
+            // A volume slider per mixer channel and a toggle per display option: the defaults button resets them.
+            var audio = Prefabs.Persistent.GetComponent<AudioInitializer>();
+            foreach (AudioInitializer.Channel channel in (List<AudioInitializer.Channel>)audio.Get("_channels"))
+                Wiring.Add<Slider>(go, channel.parameter).gameObject.AddComponent<AudioMixerVolumeSlider>()
+                    .Set("_audioMixer", audio.Get("_audioMixer")).Set("_channelName", channel.parameter).Set("_defaultValue", channel.defaultValue);
+            foreach (string key in new[] { GameSettings.USENATOICONS, GameSettings.TURNINTELMAP, GameSettings.AUTOCONTINUE })
+                Wiring.Add<Toggle>(go, key).gameObject.AddComponent<SettingToggle>().Set("_settingKey", key).Set("_defaultValue", key != GameSettings.AUTOCONTINUE);
             return go.AddComponent<SettingsMenu>()
                 .Set("_settingControlPrefab", PlayerLoop.CreatePrefab("SettingControl"))
                 .Set("_controlsParent", Wiring.Child(go, "Controls").transform)

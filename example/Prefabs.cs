@@ -10,7 +10,7 @@ namespace Example
         public static LoadingUi LoadingUi;
         public static GameObject Selection;
         public static Dictionary<UnitType, Unit> UsUnits;
-        public static Unit MilitiaInfantry, TalibanInfantry, TalibanVehicle;
+        public static Unit MilitiaInfantry, TalibanInfantry, TalibanVehicle, AnaInfantry;
         public static Mine[] Mines;
         public static GameObject Headquarters, ForwardOperatingBase, Waterworks, Village, Cave, Road, Highway, River, Lake, RoadBridge, HighwayBridge;
         public static List<GameObject> CellPrefabs;
@@ -40,15 +40,25 @@ namespace Example
             UsUnits = new Dictionary<UnitType, Unit>();
             Unit infantry = UsUnit("Rifle Platoon", UnitType.Infantry, UnitCategory.Infantry, 2, 3, 1, 2);
             infantry.gameObject.AddComponent<RationConsumer>().Set("_startingStockAmount", 5);
+            infantry.gameObject.AddComponent<ObservationPointAction>().Set("_icon", Wiring.Sprite()).Set("_detectorRangeBonus", 1);
             Unit specialForces = UsUnit("Special Forces", UnitType.SpecialForces, UnitCategory.Infantry, 2, 3, 2, 3);
             specialForces.gameObject.AddComponent<RationConsumer>().Set("_startingStockAmount", 5);
             specialForces.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite()).Set("_detectionRangeBonus", 1);
+            specialForces.gameObject.AddComponent<InstantResupplyAction>().Set("_icon", Wiring.Sprite());
             specialForces.gameObject.AddComponent<SnipeAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 2).Set("_canAttackCategoryMask", (UnitCategory)(1 << (int)UnitCategory.Infantry)).Set("_indirectCombatType", IndirectCombatType.Snipe);
             specialForces.GetComponentInChildren<OpacityAnimator>(true).gameObject.AddComponent<SquadAnimator>().Set("_animatedSoldierPrefab", Soldier()).Set("_infantryType", InfantryAnimator.InfantryType.US_SF);
             infantry.gameObject.AddComponent<UpgradePromotedUnitAction>().Set("_icon", Wiring.Sprite()).Set("_newUnitPrefab", specialForces.gameObject);
+            infantry.gameObject.AddComponent<UnlockUnitActionsWhenFullyPromoted>().Set("_lockedUnitActions", new UnitAction[] { infantry.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite()) }); // veterans lay ambushes
+            AnaInfantry = NewUnit("ANA Infantry", UnitType.Infantry, UnitCategory.Infantry, ArmyType.AfghanArmy, 2, 3, 1, 2, OccupancyType.Ground); // trained at a base by a rifle platoon
+            AnaInfantry.gameObject.AddComponent<HumanUnitAI>();
+            AnaInfantry.gameObject.AddComponent<RevealWhileNotStored>().Setup(DetectionType.Opponent, PlayerType.HumanPlayer);
+            AnaInfantry.gameObject.AddComponent<UnitPromotion>();
+            AnaInfantry.gameObject.AddComponent<UnitBuildCost>().Set("_baseCost", 250).Set("_maxCost", 250);
+            infantry.gameObject.AddComponent<UnitTrainer>().Set("_trainableUnitPrefab", AnaInfantry.gameObject).Set("_turnsToTrainUnit", 1).Set("_completionNotification", "ANA platoon trained");
             Unit mrap = UsUnit("MRAP", UnitType.MineProtectedPersonnelCarrierVehicle, UnitCategory.Vehicle, 3, 4, 1, 2);
-            mrap.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
+            mrap.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5).Set("_breakdownWhenDepleted", true);
             mrap.gameObject.AddComponent<MineDetector>().Set("_detectionRange", 1).Set("_detectionType", DetectionType.Intel);
+            mrap.gameObject.AddComponent<MineResistance>().Set("_avoidDamageProbability", 50).Set("_disarmDetected", true).Set("_rewardPoliticalPoints", true);
             mrap.gameObject.AddComponent<MineSweepAction>().Set("_icon", Wiring.Sprite()).Set("_sweepRadius", 1);
             mrap.gameObject.AddComponent<HealAction>().Set("_icon", Wiring.Sprite()).Set("_politicalPointsCost", 100).Set("_canRepairStructures", true).Set("_repairStructureCost", 100).Set("_adjacencyRule", AdjacencyRule.NeighbouringCellsOnly);
             mrap.gameObject.AddComponent<FollowAction>().Set("_canFollow", true).Set("_canLead", true);
@@ -69,6 +79,7 @@ namespace Example
                 Unit helicopter = UsUnit(lift.Item2, lift.Item1, UnitCategory.Aircraft, 2, 6, 0, 2, OccupancyType.Air);
                 helicopter.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
                 helicopter.gameObject.AddComponent<UnitStorage>().Set("_garrisonOptionIcon", Wiring.Sprite()).Set("_numSpaces", 2);
+                helicopter.gameObject.AddComponent<IncreaseSightWhenStoringUnits>().Set("_additionalRange", 1); // the troops aboard look out too
                 helicopter.gameObject.AddComponent<LoadUnitAction>().Set("_icon", Wiring.Sprite());
                 helicopter.gameObject.AddComponent<UnloadUnitAction>().Set("_icon", Wiring.Sprite());
                 helicopter.gameObject.AddComponent<HelicopterLanding>().Set("_icon", Wiring.Sprite());
@@ -80,7 +91,16 @@ namespace Example
             MilitiaInfantry.gameObject.AddComponent<IntimidateAction>().Set("_icon", Wiring.Sprite());
             TalibanInfantry = EnemyUnit("Taliban Fighters", UnitType.Infantry, UnitCategory.Infantry, ArmyType.Taliban, 2, 3, 1);
             TalibanInfantry.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite());
+            Wiring.Child(TalibanInfantry.gameObject, "Model").AddComponent<BuryUndergroundAmbushAnimator>(); // dug in while lying in ambush
+            TalibanInfantry.gameObject.AddComponent<RetreatAfterCombat>().Set("_retreatMode", RetreatMode.Retreat).Set("_retreatDistance", new IntRange(2, 3)); // hit and run: falls back east after it attacks
             TalibanVehicle = EnemyUnit("Technical", UnitType.MineProtectedPersonnelCarrierVehicle, UnitCategory.Vehicle, ArmyType.Taliban, 2, 4, 2);
+            TalibanVehicle.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite()); // sent to lie in ambush too (vehicle assault, offensives)
+            foreach (Unit taliban in new[] { TalibanInfantry, TalibanVehicle })
+            {
+                taliban.gameObject.AddComponent<DamageReward>().Set("_politicalPointsReward", 50).Set("_heartsAndMindsReward", 2); // a blow to the Taliban wins support at home and nearby
+                taliban.gameObject.AddComponent<RemainDetected>().Set("_detectingPlayerType", PlayerType.Human); // once spotted it stays marked where it stands, and halts the spotter
+            }
+            MilitiaInfantry.gameObject.AddComponent<DamagePenalty>().Set("_politicalPointCost", 100).Set("_heartsAndMindsCost", 5); // fighting local men costs support
             foreach (Unit vehicle in new[] { mrap, TalibanVehicle })
                 Animated<VehicleAnimator>(vehicle).Set("_directCombatHitEffect", "VehicleHitEffect")
                     .Set("_turretSocket", new TransformSocket()).Set("_directMuzzleSocket", new TransformSocket()).Set("_indirectMuzzleSocket", new TransformSocket());
@@ -96,6 +116,7 @@ namespace Example
             go.AddComponent<VillageVisitor>().Set("_revealIntel", category == UnitCategory.Infantry).Set("_revealAllegiance", category == UnitCategory.Infantry);
             go.AddComponent<UnitBuildCost>().Set("_baseCost", 500).Set("_increasePerUnit", 100).Set("_maxCost", 1500);
             go.AddComponent<AffectedByMountains>();
+            go.AddComponent<AffectedByStorm>();
             go.AddComponent<MoveToHQAction>().Set("_icon", Wiring.Sprite());
             Wiring.Child(go, "Model").AddComponent<OpacityAnimator>();
             UsUnits[type] = unit;
@@ -152,11 +173,15 @@ namespace Example
             go.AddComponent<Detector>().Set("_detectionRange", detection);
             go.AddComponent<SaveTarget>().Set("_prefab", title).Set("_replaceOnLoad", true);
             go.AddComponent<BasicPathMovementAnimator>();
+            Wiring.Fill(go.AddComponent<IntelMapIcon>()).Set("_showName", true);
             go.AddComponent<DissappearOnDeath>(); // a killed unit bursts and sinks into the ground
             go.AddComponent<ParticlesOnDeath>().Set("_deathParticlesPrefab", "UnitDeathExplosion").Set("_transformSocket", new TransformSocket());
             go.AddComponent<MoveAction>().Set("_icon", Wiring.Sprite()).Set("_traversalRates", TraversalRates(category, moves));
             if (strength > 0)
                 go.AddComponent<DirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatStrength", strength).Set("_actionPointCost", 0); // the attack spends all points itself
+            else
+                go.AddComponent<IneffectualDefender>().Set("_combatStrength", 1); // no attack of its own, still defends
+            go.AddComponent<WoundedStatusAffector>();
             return unit;
         }
 
@@ -187,8 +212,10 @@ namespace Example
                     .Set("_army", ArmyType.Militia)
                     .Set("_portraitIcon", Wiring.Sprite())
                     .Set("_favourSpawningOnNearbyRoads", type == MineType.IED);
+                go.AddComponent<MineEffect>().Set("_explodeEffect", "ExplosionMine").Set("_defuseEffect", "DefuseMine").Set("delayTimer", 0.5f);
                 go.AddComponent<Detectable>().Set("_detectionMask", EnumMask.GetMask(DetectionType.Combat, DetectionType.Intel)); // hidden from sight: intel and mine detectors find it
                 go.AddComponent<SaveTarget>().Set("_prefab", go.name).Set("_replaceOnLoad", true);
+                Wiring.Child(go, "Model").AddComponent<HideGameObjectOnDetection>(); // the mine is shown only while detected
             }
         }
 
@@ -203,6 +230,7 @@ namespace Example
             GameObject pit = NewStructure("Artillery Pit", ArmyType.USArmy, StructureType.Village);
             pit.AddComponent<FOBExtension>().Set("_extensionType", FOBExtensionType.ArtilleryPit);
             pit.AddComponent<ArtilleryPit>();
+            pit.AddComponent<ChildStructure>().Set("_autoGarrisonMask", ~(1 << (int)UnitType.TowedArtillery)); // units left on it join the FOB's garrison; a gun stays in its pit
             Build<BuildFOBExtensionAction>(mrap, pit, 500, TerrainType.Plains, TerrainType.Crop);
             GameObject yard = NewStructure("Maintenance Yard", ArmyType.USArmy, StructureType.MaintenanceYard);
             yard.AddComponent<FOBExtension>().Set("_extensionType", FOBExtensionType.MaintenanceYard);
@@ -277,7 +305,7 @@ namespace Example
             Headquarters.AddComponent<AmmoStorage>().Set("_infiniteStorage", true);
             Headquarters.AddComponent<SupplyStorage>().Set("_infiniteStorage", true);
             Headquarters.AddComponent<AidStorage>().Set("_infiniteStorage", true);
-            Headquarters.AddComponent<ResupplyPoint>().Set("_emergencyResupplyRadius", 3);
+            Headquarters.AddComponent<ResupplyPoint>().Set("_emergencyResupplyRadius", 3).Set("_instantResupplyActionRadius", 5);
             Headquarters.AddComponent<DefensibleStructure>();
 
             ForwardOperatingBase = NewStructure("Forward Operating Base", ArmyType.USArmy, StructureType.Village);
@@ -291,6 +319,7 @@ namespace Example
 
             Waterworks = NewStructure("Waterworks", ArmyType.Neutral, StructureType.Village);
             Waterworks.AddComponent<Waterworks>();
+            Waterworks.AddComponent<IneffectualDefender>(); // the Taliban attack it: it defends without a garrison
 
             Village = NewStructure("Village", ArmyType.Neutral, StructureType.Village);
             foreach (GameObject flown in new[] { Headquarters, ForwardOperatingBase, Village })
@@ -304,6 +333,11 @@ namespace Example
 
             Cave = NewStructure("Cave", ArmyType.Taliban, StructureType.Village);
             Cave.AddComponent<Cave>();
+            // Their icons on the intel map: a cave's shows once the game is over, a FOB's shows its extension.
+            foreach (GameObject mapped in new[] { Headquarters, Village })
+                Wiring.Fill(mapped.AddComponent<IntelMapIcon>());
+            Wiring.Fill(Cave.AddComponent<IntelMapCaveIcon>());
+            Wiring.Fill(ForwardOperatingBase.AddComponent<IntelMapFOBIcon>());
             // Auto-named with a count ("Village 1", ...): each has its own name, which a save finds it by.
             foreach (GameObject named in new[] { Village, Cave })
                 named.GetComponent<Structure>().Set("_title", named.name + " #");
@@ -372,7 +406,7 @@ namespace Example
         static void BuildFactoryPrototypes()
         {
             FactoryPrototypes = new List<GameObject>();
-            foreach (Unit unit in new List<Unit>(UsUnits.Values) { MilitiaInfantry, TalibanInfantry, TalibanVehicle })
+            foreach (Unit unit in new List<Unit>(UsUnits.Values) { MilitiaInfantry, TalibanInfantry, TalibanVehicle, AnaInfantry })
                 FactoryPrototypes.Add(unit.gameObject);
             foreach (Mine mine in Mines)
                 FactoryPrototypes.Add(mine.gameObject);
@@ -395,11 +429,8 @@ namespace Example
             FactoryPrototypes.Add(drop);
             FactoryPrototypes.Add(PlayerLoop.CreatePrefab("SupplyCrate"));
             FactoryPrototypes.Add(PlayerLoop.CreatePrefab("F16AirstrikeExplosion"));
-            foreach (string name in new[] { "VehicleHitEffect", "ArtilleryMuzzleFlash", "ArtilleryExplosion", "UnitDeathExplosion" })
+            foreach (string name in new[] { "VehicleHitEffect", "ArtilleryMuzzleFlash", "ArtilleryExplosion", "UnitDeathExplosion", "ExplosionMine", "DefuseMine" })
                 FactoryPrototypes.Add(PlayerLoop.CreatePrefab(name));
-            var explosion = PlayerLoop.CreatePrefab("ExplosionMine");
-            explosion.AddComponent<MineEffect>();
-            FactoryPrototypes.Add(explosion);
             var sweep = PlayerLoop.CreatePrefab("MineSweepEffect");
             sweep.AddComponent<MineSweeperEffect>();
             FactoryPrototypes.Add(sweep);

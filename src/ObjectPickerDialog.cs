@@ -25,14 +25,13 @@ public class ObjectPickerDialog : UIManager.PopupDialog
 
         _titleText.text = title;
         _showHUDWhileOpen = showHUDWhileOpen;
+        AddToQueue(); // shown first, so that the buttons wake (each makes its unit display) before they are set up
 
         _buttons.Clear();
         for (int i = 0; i < selectableObjects.Count; i++)
         {
             _buttons.Add().Setup(this, selectableObjects[i], selectionCallback);
         }
-
-        AddToQueue();
     }
 
     public override void OnShowDialog()

@@ -316,7 +316,7 @@ public class PlayerProfile : SingletonBehaviour<PlayerProfile>
 
     private void OnGameOver(ScenarioStatus outcome)
     {
-        for (int i = 0; i < _pendingAwards.Count; i++)
+        for (int i = _pendingAwards.Count - 1; i >= 0; i--)
         {
             AwardCondition pendingAward = _pendingAwards[i];
             pendingAward.OnGameOver(outcome);

@@ -187,7 +187,7 @@ namespace Tests
             Play.Settle();
             Assert.True(taliban == null || !taliban.IsAlive);
             Assert.DoesNotContain(taliban, PlayerManager.Instance.EnemyPlayer.AllUnits);
-            Assert.Equal(points - 500, human.PoliticalPoints);
+            Assert.Equal(points - 500 + 50, human.PoliticalPoints); // the strike's cost, less the reward for hitting the Taliban
             Assert.Equal(750, airstrike.PoliticalPointsCost);
             Assert.Equal(airstrike.CooldownTurns, airstrike.CooldownTurnsRemaining);
             Assert.False(airstrike.IsAvailable);
@@ -316,6 +316,74 @@ namespace Tests
             PlayerManager.Instance.HumanPlayer.TryAccquireIntel(true, false, patrol.Cell, ArmyType.Taliban);
             PlayerLoop.RunFrames(2);
             Assert.Single(taliban, d => d.IsDetectedBy(PlayerType.HumanPlayer));
+        }
+
+        [Fact]
+        public void HittingTheTalibanWinsSupportAndHittingTheMilitiaCostsIt()
+        {
+            OrderTests.StartSkirmish();
+            new GameObject("DebugOptions").AddComponent<DebugOptions>().Set("_godMode", true);
+            int turn = PlayerManager.Instance.HumanPlayer.CurrentTurn;
+            Unit mrap = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], OrderTests.FreeCell(TerrainType.Plains));
+            Unit militia = OrderTests.Spawn(Prefabs.MilitiaInfantry, OrderTests.Neighbour(mrap.Cell));
+            Village near = Object.FindObjectsOfType<Village>().OrderBy(v => v.Structure.Cell.Coordinate.DistanceTo(militia.Cell.Coordinate)).ThenBy(v => v.HeartsAndMinds).First();
+            int hm = near.HeartsAndMinds;
+
+            OrderTests.Order(mrap, mrap.GetComponent<DirectCombatAction>(), militia.Cell);
+            Assert.True(militia == null || militia.Health.IsDead);
+            Assert.Equal(-100, History.Instance.GetPoliticalPointsDelta(turn, PoliticalPointsCause.Conflict));
+            Assert.Equal(hm - 5, near.HeartsAndMinds);
+
+            mrap.ActionPoints.OnTurnStart();
+            Unit taliban = OrderTests.Spawn(Prefabs.TalibanInfantry, OrderTests.Neighbour(mrap.Cell));
+            OrderTests.Order(mrap, mrap.GetComponent<DirectCombatAction>(), taliban.Cell);
+            Assert.Equal(taliban.Health.MaxHealth - 1, taliban.Health.CurrentHealth);
+            Assert.Equal(-100 + 50, History.Instance.GetPoliticalPointsDelta(turn, PoliticalPointsCause.Conflict));
+            Assert.Equal(-5 + 2, History.Instance.GetHeartsAndMindsDelta(turn, HeartsAndMindsCause.Conflict));
+        }
+
+        [Fact]
+        public void SpottedTalibanStayMarkedMinesShowWhenFoundAndLoadedHelicoptersSeeFarther()
+        {
+            OrderTests.StartSkirmish();
+            HumanPlayer human = PlayerManager.Instance.HumanPlayer;
+            System.Func<Cell, bool> unwatched = c => human.AllUnits.All(u => u.Cell == null || u.Cell.Coordinate.DistanceTo(c.Coordinate) > 6);
+            Mine mine = OrderTests.PlaceMine(OrderTests.FreeCell(TerrainType.Plains, unwatched));
+            GameObject model = mine.transform.Find("Model").gameObject;
+            Assert.False(model.activeSelf);
+            mine.GetComponent<Detectable>().DetectWithIntelligence();
+            PlayerLoop.RunFrame();
+            Assert.True(model.activeSelf);
+
+            // A Taliban unit spotted by a passing vehicle stays marked where it stands after the vehicle drives off, until it moves.
+            Cell start = OrderTests.FreeCell(TerrainType.Plains, c => unwatched(c) && c.Coordinate.DistanceTo(mine.Cell.Coordinate) > 6
+                && Ahead(c, 4) != null && OrderTests.Free(Ahead(c, 4), TerrainType.Plains) && CellManager.Instance.GetNeighbours(Ahead(c, 2)).Append(Ahead(c, 2)).All(n => OrderTests.Free(n, TerrainType.Plains)));
+            Cell hide = Ahead(start, 2), goal = Ahead(start, 4); // straight on: the way around passes next to the hideout
+            Unit taliban = OrderTests.Spawn(Prefabs.TalibanInfantry, hide);
+            Unit mrap = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], start);
+            Assert.False(taliban.Detectable.IsDetectedBy(PlayerType.Human));
+            OrderTests.Order(mrap, mrap.MoveAction, goal);
+            Assert.True(taliban.Detectable.IsDetectedBy(PlayerType.Human));
+            mrap.ActionPoints.OnTurnStart();
+            OrderTests.Order(mrap, mrap.MoveAction, Ahead(start, -1));
+            Assert.Equal(3, mrap.Cell.Coordinate.DistanceTo(hide.Coordinate));
+            Assert.True(taliban.Detectable.IsDetectedBy(PlayerType.Human));
+            taliban.ChangeCell(goal);
+            PlayerLoop.RunFrames(2);
+            Assert.False(taliban.Detectable.IsDetectedBy(PlayerType.Human));
+
+            // Troops aboard a helicopter add their sight to its own, plus one.
+            Unit sf = OrderTests.Spawn(Prefabs.UsUnits[UnitType.SpecialForces], OrderTests.FreeCell(TerrainType.Plains));
+            Unit helicopter = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MediumLiftHelicopter], OrderTests.Neighbour(sf.Cell));
+            Detector sight = helicopter.GetComponent<Detector>();
+            Assert.Equal(2, sight.GetCurrentDetectionRange());
+            OrderTests.Order(helicopter, helicopter.GetComponent<LoadUnitAction>(), sf.Cell);
+            Assert.Equal(4, sight.GetCurrentDetectionRange());
+        }
+
+        static Cell Ahead(Cell cell, int cells)
+        {
+            return CellManager.Instance.GetCellAtPosition(new HexCoordinate(cell.Coordinate.X, -cell.Coordinate.X - cell.Coordinate.Z + cells, cell.Coordinate.Z - cells));
         }
 
         /// <summary>Calls the [ContextMenu] method of that name, as the Inspector's menu does.</summary>

@@ -258,12 +258,23 @@ namespace Tests
             PlayerPrefs.SetInt(GameSettings.DIFFICULTY, (int)Difficulty.Hard);
             OpenMenu();
             Click("SettingsButton");
+            Slider music = GameObject.Find("MusicVolume").GetComponent<Slider>();
+            Toggle nato = GameObject.Find(GameSettings.USENATOICONS).GetComponent<Toggle>();
+            Assert.Equal(0.25f, music.value);
+            Assert.False(nato.isOn);
+            music.value = 0.5f;
+            Assert.Equal(RetroMath.VolumeToDB(0.5f), Volume("MusicVolume"));
             Click("DefaultsButton");
             Assert.False(PlayerPrefs.HasKey(GameSettings.USENATOICONS));
             Assert.False(PlayerPrefs.HasKey(GameSettings.DIFFICULTY));
             Assert.Equal(Difficulty.Normal, GameSettings.difficulty);
             Assert.Equal(0.7f, PlayerPrefs.GetFloat("MusicVolume"));
             Assert.Equal(RetroMath.VolumeToDB(0.7f), Volume("MusicVolume"));
+            Assert.Equal(0.7f, music.value);
+            Assert.True(nato.isOn);
+            Assert.False(GameObject.Find(GameSettings.AUTOCONTINUE).GetComponent<Toggle>().isOn);
+            nato.isOn = false;
+            Assert.False(GameSettings.useNatoIcons);
 
             Click("BackButton");
             Click("SkirmishButton");

@@ -64,6 +64,16 @@ namespace Tests
             Cell mountain = CellManager.Instance.AllCells.First(c => Free(c, TerrainType.Mountains));
             unit.ChangeCell(mountain);
             Assert.Equal(3.05f / (3.05f + enemyStrength), attack.GetCombatChance(defence), 3);
+            unit.Health.SetHealth(1); // wounded: one point weaker
+            Assert.Equal(2.05f / (2.05f + enemyStrength), attack.GetCombatChance(defence), 3);
+            Unit gun = Spawn(Prefabs.UsUnits[UnitType.TowedArtillery], FreeCell(TerrainType.Plains));
+            Assert.Equal(enemyStrength / (enemyStrength + 1f), defence.GetCombatChance(gun.GetComponent<IneffectualDefender>()), 3); // the gun attacks no one but defends at 1
+            TerrainManager.Instance.StormAlpha = 1f; // the storm arrives, as Weather.StepStorm sets it
+            Weather.Instance.onStormChanged.Invoke();
+            Assert.Equal(1.05f / (1.05f + enemyStrength), attack.GetCombatChance(defence), 3);
+            Assert.Equal(2, unit.GetComponent<Detector>().GetCurrentDetectionRange()); // 3, less one in the storm
+            unit.ActionPoints.OnTurnStart();
+            Assert.Equal(1, unit.ActionPoints.AvailablePoints); // half of 2
 
             var debug = new GameObject("DebugOptions").AddComponent<DebugOptions>().Set("_godMode", true);
             Assert.Equal(1f, attack.GetCombatChance(defence));
@@ -132,6 +142,7 @@ namespace Tests
             Assert.Equal(1, exploded);
             Assert.Equal(unit.Health.MaxHealth - 1, unit.Health.CurrentHealth);
             Assert.Null(unit.Cell.Mine);
+            Assert.Contains(Effects("ExplosionMine"), e => e == mc.Position); // MineEffect on the mine
 
             Unit sweeper = Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], FreeCell(TerrainType.Plains));
             Cell hidden = Neighbour(sweeper.Cell);
@@ -140,6 +151,8 @@ namespace Tests
 
             Assert.Equal(1, disarmed);
             Assert.False(hidden.HasMine);
+            Assert.Contains(Effects("DefuseMine"), e => e == hidden.Position);
+            Assert.True(PlayerLoop.RunUntil(() => Effects("ExplosionMine").Contains(hidden.Position), 100)); // blown up in place after the defusal
             Assert.Equal(sweeper.Health.MaxHealth, sweeper.Health.CurrentHealth);
         }
 
@@ -332,6 +345,62 @@ namespace Tests
             Assert.Equal(new[] { wounded }, healed);
         }
 
+        [Fact]
+        public void TalibanStrikeFromAmbushThenFallBackEast()
+        {
+            StartSkirmish();
+            new GameObject("DebugOptions").AddComponent<DebugOptions>().Set("_wimpMode", true); // the insurgents win every fight
+            var villages = Object.FindObjectsOfType<Village>().Select(v => v.GetComponent<Structure>().Cell.Coordinate).ToList();
+            Unit taliban = Spawn(Prefabs.TalibanInfantry, FreeCell(TerrainType.Plains, c => villages.All(v => v.DistanceTo(c.Coordinate) > 3)
+                && CellManager.Instance.AllCells.Count(e => Free(e, TerrainType.Plains) && e.Coordinate.DistanceTo(c.Coordinate) == 3 && e.FlatPosition.x > c.FlatPosition.x + 4f) > 3));
+            Cell hideout = taliban.Cell;
+            Transform model = taliban.transform.Find("Model");
+            var ambush = taliban.GetComponent<AmbushAction>();
+            CommandManager.Instance.AddCommand(new SelfTargetingUnitActionCommand(ambush), taliban.Player); // as EnemyAmbushMission orders it
+            RunUntilIdle();
+            Assert.True(ambush.IsInAmbushStance);
+            Assert.Equal(-1.5f, model.localPosition.y); // dug in
+
+            taliban.ActionPoints.OnTurnStart(); // its points back, as at the enemy's next turn
+            Cell approach = CellManager.Instance.AllCells.First(c => c.Coordinate.DistanceTo(hideout.Coordinate) == 3 && Free(c, TerrainType.Plains) && c.FlatPosition.x < hideout.FlatPosition.x);
+            Unit gun = Spawn(Prefabs.UsUnits[UnitType.TowedArtillery], approach);
+            Order(gun, gun.MoveAction, CellManager.Instance.GetNeighbours(hideout).First(c => Free(c, TerrainType.Plains) && c.Coordinate.DistanceTo(approach.Coordinate) == 2)); // it walks into the ambush
+
+            var retreat = taliban.GetComponent<RetreatAfterCombat>();
+            Assert.True(PlayerLoop.RunUntil(() => taliban.Cell != hideout && !retreat.IsRetreating, 2000)); // its own combat reveal (RemainDetected) drops the command from the CommandManager, the attack runs on
+            Assert.Equal(gun.Health.MaxHealth - 1, gun.Health.CurrentHealth); // the gun, with no attack, defends through its IneffectualDefender
+            Assert.False(ambush.IsInAmbushStance);
+            Assert.Equal(0f, model.localPosition.y);
+            Assert.InRange(taliban.Cell.Coordinate.DistanceTo(hideout.Coordinate), 2, 4);
+            Assert.True(taliban.Cell.FlatPosition.x > hideout.FlatPosition.x); // east, away from the coalition
+            Assert.False(taliban.IsAvailable);
+        }
+
+        [Fact]
+        public void ObservationPostWidensTheRiflePlatoonsSightUntilItMoves()
+        {
+            StartSkirmish();
+            Cell hq = Object.FindObjectOfType<Headquarters>().GetComponent<Structure>().Cell;
+            Unit unit = Spawn(Prefabs.UsUnits[UnitType.Infantry], FreeCell(TerrainType.Plains, c => c.Coordinate.DistanceTo(hq.Coordinate) > 6
+                && CellManager.Instance.AllCells.Any(e => e.Coordinate.DistanceTo(c.Coordinate) == 2 && Free(e, TerrainType.Plains))));
+            Unit enemy = Spawn(Prefabs.MilitiaInfantry, CellManager.Instance.AllCells.First(e => e.Coordinate.DistanceTo(unit.Cell.Coordinate) == 2 && Free(e, TerrainType.Plains)));
+            var post = unit.GetComponent<ObservationPointAction>();
+            Assert.False(enemy.Detectable.IsDetectedBy(PlayerType.Human));
+
+            Press(unit, post);
+
+            Assert.True(post.IsInObservationStance);
+            Assert.Same(post, unit.CurrentStance);
+            Assert.Equal(3, unit.GetComponent<Detector>().GetCurrentDetectionRange());
+            Assert.True(PlayerLoop.RunUntil(() => enemy.Detectable.IsDetectedBy(PlayerType.Human), 10)); // two cells off: now in sight
+            Assert.False(unit.IsAvailable);
+
+            unit.ActionPoints.OnTurnStart();
+            Order(unit, unit.MoveAction, CellManager.Instance.GetNeighbours(unit.Cell).First(c => Free(c, TerrainType.Plains) && c.Coordinate.DistanceTo(enemy.Cell.Coordinate) == 3));
+            Assert.False(post.IsInObservationStance);
+            Assert.Equal(2, unit.GetComponent<Detector>().GetCurrentDetectionRange());
+        }
+
         internal static void StartSkirmish()
         {
             SceneManager.LoadScene(Scenes.Menu);
@@ -415,6 +484,11 @@ namespace Tests
             PlayerLoop.RunUntil(() => cell.HasMine, 100);
             Assert.Equal(mine, cell.Mine);
             return mine;
+        }
+
+        static System.Collections.Generic.List<Vector3> Effects(string name)
+        {
+            return Object.FindObjectsOfType<Transform>().Where(t => t.name.StartsWith(name)).Select(t => t.position).ToList();
         }
 
         internal static void RunUntilIdle()

@@ -1,4 +1,4 @@
-// Jobs 33 (FOB extensions, artillery pit), 35 (convoy), 36 (repair, refuel), 38 (upgrade), 28 (snipe): orders given as OrderTests gives them, through SelectionManager and the action's target click.
+// Jobs 33 (FOB extensions, artillery pit), 35 (convoy), 36 (repair, refuel), 38 (upgrade), 28 (snipe), 39/40 (base dialog: train ANA, degarrison), 44 (instant resupply, breakdown): orders given as OrderTests gives them, through SelectionManager and the action's target click.
 using System.Linq;
 using Example;
 using UnityEngine;
@@ -47,9 +47,12 @@ namespace Tests
             Unit platoon = Spawn(Prefabs.UsUnits[UnitType.Infantry], FreeCell(TerrainType.Plains));
             Cell cell = platoon.Cell;
             var upgrade = platoon.GetComponent<UpgradePromotedUnitAction>();
+            var ambush = platoon.GetComponent<AmbushAction>();
             Assert.False(upgrade.CanBePerformedNow());
+            Assert.False(Shown(platoon, ambush)); // locked until fully promoted
             while (!platoon.Promotion.IsMaximumRank)
                 platoon.Promotion.IncreaseRank();
+            Assert.True(Shown(platoon, ambush));
 
             Press(platoon, upgrade);
             PlayerLoop.RunFrames(2);
@@ -83,10 +86,22 @@ namespace Tests
             Assert.Equal(fob, extension.ForwardOperatingBase);
             Assert.Contains(extension, fob.Extensions);
             Assert.Equal(points - 500, PlayerManager.Instance.HumanPlayer.PoliticalPoints);
+            SelectionManager.Instance.TrySelectCell(pitCell); // an empty pit stands for its FOB
+            Assert.Equal(fob.Structure.SelectableObject, SelectionManager.Instance.SelectedObject);
+            SelectionManager.Instance.DeselectObject();
+            mrap.ActionPoints.OnTurnStart();
+            Order(mrap, mrap.MoveAction, pitCell);
+            SelectionManager.Instance.DeselectObject(); // a unit left on the pit joins the FOB's garrison
+            RunUntilIdle();
+            Assert.Equal(fob.Garrison, mrap.CurrentStorage);
             Assert.True(howitzer.CanDegarrison());
             howitzer.TryUngarrison();
             RunUntilIdle();
             Assert.Equal(pitCell, howitzer.Cell);
+            SelectionManager.Instance.SelectObject(howitzer.SelectableObject);
+            SelectionManager.Instance.DeselectObject();
+            RunUntilIdle();
+            Assert.False(howitzer.IsStored); // the gun stays in its pit
             Cell second = CellManager.Instance.GetNeighbours(site).First(c => Free(c, TerrainType.Plains));
             Assert.Equal(1250, extend.GetPoliticalPointsCost(extend.GetTargetAtCell(second)));
         }
@@ -133,6 +148,74 @@ namespace Tests
             Order(sniper, snipe, militia.Cell);
             Assert.True(militia.Health.IsDead);
             Assert.Equal(2, snipes);
+        }
+
+        [Fact]
+        public void BaseDialogTrainsAnaUpToTheBasesCapAndSendsAGarrisonedUnitOut()
+        {
+            StartSkirmish();
+            Structure hq = Object.FindObjectOfType<Headquarters>().GetComponent<Structure>();
+            HumanPlayer human = PlayerManager.Instance.HumanPlayer;
+            int points = human.PoliticalPoints;
+            var trained = new System.Collections.Generic.List<Unit>();
+            human.onUnitTrained.AddListener(trained.Add);
+            SelectionManager.Instance.SelectObject(hq.SelectableObject);
+            PlayerLoop.RunFrame();
+
+            for (int i = 0; i < 3 && TrainButton() != null; i++)
+                TrainButton().Button.onClick.Invoke(); // each rifle platoon in turn, until the HQ's cap of two infantry is reached
+            Assert.Equal(2, hq.Garrison.StoredUnits.Count(u => u.GetComponent<UnitTrainer>() is UnitTrainer t && t.IsCurrentlyTraining));
+            Assert.Equal(points - 500, human.PoliticalPoints);
+            SelectionManager.Instance.DeselectObject();
+            Play.EndTurn();
+
+            Assert.Equal(2, trained.Count);
+            Assert.All(trained, u => Assert.Equal(ArmyType.AfghanArmy, u.Army));
+            Assert.All(trained, u => Assert.Contains(u, hq.Garrison.StoredUnits));
+            SelectionManager.Instance.SelectObject(hq.SelectableObject);
+            PlayerLoop.RunFrame();
+            Assert.Null(TrainButton()); // the trained ANA fill the cap
+
+            Object.FindObjectsOfType<DegarrisonElementAction>().First(d => d.gameObject.activeInHierarchy && d.Get("_cellObject") == (object)trained[0]).Button.onClick.Invoke();
+            RunUntilIdle();
+            Assert.Equal(trained[0].SelectableObject, SelectionManager.Instance.SelectedObject);
+            Assert.False(UIManager.Instance.BaseDialog.IsInQueue);
+            Assert.False(trained[0].IsStored);
+        }
+
+        [Fact]
+        public void InfantryNearABaseResuppliesInstantlyAndAVehicleOutOfFuelBreaksDown()
+        {
+            StartSkirmish();
+            Cell hq = Object.FindObjectOfType<Headquarters>().Structure.Cell;
+            Unit near = Spawn(Prefabs.UsUnits[UnitType.SpecialForces], FreeCell(TerrainType.Plains));
+            Unit far = Spawn(Prefabs.UsUnits[UnitType.SpecialForces], FreeCell(TerrainType.Plains, c => c.Coordinate.DistanceTo(hq.Coordinate) > 5));
+            Unit mrap = Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], FreeCell(TerrainType.Plains, c => c.Coordinate.DistanceTo(hq.Coordinate) > 5));
+            foreach (Unit unit in new[] { near, far, mrap })
+                unit.GoodsConsumer.ConsumeGoods(unit.GoodsConsumer.CurrentGoodsAmount);
+            var resupply = near.GetComponent<InstantResupplyAction>();
+            Assert.False(Shown(far, far.GetComponent<InstantResupplyAction>())); // out of the HQ's radius
+
+            Press(near, resupply);
+            Assert.True(near.GoodsConsumer.IsGoodsFull);
+            Assert.False(resupply.CanBePerformedNow());
+
+            Play.EndTurn();
+            Assert.True(mrap.Health.IsBrokenDown);
+            Assert.Equal(mrap.Health.MaxHealth - 1, mrap.Health.CurrentHealth);
+        }
+
+        static bool Shown(Unit unit, UnitAction action)
+        {
+            SelectionManager.Instance.DeselectObject();
+            SelectionManager.Instance.SelectObject(unit.SelectableObject);
+            PlayerLoop.RunFrame();
+            return Object.FindObjectsOfType<UnitActionButton>().Any(b => b.gameObject.activeInHierarchy && b.Get("_action") == (object)action);
+        }
+
+        static GarrisonedUnitOptionButton TrainButton()
+        {
+            return Object.FindObjectsOfType<GarrisonedUnitOptionButton>().FirstOrDefault(b => b.gameObject.activeInHierarchy && b.GetComponentInChildren<Tooltip>(true).Text.StartsWith("Begin training"));
         }
     }
 }

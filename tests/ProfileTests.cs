@@ -68,8 +68,8 @@ namespace Tests
             Click("UniformButton");
             var menu = DialogManager.Instance.GetDialog<UniformMenu>();
             AwardButton[] awards = menu.GetComponentsInChildren<AwardButton>();
-            Assert.Equal(4, awards.Length);
-            Assert.Equal(new[] { false, true, false, false }, awards.Select(a => ((Image)a.Get("_icon")).color == Color.white));
+            Assert.Equal(CampaignAssets.Campaign.AwardCount, awards.Length);
+            Assert.Equal(new[] { 1 }, Enumerable.Range(0, awards.Length).Where(i => ((Image)awards[i].Get("_icon")).color == Color.white));
             Assert.True(((GameObject)awards[1].Get("_newBadge")).activeSelf);
             Assert.Equal(0.5f, ((Image)menu.Get("_experienceFill")).fillAmount, 3);
 
@@ -145,8 +145,57 @@ namespace Tests
             campaign.GetAwards(awards);
             Assert.Equal(awards.Select(a => a.AwardType).OrderBy(t => t), awards.Select(a => a.AwardType));
             string clip = GUIUtility.systemCopyBuffer;
-            Assert.StartsWith((int)AwardType.CasualtyCount + "\t\"CasualtyCount\"\t\"Combat Action Ribbon\nDefeat three Taliban units.\"\t\"Client\"\t\"\"\t\"CasualtyCount.jpg\"", clip);
-            Assert.Equal(4, clip.Split("\"Client\"").Length - 1);
+            Assert.Contains("\n" + (int)AwardType.CasualtyCount + "\t\"CasualtyCount\"\t\"Combat Action Ribbon\nDefeat three Taliban units.\"\t\"Client\"\t\"\"\t\"CasualtyCount.jpg\"", clip);
+            Assert.Equal(awards.Count, clip.Split("\"Client\"").Length - 1);
+        }
+
+        static readonly AwardType[] Counted = { AwardType.AirstrikeCount, AwardType.DeliveredAidCount, AwardType.DisarmedMineCount, AwardType.HealedUnitCount,
+            AwardType.OperationalUnitCount, AwardType.SnipeActionCount, AwardType.TrainedUnitCount, AwardType.UnitHandoverCount };
+        static readonly AwardType[] AtGameOver = { AwardType.StructureCount, AwardType.UnitCount, AwardType.IncreasingHM, AwardType.MaxVillageHM, AwardType.RankAndScore };
+
+        [Fact]
+        public void GameEventsCountTowardTheirAwardsUntilEarned()
+        {
+            Play.Campaign(1);
+            HumanPlayer human = PlayerManager.Instance.HumanPlayer;
+            Unit patrol = Play.Units("Rifle Platoon")[0];
+            Village village = Object.FindObjectsOfType<Village>().First();
+            village.RecieveGoods(GoodsType.Aid, 1);
+            Assert.False(PlayerProfile.Instance.HasAward(AwardType.DeliveredAidCount));
+            Assert.EndsWith("[1 of 2]", CampaignAssets.Campaign.FindAwardCondition(AwardType.DeliveredAidCount).GetFullAwardDescription());
+            village.RecieveGoods(GoodsType.Aid, 1);
+            human.onUnitHealed.Invoke(Play.Units("MRAP")[0]); // a vehicle: not what the medal counts
+            Assert.False(PlayerProfile.Instance.HasAward(AwardType.HealedUnitCount));
+            human.onUnitHealed.Invoke(patrol);
+            human.onAirstrikeKill.Invoke(patrol);
+            human.onUnitPerformedSnipe.Invoke(patrol);
+            human.onUnitTrained.Invoke(patrol);
+            human.onUnitHandover.Invoke(patrol);
+            OrderTests.PlaceMine(OrderTests.FreeCell(TerrainType.Plains)).Disarm();
+            Play.Settle();
+            Assert.False(PlayerProfile.Instance.HasAward(AwardType.OperationalUnitCount));
+            for (int i = human.AllUnits.Count; i < 8; i++) // the eighth unit in the field by turn 2
+                OrderTests.Spawn(Prefabs.UsUnits[UnitType.Infantry], OrderTests.FreeCell(TerrainType.Plains));
+
+            Assert.All(Counted, a => Assert.True(PlayerProfile.Instance.HasAward(a), a.ToString()));
+            Assert.Equal(-1, PlayerProfile.Instance.GetMetric(AwardType.DeliveredAidCount.ToString())); // cleared once earned
+            Assert.Empty(AtGameOver.Where(PlayerProfile.Instance.HasAward));
+        }
+
+        [Fact]
+        public void MissionEndAwardsJudgeTheStateTheMissionEndsIn()
+        {
+            Play.Campaign(1);
+            Play.EndTurn();
+            Village village = Object.FindObjectsOfType<Village>().First();
+            village.IncreaseHeartsAndMinds(90 - village.HeartsAndMinds, HeartsAndMindsCause.Aid);
+            OrderTests.Spawn(Prefabs.UsUnits[UnitType.Infantry], OrderTests.FreeCell(TerrainType.Plains)); // the eighth unit
+            Assert.Empty(AtGameOver.Where(PlayerProfile.Instance.HasAward));
+
+            Play.EndTurn(); // the elders meet: the mission is won
+            Assert.True(GameManager.Instance.GameOver);
+            Assert.Equal(AtGameOver, AtGameOver.Where(PlayerProfile.Instance.HasAward));
+            Assert.Subset(new HashSet<AwardType>((List<AwardType>)SavedProfile().Get("_awards")), new HashSet<AwardType>(AtGameOver));
         }
 
         static ProfileData SavedProfile()

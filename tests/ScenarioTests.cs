@@ -103,6 +103,12 @@ namespace Tests
             IntelMap map = UIManager.Instance.IntelMap;
             Assert.True(map.IsShowing);
             Assert.Contains("Reinforcements", Play.Notices(2));
+            PlayerLoop.RunFrame();
+            var shown = map.GetComponentsInChildren<IntelMapIconDisplay>().Select(d => (IntelMapIcon)d.Get("_icon")).ToList();
+            Assert.Contains(Object.FindObjectOfType<Headquarters>().GetComponent<IntelMapIcon>(), shown);
+            Assert.Equal(3, shown.Count(i => i.GetComponent<Village>() != null));
+            Assert.DoesNotContain(shown, i => i.GetComponent<Cave>() != null); // until the game is over
+            Assert.All(PlayerManager.Instance.EnemyPlayer.AllUnits, u => Assert.Equal(u.Detectable.IsDetectedBy(PlayerType.Human), shown.Contains(u.GetComponent<IntelMapIcon>())));
             var seen = new List<string>();
             Play.Answer(seen);
             Assert.False(map.IsShowing);

@@ -27,6 +27,21 @@ namespace Tests
             Assert.Null(SelectionManager.Instance.SelectedObject);
             MouseClick(platoon.transform.position);
             Assert.Same(platoon, SelectionManager.Instance.SelectedUnit);
+
+            // Two units sharing the cell (one on the ground, one in the air): a picker lists both.
+            Unit helicopter = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MediumLiftHelicopter], platoon.Cell);
+            Skirmish.Perform("click right");
+            PlayerLoop.RunFrame();
+            MouseClick(platoon.transform.position);
+            PlayerLoop.RunFrame();
+            ObjectPickerDialog picker = UIManager.Instance.ObjectPickerDialog;
+            Assert.True(picker.IsShowing);
+            ObjectPickerButton[] buttons = picker.GetComponentsInChildren<ObjectPickerButton>();
+            Assert.Equal(2, buttons.Length);
+            buttons.First(b => b.Get("_selectableObject") == (object)helicopter.SelectableObject).Button.onClick.Invoke();
+            PlayerLoop.RunFrame();
+            Assert.Same(helicopter, SelectionManager.Instance.SelectedUnit);
+            Assert.False(picker.IsShowing);
         }
 
         [Fact]

@@ -275,6 +275,73 @@ namespace Tests
             Assert.False(GameManager.Instance.GameOver);
         }
 
+        [Fact]
+        public void EnemyMissionsPlantIedsAndOpiumIntimidateVillagesAndAttackWaterworksAndBrokenDownVehicles()
+        {
+            StartSkirmish("15");
+            A11EnemyPlayer enemy = A11EnemyPlayer.Instance.Set("_militiaSpawnProbability", -50).Set("_militiaSpawnAttempts", 1).Set("_talibanSpawnProbability", 50)
+                .Set("_talibanMissionProbabilities", new[] { 0f, 0f, 1f }).Set("_talibanInfrastructureTargetProbabilities", new[] { 1f, 0f, 0f });
+            Village village = Object.FindObjectsOfType<Village>().OrderBy(v => v.transform.position.x).Last(); // the Taliban come from the east
+            Cell[] east = CellManager.Instance.GetNeighbours(village.Structure.Cell).Where(c => Free(c, TerrainType.Plains)).ToArray();
+            Waterworks waterworks = Object.Instantiate(Prefabs.Waterworks, east[0].Position, Quaternion.identity).GetComponent<Waterworks>();
+            var edge = CellManager.Instance.GetEdgeCells(Cardinal4.East);
+            Cell stop = CellManager.Instance.AllCells.First(c => Free(c, TerrainType.Plains) && edge.Min(e => e.Coordinate.DistanceTo(c.Coordinate)) == 5); // out of sight of the Taliban's way in
+            Unit mrap = Object.Instantiate(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle].gameObject, stop.Position, Quaternion.identity).GetComponent<Unit>();
+            Assert.True(PlayerLoop.RunUntil(() => mrap.State != CellObjectState.Initializing, 100));
+            mrap.GetComponent<FuelConsumer>().Set("_currentStockAmount", 0);
+            Random.InitState(3);
+
+            var targets = new System.Collections.Generic.Dictionary<System.Type, ITargetable>();
+            int turn = 1;
+            foreach (MilitiaMissionType type in new[] { MilitiaMissionType.IED, MilitiaMissionType.Opium, MilitiaMissionType.Intimidation })
+            {
+                var odds = new float[3];
+                odds[(int)type] = 1f;
+                enemy.Set("_militiaMissionProbabilities", odds);
+                EndTurn(++turn);
+                enemy.Set("_talibanSpawnAttempts", 0);
+                foreach (Unit unit in enemy.AllUnits)
+                {
+                    var mission = (UnitMission)unit.AI.Get("_primaryMission");
+                    if (mission != null && !targets.ContainsKey(mission.GetType()))
+                        targets[mission.GetType()] = ((TargetableUnitActionCommand)mission.CommandList.Last()).Target;
+                }
+            }
+            Assert.True(mrap.Health.IsBrokenDown);
+            Assert.Same(waterworks.Structure, targets[typeof(EnemyDirectAttackMission)]);
+            var ied = (Cell)targets[typeof(MilitiaIEDMission)];
+            var opium = (Cell)targets[typeof(MilitiaOpiumMission)];
+            Assert.IsType<Structure>(targets[typeof(MilitiaIntimidationMission)]);
+
+            enemy.Set("_militiaSpawnAttempts", 0);
+            for (int more = 0; more < 6 && !(ied.HasMine && Intimidated(turn) && waterworks.IsBroken && mrap.Health.CurrentHealth < 2); more++)
+                EndTurn(++turn);
+            Assert.True(ied.HasMine);
+            Assert.True(opium.IsMountainBase && !opium.HasStructure); // the opium field is far off in the hills: the militia is on its way
+            Assert.True(Intimidated(turn));
+            Assert.True(waterworks.IsBroken);
+            Assert.True(mrap.Health.CurrentHealth < 2); // out of fuel it lost a point, then the Taliban sent to it hit it
+        }
+
+        [Fact]
+        public void TheHandoverLaunchesTheTalibanWaterworksOffensive()
+        {
+            StartSkirmish("15");
+            SecurityHandover.Instance.Set("_withdrawOnTurn", 1);
+            A11EnemyPlayer.Instance.Set("_militiaSpawnAttempts", 0).Set("_talibanSpawnAttempts", 0);
+            Random.InitState(3);
+            EndTurn(2);
+            // No coalition waterworks to strike: the offensive sends one fighter and one technical to lie in ambush.
+            Unit[] sent = PlayerManager.Instance.EnemyPlayer.AllUnits.OrderBy(u => u.name).ToArray();
+            Assert.Equal(new[] { "Taliban Fighters", "Technical" }, sent.Select(u => u.GetComponent<Unit>().Title));
+            Assert.All(sent, u => Assert.IsType<EnemyAmbushMission>(u.AI.Get("_primaryMission")));
+        }
+
+        static bool Intimidated(int turns)
+        {
+            return Enumerable.Range(1, turns).Sum(t => History.Instance.GetHeartsAndMindsDelta(t, HeartsAndMindsCause.Intimidation)) < 0;
+        }
+
         static AudioSource[] Playing(string clip)
         {
             return Object.FindObjectsOfType<AudioSource>().Where(s => s.isPlaying && s.clip != null && s.clip.name == clip).ToArray();

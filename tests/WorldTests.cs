@@ -68,6 +68,15 @@ namespace Tests
                 Assert.Contains(Object.FindObjectsOfType<Village>(), v => Vector3.Distance(v.transform.position, civilian.position) < 15f);
             }
 
+            var post = Camera.main.GetComponent<UnityEngine.PostProcessing.PostProcessingBehaviour>();
+            var high = post.profile;
+            GameSettings.ApplyQuality(GameSettings.QualityLevel.Low); // civilians need medium quality
+            Assert.False(civilians.gameObject.activeSelf);
+            Assert.NotSame(high, post.profile);
+            GameSettings.ApplyQuality(GameSettings.QualityLevel.High);
+            Assert.True(civilians.gameObject.activeSelf);
+            Assert.Same(high, post.profile);
+
             Transform dressing = civilians.parent, markers = GameObject.Find("VillageMarkers").transform;
             var decals = dressing.GetComponent<DecalsDistribution>();
             decals.GetVillagePosition(markers.gameObject);
