@@ -260,7 +260,17 @@ namespace Example
             var tooltip = ((Component)ui.Get("_tooltipDisplay")).gameObject;
             Wiring.Add<Image>(tooltip, "Background");
             Wiring.Add<Text>(tooltip, "Text");
-            Wiring.Ui<UnitNameDisplay>(((Component)ui.Get("_selectedObjectDisplay")).gameObject, "UnitName"); // click the name to rename
+            var selected = ((Component)ui.Get("_selectedObjectDisplay")).gameObject;
+            Wiring.Ui<UnitNameDisplay>(selected, "UnitName"); // click the name to rename
+            Wiring.Ui<UnitIconDisplay>(selected, "UnitIcon"); // click the icon for the unit's stats
+            Wiring.Ui<UnitStatsDisplay>(selected, "UnitStats");
+            object info = selected.GetComponent<SelectedObjectDisplay>().Get("_unitInfoPanel");
+            ((Component)info.Get("_unitNatoIcon")).gameObject.AddComponent<AspectRatioFitter>(); // keeps the NATO icon's shape
+            var stat = (GameObject)info.Get("_statPrefab"); // a stat row: its icon, value and tooltip
+            stat.AddComponent<Tooltip>();
+            Wiring.Add<Image>(stat, "Icon");
+            Wiring.Add<Text>(stat, "Value");
+            Wiring.Add<CancelUnitRenameButton>(ui.RenameUnitDialog.gameObject, "CancelButton");
             var baseDialog = (Component)ui.Get("_baseDialog");
             Wiring.Ui<GarrisonedUnitTrainingDisplay>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "TrainingDisplay");
             Wiring.Ui<DegarrisonElementAction>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "DegarrisonButton"); // a row's button: select (ungarrison) or unload the unit

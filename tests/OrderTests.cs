@@ -308,6 +308,12 @@ namespace Tests
             var name = Object.FindObjectOfType<UnitNameDisplay>();
             var label = (Text)name.Get("_unitName");
             Assert.Equal(unit.Title, label.text);
+            var stats = Object.FindObjectOfType<UnitStatsDisplay>();
+            Assert.Equal("5/5", ((Text)stats.Get("_goodsLevel")).text); // rations
+            Object.FindObjectOfType<UnitIconDisplay>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            var info = Object.FindObjectOfType<UnitInfoPanel>();
+            Assert.Same(unit, info.Get("_unit"));
+            Assert.Equal(unit.ActionPoints.StartingPoints.ToString(), info.GetComponentsInChildren<UnitInfoPanelStatDisplay>()[0].GetComponentInChildren<Text>().text); // its first stat row
 
             name.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
             RenameUnitPanel panel = UIManager.Instance.RenameUnitDialog;
@@ -321,6 +327,12 @@ namespace Tests
             SelectionManager.Instance.DeselectObject();
             SelectionManager.Instance.SelectObject(unit.SelectableObject);
             Assert.Equal("Bravo Six", label.text);
+
+            name.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            input.text = "Charlie";
+            panel.GetComponentInChildren<CancelUnitRenameButton>().Button.onClick.Invoke();
+            Assert.False(panel.gameObject.activeSelf);
+            Assert.Equal("Bravo Six", unit.Title);
         }
 
         [Fact]
