@@ -264,6 +264,7 @@ namespace Example
             Wiring.Ui<UnitNameDisplay>(selected, "UnitName"); // click the name to rename
             Wiring.Ui<UnitIconDisplay>(selected, "UnitIcon"); // click the icon for the unit's stats
             Wiring.Ui<UnitStatsDisplay>(selected, "UnitStats");
+            Wiring.Ui<UnitCargoDisplay>(selected, "UnitCargo"); // the goods a transport carries
             object info = selected.GetComponent<SelectedObjectDisplay>().Get("_unitInfoPanel");
             ((Component)info.Get("_unitNatoIcon")).gameObject.AddComponent<AspectRatioFitter>(); // keeps the NATO icon's shape
             var stat = (GameObject)info.Get("_statPrefab"); // a stat row: its icon, value and tooltip

@@ -15,6 +15,11 @@ namespace Example
 
         static readonly HexCoordinate HqCell = new HexCoordinate(-8, 8, 0);
         static readonly HexCoordinate CaveCell = new HexCoordinate(12, -16, 4);
+        /// <summary>The stream out of the lake, drawn by its WaterBody (the cells it runs through become river).</summary>
+        public static readonly HexCoordinate[] RiverCells = { new HexCoordinate(-8, -2, 10), new HexCoordinate(-7, -3, 10), new HexCoordinate(-6, -4, 10) };
+        /// <summary>The shore of a pond by the highway, drawn by a filled WaterBody (the highway cells on it stay highway).</summary>
+        public static readonly HexCoordinate[] PondShore = { new HexCoordinate(11, -4, -7), new HexCoordinate(11, -3, -8), new HexCoordinate(10, -2, -8),
+            new HexCoordinate(9, -2, -7), new HexCoordinate(9, -3, -6), new HexCoordinate(10, -4, -6) };
 
         /// <summary>Level 1: reinforce and hold the district. Turn 1: an election and a coming storm; turn 2: reinforcements and a political event; won on turn 3.</summary>
         public static void BuildLevel1()
@@ -30,6 +35,7 @@ namespace Example
             SpawnUs(briefing, Prefabs.UsUnits[UnitType.SpecialForces], Zone("PatrolZone", new HexCoordinate(-2, 3, -1), 0), 1, "Patrol @");
             SpawnEnemy(briefing, Prefabs.TalibanInfantry, Zone("CaveZone", CaveCell.GetCoordinateInDirection(HexCoordinate.Direction.West), 1), 1);
             briefing.AddComponent<LogMessage>().Set("_message", "Operation First Light: the district elders meet on turn 3. Reinforcements arrive on turn 2.");
+            briefing.AddComponent<SetGameObjectActive>().Set("_gameObjects", new[] { Water(RiverCells, false), Water(PondShore, true) });
             briefing.AddComponent<AddTimelineNotice>().Set("_turn", 2).Set("_text", "Reinforcements").Set("_sprite", CampaignAssets.TimelineSprites.FindSprite("Reinforcements"));
 
             GameObject arrival = Event<OnPlayerTurn>(events, "Reinforcements").GetComponent<OnPlayerTurn>()
@@ -145,6 +151,22 @@ namespace Example
                 .Set("_activeCells", new List<ProceduralCell>())
                 .Set("_cellPrefabs", Prefabs.CellPrefabs);
             Dressing(terrainObject, new HexCoordinate(0, 0, 0), new HexCoordinate(4, -8, 4), new HexCoordinate(-4, 10, -6));
+        }
+
+        /// <summary>A river (or a filled lake) the author draws through cells, shown by a scenario event once the grid is built (it turns its cells to river):
+        /// its shore mesh is an extrusion snapped to the hexes and laid on the terrain.</summary>
+        static GameObject Water(HexCoordinate[] through, bool filled)
+        {
+            var river = new GameObject("WaterBody");
+            river.SetActive(false);
+            river.AddComponent<WaterBody>().Set("_newTerrainType", TerrainType.River).Set("_filled", filled).Set("_shoreWidth", 0.5f);
+            GameObject shore = Wiring.Child(river, "Shore");
+            var extrusion = shore.AddComponent<QuariVik.Extrusion>();
+            shore.AddComponent<QuariVik.LineProfileBuilder>();
+            shore.AddComponent<HexSnapPathModifier>();
+            shore.AddComponent<ConformToTerrainModifier>().Set("_heightOffset", 0.3f); // the water stands over the ground
+            extrusion.Path = new List<QuariVik.ExtrusionPathPoint>(System.Array.ConvertAll(through, c => new QuariVik.ExtrusionPathPoint(c.GetCartesian())));
+            return river;
         }
 
         /// <summary>The level's dressing: civilians around the villages' markers, dropped onto the ground (the terrain is tagged as ground);

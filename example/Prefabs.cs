@@ -46,6 +46,10 @@ namespace Example
             specialForces.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite()).Set("_detectionRangeBonus", 1);
             specialForces.gameObject.AddComponent<InstantResupplyAction>().Set("_icon", Wiring.Sprite());
             specialForces.gameObject.AddComponent<SnipeAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 2).Set("_canAttackCategoryMask", (UnitCategory)(1 << (int)UnitCategory.Infantry)).Set("_indirectCombatType", IndirectCombatType.Snipe);
+            specialForces.gameObject.AddComponent<RappelFromHelicopters>().Set("_overrideUnloadingAdjacencyRule", true).Set("_unloadRules", new List<RappelFromHelicopters.UnloadRule> // ropes down onto mountains from a hovering helicopter; elsewhere it lands
+                { new RappelFromHelicopters.UnloadRule().Set("_unloadableTerrainMask", BitField.GetMask(TerrainType.Mountains)).Set("_unloadAdjacencyRuleOverride", AdjacencyRule.SameCellOnly),
+                  new RappelFromHelicopters.UnloadRule().Set("_unloadableTerrainMask", BitField.Everything).Set("_unloadAdjacencyRuleOverride", AdjacencyRule.SameCellOrNeighbouringCell) });
+            specialForces.GetComponentInChildren<OpacityAnimator>(true).gameObject.AddComponent<ShrinkWhenStoredAnimator>(); // shrinks into its transport
             specialForces.GetComponentInChildren<OpacityAnimator>(true).gameObject.AddComponent<SquadAnimator>().Set("_animatedSoldierPrefab", Soldier()).Set("_infantryType", InfantryAnimator.InfantryType.US_SF);
             infantry.gameObject.AddComponent<UpgradePromotedUnitAction>().Set("_icon", Wiring.Sprite()).Set("_newUnitPrefab", specialForces.gameObject);
             infantry.gameObject.AddComponent<UnlockUnitActionsWhenFullyPromoted>().Set("_lockedUnitActions", new UnitAction[] { infantry.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite()) }); // veterans lay ambushes
@@ -66,6 +70,7 @@ namespace Example
             mrap.gameObject.AddComponent<RefuelUnitAction>().Set("_icon", Wiring.Sprite()).Set("_adjacencyRule", AdjacencyRule.NeighbouringCellsOnly);
             Unit artillery = UsUnit("Howitzer", UnitType.TowedArtillery, UnitCategory.Artillery, 2, 2, 0, 1);
             artillery.gameObject.AddComponent<AmmoConsumer>().Set("_startingStockAmount", 5);
+            artillery.gameObject.AddComponent<ArtilleryLoading>().Set("_canBeLoaded", true); // slung under a helicopter, set down only at the HQ or into a pit
             artillery.gameObject.AddComponent<IndirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatRange", 4).Set("_combatStrength", 2);
             GameObject gun = artillery.GetComponentInChildren<OpacityAnimator>(true).gameObject; // the gun turns toward its target and fires from its muzzle
             var muzzle = new TransformSocket();
@@ -80,12 +85,21 @@ namespace Example
                 helicopter.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
                 helicopter.gameObject.AddComponent<UnitStorage>().Set("_garrisonOptionIcon", Wiring.Sprite()).Set("_numSpaces", 2);
                 helicopter.gameObject.AddComponent<IncreaseSightWhenStoringUnits>().Set("_additionalRange", 1); // the troops aboard look out too
+                var troops = new TransformSocket(); // the troops seen aboard while it carries infantry
+                troops.SetSocket(helicopter.transform, Wiring.Child(helicopter.gameObject, "Troops").transform);
+                helicopter.gameObject.AddComponent<StorageSocketActivator>().Set("_injuredSocket", new TransformSocket()).Set("_injuredSockets", new List<StorageSocketActivator.UnitSocket>())
+                    .Set("_goodsSockets", new List<StorageSocketActivator.GoodsSocket>(Wiring.PerEnum(typeof(GoodsType), new StorageSocketActivator.GoodsSocket()))).Set("_unitsSockets", new List<StorageSocketActivator.UnitSocket> { new StorageSocketActivator.UnitSocket().Set("_type", UnitType.Infantry).Set("_sockets", new List<TransformSocket> { troops }), new StorageSocketActivator.UnitSocket().Set("_type", UnitType.SpecialForces).Set("_sockets", new List<TransformSocket> { troops }) });
                 helicopter.gameObject.AddComponent<LoadUnitAction>().Set("_icon", Wiring.Sprite());
                 helicopter.gameObject.AddComponent<UnloadUnitAction>().Set("_icon", Wiring.Sprite());
                 helicopter.gameObject.AddComponent<HelicopterLanding>().Set("_icon", Wiring.Sprite());
                 Wiring.Fill(Animated<HelicopterAnimator>(helicopter)).Set("_moveSpeed", 10f).Set("_turnSpeed", 180f).Set("_pitchSpeed", 2f).Set("_rollSpeed", 2f)
                     .Set("_visualSocket", new TransformSocket()).Set("_weaponSocket", new TransformSocket()).Set("_directAttackWeaponSocket", new TransformSocket());
             }
+            GameObject chinook = UsUnits[UnitType.HeavyLiftHelicopter].gameObject;
+            var sling = new TransformSocket(); // the gun seen slung under the Chinook while it carries one
+            sling.SetSocket(chinook.transform, Wiring.Child(chinook, "SlungGun").transform);
+            chinook.AddComponent<LoadoutSwitcher>().Set("_validUnits", BitField.GetMask(UnitType.TowedArtillery)).Set("_sockets", new List<TransformSocket> { sling })
+                .Set("_loadouts", new List<LoadoutSwitcher.Loadout> { new LoadoutSwitcher.Loadout { name = "Gun", rules = { new LoadoutSwitcher.Rule(LoadoutSwitcher.Criteria.Units, (int)UnitType.TowedArtillery) }, modifiers = { new LoadoutSwitcher.Modifier { visible = true } } } });
 
             MilitiaInfantry = EnemyUnit("Militia", UnitType.Infantry, UnitCategory.Infantry, ArmyType.Militia, 1, 3, 1);
             MilitiaInfantry.gameObject.AddComponent<IntimidateAction>().Set("_icon", Wiring.Sprite());
@@ -245,6 +259,8 @@ namespace Example
                     carrier.AddComponent<DeliverGoodsAction>().Set("_icon", Wiring.Sprite()).Set("_goodsType", goods);
                 }
                 carrier.AddComponent<DropGoodsAction>().Set("_icon", Wiring.Sprite());
+                if (carrier.GetComponent<UnitStorage>() != null)
+                    carrier.AddComponent<GoodsLoader>().Set("_optionIcon", Wiring.Sprite()); // loading troops at a base first unloads the goods aboard
             }
         }
 
@@ -314,6 +330,10 @@ namespace Example
                 .Set("_maxTrainedUnits", Wiring.PerEnum(typeof(UnitCategory), 1));
             ForwardOperatingBase.AddComponent<Garrison>().Set("_startingUnits", new GameObjectAmount[0]).Set("_garrisonOptionIcon", Wiring.Sprite()).Set("_numSpaces", 4);
             ForwardOperatingBase.AddComponent<RationStorage>().Set("_maxAmount", 10).Set("_startingAmount", 5);
+            var crates = new List<GameObject>();
+            for (int i = 0; i < 10; i++)
+                crates.Add(Wiring.Child(ForwardOperatingBase, "RationCrate"));
+            ForwardOperatingBase.AddComponent<GoodStorageGameObjectToggle>().Set("_goodsSets", new List<GoodStorageGameObjectToggle.GoodsSet> { new GoodStorageGameObjectToggle.GoodsSet().Set("_goodsType", GoodsType.Rations).Set("_gameObjects", crates) }); // one crate shown per ration stocked
             ForwardOperatingBase.AddComponent<ResupplyPoint>();
             ForwardOperatingBase.AddComponent<DefensibleStructure>();
 

@@ -71,6 +71,7 @@ namespace Tests
             Cell site = OrderTests.Neighbour(mrap.Cell);
             OrderTests.Order(mrap, mrap.GetComponent<BuildFOBAction>(), site);
             var supply = site.Structure.GetComponent<RationStorage>();
+            Assert.Equal(supply.CurrentGoodsAmount, Crates(site.Structure));
             mrap.ActionPoints.OnTurnStart();
             Cell yard = CellManager.Instance.GetNeighbours(site).First(c => OrderTests.Free(c, TerrainType.Plains) && c.Coordinate.DistanceTo(mrap.Cell.Coordinate) <= 1);
             OrderTests.Order(mrap, mrap.GetComponents<BuildFOBExtensionAction>()[1], yard);
@@ -83,6 +84,32 @@ namespace Tests
 
             Assert.Equal(dry.GoodsConsumer.MaxGoodsAmount - 1, dry.GoodsConsumer.CurrentGoodsAmount); // filled at the yard's turn end, then the turn's fuel used
             Assert.Equal(stock - 1, supply.CurrentGoodsAmount);
+            Assert.Equal(stock - 1, Crates(site.Structure)); // the FOB shows a crate per ration in stock
+        }
+
+        [Fact]
+        public void HelicopterLoadingTroopsAtTheHeadquartersFirstUnloadsItsGoods()
+        {
+            OrderTests.StartSkirmish();
+            Structure hq = Object.FindObjectOfType<Headquarters>().Structure;
+            Unit helicopter = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MediumLiftHelicopter], OrderTests.FreeCell(TerrainType.Plains));
+            CommandManager.Instance.AddCommand(new StoreUnitCommand(helicopter, hq.GetComponent<Garrison>()), helicopter.Player);
+            OrderTests.RunUntilIdle();
+            var transport = helicopter.GetComponent<GoodsTransport>();
+            helicopter.GetComponents<CollectGoodsAction>().First(a => a.GoodsType == GoodsType.Aid).OnGarrisonOptionButtonPressed();
+            Assert.True(transport.HasStoredGoods(GoodsType.Aid));
+
+            SelectionManager.Instance.SelectObject(hq.SelectableObject);
+            PlayerLoop.RunFrames(2);
+            Object.FindObjectsOfType<GarrisonedUnitOptionButton>().First(b => b.Get("_option") == (object)helicopter.GetComponent<UnitStorage>()).Button.onClick.Invoke();
+            PlayerLoop.RunFrames(2);
+            Assert.False(transport.HasAnyStoredGoods);
+            Assert.True(UIManager.Instance.BaseDialog.ShowingPicker); // then offers the garrison's troops to load
+        }
+
+        static int Crates(Structure fob)
+        {
+            return fob.GetComponentsInChildren<Transform>().Count(t => t.name == "RationCrate");
         }
 
         [Fact]

@@ -1,7 +1,8 @@
-// Jobs 33 (FOB extensions, artillery pit), 35 (convoy), 36 (repair, refuel), 38 (upgrade), 28 (snipe), 39/40 (base dialog: train ANA, degarrison), 44 (instant resupply, breakdown): orders given as OrderTests gives them, through SelectionManager and the action's target click.
+// Jobs 33 (FOB extensions, artillery pit), 35 (convoy), 36 (repair, refuel), 38 (upgrade), 28 (snipe), 39/40 (base dialog: train ANA, degarrison), 44 (instant resupply, breakdown), 34 (transport: rappel, slung gun, cargo shown): orders given as OrderTests gives them, through SelectionManager and the action's target click.
 using System.Linq;
 using Example;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using static Tests.OrderTests;
 
@@ -203,6 +204,76 @@ namespace Tests
             Play.EndTurn();
             Assert.True(mrap.Health.IsBrokenDown);
             Assert.Equal(mrap.Health.MaxHealth - 1, mrap.Health.CurrentHealth);
+        }
+
+        [Fact]
+        public void HelicopterShowsItsTroopsAndRopesThemDownOntoAMountain()
+        {
+            StartSkirmish();
+            Cell peak = CellManager.Instance.AllCells.First(c => Free(c, TerrainType.Mountains) && CellManager.Instance.GetNeighbours(c).Count(n => Free(n, TerrainType.Plains)) >= 2);
+            Cell field = CellManager.Instance.GetNeighbours(peak).First(n => Free(n, TerrainType.Plains));
+            Unit infantry = Spawn(Prefabs.UsUnits[UnitType.SpecialForces], field);
+            Unit helicopter = Spawn(Prefabs.UsUnits[UnitType.MediumLiftHelicopter], CellManager.Instance.GetNeighbours(peak).First(n => Free(n, TerrainType.Plains)));
+            GameObject troops = helicopter.transform.Find("Troops").gameObject;
+            Transform model = infantry.GetComponentInChildren<ShrinkWhenStoredAnimator>(true).transform;
+            Assert.False(troops.activeSelf);
+
+            Order(helicopter, helicopter.GetComponent<LoadUnitAction>(), infantry.Cell);
+            Assert.True(infantry.IsStored);
+            Assert.True(troops.activeSelf); // infantry seen aboard
+            Assert.Equal(Vector3.zero, model.localScale); // shrunk into the helicopter
+
+            helicopter.ActionPoints.OnTurnStart();
+            var unload = helicopter.GetComponent<UnloadUnitAction>();
+            SelectionManager.Instance.SelectObject(helicopter.SelectableObject);
+            SelectionManager.Instance.SelectUnitAction(unload);
+            PlayerLoop.RunFrame(); // the player's input highlights the cells, taking up the infantry's loading rule
+            Order(helicopter, unload, peak);
+            Assert.False(infantry.IsStored);
+            Assert.Equal(peak, infantry.Cell);
+            Assert.False(troops.activeSelf);
+            Assert.Equal(Vector3.one, model.localScale);
+        }
+
+        [Fact]
+        public void SelectedTransportShowsTheGoodsItCarries()
+        {
+            StartSkirmish();
+            Unit helicopter = Spawn(Prefabs.UsUnits[UnitType.MediumLiftHelicopter], Object.FindObjectOfType<Headquarters>().GetComponent<Structure>().Cell);
+            SelectionManager.Instance.SelectObject(helicopter.SelectableObject);
+            var cargo = ((Component)UIManager.Instance.Get("_selectedObjectDisplay")).GetComponentInChildren<UnitCargoDisplay>(true);
+            Assert.False(cargo.gameObject.activeSelf); // nothing aboard
+
+            helicopter.GetComponents<CollectGoodsAction>().First(a => a.GoodsType == GoodsType.Supply).OnGarrisonOptionButtonPressed();
+            SelectionManager.Instance.DeselectObject();
+            SelectionManager.Instance.SelectObject(helicopter.SelectableObject);
+
+            Assert.True(cargo.gameObject.activeSelf);
+            Assert.Equal("Supply", cargo.GetComponentsInChildren<Text>(true).Single().text);
+        }
+
+        [Fact]
+        public void HelicopterSetsAHowitzerDownOnlyAtTheHeadquarters()
+        {
+            StartSkirmish();
+            Cell hq = Object.FindObjectOfType<Headquarters>().GetComponent<Structure>().Cell;
+            Unit howitzer = Spawn(Prefabs.UsUnits[UnitType.TowedArtillery], FreeCell(TerrainType.Plains));
+            Unit chinook = Spawn(Prefabs.UsUnits[UnitType.HeavyLiftHelicopter], Neighbour(howitzer.Cell));
+            Order(chinook, chinook.GetComponent<LoadUnitAction>(), howitzer.Cell);
+            Assert.True(howitzer.IsStored);
+            GameObject sling = chinook.transform.Find("SlungGun").gameObject;
+            Assert.True(sling.activeSelf); // the gun hangs under it
+
+            chinook.ActionPoints.OnTurnStart();
+            var unload = chinook.GetComponent<UnloadUnitAction>();
+            SelectionManager.Instance.SelectObject(chinook.SelectableObject);
+            SelectionManager.Instance.SelectUnitAction(unload);
+            PlayerLoop.RunFrame();
+            Assert.Null(unload.GetTargetAtCell(Neighbour(chinook.Cell))); // not onto open ground
+            Order(chinook, unload, hq);
+            Assert.False(chinook.GetComponent<UnitStorage>().IsUnitStored(howitzer));
+            Assert.Equal(hq, howitzer.Cell);
+            Assert.False(sling.activeSelf);
         }
 
         static bool Shown(Unit unit, UnitAction action)

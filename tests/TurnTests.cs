@@ -165,17 +165,32 @@ namespace Tests
             int points = human.PoliticalPoints;
             string units = Units(), villages = Villages();
 
-            Skirmish.Click("PauseButton");
-            Assert.True(Skirmish.RunUntil(() => UIManager.Instance.PauseMenu.IsShowing));
-            Skirmish.Click("QuitButton");
-            Assert.True(PlayerLoop.RunUntil(() => DialogManager.HasInstance && DialogManager.Instance.TopDialog is MainMenu, 2000));
-            Skirmish.Click("ContinueButton");
-            Assert.True(Skirmish.RunUntil(() => SaveController.HasInstance && SaveController.Instance.WasLoaded && Skirmish.HumanTurn(2)));
+            QuitAndContinue(2);
             Assert.NotSame(human, PlayerManager.Instance.HumanPlayer);
             Assert.Equal(key, GameManager.Instance.SkirmishData.ToKeyCode());
             Assert.Equal(points, PlayerManager.Instance.HumanPlayer.PoliticalPoints);
             Assert.Equal(units, Units());
             Assert.Equal(villages, Villages());
+
+            // With the Inspector's compression set, the next round is saved as GZip Base64 and loads back the same way.
+            SaveController.Instance.Set("_compressSaves", true);
+            EndTurn(3);
+            Assert.False(System.IO.File.ReadAllText(save).StartsWith("{"));
+            points = PlayerManager.Instance.HumanPlayer.PoliticalPoints;
+            units = Units();
+            QuitAndContinue(3);
+            Assert.Equal(points, PlayerManager.Instance.HumanPlayer.PoliticalPoints);
+            Assert.Equal(units, Units());
+        }
+
+        static void QuitAndContinue(int turn)
+        {
+            Skirmish.Click("PauseButton");
+            Assert.True(Skirmish.RunUntil(() => UIManager.Instance.PauseMenu.IsShowing));
+            Skirmish.Click("QuitButton");
+            Assert.True(PlayerLoop.RunUntil(() => DialogManager.HasInstance && DialogManager.Instance.TopDialog is MainMenu, 2000));
+            Skirmish.Click("ContinueButton");
+            Assert.True(Skirmish.RunUntil(() => SaveController.HasInstance && SaveController.Instance.WasLoaded && Skirmish.HumanTurn(turn)));
         }
 
         static string Units()

@@ -59,6 +59,20 @@ namespace Tests
             Assert.Equal(TerrainType.Mountains, CellManager.Instance.GetCellAtPosition(new HexCoordinate(12, -15, 3)).TerrainType);
             Assert.True(Terrain.activeTerrain.SampleHeight(new HexCoordinate(12, -15, 3).GetCartesian()) > Terrain.activeTerrain.SampleHeight(new HexCoordinate(0, 4, -4).GetCartesian()));
             Assert.Contains(cells, c => c.worldCost > 0f);
+            // The stream out of the lake: its cells turned to river, its shore mesh runs over their centres on the ground.
+            PlayerLoop.RunFrames(1); // the stream shown at game setup starts
+            Assert.All(CampaignLevel.RiverCells, c => Assert.Equal(TerrainType.River, CellManager.Instance.GetCellAtPosition(c).TerrainType));
+            Assert.Equal(TerrainType.Plains, CellManager.Instance.GetCellAtPosition(new HexCoordinate(-5, -5, 10)).TerrainType);
+            // The pond: its shore and the cells within it turned to river, but not the highway on its shore.
+            Assert.All(CampaignLevel.PondShore.Append(new HexCoordinate(10, -3, -7)), c => Assert.Equal(c.Z == -8 ? TerrainType.Highway : TerrainType.River, CellManager.Instance.GetCellAtPosition(c).TerrainType));
+            Transform shore = Object.FindObjectsOfType<WaterBody>().Single(w => !w.Extrusion.closedPath).Extrusion.transform;
+            Vector3[] banks = shore.GetComponent<MeshFilter>().sharedMesh.vertices;
+            Assert.Equal(6, banks.Length);
+            for (int i = 0; i < 3; i++)
+            {
+                Vector3 middle = shore.TransformPoint((banks[2 * i] + banks[2 * i + 1]) * 0.5f), centre = CampaignLevel.RiverCells[i].GetCartesian();
+                Assert.True(Vector3.Distance(centre.WithY(Terrain.activeTerrain.SampleHeight(centre) + 0.3f), middle) < 0.05f);
+            }
 
             Transform civilians = GameObject.Find("Dressing").transform.Find("Civilians");
             Assert.Equal(9, civilians.childCount);
