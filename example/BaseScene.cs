@@ -70,8 +70,10 @@ namespace Example
 
             var sounds = new GameObject("SoundFactory");
             var source = Wiring.Add<AudioSource>(sounds, "DefaultSource");
+            var heard = PlayerLoop.CreatePrefab("WorldSource"); // a world sound, heard only while the human detects its maker
+            heard.AddComponent<SoundFactoryInstance>().gameObject.AddComponent<DetectedVolumeModifier>();
             sounds.AddComponent<SoundFactory>()
-                .Set("factoryPrototypes", new List<SoundFactoryPrototype> { Sound("SFX_End_Turn", 0.5f), Sound("Bark_Enemy_Destroyed", 1f), Sound("SFX_Warthog_Flyby", 1f), Sound("SFX_Warthog_Airstrike", 1f), Sound("SFX_Snipe", 1f) })
+                .Set("factoryPrototypes", new List<SoundFactoryPrototype> { Sound("SFX_End_Turn", 0.5f), Sound("Bark_Enemy_Destroyed", 1f), Sound("SFX_Warthog_Flyby", 1f), Sound("SFX_Warthog_Airstrike", 1f), Sound("SFX_Snipe", 1f), Sound("SFX_Unit_Death", 1f).Set("_prefabSource", heard.GetComponent<AudioSource>()), Sound("Bark_Mine_Defused", 1f), Sound("Ambience_Village", 1f) })
                 .Set("channels", new List<SoundFactoryChannel> { new SoundFactoryChannel("SFX", "SfxVolume", 1f) })
                 .Set("_defaultPrefabSource", source)
                 .Set("_soundFactoryEvent", new SoundFactoryEvent());
@@ -192,7 +194,7 @@ namespace Example
             go.transform.position = new Vector3(0f, 60f, -40f);
             go.transform.rotation = Quaternion.Euler(55f, 0f, 0f);
             go.AddComponent<Camera>();
-            go.AddComponent<AudioListener>();
+            Wiring.Add<AudioListener>(go, "Listener").gameObject.AddComponent<ListenerPositioner>(); // hears from between the camera and the ground it looks at
             StrategyCamera strategy = go.AddComponent<StrategyCamera>()
                 .Set("_panSettings", new StrategyCamera.PanSettings())
                 .Set("_zoomSettings", new StrategyCamera.ZoomSettings())
@@ -284,6 +286,7 @@ namespace Example
             foreach (string placed in new[] { "_attackPrompt", "_combatChanceDisplay" })
                 ((Component)ui.Get(placed)).gameObject.AddComponent<RectTransform>();
             ((Component)ui.IntelMap.Get("_iconPrefab")).gameObject.AddComponent<RectTransform>(); // placed on the map by its anchors
+            Wiring.Add<ClosePopupDialogButton>(ui.IntelMap.gameObject, "CloseButton");
         }
 
         static Button HudButton(GameObject hud, string name, A11HUDActions.Action action)

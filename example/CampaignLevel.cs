@@ -32,7 +32,9 @@ namespace Example
             var events = new GameObject("ScenarioEvents");
             events.AddComponent<SaveTarget>();
             GameObject briefing = Event<OnGameSetup>(events, "Briefing");
-            SpawnUs(briefing, Prefabs.UsUnits[UnitType.SpecialForces], Zone("PatrolZone", new HexCoordinate(-2, 3, -1), 0), 1, "Patrol @");
+            GameObject patrol = Zone("PatrolZone", new HexCoordinate(-2, 3, -1), 0);
+            patrol.AddComponent<FocusGameCamera>(); // the camera opens on the patrol, not the HQ
+            SpawnUs(briefing, Prefabs.UsUnits[UnitType.SpecialForces], patrol, 1, "Patrol @");
             SpawnEnemy(briefing, Prefabs.TalibanInfantry, Zone("CaveZone", CaveCell.GetCoordinateInDirection(HexCoordinate.Direction.West), 1), 1);
             briefing.AddComponent<LogMessage>().Set("_message", "Operation First Light: the district elders meet on turn 3. Reinforcements arrive on turn 2.");
             briefing.AddComponent<SetGameObjectActive>().Set("_gameObjects", new[] { Water(RiverCells, false), Water(PondShore, true) });

@@ -24,6 +24,7 @@ namespace Example
             var canvas = new GameObject("Canvas");
             canvas.AddComponent<Canvas>();
             var dialogs = Wiring.Child(canvas, "Dialogs");
+            Wiring.Add<Text>(canvas, "VersionLabel").gameObject.AddComponent<VersionLabel>();
 
             var main = Wiring.Add<MainMenu>(dialogs, "MainMenu").Set("_dialogType", DialogType.Root);
             SkirmishMenu skirmish = BuildSkirmishMenu(dialogs);

@@ -103,6 +103,8 @@ namespace Example
 
             MilitiaInfantry = EnemyUnit("Militia", UnitType.Infantry, UnitCategory.Infantry, ArmyType.Militia, 1, 3, 1);
             MilitiaInfantry.gameObject.AddComponent<IntimidateAction>().Set("_icon", Wiring.Sprite());
+            MilitiaInfantry.gameObject.AddComponent<UnitSoundBoard>().Set("_selection", new SelectionSounds()).Set("_detection", new DetectionSounds()).Set("_combat", new CombatSounds())
+                .Set("_damage", new DamageSounds { worldDeath = "SFX_Unit_Death" }).gameObject.AddComponent<DetectedParticleEmission>(); // its death heard and its burst seen only while detected
             TalibanInfantry = EnemyUnit("Taliban Fighters", UnitType.Infantry, UnitCategory.Infantry, ArmyType.Taliban, 2, 3, 1);
             TalibanInfantry.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite());
             Wiring.Child(TalibanInfantry.gameObject, "Model").AddComponent<BuryUndergroundAmbushAnimator>(); // dug in while lying in ambush
@@ -226,6 +228,7 @@ namespace Example
                     .Set("_army", ArmyType.Militia)
                     .Set("_portraitIcon", Wiring.Sprite())
                     .Set("_favourSpawningOnNearbyRoads", type == MineType.IED);
+                go.AddComponent<MineSoundBoard>().Set("_voDefuse", "Bark_Mine_Defused");
                 go.AddComponent<MineEffect>().Set("_explodeEffect", "ExplosionMine").Set("_defuseEffect", "DefuseMine").Set("delayTimer", 0.5f);
                 go.AddComponent<Detectable>().Set("_detectionMask", EnumMask.GetMask(DetectionType.Combat, DetectionType.Intel)); // hidden from sight: intel and mine detectors find it
                 go.AddComponent<SaveTarget>().Set("_prefab", go.name).Set("_replaceOnLoad", true);
@@ -288,6 +291,7 @@ namespace Example
                 .Set("_structurePrefab", structure)
                 .Set("_buildableTerrainMask", (TerrainType)mask)
                 .Set("_politicalPointsCost", cost)
+                .Set("_showActionPreview", true) // the structure's mesh shows on the target cell
                 .Set("_adjacencyRule", AdjacencyRule.NeighbouringCellsOnly);
         }
 
@@ -350,6 +354,10 @@ namespace Example
             Village.AddComponent<Village>().Set("_hmDisplay", hm).Set("_hmCounter", Wiring.Add<UnityEngine.UI.Text>(hm, "Counter"));
             Village.AddComponent<AidStorage>().Set("_maxAmount", 5);
             Village.AddComponent<HighwayAccessChain>();
+            Wiring.Child(Village, "Campfire").AddComponent<ParticleSystemController>().Set("_particleSystems", new[] { Wiring.Add<ParticleSystem>(Village, "Smoke") }); // lit while the village can be visited
+            Village.AddComponent<SoundFactorySpawner>().Set("_soundPrototype", "Ambience_Village").gameObject.AddComponent<EnableSoundSpawners>(); // its ambience loops from the game's start
+            Village.AddComponent<StructureDecals>().Set("isVillage", true).VillagerDecalPrefab = PlayerLoop.CreatePrefab("VillageDecal");
+            Headquarters.AddComponent<StructureDecals>().Set("isHQ", true).HQDecalPrefab = PlayerLoop.CreatePrefab("HQDecal");
 
             Cave = NewStructure("Cave", ArmyType.Taliban, StructureType.Village);
             Cave.AddComponent<Cave>();
@@ -451,6 +459,7 @@ namespace Example
             FactoryPrototypes.Add(PlayerLoop.CreatePrefab("F16AirstrikeExplosion"));
             foreach (string name in new[] { "VehicleHitEffect", "ArtilleryMuzzleFlash", "ArtilleryExplosion", "UnitDeathExplosion", "ExplosionMine", "DefuseMine" })
                 FactoryPrototypes.Add(PlayerLoop.CreatePrefab(name));
+            FactoryPrototypes.Find(p => p.name == "UnitDeathExplosion").AddComponent<ParticleSystem>();
             var sweep = PlayerLoop.CreatePrefab("MineSweepEffect");
             sweep.AddComponent<MineSweeperEffect>();
             FactoryPrototypes.Add(sweep);

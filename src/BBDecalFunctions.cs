@@ -64,7 +64,7 @@ public static class BBDecalFunctions
             Vector2 denominator = e + g * v;
             Vector2 numerator = h - f * v;
             float u = Mathf.Abs(denominator.x) > Mathf.Abs(denominator.y) ? numerator.x / denominator.x : numerator.y / denominator.y;
-            if (u < 0f || u > 1f || v < 0f || v > 1f)
+            if (u < -BBDecalBase.epsilon || u > 1f + BBDecalBase.epsilon || v < -BBDecalBase.epsilon || v > 1f + BBDecalBase.epsilon)
             {
                 continue;
             }

@@ -1,6 +1,7 @@
-// Job 62 (unit animation and combat effects).
+// Jobs 62 (unit animation and combat effects), 16 (structure decals), 61 (listener, detected sounds), 53 (detected particles), 70 (campfire emitters menu).
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -101,6 +102,64 @@ namespace Tests
             Assert.Equal(OccupancyType.Ground, helicopter.CurrentOccupancyType);
             Assert.Equal(helicopter, yard.GetUnit(OccupancyType.Ground));
             Assert.Null(yard.GetUnit(OccupancyType.Air));
+        }
+
+        [Fact]
+        public void VillageCampfireGoesOutOnAVisitDecalsAreLaidAndTheListenerHearsFromAboveTheGround()
+        {
+            StartSkirmish();
+            Village village = Object.FindObjectOfType<Village>();
+            Cell cell = village.GetComponent<Structure>().Cell;
+            ParticleSystem smoke = village.GetComponentInChildren<ParticleSystem>();
+            Assert.True(smoke.emission.enabled); // lit: the village can be visited
+            Assert.Contains(village.GetComponentsInChildren<AudioSource>(), a => a.isPlaying && a.loop && a.clip.name == "Ambience_Village"); // its ambience, started with the game
+            Unit patrol = Spawn(Prefabs.UsUnits[UnitType.Infantry], CellManager.Instance.GetNeighbours(cell).First(c => Free(c, c.TerrainType)));
+
+            Order(patrol, patrol.MoveAction, cell);
+
+            Assert.False(smoke.emission.enabled); // out until the visit's cooldown is over
+            var controller = village.GetComponentInChildren<ParticleSystemController>();
+            controller.GetType().GetMethods().First(m => m.GetCustomAttribute<ContextMenu>()?.menuItem == "EnableEmitters").Invoke(controller, null);
+            Assert.True(smoke.emission.enabled);
+
+            Transform decal = village.transform.Find("VillageDecal(Clone)"), hqDecal = Object.FindObjectOfType<Headquarters>().transform.Find("HQDecal(Clone)");
+            Assert.Equal(30f, decal.position.y);
+            Assert.Equal(90f, hqDecal.eulerAngles.x, 3);
+
+            Transform camera = Camera.main.transform, listener = camera.Find("Listener");
+            Assert.Equal(camera.position.y / 2f, listener.position.y, 3); // halfway to the ground the camera looks at
+            Assert.True(Vector3.Dot(listener.position - camera.position, camera.forward) > 0.99f * Vector3.Distance(listener.position, camera.position));
+        }
+
+        [Fact]
+        public void EnemiesDieHeardAndBurstingOnlyWhereSeenAndADefusedMineIsAnnounced()
+        {
+            StartSkirmish();
+            HexCoordinate hq = Object.FindObjectOfType<Headquarters>().Structure.Cell.Coordinate;
+            Cell near = FreeCell(TerrainType.Plains);
+            Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], near); // the spotter
+            Unit seen = Spawn(Prefabs.MilitiaInfantry, Neighbour(near));
+            Unit unseen = Spawn(Prefabs.MilitiaInfantry, CellManager.Instance.AllCells.First(c => Free(c, TerrainType.Plains) && c.Coordinate.DistanceTo(hq) > 12 && c.Coordinate.DistanceTo(near.Coordinate) > 12));
+            PlayerLoop.RunFrames(5);
+            Assert.False(unseen.GetComponent<Detectable>().IsDetectedBy(PlayerType.HumanPlayer));
+
+            Assert.Equal((0f, false), Die(unseen)); // silent, no burst
+            Assert.Equal((1f, true), Die(seen));
+
+            Unit sweeper = Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], FreeCell(TerrainType.Plains, c => c.Coordinate.DistanceTo(near.Coordinate) > 2));
+            PlaceMine(Neighbour(sweeper.Cell));
+            Press(sweeper, sweeper.GetComponent<MineSweepAction>());
+            Assert.True(PlayerLoop.RunUntil(() => Object.FindObjectsOfType<AudioSource>().Any(a => a.isPlaying && a.clip.name == "Bark_Mine_Defused"), 100));
+        }
+
+        /// <summary>Kills the unit from the inspector's menu; the volume its death is heard at, whether its death burst emits.</summary>
+        static (float, bool) Die(Unit unit)
+        {
+            var heard = Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying && a.clip.name == "SFX_Unit_Death").ToList();
+            typeof(Health).GetMethod("DebugKill", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(unit.Health, null);
+            PlayerLoop.RunFrames(20);
+            AudioSource death = Object.FindObjectsOfType<AudioSource>().Single(a => a.isPlaying && a.clip.name == "SFX_Unit_Death" && !heard.Contains(a));
+            return (death.volume, unit.transform.Find("UnitDeathExplosion(Clone)").GetComponent<ParticleSystem>().emission.enabled);
         }
 
         /// <summary>The unit was seen off the cells' centres between them, facing the next cell of its path; returns the path.</summary>

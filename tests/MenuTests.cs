@@ -16,6 +16,7 @@ namespace Tests
         {
             PlayerPrefs.SetFloat("MusicVolume", 0.25f);
             OpenMenu();
+            Assert.Equal("Version " + Application.version, GameObject.Find("VersionLabel").GetComponent<Text>().text);
             GameManager manager = GameManager.Instance;
             Assert.Equal(RetroMath.VolumeToDB(0.25f), Volume("MusicVolume"));
             Assert.Equal(RetroMath.VolumeToDB(1f), Volume("MasterVolume"));

@@ -1,4 +1,4 @@
-// Jobs 46-48, 52, 54-57 (elections, newspapers, handover, storm and time of day, intel map, scenario scripting) and the Play helper that drives a mission from the menus.
+// Jobs 32 (build preview), 46-48, 52, 54-57 (elections, newspapers, handover, storm and time of day, intel map, scenario scripting) and the Play helper that drives a mission from the menus.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,6 +17,7 @@ namespace Tests
         public void FirstLightScriptSpawnsLogsAndCompletesObjectivesOnItsTurns()
         {
             Play.Campaign(1);
+            Assert.Equal(GameObject.Find("PatrolZone").transform.position, Camera.main.GetComponent<StrategyCamera>().TargetFocalPoint); // FocusGameCamera, not the HQ
             Assert.Single(Play.Units("Patrol Alpha"));
             Assert.Contains("Operation First Light: the district elders meet on turn 3. Reinforcements arrive on turn 2.", Play.EventLog());
             Assert.Contains("Reinforcements", Play.Notices(2));
@@ -109,12 +110,33 @@ namespace Tests
             Assert.Equal(3, shown.Count(i => i.GetComponent<Village>() != null));
             Assert.DoesNotContain(shown, i => i.GetComponent<Cave>() != null); // until the game is over
             Assert.All(PlayerManager.Instance.EnemyPlayer.AllUnits, u => Assert.Equal(u.Detectable.IsDetectedBy(PlayerType.Human), shown.Contains(u.GetComponent<IntelMapIcon>())));
-            var seen = new List<string>();
-            Play.Answer(seen);
+            Play.Tap(map.GetComponentInChildren<ClosePopupDialogButton>().gameObject);
             Assert.False(map.IsShowing);
             var objectives = Object.FindObjectOfType<ObjectiveDisplay>().GetComponentsInChildren<ObjectiveElement>();
             Assert.Equal(new[] { "Bring four rifle platoons into the district", "Hold the headquarters until the elders meet (turn 3)" },
                 objectives.Select(o => ((Text)o.Get("_titleText")).text));
+        }
+
+        [Fact]
+        public void BuildTargetUnderTheMouseShowsThePreviewOfTheStructure()
+        {
+            OrderTests.StartSkirmish();
+            Cell start = CellManager.Instance.AllCells.First(c => OrderTests.Free(c, TerrainType.Plains) && CellManager.Instance.GetNeighbours(c).Any(n => n.TerrainType == TerrainType.Road)
+                && CellManager.Instance.GetNeighbours(c).Any(n => OrderTests.Free(n, TerrainType.Plains)));
+            Unit mrap = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], start);
+            var build = mrap.GetComponent<BuildRoadAction>();
+            SelectionManager.Instance.SelectObject(mrap.SelectableObject);
+            SelectionManager.Instance.SelectUnitAction(build);
+            Cell site = OrderTests.Neighbour(start);
+            Assert.True(PlayerLoop.RunUntil(() =>
+            {
+                Input.mousePosition = Camera.main.WorldToScreenPoint(site.Position);
+                return CellManager.Instance.MouseCell == site;
+            }, 600));
+            PlayerLoop.RunFrames(2);
+            var preview = (UIManager.MeshPreview)Assert.Single((IList)UIManager.Instance.Get("_previews"));
+            Assert.Equal(((Structure)build.Get("_prefab")).name, preview.mesh.name);
+            Assert.Equal(site.Position, preview.position);
         }
     }
 

@@ -236,20 +236,9 @@ namespace Tests
         [Fact]
         public void DecalProjectsOntoTheReceiverItTouchesAndItsDetailCloudLandsOnIt()
         {
-            var mesh = new Mesh { vertices = new[] { new Vector3(-10f, 0f, -10f), new Vector3(-10f, 0f, 10f), new Vector3(10f, 0f, 10f), new Vector3(10f, 0f, -10f) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
-            mesh.RecalculateNormals();
-            mesh.RecalculateBounds();
-            var ground = new GameObject("Ground");
-            ground.AddComponent<MeshFilter>().sharedMesh = mesh;
-            ground.AddComponent<MeshRenderer>();
-            BBDecalReceiver receiver = ground.AddComponent<BBDecalReceiver>();
-
-            var go = new GameObject("Decal");
-            go.transform.position = new Vector3(3f, 1f, 2f);
-            go.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
-            var decal = go.AddComponent<BBDecalOrthogonal>();
-            Wiring.EditorReset(go);
-            decal.findTargetMeshesMethod = BBDecalFindTargetMeshes.FindOnStartReplace;
+            BBDecalReceiver receiver = Ground();
+            var decal = Decal<BBDecalOrthogonal>(null);
+            GameObject go = decal.gameObject;
             decal.size = new Vector3(4f, 4f, 3f);
             var pebbles = Wiring.Add<DetailCloudRayCast>(go, "Pebbles");
             pebbles.targetMesh = go.GetComponent<MeshFilter>();
@@ -266,6 +255,56 @@ namespace Tests
             Assert.Equal(4f, projected.Max(v => v.z), 3);
             Assert.Equal(10, pebbles.instanceData.Count);
             Assert.All(pebbles.instanceData, d => Assert.Equal(0f, pebbles.transform.TransformPoint(d.position).y, 2));
+        }
+
+        [Fact]
+        public void DecalVariantsClipToTheirOwnShapesAndABatchTakesOverTheBuiltOnes()
+        {
+            BBDecalReceiver receiver = Ground();
+            var batch = new GameObject("Decals");
+            var hexagon = Decal<BBDecalOrthogonalNGon>(batch);
+            hexagon.AngleOffset = 0f;
+            hexagon.Radius = 2f;
+            hexagon.Depth = 3f;
+            var trapezoid = Decal<BBDecalFreeForm>(batch);
+            trapezoid.transform.position = new Vector3(3f, 0.4f, 2f); // no bounds of its own: finds receivers within half a unit
+            trapezoid.affectLayers = -1; // its own Reset hides the base one that picks every layer: set in the Inspector
+            trapezoid.Depth = 3f;
+            trapezoid.Points = new[] { new Vector3(-2f, -2f, 0f), new Vector3(2f, -2f, 0f), new Vector3(1f, 2f, 0f), new Vector3(-1f, 2f, 0f) };
+            var grass = Wiring.Add<DetailCloudMeshDistribute>(trapezoid.gameObject, "Grass");
+            grass.targetMesh = trapezoid.GetComponent<MeshFilter>();
+            var mask = new Texture2D(2, 1);
+            mask.SetPixels(new[] { Color.clear, Color.white });
+            var flowers = Wiring.Add<DetailCloudMeshDistribute>(trapezoid.gameObject, "Flowers").Set("_distributionMethod", DetailCloudMeshDistribute.DistributionMethod.Mesh).Set("_sampleTexture", mask);
+            flowers.targetMesh = grass.targetMesh;
+            var cylinder = Decal<BBDecalCylinder>(batch);
+            cylinder.radius = 2f; // reaches the ground from 1.5 up only at this radius
+            cylinder.transform.position = new Vector3(3f, 1.5f, 2f);
+            PlayerLoop.RunFrames(2);
+
+            Vector3[] hex = hexagon.DecalMesh.vertices.Select(hexagon.transform.TransformPoint).ToArray();
+            Assert.All(hex, v => Assert.Equal(0f, v.y, 2));
+            Assert.All(hex, v => Assert.True(new Vector2(v.x - 3f, v.z - 2f).magnitude < 2.01f));
+            Assert.Equal(1f, hex.Min(v => v.x), 3);
+            Assert.Equal(2f - Mathf.Sqrt(3f), hex.Min(v => v.z), 3);
+            Vector3[] trap = trapezoid.DecalMesh.vertices.Select(trapezoid.transform.TransformPoint).ToArray();
+            Assert.All(trap, v => Assert.Equal(0f, v.y, 2));
+            Assert.Equal(1f, trap.Min(v => v.x), 3);
+            Assert.Equal(4f, trap.Max(v => v.z), 3);
+            Assert.Equal(2f, trap.Where(v => v.z > 3.99f).Min(v => v.x), 3);
+            Assert.Equal(4f, trap.Where(v => v.z > 3.99f).Max(v => v.x), 3);
+            Assert.All(trapezoid.DecalMesh.uv, uv => Assert.True(uv.x > -0.001f && uv.x < 1.001f && uv.y > -0.001f && uv.y < 1.001f));
+            Assert.Equal(10, grass.instanceData.Count);
+            Assert.All(grass.instanceData.Select(d => grass.transform.TransformPoint(d.position)), p => Assert.True(p.y < 0.01f && p.z > -0.01f && p.z < 4.01f && p.x > 0.99f + p.z / 4f && p.x < 5.01f - p.z / 4f));
+            Assert.Equal(10, flowers.instanceData.Count);
+            Assert.All(flowers.instanceData, d => Assert.True(d.uv.x > 0.49f && d.alpha >= 0.5f && flowers.transform.TransformPoint(d.position).x > 2.99f));
+            Assert.Equal(new[] { receiver }, cylinder.targetMeshes);
+            Assert.Equal(0, cylinder.DecalMesh.vertexCount); // its CalculateLocalDecal is empty: nothing to batch
+
+            batch.AddComponent<BBDecalBatch>();
+            PlayerLoop.RunFrame();
+            Assert.False(hexagon.enabled || trapezoid.enabled);
+            Assert.True(cylinder.enabled);
         }
 
         [Fact]
@@ -484,6 +523,28 @@ namespace Tests
             var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
             UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerClickHandler>(target, data, (handler, eventData) => handler.OnPointerClick((UnityEngine.EventSystems.PointerEventData)eventData));
             PlayerLoop.RunFrame();
+        }
+
+        private static BBDecalReceiver Ground()
+        {
+            var mesh = new Mesh { vertices = new[] { new Vector3(-10f, 0f, -10f), new Vector3(-10f, 0f, 10f), new Vector3(10f, 0f, 10f), new Vector3(10f, 0f, -10f) }, triangles = new[] { 0, 1, 2, 0, 2, 3 } };
+            mesh.RecalculateNormals();
+            mesh.RecalculateBounds();
+            var ground = new GameObject("Ground");
+            ground.AddComponent<MeshFilter>().sharedMesh = mesh;
+            ground.AddComponent<MeshRenderer>();
+            return ground.AddComponent<BBDecalReceiver>();
+        }
+
+        private static T Decal<T>(GameObject parent) where T : BBDecalBase
+        {
+            var go = parent == null ? new GameObject(typeof(T).Name) : Wiring.Child(parent, typeof(T).Name);
+            go.transform.position = new Vector3(3f, 1f, 2f);
+            go.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            var decal = go.AddComponent<T>();
+            Wiring.EditorReset(go);
+            decal.findTargetMeshesMethod = BBDecalFindTargetMeshes.FindOnStartReplace;
+            return decal;
         }
     }
 }
