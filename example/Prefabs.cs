@@ -460,6 +460,12 @@ namespace Example
             foreach (string name in new[] { "VehicleHitEffect", "ArtilleryMuzzleFlash", "ArtilleryExplosion", "UnitDeathExplosion", "ExplosionMine", "DefuseMine" })
                 FactoryPrototypes.Add(PlayerLoop.CreatePrefab(name));
             FactoryPrototypes.Find(p => p.name == "UnitDeathExplosion").AddComponent<ParticleSystem>();
+            // A shell's explosion leaves a scorch mark on the ground (faded at once where a structure stands).
+            FactoryPrototypes.Find(p => p.name == "ArtilleryExplosion").AddComponent<ObjectFactorySpawner>().Set("_spawnObject", "ScorchMark");
+            var scorch = PlayerLoop.CreatePrefab("ScorchMark");
+            scorch.AddComponent<ScorchMark>();
+            Wiring.Add<BBDecalOrthogonal>(scorch, "Decal");
+            FactoryPrototypes.Add(scorch);
             var sweep = PlayerLoop.CreatePrefab("MineSweepEffect");
             sweep.AddComponent<MineSweeperEffect>();
             FactoryPrototypes.Add(sweep);

@@ -49,6 +49,7 @@ namespace Tests
             Assert.True(Vector3.Dot(gun.forward, Vector3.right) > 0.99f);
             Assert.True(flashAtMuzzle);
             Assert.Equal(far.Position, GameObject.Find("ArtilleryExplosion(Clone)").transform.position);
+            Assert.Equal(far.Coordinate, Object.FindObjectOfType<ScorchMark>().Coordinate); // the scorch mark it left on the cell
             Assert.True(burst); // the dead unit's particles at its socket
             Assert.True(lowest < start - 5f); // it sank before it was removed
         }

@@ -380,8 +380,12 @@ namespace Tests
             try
             {
                 HeightTester tester = new GameObject("HeightTester").AddComponent<HeightTester>();
+                DebugSpawner spawner = new GameObject("DebugSpawner").AddComponent<DebugSpawner>();
+                spawner.transform.position = new Vector3(9f, 3f, 4f); // dragged in the scene view: it snaps to the hex under it
                 PlayerLoop.RunFrame();
                 Assert.Equal(1f, tester.Get("_flatness"));
+                Assert.Equal(HexCoordinate.FromCartesian(new Vector3(9f, 0f, 4f)).GetCartesian(), spawner.transform.position);
+                Assert.NotEqual(new Vector3(9f, 0f, 4f), spawner.transform.position);
             }
             finally
             {
