@@ -49,8 +49,9 @@ namespace Example
             specialForces.gameObject.AddComponent<RappelFromHelicopters>().Set("_overrideUnloadingAdjacencyRule", true).Set("_unloadRules", new List<RappelFromHelicopters.UnloadRule> // ropes down onto mountains from a hovering helicopter; elsewhere it lands
                 { new RappelFromHelicopters.UnloadRule().Set("_unloadableTerrainMask", BitField.GetMask(TerrainType.Mountains)).Set("_unloadAdjacencyRuleOverride", AdjacencyRule.SameCellOnly),
                   new RappelFromHelicopters.UnloadRule().Set("_unloadableTerrainMask", BitField.Everything).Set("_unloadAdjacencyRuleOverride", AdjacencyRule.SameCellOrNeighbouringCell) });
-            specialForces.GetComponentInChildren<OpacityAnimator>(true).gameObject.AddComponent<ShrinkWhenStoredAnimator>(); // shrinks into its transport
-            specialForces.GetComponentInChildren<OpacityAnimator>(true).gameObject.AddComponent<SquadAnimator>().Set("_animatedSoldierPrefab", Soldier()).Set("_infantryType", InfantryAnimator.InfantryType.US_SF);
+            GameObject squad = specialForces.GetComponentInChildren<OpacityAnimator>(true).gameObject;
+            squad.AddComponent<ShrinkWhenStoredAnimator>(); // shrinks into its transport
+            squad.AddComponent<SquadAnimator>().Set("_animatedSoldierPrefab", Soldier()).Set("_infantryType", InfantryAnimator.InfantryType.US_SF);
             infantry.gameObject.AddComponent<UpgradePromotedUnitAction>().Set("_icon", Wiring.Sprite()).Set("_newUnitPrefab", specialForces.gameObject);
             infantry.gameObject.AddComponent<UnlockUnitActionsWhenFullyPromoted>().Set("_lockedUnitActions", new UnitAction[] { infantry.gameObject.AddComponent<AmbushAction>().Set("_icon", Wiring.Sprite()) }); // veterans lay ambushes
             AnaInfantry = NewUnit("ANA Infantry", UnitType.Infantry, UnitCategory.Infantry, ArmyType.AfghanArmy, 2, 3, 1, 2, OccupancyType.Ground); // trained at a base by a rifle platoon

@@ -1,7 +1,6 @@
 // Jobs 62 (unit animation and combat effects), 16 (structure decals), 61 (listener, detected sounds), 53 (detected particles), 70 (campfire emitters menu).
 using System.Collections.Generic;
 using System.Linq;
-using System.Reflection;
 using Example;
 using UnityEngine;
 using Xunit;
@@ -120,7 +119,7 @@ namespace Tests
 
             Assert.False(smoke.emission.enabled); // out until the visit's cooldown is over
             var controller = village.GetComponentInChildren<ParticleSystemController>();
-            controller.GetType().GetMethods().First(m => m.GetCustomAttribute<ContextMenu>()?.menuItem == "EnableEmitters").Invoke(controller, null);
+            Menu(controller, "EnableEmitters");
             Assert.True(smoke.emission.enabled);
 
             Transform decal = village.transform.Find("VillageDecal(Clone)"), hqDecal = Object.FindObjectOfType<Headquarters>().transform.Find("HQDecal(Clone)");
@@ -157,7 +156,7 @@ namespace Tests
         static (float, bool) Die(Unit unit)
         {
             var heard = Object.FindObjectsOfType<AudioSource>().Where(a => a.isPlaying && a.clip.name == "SFX_Unit_Death").ToList();
-            typeof(Health).GetMethod("DebugKill", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(unit.Health, null);
+            Menu(unit.Health, "Kill");
             PlayerLoop.RunFrames(20);
             AudioSource death = Object.FindObjectsOfType<AudioSource>().Single(a => a.isPlaying && a.clip.name == "SFX_Unit_Death" && !heard.Contains(a));
             return (death.volume, unit.transform.Find("UnitDeathExplosion(Clone)").GetComponent<ParticleSystem>().emission.enabled);

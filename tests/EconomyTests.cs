@@ -1,6 +1,5 @@
 // Jobs 42-45, 49-51, 53, 58, 62, 65, 68-70, 72 (goods, supply, political points, defeat, abilities and their effects, villages, fog, modifiers, pooling, cheats, console) and the rules beneath them.
 using System.Linq;
-using System.Reflection;
 using Example;
 using UnityEngine;
 using UnityEngine.UI;
@@ -411,13 +410,6 @@ namespace Tests
         static Cell Ahead(Cell cell, int cells)
         {
             return CellManager.Instance.GetCellAtPosition(new HexCoordinate(cell.Coordinate.X, -cell.Coordinate.X - cell.Coordinate.Z + cells, cell.Coordinate.Z - cells));
-        }
-
-        /// <summary>Calls the [ContextMenu] method of that name, as the Inspector's menu does.</summary>
-        static void Menu(Component component, string item)
-        {
-            component.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .First(m => m.GetCustomAttribute<ContextMenu>()?.menuItem == item).Invoke(component, null);
         }
     }
 }

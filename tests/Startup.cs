@@ -1,6 +1,7 @@
 // The engine stand-in is one static world: tests run one at a time, each from a clean loop, saves in a temporary folder.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -24,6 +25,13 @@ namespace Tests
         {
             PlayerLoop.Reset();
             Directory.Delete(DataPath, true);
+        }
+
+        /// <summary>Calls the component's [ContextMenu] item, as the Inspector's menu does.</summary>
+        protected static void Menu(Component component, string item)
+        {
+            component.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
+                .Single(m => m.GetCustomAttributes(typeof(ContextMenu), true).Cast<ContextMenu>().Any(a => a.menuItem == item)).Invoke(component, null);
         }
     }
 }

@@ -408,13 +408,6 @@ namespace Tests
             Assert.Equal(2f, spline.spline.ControlPoints[1].time, 4);
         }
 
-        /// <summary>Calls the component's [ContextMenu] item, as the Inspector's menu does.</summary>
-        static void Menu(Component component, string item)
-        {
-            component.GetType().GetMethods(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)
-                .Single(m => m.GetCustomAttributes(typeof(ContextMenu), true).Cast<ContextMenu>().Any(a => a.menuItem == item)).Invoke(component, null);
-        }
-
         [Fact]
         public void HexCoordinatesAndGridFollowTheHexRules()
         {
