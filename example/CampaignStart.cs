@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
@@ -27,17 +26,17 @@ namespace Example
         {
             int level = args.Length > 1 ? int.Parse(args[1]) : 1;
             int rounds = args.Length > 2 ? int.Parse(args[2]) : 3;
-            Queue<string> lines = ReadInput();
+            Queue<string> lines = InputLines.Read();
             Summary.Listen();
             SceneManager.LoadScene(Scenes.Menu);
             PlayerLoop.RunFrames(3);
 
-            ClickButton("CampaignButton");
+            InputLines.Press("CampaignButton");
             PlayerLoop.RunFrames(2);
             var campaignMenu = DialogManager.Instance.GetDialog<CampaignMenu>();
-            Tap(campaignMenu.GetComponentInChildren<CampaignSelectButton>().gameObject);
+            InputLines.Tap(campaignMenu.GetComponentInChildren<CampaignSelectButton>().gameObject);
             System.Console.WriteLine("Campaign menu: \"" + campaignMenu.Title + "\" - " + campaignMenu.Description);
-            ClickButton("SelectLevelButton");
+            InputLines.Press("SelectLevelButton");
             PlayerLoop.RunFrames(2);
 
             var levelMenu = DialogManager.Instance.GetDialog<CampaignLevelMenu>();
@@ -47,10 +46,10 @@ namespace Example
                 System.Console.WriteLine("The campaign has " + buttons.Length + " levels.");
                 return 1;
             }
-            Tap(buttons[level - 1].gameObject);
+            InputLines.Tap(buttons[level - 1].gameObject);
             System.Console.WriteLine("Level " + buttons[level - 1].Order + ": \"" + levelMenu.LevelTitle + "\" - " + levelMenu.LevelDescription);
             if (GameManager.Instance.LevelData != buttons[level - 1].LevelData)
-                ClickButton("StartLevelButton");
+                InputLines.Press("StartLevelButton");
 
             if (!PlayerLoop.RunUntil(() => HumanActive() && PlayerManager.Instance.HumanPlayer.CurrentTurn == 1, MaxFrames))
             {
@@ -68,12 +67,12 @@ namespace Example
         {
             string file = Path.GetFullPath(args.Length > 1 ? args[1] : SaveController.GetFilePath("AUTOSAVE"));
             int rounds = args.Length > 2 ? int.Parse(args[2]) : 1;
-            Queue<string> lines = ReadInput();
+            Queue<string> lines = InputLines.Read();
             Summary.Listen();
             SceneManager.LoadScene(Scenes.Menu);
             PlayerLoop.RunFrames(3);
 
-            ClickButton("LoadButton");
+            InputLines.Press("LoadButton");
             PlayerLoop.RunFrames(2);
             LoadButton entry = Array.Find(DialogManager.Instance.GetDialog<LoadMenu>().GetComponentsInChildren<LoadButton>(),
                 b => b.FilePath != null && Path.GetFullPath(b.FilePath) == file);
@@ -82,8 +81,8 @@ namespace Example
                 System.Console.WriteLine("The load menu does not list " + file);
                 return 1;
             }
-            Tap(entry.gameObject);
-            ClickButton("SelectButton");
+            InputLines.Tap(entry.gameObject);
+            InputLines.Press("SelectButton");
 
             if (!PlayerLoop.RunUntil(() => HumanActive() && !SaveController.IsLoading && SaveController.Instance.WasLoaded, MaxFrames))
             {
@@ -105,12 +104,12 @@ namespace Example
                 int turn = human.CurrentTurn;
                 AnswerPopups();
                 while (lines.Count > 0 && human.IsActive)
-                    Skirmish.Perform(lines.Dequeue());
+                    InputLines.Perform(lines.Dequeue());
                 for (int click = 0; click < 3 && human.IsActive && human.CurrentTurn == turn && !GameManager.Instance.GameOver; click++)
                 {
                     PlayerLoop.RunUntil(() => !CommandManager.Instance.IsCurrentlyExecuting, MaxFrames);
                     AnswerPopups();
-                    ClickButton("EndTurnButton");
+                    InputLines.Press("EndTurnButton");
                     PlayerLoop.RunFrames(2);
                 }
                 bool next = PlayerLoop.RunUntil(() =>
@@ -143,8 +142,8 @@ namespace Example
             var candidates = (Button[])election.Get("_candidateButtons");
             if (election.IsShowing && ((GameObject)election.Get("_selectionRoot")).activeSelf && candidates.Length > 0)
             {
-                Tap(candidates[0].gameObject);
-                Tap(((Button)election.Get("_confirmButton")).gameObject);
+                InputLines.Tap(candidates[0].gameObject);
+                InputLines.Tap(((Button)election.Get("_confirmButton")).gameObject);
                 System.Console.WriteLine("  election: nominated " + (election.SelectedCandidate != null ? election.SelectedCandidate.DisplayName : "nobody"));
                 return;
             }
@@ -159,37 +158,6 @@ namespace Example
         static bool HumanActive()
         {
             return PlayerManager.HasInstance && PlayerManager.Instance.HasCurrentPlayer && PlayerManager.Instance.HumanPlayer.IsActive;
-        }
-
-        static Queue<string> ReadInput()
-        {
-            var lines = new Queue<string>();
-            if (System.Console.IsInputRedirected)
-                for (string line; (line = System.Console.In.ReadLine()) != null;)
-                    if (line.Trim().Length > 0)
-                        lines.Enqueue(line.Trim());
-            return lines;
-        }
-
-        /// <summary>A left click on a UI object, as the EventSystem delivers it to the object's click handlers.</summary>
-        static void Tap(GameObject target)
-        {
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            ExecuteEvents.Execute<IPointerClickHandler>(target, data, (handler, eventData) => handler.OnPointerClick((PointerEventData)eventData));
-            PlayerLoop.RunFrame();
-        }
-
-        static void ClickButton(string name)
-        {
-            foreach (Button button in UnityEngine.Object.FindObjectsOfType<Button>())
-            {
-                if (button.name == name && button.gameObject.activeInHierarchy)
-                {
-                    Tap(button.gameObject);
-                    return;
-                }
-            }
-            System.Console.WriteLine("no button " + name);
         }
     }
 }

@@ -1,7 +1,6 @@
 // Plays a skirmish as a player would: the menu's own buttons start it, input lines drive the human's turns, the end-turn button ends them.
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -12,15 +11,11 @@ namespace Example
     {
         const int MaxFrames = 20000;
 
-        /// <summary>Loads the menu, starts the skirmish with the given map code or seed, plays the rounds; input lines: key K, mouse X Y, click [left|right|middle], wait N.</summary>
-        public static int Play(string mapCodeOrSeed, int rounds, TextReader input)
+        /// <summary>Loads the menu, starts the skirmish with the given map code or seed, plays the rounds, with the input lines (InputLines).</summary>
+        public static int Play(string mapCodeOrSeed, int rounds)
         {
             Summary.Listen();
-            var lines = new Queue<string>();
-            if (System.Console.IsInputRedirected)
-                for (string line; (line = input.ReadLine()) != null;)
-                    if (line.Trim().Length > 0)
-                        lines.Enqueue(line.Trim());
+            Queue<string> lines = InputLines.Read();
 
             SceneManager.LoadScene(Scenes.Menu);
             PlayerLoop.RunFrames(3);
@@ -53,7 +48,7 @@ namespace Example
                 while (lines.Count > 0 && human.IsActive)
                 {
                     SelectableObject selected = SelectionManager.Instance.SelectedObject;
-                    Perform(lines.Dequeue());
+                    InputLines.Perform(lines.Dequeue());
                     if (SelectionManager.Instance.SelectedObject != selected)
                         System.Console.WriteLine("  selected: " + (SelectionManager.Instance.SelectedObject != null ? SelectionManager.Instance.SelectedObject.name : "nothing"));
                 }
@@ -94,39 +89,6 @@ namespace Example
         {
             return PlayerManager.HasInstance && PlayerManager.Instance.HasCurrentPlayer && PlayerManager.Instance.HumanPlayer.IsActive
                 && PlayerManager.Instance.HumanPlayer.CurrentTurn == turn;
-        }
-
-        /// <summary>One input line, given to Input as frames pass.</summary>
-        public static void Perform(string line)
-        {
-            string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
-            switch (words[0])
-            {
-                case "key":
-                    var key = (KeyCode)Enum.Parse(typeof(KeyCode), words[1], true);
-                    Input.SetKey(key, true);
-                    PlayerLoop.RunFrame();
-                    Input.SetKey(key, false);
-                    PlayerLoop.RunFrame();
-                    break;
-                case "mouse":
-                    Input.mousePosition = new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0f);
-                    PlayerLoop.RunFrame();
-                    break;
-                case "click":
-                    int button = words.Length < 2 || words[1] == "left" ? 0 : words[1] == "right" ? 1 : 2;
-                    Input.SetMouseButton(button, true);
-                    PlayerLoop.RunFrame();
-                    Input.SetMouseButton(button, false);
-                    PlayerLoop.RunFrame();
-                    break;
-                case "wait":
-                    PlayerLoop.RunFrames(int.Parse(words[1]));
-                    break;
-                default:
-                    System.Console.WriteLine("unknown input: " + line);
-                    break;
-            }
         }
 
         /// <summary>Clicks the active button of that name, as a player would.</summary>

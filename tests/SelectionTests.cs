@@ -12,17 +12,17 @@ namespace Tests
         public void ClickingACellMovesTheSelectedPlatoonAndClickingAUnitSelectsIt()
         {
             TurnTests.StartSkirmish("7");
-            Skirmish.Perform("key Period");
+            InputLines.Perform("key Period");
             Unit platoon = SelectionManager.Instance.SelectedUnit;
             Assert.NotNull(platoon);
             Assert.Equal(new HexCoordinate(-32, 45, -13), platoon.Cell.Coordinate);
             Cell target = CellManager.Instance.GetCellAtPosition(new HexCoordinate(-30, 43, -13));
 
             MouseClick(target.Position);
-            Skirmish.Perform("wait 300");
+            InputLines.Perform("wait 300");
             Assert.Equal(target, platoon.Cell);
 
-            Skirmish.Perform("click right");
+            InputLines.Perform("click right");
             PlayerLoop.RunFrame();
             Assert.Null(SelectionManager.Instance.SelectedObject);
             MouseClick(platoon.transform.position);
@@ -30,7 +30,7 @@ namespace Tests
 
             // Two units sharing the cell (one on the ground, one in the air): a picker lists both.
             Unit helicopter = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MediumLiftHelicopter], platoon.Cell);
-            Skirmish.Perform("click right");
+            InputLines.Perform("click right");
             PlayerLoop.RunFrame();
             MouseClick(platoon.transform.position);
             PlayerLoop.RunFrame();
@@ -55,7 +55,7 @@ namespace Tests
             Assert.False(near.Detectable.IsDetectedBy(human));
             int points = human.PoliticalPoints;
 
-            Skirmish.Perform("key F7");
+            InputLines.Perform("key F7");
             Assert.IsType<DroneReconPlayerAbility>(SelectionManager.Instance.SelectedPlayerAbility);
             MouseClick(CellManager.Instance.GetNeighbours(target).First().Position);
             OrderTests.RunUntilIdle();
@@ -69,8 +69,8 @@ namespace Tests
         static void MouseClick(Vector3 world)
         {
             Vector3 screen = Camera.main.WorldToScreenPoint(world);
-            Skirmish.Perform("mouse " + screen.x + " " + screen.y);
-            Skirmish.Perform("click");
+            InputLines.Perform("mouse " + screen.x + " " + screen.y);
+            InputLines.Perform("click");
         }
     }
 }

@@ -46,22 +46,22 @@ namespace Tests
             HumanPlayer human = PlayerManager.Instance.HumanPlayer;
             SelectionManager selection = SelectionManager.Instance;
 
-            Skirmish.Perform("key Period");
+            InputLines.Perform("key Period");
             Unit first = selection.SelectedUnit;
             Assert.Contains(first, human.AllUnits);
-            Skirmish.Perform("key Period");
+            InputLines.Perform("key Period");
             Unit second = selection.SelectedUnit;
             Assert.NotSame(first, second);
-            Skirmish.Perform("key Comma");
+            InputLines.Perform("key Comma");
             Assert.Same(first, selection.SelectedUnit);
-            Skirmish.Perform("click right");
+            InputLines.Perform("click right");
             PlayerLoop.RunFrame();
             Assert.Null(selection.SelectedObject);
 
             StrategyCamera camera = GameCamera.Instance.StrategyCamera;
             camera.JumpTo(Vector3.zero);
             PlayerLoop.RunFrames(30);
-            Skirmish.Perform("key F3");
+            InputLines.Perform("key F3");
             Vector3 hq = A11HumanPlayer.Instance.Headquaters.transform.position;
             Assert.Equal(hq, camera.TargetFocalPoint);
         }
