@@ -237,8 +237,8 @@ namespace Example
             return sprite;
         }
 
-        /// <summary>As Unity deserializes a component: null serialized fields of [Serializable] classes, arrays and lists get an empty value.</summary>
-        public static T Defaults<T>(this T component) where T : Component
+        /// <summary>As Unity deserializes a component: null serialized fields of [Serializable] classes (theirs too), arrays and lists get an empty value.</summary>
+        public static T Defaults<T>(this T component) where T : class
         {
             for (Type type = component.GetType(); type != null && type.Assembly != typeof(Component).Assembly; type = type.BaseType)
             {
@@ -251,7 +251,7 @@ namespace Example
                         info.SetValue(component, Array.CreateInstance(t.GetElementType(), 0));
                     else if (!typeof(UnityEngine.Object).IsAssignableFrom(t) && t != typeof(string) && t.IsClass && !t.IsAbstract
                         && (t.IsSerializable || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))) && t.GetConstructor(Type.EmptyTypes) != null)
-                        info.SetValue(component, Activator.CreateInstance(t));
+                        info.SetValue(component, Activator.CreateInstance(t).Defaults());
                 }
             }
             return component;

@@ -12,6 +12,7 @@ namespace Example
         {
             Scenes.Register();
             Random.InitState(1); // Unity seeds it from the clock; a fixed seed makes a run and its input lines repeat.
+            if (args.Length > 1 && args[0] == "editor") return Editor.Open(args[1]);
             if (args.Length > 0 && args[0] == "skirmish")
                 return Skirmish.Play(args.Length > 1 ? args[1] : "", args.Length > 2 ? int.Parse(args[2]) : 1);
             if (args.Length > 0 && args[0] == "campaign")
