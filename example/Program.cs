@@ -1,6 +1,7 @@
 // The start: plays Unity's part. It builds the scenes the game loads by name, loads the entry scene and runs the player loop.
 // `skirmish <map code or seed> <rounds>` starts behind the licence check, at the menu, and plays a skirmish (Skirmish.cs);
-// `campaign <level number> <rounds>` plays a campaign level, `load <save file> <rounds>` a saved game (CampaignStart.cs).
+// `campaign <level number> <rounds>` plays a campaign level, `load <save file> <rounds>` a saved game (CampaignStart.cs);
+// `editor <scene name>` opens a scene in edit mode for the authoring tools (Editor.cs).
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -12,7 +13,8 @@ namespace Example
         {
             Scenes.Register();
             Random.InitState(1); // Unity seeds it from the clock; a fixed seed makes a run and its input lines repeat.
-            if (args.Length > 1 && args[0] == "editor") return Editor.Open(args[1]);
+            if (args.Length > 1 && args[0] == "editor")
+                return Editor.Open(args[1]);
             if (args.Length > 0 && args[0] == "skirmish")
                 return Skirmish.Play(args.Length > 1 ? args[1] : "", args.Length > 2 ? int.Parse(args[2]) : 1);
             if (args.Length > 0 && args[0] == "campaign")
