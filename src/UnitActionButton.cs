@@ -26,9 +26,14 @@ public class UnitActionButton : ButtonBehaviour
         _tooltip.SetText(action.GetTooltipText());
         transform.SetSiblingIndex(slot);
 
-        if (_hotkey != null && slot < 10)
+        if (_hotkey != null)
         {
-            _hotkey.SetKey(A11HUDActions.Action.UnitAction1 + slot);
+            // The Return to HQ order answers its own key; past the tenth slot the others have none.
+            _hotkey.enabled = slot < 10 || action is MoveToHQAction;
+            if (_hotkey.enabled)
+            {
+                _hotkey.SetKey(action is MoveToHQAction ? A11HUDActions.Action.ReturnToHQ : A11HUDActions.Action.UnitAction1 + slot);
+            }
         }
     }
 

@@ -1,4 +1,4 @@
-// Jobs 19 and 50: selecting and ordering with the mouse through PlayerInput, the drone recon ability.
+// Jobs 19 and 50: selecting and ordering with the mouse through PlayerInput and with the action bar's keys, the drone recon ability.
 using System.Linq;
 using Example;
 using UnityEngine;
@@ -42,6 +42,24 @@ namespace Tests
             PlayerLoop.RunFrame();
             Assert.Same(helicopter, SelectionManager.Instance.SelectedUnit);
             Assert.False(picker.IsShowing);
+        }
+
+        [Fact]
+        public void ActionBarKeysEndAtTheTenthSlotAndBackspaceReturnsToHeadquarters()
+        {
+            TurnTests.StartSkirmish("7");
+            Unit mrap = Play.Units("MRAP")[0];
+            SelectionManager.Instance.SelectObject(mrap.SelectableObject);
+            PlayerLoop.RunFrame();
+            Skirmish.Perform("key Escape"); // its eleventh order (deliver aid) has no key
+            Assert.IsType<MoveAction>(SelectionManager.Instance.SelectedUnitAction);
+
+            Unit platoon = OrderTests.Spawn(Prefabs.UsUnits[UnitType.Infantry], CellManager.Instance.GetCellAtPosition(new HexCoordinate(-30, 43, -13)));
+            SelectionManager.Instance.SelectObject(platoon.SelectableObject);
+            PlayerLoop.RunFrame();
+            Skirmish.Perform("key Backspace");
+            Skirmish.Perform("wait 300");
+            Assert.Equal(mrap.Cell, platoon.Cell);
         }
 
         [Fact]
