@@ -195,7 +195,8 @@ namespace Example
             go.AddComponent<ParticlesOnDeath>().Set("_deathParticlesPrefab", "UnitDeathExplosion").Set("_transformSocket", new TransformSocket());
             go.AddComponent<MoveAction>().Set("_icon", Wiring.Sprite()).Set("_traversalRates", TraversalRates(category, moves));
             if (strength > 0)
-                go.AddComponent<DirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatStrength", strength).Set("_actionPointCost", 0); // the attack spends all points itself
+                go.AddComponent<DirectCombatAction>().Set("_icon", Wiring.Sprite()).Set("_combatStrength", strength).Set("_actionPointCost", 0) // the attack spends all points itself
+                    .Set("_structureAttackMask", army.IsHuman() ? BitField.GetMask(StructureType.Village, StructureType.OpiumCrop) : 0); // the enemy's structures: caves and opium fields
             else
                 go.AddComponent<IneffectualDefender>().Set("_combatStrength", 1); // no attack of its own, still defends
             go.AddComponent<WoundedStatusAffector>();
@@ -273,6 +274,7 @@ namespace Example
         {
             GameObject opium = NewStructure("Opium Field", ArmyType.Militia, StructureType.OpiumCrop);
             opium.AddComponent<OpiumCrop>();
+            opium.AddComponent<DefensibleStructure>(); // stands in close combat (no garrison: strength 0)
             foreach (CellObject prefab in new CellObject[] { Mines[(int)MineType.IED], opium.GetComponent<Structure>() })
                 MilitiaInfantry.gameObject.AddComponent<BuildCellObjectAction>()
                     .Set("_icon", Wiring.Sprite())
@@ -362,6 +364,7 @@ namespace Example
 
             Cave = NewStructure("Cave", ArmyType.Taliban, StructureType.Village);
             Cave.AddComponent<Cave>();
+            Cave.AddComponent<DefensibleStructure>(); // stands in close combat (no garrison: strength 0)
             // Their icons on the intel map: a cave's shows once the game is over, a FOB's shows its extension.
             foreach (GameObject mapped in new[] { Headquarters, Village })
                 Wiring.Fill(mapped.AddComponent<IntelMapIcon>());

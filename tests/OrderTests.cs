@@ -48,6 +48,20 @@ namespace Tests
         }
 
         [Fact]
+        public void PlatoonsBesideTheTalibanCaveDestroyItInCloseCombat()
+        {
+            Play.Campaign(2);
+            Structure cave = Object.FindObjectOfType<Cave>().Structure;
+            foreach (Cell beside in CellManager.Instance.GetNeighbours(cave.Cell).Take(3))
+            {
+                Unit platoon = Spawn(Prefabs.UsUnits[UnitType.Infantry], beside);
+                Order(platoon, platoon.GetComponent<DirectCombatAction>(), cave.Cell);
+            }
+            Assert.True(cave.Health.IsDead);
+            Assert.Equal(ScenarioStatus.Completed, Scenario.Instance.GetObjective("cave").ScenarioStatus); // level 2's objective
+        }
+
+        [Fact]
         public void CombatChanceIsStrengthAgainstStrengthWithModifiers()
         {
             StartSkirmish();
