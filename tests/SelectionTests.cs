@@ -51,14 +51,14 @@ namespace Tests
             Unit mrap = Play.Units("MRAP")[0];
             SelectionManager.Instance.SelectObject(mrap.SelectableObject);
             PlayerLoop.RunFrame();
-            Skirmish.Perform("key Escape"); // its eleventh order (deliver aid) has no key
+            InputLines.Perform("key Escape"); // its eleventh order (deliver aid) has no key
             Assert.IsType<MoveAction>(SelectionManager.Instance.SelectedUnitAction);
 
             Unit platoon = OrderTests.Spawn(Prefabs.UsUnits[UnitType.Infantry], CellManager.Instance.GetCellAtPosition(new HexCoordinate(-30, 43, -13)));
             SelectionManager.Instance.SelectObject(platoon.SelectableObject);
             PlayerLoop.RunFrame();
-            Skirmish.Perform("key Backspace");
-            Skirmish.Perform("wait 300");
+            InputLines.Perform("key Backspace");
+            InputLines.Perform("wait 300");
             Assert.Equal(mrap.Cell, platoon.Cell);
         }
 
