@@ -250,7 +250,7 @@ namespace Example
             HudButton(hud, "SupplyDropButton", A11HUDActions.Action.SupplyAbility).onClick.AddListener(() => selection.SelectPlayerAbility(supply));
             DroneReconPlayerAbility drone = human.GetComponent<DroneReconPlayerAbility>();
             HudButton(hud, "DroneButton", A11HUDActions.Action.DroneAbility).onClick.AddListener(() => selection.SelectPlayerAbility(drone));
-            Wiring.Ui<UnitActionBar>(controls.gameObject, "UnitActionBar");
+            ((GameObject)Wiring.Ui<UnitActionBar>(controls.gameObject, "UnitActionBar").Get("_unitActionButtonPrefab")).name = "UnitActionButton";
             Wiring.Ui<ObjectiveDisplay>(hud, "ObjectiveDisplay");
             controls.gameObject.SetActive(false); // hidden until the human's turn shows it, so the action bar listens once the game has started
 
@@ -274,6 +274,7 @@ namespace Example
             Wiring.Add<Image>(stat, "Icon");
             Wiring.Add<Text>(stat, "Value");
             Wiring.Add<CancelUnitRenameButton>(ui.RenameUnitDialog.gameObject, "CancelButton");
+            ui.RenameUnitDialog.gameObject.SetActive(false); // hidden until a click on the unit's name opens it
             var baseDialog = (Component)ui.Get("_baseDialog");
             Wiring.Ui<GarrisonedUnitTrainingDisplay>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "TrainingDisplay");
             Wiring.Ui<DegarrisonElementAction>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "DegarrisonButton"); // a row's button: select (ungarrison) or unload the unit
@@ -282,7 +283,9 @@ namespace Example
             CampaignMenus.BuildPauseMenu(ui.PauseMenu, hud);
             CampaignMenus.BuildElectionDialog(ui.ElectionDialog);
             ui.IntelMap.Timeline.Set("_timelineSpriteLibrary", CampaignAssets.TimelineSprites).gameObject.AddComponent<SaveTarget>().Set("_prefab", "");
-            Wiring.Add<Text>(((Button)ui.EventLog.Get("_messagePrefab")).gameObject, "Text");
+            var message = ((Button)ui.EventLog.Get("_messagePrefab")).gameObject;
+            Wiring.Add<Text>(message, "Text");
+            message.AddComponent<EventLogReader>(); // the start's: reads each message for the summary as it is added
             foreach (string placed in new[] { "_attackPrompt", "_combatChanceDisplay" })
                 ((Component)ui.Get(placed)).gameObject.AddComponent<RectTransform>();
             ((Component)ui.IntelMap.Get("_iconPrefab")).gameObject.AddComponent<RectTransform>(); // placed on the map by its anchors

@@ -82,6 +82,9 @@ namespace Example
                 case "type":
                     Type(words[1], string.Join(" ", words.GetRange(2, words.Count - 2)));
                     break;
+                case "show":
+                    Summary.Print("show");
+                    break;
                 case "inspector":
                     Inspector.Run(words.GetRange(1, words.Count - 1));
                     PlayerLoop.RunFrame();
@@ -95,7 +98,7 @@ namespace Example
         /// <summary>A left click on the n-th active UI object of that name, delivered as the EventSystem delivers it to the object's click handlers.</summary>
         public static void Press(string name, int n = 1)
         {
-            GameObject target = Nth(name, n, go => go.GetComponent<IPointerClickHandler>() != null);
+            GameObject target = Nth(name, n, Pressable);
             if (target != null)
                 Tap(target);
         }
@@ -111,7 +114,7 @@ namespace Example
         /// <summary>Typing into an input field and Return (its text, then onEndEdit), or dragging a slider to a value.</summary>
         static void Type(string name, string text)
         {
-            GameObject target = Nth(name, 1, go => go.GetComponent<InputField>() != null || go.GetComponent<Slider>() != null);
+            GameObject target = Nth(name, 1, Typeable);
             if (target == null)
                 return;
             InputField field = target.GetComponent<InputField>();
@@ -123,6 +126,26 @@ namespace Example
             else
                 target.GetComponent<Slider>().value = Number(text);
             PlayerLoop.RunFrame();
+        }
+
+        /// <summary>What `press` reaches: an object with a click handler.</summary>
+        public static bool Pressable(GameObject go)
+        {
+            return go.GetComponent<IPointerClickHandler>() != null;
+        }
+
+        /// <summary>What `type` reaches: an input field or a slider.</summary>
+        public static bool Typeable(GameObject go)
+        {
+            return go.GetComponent<InputField>() != null || go.GetComponent<Slider>() != null;
+        }
+
+        /// <summary>The name that `press` and `type` take (quoted when it has spaces), and for `press` the number when the name repeats among the active objects it reaches.</summary>
+        public static string Reach(GameObject target, List<GameObject> active)
+        {
+            List<GameObject> found = active.FindAll(go => go.name == target.name && Pressable(go));
+            string name = target.name.Contains(" ") ? "\"" + target.name + "\"" : target.name;
+            return found.Count > 1 && Pressable(target) ? name + " " + (found.IndexOf(target) + 1) : name;
         }
 
         static GameObject Nth(string name, int n, Func<GameObject, bool> kind)

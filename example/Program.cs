@@ -1,6 +1,7 @@
 // The start: plays Unity's part. It builds the scenes the game loads by name, loads the entry scene and runs the player loop.
 // `skirmish <map code or seed> <rounds>` starts behind the licence check, at the menu, and plays a skirmish (Skirmish.cs);
-// `campaign <level number> <rounds>` plays a campaign level, `load <save file> <rounds>` a saved game (CampaignStart.cs).
+// `campaign <level number> <rounds>` plays a campaign level, `load <save file> <rounds>` a saved game (CampaignStart.cs);
+// `menu <rounds>` leaves the title menu to the input lines and plays the mission they start (Mission.cs).
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -18,6 +19,8 @@ namespace Example
                 return CampaignStart.Campaign(args);
             if (args.Length > 0 && args[0] == "load")
                 return CampaignStart.Load(args);
+            if (args.Length > 0 && args[0] == "menu")
+                return Mission.Menu(args);
 
             SceneManager.LoadScene(Scenes.Entry);
             bool refused = PlayerLoop.RunUntil(() => SceneManager.GetActiveScene().name == Scenes.DrmFailed, 3000);
