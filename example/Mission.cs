@@ -63,28 +63,28 @@ namespace Example
             return Play(rounds, lines);
         }
 
-        /// <summary>Plays rounds from the current turn: the input lines, then (once they are used up) the end-turn button; a summary after each round and the debrief at the end.</summary>
+        /// <summary>Plays rounds from the current turn: the input lines, then (once they are used up) the end-turn button; a summary after each round,
+        /// and when the mission ends (the debrief) or is left for the title menu, the lines that remain.</summary>
         static int Play(int rounds, Queue<string> lines)
         {
             HumanPlayer human = PlayerManager.Instance.HumanPlayer;
             for (int round = 0; round < rounds && !GameManager.Instance.GameOver; round++)
             {
                 int turn = human.CurrentTurn;
-                while (lines.Count > 0 && human.IsActive && human.CurrentTurn == turn)
+                while (lines.Count > 0 && HumanActive() && human.CurrentTurn == turn)
                     Perform(lines);
-                if (lines.Count == 0)
+                if (lines.Count == 0 && HumanActive())
                     EndTurn(human, turn);
                 bool next = Wait(() => !PlayerManager.HasInstance || (HumanActive() && human.CurrentTurn > turn) || GameManager.Instance.GameOver, lines);
                 if (!PlayerManager.HasInstance)
-                {
-                    System.Console.WriteLine("=== the mission was left at turn " + turn);
-                    return 0;
-                }
+                    break;
                 Summary.Print((GameManager.Instance.GameOver ? "game over at turn " : "after turn ") + turn + (SaveController.HasAutoSave ? " (autosaved: " + Path.GetFileName(SaveController.AutoSaveName) + ")" : ""));
                 if (!next)
                     break;
             }
-            if (GameManager.Instance.GameOver)
+            if (!PlayerManager.HasInstance)
+                System.Console.WriteLine("=== back at the title menu");
+            else if (GameManager.Instance.GameOver)
             {
                 PlayerLoop.RunFrames(2);
                 DebriefDialog debrief = UIManager.Instance.DebriefDialog;
@@ -93,6 +93,10 @@ namespace Example
                     System.Console.WriteLine("  " + line.Trim());
                 Summary.PrintLog();
             }
+            else
+                return 0;
+            while (lines.Count > 0) // the debrief's buttons, or the title menu's
+                Perform(lines);
             return 0;
         }
 
@@ -126,7 +130,7 @@ namespace Example
         static void EndTurn(HumanPlayer human, int turn)
         {
             Text label = UnityEngine.Object.FindObjectOfType<EndTurnButton>().GetComponentInChildren<Text>(true);
-            Func<bool> on = () => human.IsActive && human.CurrentTurn == turn && !GameManager.Instance.GameOver;
+            Func<bool> on = () => HumanActive() && human.CurrentTurn == turn && !GameManager.Instance.GameOver;
             for (int click = 0; click < 4 && on(); click++)
             {
                 int quiet = 0;

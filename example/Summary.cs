@@ -23,6 +23,7 @@ namespace Example
                 s_logged.Add(type == LogType.Log ? condition : type + ": " + condition);
         }
 
+        /// <summary>The summary: the mission's state (when one is on) and all of the screen, what the game logged and the event log's new messages.</summary>
         public static void Print(string title)
         {
             if (!PlayerManager.HasInstance)
