@@ -1105,7 +1105,7 @@ public class ProceduralLevel : LevelBuilder
 
         if (activeHighwayCells.Count > 0)
         {
-            activeHighwayCells.Sort((a, b) => UnityEngine.Random.Range(-5, 5));
+            activeHighwayCells.Shuffle();
 
             for (int i = 0; i < _maxHighwayConnections && i < activeHighwayCells.Count; i++)
             {

@@ -171,8 +171,8 @@ namespace Tests
             Assert.NotEmpty(between); // moved smoothly through the cells, not set from centre to centre
             foreach (var s in between)
             {
-                Vector3 ahead = path[path.IndexOf(s.cell) + 1].Position - s.cell.Position;
-                Assert.True(Vector3.Angle(s.forward, ahead) < 30f, $"faces {s.forward} on the way to {ahead}");
+                Vector3 ahead = (path[path.IndexOf(s.cell) + 1].Position - s.cell.Position).WithY(0f); // the way on, whatever the ground's slope
+                Assert.True(Vector3.Angle(s.forward.WithY(0f), ahead) < 30f, $"faces {s.forward} on the way to {ahead}");
             }
             return path;
         }

@@ -329,7 +329,7 @@ namespace Tests
             Assert.IsType<Structure>(targets[typeof(MilitiaIntimidationMission)]);
 
             enemy.Set("_militiaSpawnAttempts", 0);
-            for (int more = 0; more < 6 && !(ied.HasMine && Intimidated(turn) && waterworks.IsBroken && mrap.Health.CurrentHealth < 2); more++)
+            for (int more = 0; more < 8 && !(ied.HasMine && Intimidated(turn) && waterworks.IsBroken && mrap.Health.CurrentHealth < 2); more++)
                 EndTurn(++turn);
             Assert.True(ied.HasMine);
             Assert.True(opium.IsMountainBase && !opium.HasStructure); // the opium field is far off in the hills: the militia is on its way

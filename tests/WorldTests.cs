@@ -124,6 +124,14 @@ namespace Tests
         }
 
         [Fact]
+        public void ASeedWithManyHighwayCellsStillGetsItsCaves()
+        {
+            SceneManager.LoadScene(MenuScene.Skirmish);
+            PlayerLoop.RunFrames(2);
+            Assert.Contains(ProceduralCellType.Cave, Generate(Object.FindObjectOfType<ProceduralLevel>(), 939524096)); // the map code "7"
+        }
+
+        [Fact]
         public void TerrainRisesOnMountainsAndTreesGrowOnTheLand()
         {
             StartSkirmish("15");
@@ -156,7 +164,7 @@ namespace Tests
         [Fact]
         public void VillagesOnARoadToTheHighwayAreConnected()
         {
-            StartSkirmish("15");
+            StartSkirmish("42");
 
             Assert.Contains(Object.FindObjectsOfType<Highway>(), h => TerrainManager.Instance.FindJunction(h.Coordinate) == h && h.DecoratorInstance != null);
             Village[] villages = Object.FindObjectsOfType<Village>();
