@@ -167,6 +167,7 @@ namespace Tests
             Assert.Equal(typed.ToKeyCode(), GameManager.Instance.SkirmishData.ToKeyCode());
             Assert.Equal(MenuScene.Skirmish, SceneManager.GetActiveScene().name);
             Assert.Equal(45, Scenario.Instance.MaxTurns);
+            Assert.All(Object.FindObjectsOfType<Village>(), v => Assert.Equal(40, v.HeartsAndMinds));
         }
 
         [Fact]
