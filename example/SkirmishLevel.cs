@@ -13,7 +13,20 @@ namespace Example
             Trees(Terrain(new Vector3(-600f, 0f, -350f), new Vector3(1200f, 200f, 700f)));
 
             new GameObject("ProceduralLevel").AddComponent<ProceduralLevel>()
-                .Set("_rangeValidation", new ProceduralLevel.RangeValidation())
+                .Set("_rangeValidation", new ProceduralLevel.RangeValidation()
+                    .Set("_enabled", true)
+                    .Set("_highwayChance", 1f)
+                    .Set("_villageCount", new IntRange(5, 5))
+                    .Set("_riverCount", Curves(1f)[0])
+                    .Set("_mountainEdgeRoughness", new FloatRange(0f, 0.4f))
+                    .Set("_expandPlains", new IntRange(1, 9))
+                    .Set("_plainsSpots", new IntRange(1, 9))
+                    .Set("_mountainSmoothingIterations", new IntRange(0, 2))
+                    .Set("_villageAccessibilityCurves", Curves(1f, 0.75f, 0.5f))
+                    .Set("_villageRoadCurves", Curves(0.5f, 0.25f, 0f))
+                    .Set("_passProbablity", new AnimationCurve[0])
+                    .Set("_maxHighwayConnections", new IntRange(1, 5))
+                    .Set("_mountainCurves", Curves(1f, 0.5f, 0f)))
                 .Set("_highwayCosts", Costs(50f, 1f, 100f, 0.5f, 1f, 10f, 100f))
                 .Set("_hqAccessCosts", Costs(50f, 1f, 100f, 0.5f, 0.5f, 10f, 100f))
                 .Set("_riverCosts", Costs(20f, 1f, 50f, 5f, 5f, 0f, 100f))
@@ -62,6 +75,12 @@ namespace Example
                     .Set("_prototypes", new List<GameObject> { PlayerLoop.CreatePrefab(layer + "Tree") })
                     .Set("_heightScale", new FloatRange(0.8f, 1.2f))
                     .Set("_widthScale", new FloatRange(0.8f, 1.2f)));
+        }
+
+        /// <summary>One constant curve per terrain type (Plains, Mixed, Mountainous); the mountain curves give how plain the map is, 0.5 (Mixed) giving the level's own values.</summary>
+        static AnimationCurve[] Curves(params float[] values)
+        {
+            return System.Array.ConvertAll(values, v => new AnimationCurve(new Keyframe(0f, v)));
         }
 
         /// <summary>Path costs per cell type (as ProceduralCellType orders them): mountains, plains, cliffs, roads and highway, water, villages and the HQ.</summary>

@@ -132,6 +132,16 @@ namespace Tests
         }
 
         [Fact]
+        public void TheTerrainTypeMakesTheMapPlainerOrMoreMountainous()
+        {
+            SceneManager.LoadScene(MenuScene.Skirmish);
+            PlayerLoop.RunFrames(2);
+            var level = Object.FindObjectOfType<ProceduralLevel>();
+            int Mountains(SkirmishData.TerrainType terrain) => Generate(level, 7, (int)terrain).Count(t => t == ProceduralCellType.Mountains);
+            Assert.True(Mountains(SkirmishData.TerrainType.Plains) < Mountains(SkirmishData.TerrainType.Mountainous));
+        }
+
+        [Fact]
         public void TerrainRisesOnMountainsAndTreesGrowOnTheLand()
         {
             StartSkirmish("15");
@@ -495,9 +505,9 @@ namespace Tests
             }
         }
 
-        static List<ProceduralCellType> Generate(ProceduralLevel level, int seed)
+        static List<ProceduralCellType> Generate(ProceduralLevel level, int seed, int terrainType = 1)
         {
-            level.SetSeed(seed, 1);
+            level.SetSeed(seed, terrainType);
             level.Initialize();
             Assert.True(PlayerLoop.RunUntil(() => level.IsReady, 2000));
             var cells = new List<ProceduralCell>();
