@@ -198,8 +198,8 @@ public class ScenarioObjective
     [SerializeField]private string _title;
     [SerializeField, ObjectiveKey("< Start >")]private string _showOn;
 
-    private bool _visible;
-    private ScenarioStatus _scenarioStatus = ScenarioStatus.Pending;
+    [SerializeField]private bool _visible;
+    [SerializeField]private ScenarioStatus _scenarioStatus = ScenarioStatus.Pending;
 
 
 

@@ -183,6 +183,26 @@ namespace Tests
             Assert.Equal(units, Units());
         }
 
+        [Fact]
+        public void ALoadedCampaignKeepsItsCompletedObjectiveAndIsWonOnTime()
+        {
+            Play.Campaign(1);
+            Scenario.Instance.GetObjective("reinforce").SetStatus(ScenarioStatus.Completed); // as the level's script sets it
+            Play.EndTurn();
+            string save = SaveController.AutoSaveName;
+            Skirmish.Click("PauseButton");
+            Assert.True(Skirmish.RunUntil(() => UIManager.Instance.PauseMenu.IsShowing));
+            Skirmish.Click("QuitButton");
+            Assert.True(PlayerLoop.RunUntil(() => DialogManager.HasInstance && DialogManager.Instance.TopDialog is MainMenu, 2000));
+            SaveController.LoadGame(save); // as the load menu's select button does
+            Assert.True(Skirmish.RunUntil(() => SaveController.HasInstance && SaveController.Instance.WasLoaded && Skirmish.HumanTurn(2)));
+
+            Assert.True(Scenario.Instance.GetObjective("reinforce").IsCompleted);
+            Play.EndTurn(); // the elders meet
+            Assert.True(GameManager.Instance.GameOver);
+            Assert.Equal(ScenarioStatus.Completed, Scenario.Instance.EvaluateScenarioStatus());
+        }
+
         static void QuitAndContinue(int turn)
         {
             Skirmish.Click("PauseButton");
