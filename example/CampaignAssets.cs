@@ -79,7 +79,7 @@ namespace Example
             var complete = Award<CompleteLevel>(AwardType.CompleteLevel, "Campaign Medal", "Complete every mission of the campaign.", AwardCondition.EvaluateType.Victory)
                 .Set("_complete", CompleteLevel.CompleteType.All)
                 .Set("_levels", Array.ConvertAll(Levels, l => Make<CompleteLevel.LevelAndCount>("_level", l, "_count", 1)));
-            var victories = Award<VictoryCount>(AwardType.VictoryCount, "Bronze Star", "Win two missions in a row.", AwardCondition.EvaluateType.GameOver)
+            var victories = Award<VictoryCount>(AwardType.VictoryCount, "Bronze Star", "Win two missions in a row.", AwardCondition.EvaluateType.Victory)
                 .Set("_successive", true)
                 .Set("_victoryCount", 2);
             var casualties = Award<CasualtyCount>(AwardType.CasualtyCount, "Combat Action Ribbon", "Defeat three Taliban units.", AwardCondition.EvaluateType.Event)

@@ -198,6 +198,21 @@ namespace Tests
             Assert.Subset(new HashSet<AwardType>((List<AwardType>)SavedProfile().Get("_awards")), new HashSet<AwardType>(AtGameOver));
         }
 
+        [Fact]
+        public void TheBronzeStarCountsVictoriesNotDefeats()
+        {
+            Play.Campaign(1);
+            Scenario.Instance.GetObjective("reinforce").SetStatus(ScenarioStatus.Failed); // the mission is lost
+            Assert.True(GameManager.Instance.GameOver);
+
+            Play.Campaign(1);
+            Play.EndTurn();
+            Play.EndTurn(); // the elders meet: the mission is won
+            Assert.True(GameManager.Instance.GameOver);
+            Assert.False(PlayerProfile.Instance.HasAward(AwardType.VictoryCount));
+            Assert.EndsWith("[1 of 2]", CampaignAssets.Campaign.FindAwardCondition(AwardType.VictoryCount).GetFullAwardDescription());
+        }
+
         static ProfileData SavedProfile()
         {
             return JsonUtility.FromJson<ProfileData>(PlayerPrefs.GetString(PlayerProfile.PlayerPrefsKey));
