@@ -145,7 +145,7 @@ public class Console : MonoBehaviour
         logs.Add(new Log(logString, stackTrace, type));
 
         if (logs.Count > maxLogs)
-            logs.RemoveRange(maxLogs, logs.Count - maxLogs);
+            logs.RemoveRange(0, logs.Count - maxLogs);
 
     }
 

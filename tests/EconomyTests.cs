@@ -308,6 +308,17 @@ namespace Tests
         }
 
         [Fact]
+        public void TheConsoleKeepsTheNewestLogsPastItsLimit()
+        {
+            Play.Campaign(1);
+            var console = Object.FindObjectOfType<Console>();
+            for (int i = 0; i <= console.maxLogs; i++)
+                Debug.Log("line " + i);
+            Assert.Equal(console.maxLogs, console.logs.Count);
+            Assert.Equal("line " + console.maxLogs, console.logs.Last().logString);
+        }
+
+        [Fact]
         public void VisitingAVillageWinsHeartsAndMinds()
         {
             Play.Campaign(1);
