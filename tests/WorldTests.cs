@@ -124,6 +124,24 @@ namespace Tests
         }
 
         [Fact]
+        public void ASeedWithManyHighwayCellsStillGetsItsCaves()
+        {
+            SceneManager.LoadScene(MenuScene.Skirmish);
+            PlayerLoop.RunFrames(2);
+            Assert.Contains(ProceduralCellType.Cave, Generate(Object.FindObjectOfType<ProceduralLevel>(), 939524096)); // the map code "7"
+        }
+
+        [Fact]
+        public void TheTerrainTypeMakesTheMapPlainerOrMoreMountainous()
+        {
+            SceneManager.LoadScene(MenuScene.Skirmish);
+            PlayerLoop.RunFrames(2);
+            var level = Object.FindObjectOfType<ProceduralLevel>();
+            int Mountains(SkirmishData.TerrainType terrain) => Generate(level, 7, (int)terrain).Count(t => t == ProceduralCellType.Mountains);
+            Assert.True(Mountains(SkirmishData.TerrainType.Plains) < Mountains(SkirmishData.TerrainType.Mountainous));
+        }
+
+        [Fact]
         public void TerrainRisesOnMountainsAndTreesGrowOnTheLand()
         {
             StartSkirmish("15");
@@ -156,7 +174,7 @@ namespace Tests
         [Fact]
         public void VillagesOnARoadToTheHighwayAreConnected()
         {
-            StartSkirmish("15");
+            StartSkirmish("42");
 
             Assert.Contains(Object.FindObjectsOfType<Highway>(), h => TerrainManager.Instance.FindJunction(h.Coordinate) == h && h.DecoratorInstance != null);
             Village[] villages = Object.FindObjectsOfType<Village>();
@@ -487,9 +505,9 @@ namespace Tests
             }
         }
 
-        static List<ProceduralCellType> Generate(ProceduralLevel level, int seed)
+        static List<ProceduralCellType> Generate(ProceduralLevel level, int seed, int terrainType = 1)
         {
-            level.SetSeed(seed, 1);
+            level.SetSeed(seed, terrainType);
             level.Initialize();
             Assert.True(PlayerLoop.RunUntil(() => level.IsReady, 2000));
             var cells = new List<ProceduralCell>();
