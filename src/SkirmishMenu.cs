@@ -161,7 +161,7 @@ public class SkirmishMenu : Dialog
     public void ResetToClassic()
     {
        _skirmishData.ResetToClassic();
-       Populate(_skirmishData);
+       Populate(new SkirmishData(_skirmishData.ToKeyCode()));
     }
 
 	//=====================================================================================

@@ -171,6 +171,20 @@ namespace Tests
         }
 
         [Fact]
+        public void ClassicButtonRestoresTheClassicOptions()
+        {
+            OpenMenu();
+            Click("SkirmishButton");
+            var menu = DialogManager.Instance.GetDialog<SkirmishMenu>();
+            Tap(Child(menu, "VictoryType", "Hearts And Minds"));
+            Tap(Child(menu, "StartingPoliticalPoints", "5000"));
+            Click("ClassicButton");
+            Assert.True(Child(menu, "VictoryType", "Number Of Turns").GetComponent<Toggle>().isOn);
+            Assert.True(Child(menu, "StartingPoliticalPoints", "10000").GetComponent<Toggle>().isOn);
+            Assert.Equal(SkirmishData.VictoryType.Number_Of_Turns, menu.GetSkirmishData().victoryType);
+        }
+
+        [Fact]
         public void ContinueButtonLoadsTheAutosave()
         {
             string save = PlayFirstRoundAndQuit(out string key);
