@@ -56,6 +56,7 @@ namespace Example
                 var row = Wiring.Child(go, name);
                 row.AddComponent<ToggleGroup>();
                 row.AddComponent<CanvasGroup>();
+                Wiring.Add<Text>(row, "Title").text = System.Text.RegularExpressions.Regex.Replace(name, "\\B[A-Z]", " $0").ToUpper();
                 return Wiring.Child(row, "Options").AddComponent<RectTransform>();
             }
 

@@ -93,6 +93,8 @@ namespace Example
         static Dictionary<string, List<string>> Screen()
         {
             var screen = new Dictionary<string, List<string>> { { "page", Page() } };
+            if (GUIUtility.systemCopyBuffer != "")
+                screen["clipboard"] = new List<string> { "  clipboard: " + GUIUtility.systemCopyBuffer };
             if (!PlayerManager.HasInstance)
                 return screen;
             SelectableObject selected = SelectionManager.Instance.SelectedObject;
@@ -124,14 +126,21 @@ namespace Example
                     Text text = go.GetComponent<Text>();
                     string label = part != page.transform ? Label(go) : ""; // a page that closes on a click holds texts of its own
                     if (go.GetComponent<Toggle>() != null)
-                        lines.Add("  toggle " + InputLines.Reach(go, active) + ": " + (label != "" ? label + ", " : "") + (go.GetComponent<Toggle>().isOn ? "on" : "off"));
+                        lines.Add("  toggle " + InputLines.Reach(go, active) + ": " + (label != "" ? label + ", " : "") + (go.GetComponent<Toggle>().isOn ? "on" : "off")
+                            + (go.GetComponent<Toggle>().IsInteractable() ? "" : " (disabled)"));
                     else if (InputLines.Pressable(go))
                         lines.Add("  button " + InputLines.Reach(go, active) + (label != "" ? ": " + label : "")
                             + (go.GetComponent<Selectable>() != null && !go.GetComponent<Selectable>().interactable ? " (disabled)" : ""));
                     else if (go.GetComponent<InputField>() != null)
                         lines.Add("  field " + InputLines.Reach(go, active) + ": " + go.GetComponent<InputField>().text);
                     else if (go.GetComponent<Slider>() != null)
-                        lines.Add("  slider " + InputLines.Reach(go, active) + ": " + go.GetComponent<Slider>().value);
+                        lines.Add("  slider " + InputLines.Reach(go, active) + ": " + go.GetComponent<Slider>().value + Volume(go));
+                    else if (go.GetComponent<AwardButton>() != null)
+                        lines.Add("  award " + Award(go.GetComponent<AwardButton>()));
+                    else if (go.GetComponent<UpdateUniformTexture>() != null) // the uniform picture wears the rank's insignia
+                        lines.Add("  uniform " + go.name + ": rank " + PlayerProfile.Instance.RankName);
+                    else if (page is UniformMenu && go.GetComponent<Image>() == (Image)page.Get("_experienceFill"))
+                        lines.Add("  bar " + go.name + ": " + go.GetComponent<Image>().fillAmount);
                     else if (text != null && text.enabled && text.text != "" && !InControl(part, page.transform))
                         lines.Add("  text " + go.name + ": " + Flat(text.text));
                 }
@@ -152,6 +161,21 @@ namespace Example
             var info = (Component)ui.SelectedObjectDisplay.Get("_unitInfoPanel");
             if (((Component)info.Get("_statsContentParent")).gameObject.activeSelf) // empty until a click on the unit's icon fills it
                 yield return info;
+        }
+
+        /// <summary>What a volume slider changes: the level of its mixer channel.</summary>
+        static string Volume(GameObject slider)
+        {
+            AudioMixerVolumeSlider volume = slider.GetComponent<AudioMixerVolumeSlider>();
+            return volume != null && ((UnityEngine.Audio.AudioMixer)volume.Get("_audioMixer")).GetFloat((string)volume.Get("_channelName"), out float level)
+                ? ", mixer " + level.ToString("0.#") + " dB" : "";
+        }
+
+        /// <summary>An award's icon, lit when earned (with a badge while new), and its tooltip.</summary>
+        static string Award(AwardButton award)
+        {
+            bool earned = ((Image)award.Get("_icon")).color != (Color)award.Get("_lockedColor");
+            return (earned ? "earned" : "not earned") + (((GameObject)award.Get("_newBadge")).activeSelf ? ", new" : "") + ": " + Flat(((Tooltip)award.Get("_tooltip")).Text);
         }
 
         /// <summary>A text that is part of a control (its label) below the page.</summary>
