@@ -71,8 +71,10 @@ namespace Example
             for (int round = 0; round < rounds && !GameManager.Instance.GameOver; round++)
             {
                 int turn = human.CurrentTurn;
-                while (lines.Count > 0 && HumanActive() && human.CurrentTurn == turn)
+                while (lines.Count > 0 && HumanActive() && human.CurrentTurn == turn && !GameManager.Instance.HasLoadingUi)
                     Perform(lines);
+                if (Reloaded()) // the pause menu's restart
+                    return Begin(rounds - round, lines);
                 if (lines.Count == 0 && HumanActive())
                     EndTurn(human, turn);
                 bool next = Wait(() => !PlayerManager.HasInstance || (HumanActive() && human.CurrentTurn > turn) || GameManager.Instance.GameOver, lines);
@@ -96,8 +98,18 @@ namespace Example
             else
                 return 0;
             while (lines.Count > 0) // the debrief's buttons, or the title menu's
+            {
                 Perform(lines);
+                if (Reloaded()) // the debrief's retry, or a mission the title menu started
+                    return Begin(rounds, lines);
+            }
             return 0;
+        }
+
+        /// <summary>Whether a mission loads (restarted, retried or started): waits until it is loaded.</summary>
+        static bool Reloaded()
+        {
+            return GameManager.Instance.HasLoadingUi && PlayerLoop.RunUntil(() => !GameManager.Instance.HasLoadingUi, MaxFrames) && PlayerManager.HasInstance;
         }
 
         /// <summary>The next input line, then what it changed on the screen.</summary>

@@ -136,7 +136,7 @@ public class GameManager : SingletonBehaviour<GameManager>, ITurnListener
     /// </summary>
     public void ReloadScene()
     {
-        if (HasLevelData)
+        if (HasLevelData && !HasSkirmishData)
             StartLevel(CampaignData, LevelData);
         else if (HasSkirmishData)
             StartSkirmish(SkirmishData);

@@ -203,6 +203,17 @@ namespace Tests
             Assert.Equal(ScenarioStatus.Completed, Scenario.Instance.EvaluateScenarioStatus());
         }
 
+        [Fact]
+        public void ThePauseMenusRestartPlaysTheSameSkirmishAnew()
+        {
+            StartSkirmish("7");
+            HumanPlayer human = PlayerManager.Instance.HumanPlayer;
+            InputLines.Perform("press PauseButton");
+            InputLines.Perform("press RestartButton");
+            Assert.True(Skirmish.RunUntil(() => Skirmish.HumanTurn(1) && PlayerManager.Instance.HumanPlayer != human));
+            Assert.Equal(7, GameManager.Instance.SkirmishData.mapSeed);
+        }
+
         static void QuitAndContinue(int turn)
         {
             Skirmish.Click("PauseButton");
