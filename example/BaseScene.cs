@@ -273,6 +273,11 @@ namespace Example
             stat.AddComponent<Tooltip>();
             Wiring.Add<Image>(stat, "Icon");
             Wiring.Add<Text>(stat, "Value");
+            var picked = (ObjectPickerButton)ui.ObjectPickerDialog.Get("_buttonPrefab"); // a picker's row: the unit's display (its name), or another object's icon and name
+            picked.name = "ObjectPickerButton";
+            Wiring.Ui<UnitNameDisplay>((GameObject)picked.Get("_unitDisplayPrefab"), "UnitName");
+            foreach (string other in new[] { "_otherObjectText", "_otherObjectIcon" })
+                ((Component)picked.Get(other)).transform.SetParent(((Component)picked.Get("_otherDisplayParent")).transform, false);
             Wiring.Add<CancelUnitRenameButton>(ui.RenameUnitDialog.gameObject, "CancelButton");
             ui.RenameUnitDialog.gameObject.SetActive(false); // hidden until a click on the unit's name opens it
             var baseDialog = (Component)ui.Get("_baseDialog");

@@ -149,6 +149,11 @@ namespace Example
                 portraits[i] = Wiring.Add<Image>(buttons[i].gameObject, "Portrait");
             }
             dialog.Set("_candidateButtons", buttons).Set("_candidateNameTexts", names).Set("_candidateBiographyTexts", biographies).Set("_candidatePortraits", portraits);
+            // The investment (a slider over three tiers) and the confirm button are part of the choice; the notice text shows once the election is in progress.
+            foreach (string part in new[] { "_investmentSlider", "_investmentText", "_confirmButton" })
+                ((Component)dialog.Get(part)).transform.SetParent(selection.transform, false);
+            ((Component)dialog.Get("_inProgressText")).transform.SetParent(((GameObject)dialog.Get("_inProgressRoot")).transform, false);
+            ((Slider)dialog.Get("_investmentSlider")).maxValue = 3;
         }
 
         /// <summary>The pause menu's buttons (resume, restart the mission, quit to the title menu) and the HUD button that opens it.</summary>
