@@ -118,6 +118,8 @@ namespace Example
             foreach (Component page in Pages().Where(p => p != null && p.gameObject.activeInHierarchy))
             {
                 lines.Add("  " + (page is Dialog ? "page " : page is UIManager.PopupDialog ? "popup " : "panel ") + page.GetType().Name);
+                if (page is UIManager.PopupDialog && UIManager.Instance.PopupGuardButton.gameObject.activeInHierarchy) // a click beside the popup
+                    lines.Add("  button " + InputLines.Reach(UIManager.Instance.PopupGuardButton.gameObject, active));
                 foreach (Transform part in page.GetComponentsInChildren<Transform>())
                 {
                     GameObject go = part.gameObject;
@@ -133,7 +135,7 @@ namespace Example
                     else if (go.GetComponent<Slider>() != null)
                         lines.Add("  slider " + InputLines.Reach(go, active) + ": " + go.GetComponent<Slider>().value);
                     else if (text != null && text.enabled && text.text != "" && !InControl(part, page.transform))
-                        lines.Add("  text " + go.name + ": " + Flat(text.text));
+                        lines.Add("  text " + go.name + ": " + Flat(text.text) + Tip(part.parent));
                 }
             }
             return lines;
@@ -163,6 +165,13 @@ namespace Example
             return false;
         }
 
+        /// <summary>What a row shows when the mouse is over it (its Tooltip), such as the name of a unit's stat.</summary>
+        static string Tip(Transform row)
+        {
+            Tooltip tip = row != null ? row.GetComponent<Tooltip>() : null;
+            return tip != null && !string.IsNullOrEmpty(tip.Text) ? " (" + Flat(tip.Text) + ")" : "";
+        }
+
         /// <summary>A control's visible text: its child texts.</summary>
         static string Label(GameObject control)
         {
@@ -185,7 +194,8 @@ namespace Example
             {
                 var action = (UnitAction)buttons[slot].Get("_action");
                 string reach = slot < 10 ? "key Alpha" + (slot + 1) % 10 : "press " + InputLines.Reach(buttons[slot].gameObject, active);
-                lines.Add("  order " + reach + ": " + Flat(action.GetTooltipText()) + ", " + (action.CanBePerformedNow() ? "ready" : "not now"));
+                lines.Add("  order " + reach + ": " + Flat(action.GetTooltipText()) + ", " + (action.CanBePerformedNow() ? "ready" : "not now")
+                    + (SelectionManager.Instance.SelectedUnitAction == action ? ", selected" : ""));
             }
             return lines;
         }
