@@ -279,7 +279,14 @@ namespace Example
             Wiring.Ui<GarrisonedUnitTrainingDisplay>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "TrainingDisplay");
             Wiring.Ui<DegarrisonElementAction>(((Component)baseDialog.Get("_unitElementPrefab")).gameObject, "DegarrisonButton"); // a row's button: select (ungarrison) or unload the unit
             foreach (string button in new[] { "_buildButtonPrefab", "_pickerButtonPrefab" })
-                Wiring.Add<Text>(((Component)baseDialog.Get(button)).gameObject, "Label");
+                Wiring.Add<Text>(((Component)baseDialog.Get(button)).gameObject, "Label").transform.parent.name = button == "_buildButtonPrefab" ? "BuildButton" : "PickerButton";
+            foreach (string part in new[] { "_pickerTitleText", "_pickerContainer" }) // the picker's title and buttons show and hide with it
+                ((Component)baseDialog.Get(part)).transform.SetParent(((GameObject)baseDialog.Get("_pickerRoot")).transform, false);
+            var row = (GarrisonedUnitElement)baseDialog.Get("_unitElementPrefab");
+            ((GameObject)row.Get("_optionButtonPrefab")).name = "OptionButton";
+            var unitDisplay = (RectTransform)row.Get("_unitDisplayParent");
+            Wiring.Ui<UnitNameDisplay>(unitDisplay.gameObject, "UnitName"); // the row's unit: its name and type
+            unitDisplay.SetAsFirstSibling();
             CampaignMenus.BuildPauseMenu(ui.PauseMenu, hud);
             CampaignMenus.BuildElectionDialog(ui.ElectionDialog);
             ui.IntelMap.Timeline.Set("_timelineSpriteLibrary", CampaignAssets.TimelineSprites).gameObject.AddComponent<SaveTarget>().Set("_prefab", "");

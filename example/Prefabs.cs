@@ -84,19 +84,21 @@ namespace Example
             {
                 Unit helicopter = UsUnit(lift.Item2, lift.Item1, UnitCategory.Aircraft, 2, 6, 0, 2, OccupancyType.Air);
                 helicopter.gameObject.AddComponent<FuelConsumer>().Set("_startingStockAmount", 5);
-                helicopter.gameObject.AddComponent<UnitStorage>().Set("_garrisonOptionIcon", Wiring.Sprite()).Set("_numSpaces", 2);
+                helicopter.gameObject.AddComponent<UnitStorage>().Set("_garrisonOptionIcon", Wiring.Sprite()).Set("_numSpaces", 2)
+                    .Set("_storableUnitCategories", lift.Item1 == UnitType.HeavyLiftHelicopter ? EnumMask.GetMask(UnitCategory.Infantry, UnitCategory.Artillery) : EnumMask.GetMask(UnitCategory.Infantry)); // troops; the Chinook slings a gun too
                 helicopter.gameObject.AddComponent<IncreaseSightWhenStoringUnits>().Set("_additionalRange", 1); // the troops aboard look out too
                 var troops = new TransformSocket(); // the troops seen aboard while it carries infantry
                 troops.SetSocket(helicopter.transform, Wiring.Child(helicopter.gameObject, "Troops").transform);
                 helicopter.gameObject.AddComponent<StorageSocketActivator>().Set("_injuredSocket", new TransformSocket()).Set("_injuredSockets", new List<StorageSocketActivator.UnitSocket>())
                     .Set("_goodsSockets", new List<StorageSocketActivator.GoodsSocket>(Wiring.PerEnum(typeof(GoodsType), new StorageSocketActivator.GoodsSocket()))).Set("_unitsSockets", new List<StorageSocketActivator.UnitSocket> { new StorageSocketActivator.UnitSocket().Set("_type", UnitType.Infantry).Set("_sockets", new List<TransformSocket> { troops }), new StorageSocketActivator.UnitSocket().Set("_type", UnitType.SpecialForces).Set("_sockets", new List<TransformSocket> { troops }) });
-                helicopter.gameObject.AddComponent<LoadUnitAction>().Set("_icon", Wiring.Sprite());
-                helicopter.gameObject.AddComponent<UnloadUnitAction>().Set("_icon", Wiring.Sprite());
                 helicopter.gameObject.AddComponent<HelicopterLanding>().Set("_icon", Wiring.Sprite());
+                helicopter.gameObject.AddComponent<HelicopterLoadUnitAction>().Set("_icon", Wiring.Sprite()).Set("_adjacencyRule", AdjacencyRule.SameCellOrNeighbouringCell); // lands beside the troops to take them aboard
+                helicopter.gameObject.AddComponent<HelicopterUnloadUnitAction>().Set("_icon", Wiring.Sprite()).Set("_adjacencyRule", AdjacencyRule.SameCellOrNeighbouringCell); // lands beside the cell they step onto
                 Wiring.Fill(Animated<HelicopterAnimator>(helicopter)).Set("_moveSpeed", 10f).Set("_turnSpeed", 180f).Set("_pitchSpeed", 2f).Set("_rollSpeed", 2f)
                     .Set("_visualSocket", new TransformSocket()).Set("_weaponSocket", new TransformSocket()).Set("_directAttackWeaponSocket", new TransformSocket());
             }
             GameObject chinook = UsUnits[UnitType.HeavyLiftHelicopter].gameObject;
+            chinook.AddComponent<GoodsTransport>().gameObject.AddComponent<GoodsLoader>(); // loading at a base first checks for goods aboard (it carries none)
             var sling = new TransformSocket(); // the gun seen slung under the Chinook while it carries one
             sling.SetSocket(chinook.transform, Wiring.Child(chinook, "SlungGun").transform);
             chinook.AddComponent<LoadoutSwitcher>().Set("_validUnits", BitField.GetMask(UnitType.TowedArtillery)).Set("_sockets", new List<TransformSocket> { sling })
@@ -343,6 +345,8 @@ namespace Example
             ForwardOperatingBase.AddComponent<GoodStorageGameObjectToggle>().Set("_goodsSets", new List<GoodStorageGameObjectToggle.GoodsSet> { new GoodStorageGameObjectToggle.GoodsSet().Set("_goodsType", GoodsType.Rations).Set("_gameObjects", crates) }); // one crate shown per ration stocked
             ForwardOperatingBase.AddComponent<ResupplyPoint>();
             ForwardOperatingBase.AddComponent<DefensibleStructure>();
+            foreach (GameObject garrisoned in new[] { Headquarters, ForwardOperatingBase })
+                garrisoned.GetComponent<SelectableObject>().Set("_selectionPriority", SelectionPriority.High); // a click on its cell selects the base (opens its dialog)
 
             Waterworks = NewStructure("Waterworks", ArmyType.Neutral, StructureType.Village);
             Waterworks.AddComponent<Waterworks>();

@@ -72,7 +72,7 @@ namespace Example
             foreach (Player player in PlayerManager.Instance.AllPlayers)
             {
                 foreach (Unit unit in player.AllUnits)
-                    Write("  unit " + Describe(unit, unit.Army, unit.UnitType.ToString(), unit.Title));
+                    Write("  unit " + Describe(unit, unit.Army, unit.UnitType.ToString(), unit.Title) + (unit.IsStored ? " in " + ((INamable)unit.CurrentStorage.CellObject).Title : ""));
                 foreach (Structure structure in player.AllStructures)
                 {
                     if (structure.GetComponent<Junction>() != null)
@@ -163,10 +163,12 @@ namespace Example
             return false;
         }
 
-        /// <summary>A control's visible text: its child texts.</summary>
+        /// <summary>A control's visible text: its child texts, or else its tooltip (an icon button's).</summary>
         static string Label(GameObject control)
         {
-            return string.Join(", ", control.GetComponentsInChildren<Text>().Where(t => t.enabled).Select(t => Flat(t.text)).Where(t => t != ""));
+            string texts = string.Join(", ", control.GetComponentsInChildren<Text>().Where(t => t.enabled).Select(t => Flat(t.text)).Where(t => t != ""));
+            Tooltip tooltip = control.GetComponentInChildren<Tooltip>();
+            return texts == "" && tooltip != null && tooltip.Text != null ? Flat(tooltip.Text) : texts;
         }
 
         /// <summary>The selected unit's action bar: its action points and stance, and per order the key (the first ten) or the press name, the tooltip and whether it can be given now.</summary>
