@@ -66,7 +66,13 @@ public class BaseDialog : UIManager.PopupDialog
         _unitElements.Clear();
         for (int i = 0; i < _base.GarrisonedUnits.Count; i++)
         {
-            _unitElements.Add().Setup(_base.GarrisonedUnits[i], _base);
+            Unit unit = _base.GarrisonedUnits[i];
+            _unitElements.Add().Setup(unit, _base);
+            // The units aboard a garrisoned transport follow it, indented (their button unloads them into the garrison).
+            for (int j = 0; unit.HasStoredUnits && j < unit.UnitStorage.StoredUnits.Count; j++)
+            {
+                _unitElements.Add().Setup(unit.UnitStorage.StoredUnits[j], _base);
+            }
         }
 
         RefreshBuildButtons();

@@ -21,6 +21,11 @@ public class UnitActionButton : ButtonBehaviour
     public void SetAction(UnitAction action, int slot)
     {
         gameObject.SetActive(true);
+        if (_tooltip == null)
+        {
+            // Added while the bar is hidden (a popup is open): not awake yet.
+            GetReferences();
+        }
         _action = action;
         _icon.sprite = action.GetIcon();
         _tooltip.SetText(action.GetTooltipText());

@@ -236,6 +236,27 @@ namespace Tests
         }
 
         [Fact]
+        public void BaseDialogShowsTheTroopsAboardAGarrisonedHelicopterAndUnloadsThem()
+        {
+            StartSkirmish();
+            Structure hq = Object.FindObjectOfType<Headquarters>().GetComponent<Structure>();
+            Unit helicopter = Spawn(Prefabs.UsUnits[UnitType.MediumLiftHelicopter], FreeCell(TerrainType.Plains));
+            CommandManager.Instance.AddCommand(new StoreUnitCommand(helicopter, hq.Garrison), helicopter.Player);
+            RunUntilIdle();
+            SelectionManager.Instance.SelectObject(hq.SelectableObject);
+            PlayerLoop.RunFrame();
+            Object.FindObjectsOfType<GarrisonedUnitOptionButton>().First(b => b.Get("_option") == (object)helicopter.UnitStorage).Button.onClick.Invoke(); // load a unit
+            PlayerLoop.RunFrame();
+            ((RectTransform)UIManager.Instance.BaseDialog.Get("_pickerContainer")).GetComponentInChildren<Button>().onClick.Invoke(); // the first one offered
+            PlayerLoop.RunFrames(2);
+            Unit aboard = helicopter.UnitStorage.GetFirstStoredUnit();
+
+            Object.FindObjectsOfType<DegarrisonElementAction>().First(d => d.gameObject.activeInHierarchy && d.Get("_cellObject") == (object)aboard).Button.onClick.Invoke(); // its row, below the helicopter's
+            Assert.Equal(hq.Garrison, aboard.CurrentStorage);
+            Assert.True(helicopter.UnitStorage.IsEmpty);
+        }
+
+        [Fact]
         public void SelectedTransportShowsTheGoodsItCarries()
         {
             StartSkirmish();

@@ -63,6 +63,23 @@ namespace Tests
         }
 
         [Fact]
+        public void AUnitSentOutFromTheBaseDialogGetsAButtonForEachOrder()
+        {
+            TurnTests.StartSkirmish("7");
+            Unit mrap = Play.Units("MRAP")[0];
+            InputLines.Perform("mouse 960 540");
+            InputLines.Perform("click"); // the headquarters: its dialog hides the action bar
+            Assert.True(UIManager.Instance.BaseDialog.IsShowing);
+
+            Object.FindObjectsOfType<DegarrisonElementAction>().First(d => d.gameObject.activeInHierarchy && d.Get("_cellObject") == (object)mrap).Button.onClick.Invoke();
+            PlayerLoop.RunFrame();
+            Assert.Same(mrap, SelectionManager.Instance.SelectedUnit);
+            UnitActionButton[] buttons = Object.FindObjectsOfType<UnitActionButton>().Where(b => b.gameObject.activeInHierarchy).ToArray();
+            Assert.True(buttons.Length > 8); // more than the bar made while it was shown
+            Assert.All(buttons, b => Assert.Equal(((UnitAction)b.Get("_action")).GetTooltipText(), b.GetComponentInChildren<Tooltip>(true).Text));
+        }
+
+        [Fact]
         public void DroneReconRevealsEnemyMinesWithinItsRadius()
         {
             OrderTests.StartSkirmish();
