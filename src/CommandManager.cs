@@ -89,6 +89,7 @@ public class CommandManager : SingletonBehaviour<CommandManager>
 
 	public void AddCommand(Command command, Player player)
 	{
+		RecordCommand(command, player);
 		TargetableUnitActionCommand targetableCommand = command as TargetableUnitActionCommand;
 		if(targetableCommand != null)
 		{

@@ -29,6 +29,22 @@ namespace Tests
         }
 
         [Fact]
+        public void ShiftCPrintsTheCommandLogOfTheOrdersGiven()
+        {
+            StartSkirmish();
+            Unit unit = Spawn(Prefabs.UsUnits[UnitType.Infantry], FreeCell(TerrainType.Plains));
+            Order(unit, unit.MoveAction, Neighbour(unit.Cell));
+
+            Input.SetKey(KeyCode.LeftShift, true);
+            Input.SetKey(KeyCode.C, true);
+            PlayerLoop.RunFrame();
+            Input.SetKey(KeyCode.C, false);
+            Input.SetKey(KeyCode.LeftShift, false);
+
+            Assert.Contains(Object.FindObjectOfType<Console>().logs, l => l.logString.StartsWith(unit.name + " (MoveAction) -> "));
+        }
+
+        [Fact]
         public void DirectAttackHitsTheAdjacentEnemyAndPromotesTheVictor()
         {
             StartSkirmish();
