@@ -157,13 +157,20 @@ namespace Example
             return null;
         }
 
-        /// <summary>The objects of the loaded scenes (the active ones, or all under an active root), in the hierarchy's order: the numbers that repeated names take.</summary>
+        /// <summary>The objects of the loaded scenes (the active ones, or all under an active root and the players' units), in the hierarchy's order: the numbers that repeated names take.</summary>
         public static List<GameObject> Objects(bool activeOnly)
         {
             var all = new List<GameObject>();
+            var units = new List<GameObject>(); // the players' units in their order, stored ones too (inactive roots, still in the Hierarchy)
+            if (!activeOnly && PlayerManager.HasInstance)
+                foreach (Player player in PlayerManager.Instance.AllPlayers)
+                    foreach (Unit unit in player.AllUnits)
+                        if (unit.transform.parent == null)
+                            units.Add(unit.gameObject);
             foreach (Transform root in UnityEngine.Object.FindObjectsOfType<Transform>())
-                if (root.parent == null)
+                if (root.parent == null && !units.Contains(root.gameObject))
                     AddTree(root, activeOnly, all);
+            units.ForEach(unit => AddTree(unit.transform, false, all));
             return all;
         }
 

@@ -18,7 +18,12 @@ namespace Example
         /// (or public method), and the field's new value or the method's arguments. A field without a value is read.</summary>
         public static void Run(List<string> words)
         {
-            GameObject target = InputLines.Objects(false).Find(go => go.name == words[0]);
+            List<GameObject> named = InputLines.Objects(false).FindAll(go => go.name == words[0]); // "<name> <n>": the n-th of a repeated name
+            if (int.TryParse(words[1], out int n))
+                words.RemoveAt(1);
+            else
+                n = 1;
+            GameObject target = n >= 1 && n <= named.Count ? named[n - 1] : null;
             UnityEngine.Object component = (target == null ? null
                 : Array.Find(target.GetComponents<Component>(), c => c.GetType().Name == words[1])) ?? Asset(words[0], words[1]);
             if (component == null)

@@ -69,10 +69,12 @@ namespace Example
                 Write("  objective \"" + objective.Title + "\": " + objective.ScenarioStatus);
 
             var junctions = new Dictionary<string, int>();
+            List<GameObject> all = InputLines.Objects(false);
             foreach (Player player in PlayerManager.Instance.AllPlayers)
             {
                 foreach (Unit unit in player.AllUnits)
-                    Write("  unit " + Describe(unit, unit.Army, unit.UnitType.ToString(), unit.Title));
+                    Write("  unit " + Describe(unit, unit.Army, unit.UnitType.ToString(), Named(unit.gameObject, all))
+                        + (unit.HasPromotion ? " rank " + unit.Promotion.CurrentRank : "")); // the rank insignia over the unit
                 foreach (Structure structure in player.AllStructures)
                 {
                     if (structure.GetComponent<Junction>() != null)
@@ -82,7 +84,9 @@ namespace Example
                         continue;
                     }
                     string type = structure.GetComponents<StructureBehaviour>().Select(b => b.GetType().Name).FirstOrDefault() ?? structure.StructureType.ToString();
-                    Write("  structure " + Describe(structure, structure.Army, type, structure.Title));
+                    Text counter = structure.GetComponent<Village>() != null ? (Text)structure.GetComponent<Village>().Get("_hmCounter") : null; // over the village with Show Village HM
+                    Write("  structure " + Describe(structure, structure.Army, type, Named(structure.gameObject, all))
+                        + (counter != null && counter.gameObject.activeInHierarchy ? " hearts and minds " + counter.text : ""));
                 }
             }
             if (junctions.Count > 0)
@@ -220,8 +224,15 @@ namespace Example
         {
             Health health = cellObject.GetComponent<Health>();
             string goods = string.Join(" ", cellObject.GetComponents<IGoodsStore>().Select(g => g.GoodsType + ":" + g.CurrentGoodsAmount));
-            return string.Format("{0} {1} \"{2}\" {3} health {4} {5}", army, type, name, Position(cellObject),
+            return string.Format("{0} {1} {2} {3} health {4} {5}", army, type, name, Position(cellObject),
                 health != null ? health.CurrentHealth + "/" + health.MaxHealth : "-", goods).TrimEnd();
+        }
+
+        /// <summary>The object's name as `inspector` takes it: quoted, and its number when the name repeats.</summary>
+        static string Named(GameObject go, List<GameObject> all)
+        {
+            List<GameObject> same = all.FindAll(g => g.name == go.name);
+            return "\"" + go.name + "\"" + (same.Count > 1 ? " " + (same.IndexOf(go) + 1) : "");
         }
 
         /// <summary>The cell and the screen position (where the camera shows it now).</summary>
