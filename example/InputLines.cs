@@ -46,7 +46,8 @@ namespace Example
             switch (words[0])
             {
                 case "key":
-                    var key = Key(words[1]);
+                case "click": // a key, or a mouse button (left when none is named), pressed and let go
+                    KeyCode key = Key(words.Count < 2 ? "left" : words[1]);
                     Input.SetKey(key, true);
                     PlayerLoop.RunFrame();
                     Input.SetKey(key, false);
@@ -59,13 +60,6 @@ namespace Example
                     break;
                 case "mouse":
                     Input.mousePosition = new Vector3(Number(words[1]), Number(words[2]), 0f);
-                    PlayerLoop.RunFrame();
-                    break;
-                case "click":
-                    KeyCode button = Key(words.Count < 2 ? "left" : words[1]);
-                    Input.SetKey(button, true);
-                    PlayerLoop.RunFrame();
-                    Input.SetKey(button, false);
                     PlayerLoop.RunFrame();
                     break;
                 case "scroll":
