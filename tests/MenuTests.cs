@@ -2,7 +2,6 @@
 using System.IO;
 using Example;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -333,9 +332,8 @@ namespace Tests
         /// <summary>A left click on a UI object, as the EventSystem delivers it.</summary>
         internal static void Tap(GameObject target)
         {
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            ExecuteEvents.Execute<IPointerClickHandler>(target, data, (handler, eventData) => handler.OnPointerClick((PointerEventData)eventData));
-            PlayerLoop.RunFrames(2);
+            InputLines.Tap(target);
+            PlayerLoop.RunFrame();
         }
 
         internal static void Click(string name)

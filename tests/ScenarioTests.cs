@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Example;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -269,9 +268,7 @@ namespace Tests
         /// <summary>A left click on a UI object, as the EventSystem delivers it.</summary>
         public static void Tap(GameObject target)
         {
-            var data = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            ExecuteEvents.Execute<IPointerClickHandler>(target, data, (handler, eventData) => handler.OnPointerClick((PointerEventData)eventData));
-            PlayerLoop.RunFrame();
+            InputLines.Tap(target);
         }
 
         public static void Tap(string button)

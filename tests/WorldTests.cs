@@ -535,9 +535,7 @@ namespace Tests
         /// <summary>A left click on a UI object, as the EventSystem delivers it.</summary>
         static void Tap(GameObject target)
         {
-            var data = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { button = UnityEngine.EventSystems.PointerEventData.InputButton.Left };
-            UnityEngine.EventSystems.ExecuteEvents.Execute<UnityEngine.EventSystems.IPointerClickHandler>(target, data, (handler, eventData) => handler.OnPointerClick((UnityEngine.EventSystems.PointerEventData)eventData));
-            PlayerLoop.RunFrame();
+            InputLines.Tap(target);
         }
 
         private static BBDecalReceiver Ground()
