@@ -19,6 +19,7 @@ namespace Tests
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
             PlayerLoop.Reset();
             Example.Scenes.Register();
+            UnityEngine.Random.InitState(1); // as the start seeds it: Unity's seed comes from the clock, so a test would not repeat
         }
 
         public void Dispose()
