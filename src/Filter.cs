@@ -14,7 +14,7 @@ public class Filter : MonoBehaviour, IScenarioEventCleanupListener
 
     [SerializeField, EnumMask] private StructureType _byStructureMask = (StructureType)EnumMask.Nothing;
 
-    [SerializeField] private SetKeyword _setKeywordForCount = new SetKeyword("filterCount");
+    [SerializeField] private SetKeyword _setKeywordForCount = new("filterCount");
 
     public bool IsUnitFilter => _byType == CellObjectType.Unit;
     public bool IsStructureFilter => _byType == CellObjectType.Structure;

@@ -10,7 +10,7 @@ namespace ScenarioConditions
         [SerializeField] private Filter _filter;
         [SerializeField] private Interval _supplyRange;
         [SerializeField, EnumMask] private GoodsType _goodsType = (GoodsType) EnumMask.Everything;        
-        [SerializeField] private SetKeyword _setKeywordForResult = new SetKeyword("goodsCount");
+        [SerializeField] private SetKeyword _setKeywordForResult = new("goodsCount");
 
         protected override int EvaluateCount()
         {

@@ -6,7 +6,7 @@ namespace ScenarioConditions
     public class IfCountStructuresConnectedToHighway : IfCount
     {
         [SerializeField] private Filter _structureFilter;
-        [SerializeField] private SetKeyword _setKeywordForResult = new SetKeyword("structuresConnectedToHighway");
+        [SerializeField] private SetKeyword _setKeywordForResult = new("structuresConnectedToHighway");
 
         protected override int EvaluateCount()
         {

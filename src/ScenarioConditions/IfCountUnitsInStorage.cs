@@ -7,7 +7,7 @@ namespace ScenarioConditions
     {
         [SerializeField] private Filter _unitFilter;
         [SerializeField] private Filter _storageFilter;
-        [SerializeField] private SetKeyword _setKeywordForResult = new SetKeyword("unitsInStorage");
+        [SerializeField] private SetKeyword _setKeywordForResult = new("unitsInStorage");
 
         protected override int EvaluateCount()
         {
