@@ -237,7 +237,7 @@ namespace Example
             return sprite;
         }
 
-        /// <summary>As Unity deserializes a component: null serialized fields of [Serializable] classes (theirs too), arrays and lists get an empty value.</summary>
+        /// <summary>As Unity deserializes a component: null serialized strings, fields of [Serializable] classes (theirs too), arrays and lists get an empty value.</summary>
         public static T Defaults<T>(this T component) where T : class
         {
             for (Type type = component.GetType(); type != null && type.Assembly != typeof(Component).Assembly; type = type.BaseType)
@@ -247,9 +247,11 @@ namespace Example
                     if (info.GetValue(component) != null || info.IsNotSerialized || (!info.IsPublic && info.GetCustomAttribute<SerializeField>() == null))
                         continue;
                     Type t = info.FieldType;
-                    if (t.IsArray)
+                    if (t == typeof(string))
+                        info.SetValue(component, "");
+                    else if (t.IsArray)
                         info.SetValue(component, Array.CreateInstance(t.GetElementType(), 0));
-                    else if (!typeof(UnityEngine.Object).IsAssignableFrom(t) && t != typeof(string) && t.IsClass && !t.IsAbstract
+                    else if (!typeof(UnityEngine.Object).IsAssignableFrom(t) && t.IsClass && !t.IsAbstract
                         && (t.IsSerializable || (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>))) && t.GetConstructor(Type.EmptyTypes) != null)
                         info.SetValue(component, Activator.CreateInstance(t).Defaults());
                 }

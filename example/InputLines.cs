@@ -156,7 +156,7 @@ namespace Example
         {
             var all = new List<GameObject>();
             var units = new List<GameObject>(); // the players' units in their order, stored ones too (inactive roots, still in the Hierarchy)
-            if (!activeOnly && PlayerManager.HasInstance)
+            if (!activeOnly && Application.isPlaying && PlayerManager.HasInstance) // in the editor no game has started
                 foreach (Player player in PlayerManager.Instance.AllPlayers)
                     foreach (Unit unit in player.AllUnits)
                         if (unit.transform.parent == null)

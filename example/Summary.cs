@@ -224,7 +224,9 @@ namespace Example
             for (int slot = 0; slot < buttons.Length; slot++)
             {
                 var action = (UnitAction)buttons[slot].Get("_action");
-                string reach = slot < 10 ? "key Alpha" + (slot + 1) % 10 : "press " + InputLines.Reach(buttons[slot].gameObject, active);
+                var hotkey = buttons[slot].GetComponent<HudButtonHotkey>();
+                var keys = hotkey != null && hotkey.enabled ? (List<InControl.Key>)hotkey.Get("_action")?.Get("_bindings") : null;
+                string reach = keys != null && keys.Count > 0 ? "key " + keys[0].ToString().Replace("Key", "Alpha") : "press " + InputLines.Reach(buttons[slot].gameObject, active);
                 lines.Add("  order " + reach + ": " + Flat(action.GetTooltipText()) + ", " + (action.CanBePerformedNow() ? "ready" : "not now")
                     + (SelectionManager.Instance.SelectedUnitAction == action ? ", selected" : ""));
             }
