@@ -82,7 +82,9 @@ public class ElectionDialog : UIManager.PopupDialog
 
     public void ShowElectionInProgress()
     {
-        _inProgressText.text = string.Format("ELECTION IN PROGRESS\nNominee: {0}\nInvestment: {1} PP", SelectedCandidate != null ? SelectedCandidate.DisplayName : "-", Elections.Instance.GetPPCostForInvestmentTier(InvestmentTier));
+        // What the elections hold: the choice just made, or the one a loaded game restored.
+        Elections elections = Elections.Instance;
+        _inProgressText.text = string.Format("ELECTION IN PROGRESS\nNominee: {0}\nInvestment: {1} PP", elections.Nominee != null ? elections.Nominee.DisplayName : "-", elections.GetPPCostForInvestmentTier(elections.InvestmentTier));
         _selectionRoot.SetActive(false);
         _inProgressRoot.SetActive(true);
         AddToQueue();

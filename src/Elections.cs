@@ -72,6 +72,8 @@ public class Elections : SingletonBehaviour<Elections>, ICustomSavable, ISavable
     public int PpCostPerInvestmentTier { get { return _ppCostPerInvestmentTier; } }
     public bool ElectionInProgress { get { return _electionInProgress; } }
     public ElectionCandidate President { get { return _president; } }
+    public ElectionCandidate Nominee { get { return _nominee; } }
+    public int InvestmentTier { get { return _investmentTier; } }
     public string SaveClassName { get { return GetType().Name; } }
     #endregion
 

@@ -112,12 +112,12 @@ public class IndirectCombatAction : RangedUnitAction, ICombatAction, ITurnListen
 
     public override void GetCellsInRange(List<Cell> cells)
     {
-        CellManager.Instance.GetCellsInRadius(cells, _unit.Cell, _combatRange);
+        CellManager.Instance.GetCellsInRadius(cells, _unit.Cell, CombatRange);
     }
 
     public override ITargetable GetTargetAtCell(Cell cell)
     {
-        if (cell.Coordinate.DistanceTo(_unit.Cell.Coordinate) <= _combatRange)
+        if (cell.Coordinate.DistanceTo(_unit.Cell.Coordinate) <= CombatRange)
         {
             ITargetable target = cell.GetAttackableTarget(_unit.Player, _attackMask);
 
@@ -170,7 +170,7 @@ public class IndirectCombatAction : RangedUnitAction, ICombatAction, ITurnListen
         {
             return EnumMask.Contains(_attackMask, OccupancyType.Ground)
                 && _unit.ActionPoints.HasAvailablePoints
-                && targetStructure.Cell.Coordinate.DistanceTo(_unit.Cell.Coordinate) <= _combatRange
+                && targetStructure.Cell.Coordinate.DistanceTo(_unit.Cell.Coordinate) <= CombatRange
                 && BitField.Contains(_structureAttackMask, targetStructure.StructureType) && CanBePerformedNow();
         }
         return false;
@@ -184,7 +184,7 @@ public class IndirectCombatAction : RangedUnitAction, ICombatAction, ITurnListen
         }
 
         return EnumMask.Contains(_attackMask, targetUnit.CurrentOccupancyType)
-            && targetUnit.Cell.Coordinate.DistanceTo(_unit.Cell.Coordinate) <= _combatRange
+            && targetUnit.Cell.Coordinate.DistanceTo(_unit.Cell.Coordinate) <= CombatRange
             && CanBePerformedNow();
     }
 
