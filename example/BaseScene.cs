@@ -132,6 +132,17 @@ namespace Example
             var objective = new ScenarioObjective()
                 .Set("_key", ObjectiveKey)
                 .Set("_title", "Win the hearts and minds of the province");
+            Sprite notice = Wiring.Sprite();
+            // Elections before the Scenario: a load restores the Scenario's modifiers after the president's effect is applied again.
+            go.AddComponent<Elections>()
+                .Set("_timelineNoticeSprite", notice)
+                .Set("_candidates", new ElectionCandidate[0])
+                .Set("_conservativePortraits", new Sprite[0])
+                .Set("_liberalPortraits", new Sprite[0])
+                .Set("_handlers", new ElectionEventHandler[0])
+                .Set("_waterworksOffensive", new WaterworksOffensive[0])
+                .Set("_FOBOffensive", new FOBOffensive[0])
+                .Set("_IEDOffensive", new IEDOffensive[0]);
             go.AddComponent<Scenario>()
                 .Set("_mapGridWidth", 90)
                 .Set("_mapGridHeight", 70)
@@ -142,16 +153,6 @@ namespace Example
                 .Set("_image", Wiring.Sprite())
                 .Set("_headline", "Province handed over")
                 .Set("_bullets", new List<string>());
-            Sprite notice = Wiring.Sprite();
-            go.AddComponent<Elections>()
-                .Set("_timelineNoticeSprite", notice)
-                .Set("_candidates", new ElectionCandidate[0])
-                .Set("_conservativePortraits", new Sprite[0])
-                .Set("_liberalPortraits", new Sprite[0])
-                .Set("_handlers", new ElectionEventHandler[0])
-                .Set("_waterworksOffensive", new WaterworksOffensive[0])
-                .Set("_FOBOffensive", new FOBOffensive[0])
-                .Set("_IEDOffensive", new IEDOffensive[0]);
             var targets = new List<SecurityHandover.RatioTarget>();
             foreach (int turn in new[] { 10, 20, 30 })
                 targets.Add(new SecurityHandover.RatioTarget(turn, turn * 2)
@@ -165,7 +166,7 @@ namespace Example
                 .Set("_waterworksOffensive", CampaignAssets.WaterworksOffensives); // the Taliban strike as the coalition withdraws
             go.AddComponent<PoliticalDefeat>()
                 .Set("_objectiveKey", ObjectiveKey)
-                .Set("_newspaperData", newspaper);
+                .Set("_newspaperData", CampaignAssets.DefeatWarning);
             go.AddComponent<Weather>().Set("_noticeSprite", notice);
 
             BuildEnvironment();

@@ -236,13 +236,7 @@ namespace Example
         static GameObject BuildScenario(int maxTurns, int politicalPoints, params ScenarioObjective[] objectives)
         {
             var go = new GameObject("Scenario");
-            go.AddComponent<Scenario>()
-                .Set("_mapGridWidth", Width)
-                .Set("_mapGridHeight", Height)
-                .Set("_maxTurns", maxTurns)
-                .Set("_startingPoliticalPoints", politicalPoints)
-                .Set("_startingHeartsAndMinds", 45)
-                .Set("_scenarioObjectives", new List<ScenarioObjective>(objectives));
+            // Elections before the Scenario: a load restores the Scenario's modifiers after the president's effect is applied again.
             go.AddComponent<Elections>()
                 .Set("_maxElections", 2)
                 .Set("_electionDuration", 1)
@@ -256,6 +250,13 @@ namespace Example
                 .Set("_waterworksOffensive", CampaignAssets.WaterworksOffensives)
                 .Set("_FOBOffensive", CampaignAssets.FobOffensives)
                 .Set("_IEDOffensive", CampaignAssets.IedOffensives);
+            go.AddComponent<Scenario>()
+                .Set("_mapGridWidth", Width)
+                .Set("_mapGridHeight", Height)
+                .Set("_maxTurns", maxTurns)
+                .Set("_startingPoliticalPoints", politicalPoints)
+                .Set("_startingHeartsAndMinds", 45)
+                .Set("_scenarioObjectives", new List<ScenarioObjective>(objectives));
             go.AddComponent<SaveTarget>();
             go.AddComponent<Weather>().Set("_arrivalDelay", 1).Set("_noticeSprite", CampaignAssets.TimelineSprites.FindSprite("Storm"));
 

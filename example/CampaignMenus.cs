@@ -36,6 +36,7 @@ namespace Example
             var continueButton = Wiring.Child(go, "ContinueButton");
             Text continueLabel = Wiring.Add<Text>(continueButton, "Label");
             continueLabel.text = "CONTINUE";
+            continueButton.AddComponent<ContinueGameButton>(); // continues the campaign's autosave
             var menu = go.AddComponent<CampaignMenu>()
                 .Set("_titleText", Wiring.Add<Text>(go, "Title"))
                 .Set("_subtitleText", Wiring.Add<Text>(go, "Subtitle"))

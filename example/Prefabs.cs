@@ -137,7 +137,10 @@ namespace Example
             go.AddComponent<AffectedByMountains>();
             go.AddComponent<AffectedByStorm>();
             go.AddComponent<MoveToHQAction>().Set("_icon", Wiring.Sprite());
-            Wiring.Child(go, "Model").AddComponent<OpacityAnimator>();
+            GameObject model = Wiring.Child(go, "Model");
+            model.AddComponent<OpacityAnimator>();
+            if (category == UnitCategory.Aircraft) // the flying model keeps its clearance over the terrain one cell ahead
+                go.AddComponent<CheckHeight>().Set("_checkSocket", new TransformSocket()).Set("_moveTransform", model.transform).Set("_predictionOffset", new Vector3(0f, 0f, 13f));
             UsUnits[type] = unit;
             return unit;
         }
@@ -250,11 +253,13 @@ namespace Example
             Build<BuildFOBAction>(mrap, ForwardOperatingBase, 1000, TerrainType.Plains, TerrainType.Crop);
             GameObject pit = NewStructure("Artillery Pit", ArmyType.USArmy, StructureType.Village);
             pit.AddComponent<FOBExtension>().Set("_extensionType", FOBExtensionType.ArtilleryPit);
+            pit.AddComponent<DefensibleStructure>(); // defended by its FOB's garrison
             pit.AddComponent<ArtilleryPit>();
             pit.AddComponent<ChildStructure>().Set("_autoGarrisonMask", ~(1 << (int)UnitType.TowedArtillery)); // units left on it join the FOB's garrison; a gun stays in its pit
             Build<BuildFOBExtensionAction>(mrap, pit, 500, TerrainType.Plains, TerrainType.Crop);
             GameObject yard = NewStructure("Maintenance Yard", ArmyType.USArmy, StructureType.MaintenanceYard);
             yard.AddComponent<FOBExtension>().Set("_extensionType", FOBExtensionType.MaintenanceYard);
+            yard.AddComponent<DefensibleStructure>();
             yard.AddComponent<RefuelPoint>();
             Build<BuildFOBExtensionAction>(mrap, yard, 500, TerrainType.Plains, TerrainType.Crop);
             foreach (GameObject carrier in new[] { mrap, UsUnits[UnitType.MediumLiftHelicopter].gameObject })

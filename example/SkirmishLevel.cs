@@ -46,6 +46,7 @@ namespace Example
         internal static VegetationBuilder Terrain(Vector3 position, Vector3 size)
         {
             var terrainObject = new GameObject("Terrain");
+            terrainObject.layer = 9; // the Mountains layer (LayerMasks.Mountains) that clicks and vehicles cast rays against
             terrainObject.transform.position = position;
             var data = new TerrainData { heightmapResolution = 129, size = size };
             Terrain terrain = terrainObject.AddComponent<Terrain>();

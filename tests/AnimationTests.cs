@@ -59,7 +59,7 @@ namespace Tests
             StartSkirmish();
             Unit mrap = Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], FreeCell(TerrainType.Plains));
             Cell start = mrap.Cell;
-            Cell target = CellManager.Instance.AllCells.First(c => c.Coordinate.DistanceTo(start.Coordinate) == 3 && Free(c, TerrainType.Plains));
+            Cell target = CellManager.Instance.AllCells.First(c => c.Coordinate.DistanceTo(start.Coordinate) == 3 && Free(c, TerrainType.Plains) && CellManager.Instance.GetNeighbours(c).All(n => n.TerrainType == TerrainType.Plains)); // it rests on flat ground
             Watch(mrap);
 
             Order(mrap, mrap.MoveAction, target);

@@ -208,7 +208,7 @@ namespace Tests
             var airstrike = human.GetAbility<AirstrikePlayerAbility>();
 
             Play.Tap("AirstrikeButton");
-            Play.ClickAt(taliban.transform.position);
+            Play.ClickAt(taliban.Cell.Position);
             Assert.True(PlayerLoop.RunUntil(() => GameObject.Find("F16AirstrikeExplosion(Clone)") != null, 2000));
             Play.Settle();
             Assert.True(taliban == null || !taliban.IsAlive);
@@ -225,7 +225,7 @@ namespace Tests
             Play.Skirmish("15");
             Object.FindObjectOfType<PoliticalDefeat>().Set("_minConsecutiveTurns", 2);
             PlayerManager.Instance.HumanPlayer.LosePoliticalPoints(20000, PoliticalPointsCause.Political);
-            Assert.Contains("NewspaperDialog: Province handed over", Play.EndTurn());
+            Assert.Contains("NewspaperDialog: Congress threatens to cut funding", Play.EndTurn());
             Assert.False(PoliticalDefeat.Instance.IsPoliticalDefeat);
             Play.EndTurn();
             Assert.True(PoliticalDefeat.Instance.IsPoliticalDefeat);

@@ -247,7 +247,7 @@ namespace Tests
             return text.ToString();
         }
 
-        /// <summary>Points the mouse at a world position (on the ground plane the cells are picked on) once the camera rests, and clicks, as PlayerInput reads it.</summary>
+        /// <summary>Points the mouse at a world position (on the terrain the cells are picked on) once the camera rests, and clicks, as PlayerInput reads it.</summary>
         public static void ClickAt(Vector3 world)
         {
             Vector3 camera;
@@ -255,7 +255,7 @@ namespace Tests
             do
             {
                 camera = Camera.main.transform.position;
-                Input.mousePosition = Camera.main.WorldToScreenPoint(new Vector3(world.x, 0f, world.z));
+                Input.mousePosition = Camera.main.WorldToScreenPoint(world);
                 PlayerLoop.RunFrame();
             }
             while (Camera.main.transform.position != camera && ++frames < 600);

@@ -131,7 +131,7 @@ namespace Tests
             ClickEndTurn();
             Assert.True(Skirmish.RunUntil(() => newspaper.gameObject.activeSelf));
             Assert.True(PlayerManager.Instance.CurrentPlayer.IsNeutral);
-            Assert.Equal("Province handed over", ((Text)newspaper.Get("_headlineText")).text);
+            Assert.Equal("Congress threatens to cut funding", ((Text)newspaper.Get("_headlineText")).text);
             Assert.True(village.HeartsAndMinds > hearts);
             Assert.True(Skirmish.RunUntil(() => Skirmish.HumanTurn(2)));
             string save = SaveController.AutoSaveName;
