@@ -103,6 +103,7 @@ namespace Tests
             SelectionManager.Instance.DeselectObject();
             RunUntilIdle();
             Assert.False(howitzer.IsStored); // the gun stays in its pit
+            Assert.Equal(mrap.GetComponent<DirectCombatAction>(), pitCell.Structure.GetComponent<IDefenderAction>().Combatant); // an attack on the pit meets the FOB's garrison
             Cell second = CellManager.Instance.GetNeighbours(site).First(c => Free(c, TerrainType.Plains));
             Assert.Equal(1250, extend.GetPoliticalPointsCost(extend.GetTargetAtCell(second)));
         }
@@ -139,6 +140,10 @@ namespace Tests
             sniper.Player.onUnitPerformedSnipe.AddListener(u => snipes++);
             Assert.False(snipe.CanAttackUnitNow(technical)); // infantry only
             Assert.False(snipe.CanAttackStructureNow(Object.FindObjectOfType<Headquarters>().GetComponent<Structure>()));
+            TerrainManager.Instance.StormAlpha = 1f; // in a sand storm its range is the storm's, 1
+            Assert.False(snipe.CanAttackUnitNow(taliban));
+            Assert.Null(snipe.GetTargetAtCell(taliban.Cell));
+            TerrainManager.Instance.StormAlpha = 0f;
 
             Order(sniper, snipe, taliban.Cell);
             Assert.Equal(taliban.Health.MaxHealth - 1, taliban.Health.CurrentHealth);

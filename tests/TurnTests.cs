@@ -204,6 +204,36 @@ namespace Tests
         }
 
         [Fact]
+        public void TheCampaignMenusContinueLoadsTheElectionAndThePresidentsEffectOnce()
+        {
+            Play.Campaign(1);
+            string nominee = UIManager.Instance.ElectionDialog.SelectedCandidate.DisplayName;
+            Play.EndTurn();
+            ContinueCampaign(2);
+            Assert.Contains("Nominee: " + nominee, ((Text)UIManager.Instance.ElectionDialog.Get("_inProgressText")).text);
+
+            PlayerLoop.RunUntil(() => { Play.Answer(new System.Collections.Generic.List<string>()); return !UIManager.Instance.IsShowingDialog; }, 100);
+            GameObject.Find("Held").SetActive(false); // the elders do not meet: the level goes on
+            Play.EndTurn(); // the president sworn in
+            Assert.NotNull(Elections.Instance.President);
+            string modifiers = JsonUtility.ToJson(Scenario.Instance);
+            ContinueCampaign(3);
+            Assert.Equal(modifiers, JsonUtility.ToJson(Scenario.Instance));
+        }
+
+        /// <summary>Quits to the title menu and continues the campaign's autosave from the campaign menu.</summary>
+        static void ContinueCampaign(int turn)
+        {
+            Skirmish.Click("PauseButton");
+            Assert.True(Skirmish.RunUntil(() => UIManager.Instance.PauseMenu.IsShowing));
+            Skirmish.Click("QuitButton");
+            Assert.True(PlayerLoop.RunUntil(() => DialogManager.HasInstance && DialogManager.Instance.TopDialog is MainMenu, 2000));
+            Play.Tap("CampaignButton");
+            Play.Tap(((Component)DialogManager.Instance.GetDialog<CampaignMenu>().Get("_continueButton")).gameObject);
+            Assert.True(Skirmish.RunUntil(() => SaveController.HasInstance && SaveController.Instance.WasLoaded && Skirmish.HumanTurn(turn)));
+        }
+
+        [Fact]
         public void ThePauseMenusRestartPlaysTheSameSkirmishAnew()
         {
             StartSkirmish("7");

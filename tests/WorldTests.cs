@@ -157,15 +157,22 @@ namespace Tests
             Assert.Contains(trees, t => t.prototypeIndex == 0);
             Assert.Contains(trees, t => t.prototypeIndex == 1);
 
-            // An aircraft's model is lifted to keep its clearance over the terrain ahead, never lowered.
-            var aircraft = new GameObject("Aircraft");
-            aircraft.SetActive(false);
-            aircraft.transform.position = cells.First(c => c.type == ProceduralCellType.Mountains).position.WithY(0f);
-            Transform model = Wiring.Child(aircraft, "Model").transform;
-            aircraft.AddComponent<CheckHeight>().Set("_checkSocket", new TransformSocket()).Set("_moveTransform", model);
-            aircraft.SetActive(true);
+            // A click on high ground picks the cell under the mouse: the ray meets the terrain before the ground plane.
+            Vector3 hq = Object.FindObjectOfType<Headquarters>().transform.position;
+            Cell peak = CellManager.Instance.AllCells.Where(c => c.Position.y > 100f).OrderBy(c => Vector3.Distance(c.FlatPosition, hq.WithY(0f))).First();
+            Play.Answer(new List<string>()); // the intel map closed
+            GameCamera.Instance.GoTo(peak.Position, true);
+            Play.ClickAt(peak.Position);
+            Assert.Equal(peak, CellManager.Instance.MouseCell);
+
+            // A helicopter's model is lifted to keep its clearance over the terrain ahead, never lowered.
+            Cell foot = CellManager.Instance.GetNeighbours(peak).OrderBy(c => c.Position.y).First();
+            Unit apache = OrderTests.Spawn(Prefabs.UsUnits[UnitType.AttackHelicopter], foot);
+            apache.transform.rotation = Quaternion.LookRotation(peak.FlatPosition - foot.FlatPosition); // heading for the peak
             PlayerLoop.RunFrame();
-            Assert.Equal(terrain.SampleHeight(aircraft.transform.position + Vector3.up) + 20f, model.localPosition.y, 2);
+            Transform model = apache.transform.Find("Model");
+            Assert.True(model.localPosition.y > 20f);
+            Assert.Equal(terrain.SampleHeight(apache.transform.TransformPoint(new Vector3(0f, 0f, 13f))) + 20f - foot.Position.y, model.localPosition.y, 2);
             model.localPosition = new Vector3(0f, 500f, 0f);
             PlayerLoop.RunFrame();
             Assert.Equal(500f, model.localPosition.y);
