@@ -78,17 +78,17 @@ namespace Example
             PoliticalDefeat(scenario, "hold");
         }
 
-        /// <summary>Level 2: destroy the Taliban cave within two turns; Taliban fighters come at the headquarters, the papers report on the second turn (a countdown). Lost when the turns run out.</summary>
+        /// <summary>Level 2: destroy the Taliban cave within five turns (an Apache flies out in two and strikes once a turn); Taliban fighters come at the headquarters, the papers report on the second turn (a countdown). Lost when the turns run out.</summary>
         public static void BuildLevel2()
         {
             BuildMap(Vector3.zero);
-            GameObject scenario = BuildScenario(2, 2000, Objective("cave", "Destroy the Taliban cave in the hills", ""));
+            GameObject scenario = BuildScenario(5, 2000, Objective("cave", "Destroy the Taliban cave in the hills", ""));
             GameObject attackers = Zone("AttackZone", new HexCoordinate(-3, 6, -3), 1);
 
             var events = new GameObject("ScenarioEvents");
             events.AddComponent<SaveTarget>();
             GameObject briefing = Event<OnGameSetup>(events, "Briefing");
-            briefing.AddComponent<LogMessage>().Set("_message", "Operation Long Night: the cave must fall before the end of turn 2.");
+            briefing.AddComponent<LogMessage>().Set("_message", "Operation Long Night: the cave must fall before the end of turn 5.");
             SpawnEnemy(briefing, Prefabs.TalibanInfantry, attackers, 2);
 
             GameObject destroyed = Event<OnStructureDestroyed>(events, "CaveDestroyed").GetComponent<OnStructureDestroyed>()
@@ -111,7 +111,7 @@ namespace Example
         /// <summary>Terrain, its builders and the AuthorLevel whose cells are painted: plains, a road from the headquarters to the village, a highway, a lake, hills with a cave.</summary>
         static void BuildMap(Vector3 origin)
         {
-            GameObject terrainObject = SkirmishLevel.Terrain(origin + new Vector3(-350f, 0f, -225f), new Vector3(700f, 150f, 450f)).gameObject;
+            GameObject terrainObject = SkirmishLevel.Terrain(origin + new Vector3(-350f, 0f, -225f), new Vector3(700f, 40f, 450f)).gameObject; // hills below the camera (78 above the ground at its farthest), so the cave on top is seen and clicked
 
             var grid = new HexGrid<ProceduralCell>(Width + Padding * 2, Height + Padding * 4, Vector2.zero);
             var painted = new Dictionary<HexCoordinate, ProceduralCellType>();

@@ -55,6 +55,7 @@ namespace Example
             TerrainBuilder builder = terrainObject.AddComponent<TerrainBuilder>()
                 .Set("_defaultMaterial", Wiring.Material())
                 .SetNew("_mapResolution", "Low")
+                .Set("_size", size)
                 .Set("_textureResolution", 128);
             VegetationBuilder vegetation = terrainObject.AddComponent<VegetationBuilder>()
                 .Set("_layerDensity", new List<float>(Wiring.PerEnum(typeof(VegetationBuilder.DetailLayer), 0.5f)))

@@ -38,6 +38,18 @@ namespace Tests
         }
 
         [Fact]
+        public void LongNightIsWonByAnApacheThatFliesToTheCaveAndStrikesItEachTurn()
+        {
+            Play.Campaign(2);
+            const string readme = "press CloseButton\nmouse 960 540\nclick\npress BuildButton(Clone) 5\nwait 10\npress DegarrisonButton 5\nwait 60\nhold RightArrow\nwait 10\nrelease RightArrow\nwait 30\nmouse 524 798\nclick\nwait 300\nmouse 1638 624\nclick\nwait 300\nkey Return\nkey Return\nwait 600\npress CloseButton\npress _popupGuardButton\nmouse 979 624\nclick\nwait 60\nmouse 1638 624\nclick\nwait 300\nmouse 1638 624\nclick\nwait 300\nkey Return\nkey Return\nwait 600\npress CloseButton\nmouse 960 624\nclick\nwait 60\nmouse 1438 963\nclick\nwait 600\nkey Return\nkey Return\nwait 600\npress CloseButton\nmouse 1044 1028\nclick\nwait 60\nmouse 1116 1028\nclick\nwait 600\nkey Return\nkey Return\nwait 600\npress CloseButton\nmouse 1044 1028\nclick\nwait 60\nmouse 1116 1028\nclick\nwait 600"; // the README's winning lines
+            foreach (string line in readme.Split('\n').Skip(1)) // the intel map is closed already
+                InputLines.Perform(line);
+            Assert.True(GameManager.Instance.GameOver);
+            Assert.Equal(5, PlayerManager.Instance.HumanPlayer.CurrentTurn);
+            Assert.Equal(ScenarioStatus.Completed, Scenario.Instance.GetObjective("cave").ScenarioStatus);
+        }
+
+        [Fact]
         public void ElectionNomineeIsChosenAndThePresidentSwornIn()
         {
             Assert.Contains(Play.Campaign(1), s => s.StartsWith("election: "));
