@@ -209,7 +209,7 @@ namespace Tests
             Play.Campaign(1);
             string nominee = UIManager.Instance.ElectionDialog.SelectedCandidate.DisplayName;
             Play.EndTurn();
-            ContinueCampaign(2);
+            QuitAndContinue(2, campaign: true);
             Assert.Contains("Nominee: " + nominee, ((Text)UIManager.Instance.ElectionDialog.Get("_inProgressText")).text);
 
             PlayerLoop.RunUntil(() => { Play.Answer(new System.Collections.Generic.List<string>()); return !UIManager.Instance.IsShowingDialog; }, 100);
@@ -217,20 +217,8 @@ namespace Tests
             Play.EndTurn(); // the president sworn in
             Assert.NotNull(Elections.Instance.President);
             string modifiers = JsonUtility.ToJson(Scenario.Instance);
-            ContinueCampaign(3);
+            QuitAndContinue(3, campaign: true);
             Assert.Equal(modifiers, JsonUtility.ToJson(Scenario.Instance));
-        }
-
-        /// <summary>Quits to the title menu and continues the campaign's autosave from the campaign menu.</summary>
-        static void ContinueCampaign(int turn)
-        {
-            Skirmish.Click("PauseButton");
-            Assert.True(Skirmish.RunUntil(() => UIManager.Instance.PauseMenu.IsShowing));
-            Skirmish.Click("QuitButton");
-            Assert.True(PlayerLoop.RunUntil(() => DialogManager.HasInstance && DialogManager.Instance.TopDialog is MainMenu, 2000));
-            Play.Tap("CampaignButton");
-            Play.Tap(((Component)DialogManager.Instance.GetDialog<CampaignMenu>().Get("_continueButton")).gameObject);
-            Assert.True(Skirmish.RunUntil(() => SaveController.HasInstance && SaveController.Instance.WasLoaded && Skirmish.HumanTurn(turn)));
         }
 
         [Fact]
@@ -244,13 +232,20 @@ namespace Tests
             Assert.Equal(7, GameManager.Instance.SkirmishData.mapSeed);
         }
 
-        static void QuitAndContinue(int turn)
+        /// <summary>Quits to the title menu and continues the autosave: the skirmish's from the title menu, the campaign's from the campaign menu.</summary>
+        static void QuitAndContinue(int turn, bool campaign = false)
         {
             Skirmish.Click("PauseButton");
             Assert.True(Skirmish.RunUntil(() => UIManager.Instance.PauseMenu.IsShowing));
             Skirmish.Click("QuitButton");
             Assert.True(PlayerLoop.RunUntil(() => DialogManager.HasInstance && DialogManager.Instance.TopDialog is MainMenu, 2000));
-            Skirmish.Click("ContinueButton");
+            if (campaign)
+            {
+                Play.Tap("CampaignButton");
+                Play.Tap(((Component)DialogManager.Instance.GetDialog<CampaignMenu>().Get("_continueButton")).gameObject);
+            }
+            else
+                Skirmish.Click("ContinueButton");
             Assert.True(Skirmish.RunUntil(() => SaveController.HasInstance && SaveController.Instance.WasLoaded && Skirmish.HumanTurn(turn)));
         }
 
