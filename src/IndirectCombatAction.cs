@@ -320,7 +320,7 @@ public class IndirectCombatAction : RangedUnitAction, ICombatAction, ITurnListen
         }
 
         // Attacking unit will always retreat first.
-        if (targetUnit.IsAlive && targetHealth.IsAlive)
+        if (targetUnit != null && targetUnit.IsAlive && targetHealth.IsAlive)
         {
             RetreatAfterCombat targetRetreatBehaviour = targetUnit.GetComponent<RetreatAfterCombat>();
             if (targetRetreatBehaviour != null)

@@ -134,6 +134,29 @@ namespace Tests
         }
 
         [Fact]
+        public void ArtilleryShellsAnEnemyStructure()
+        {
+            StartSkirmish();
+            new GameObject("DebugOptions").AddComponent<DebugOptions>().Set("_godMode", true);
+            Structure cave = Object.FindObjectOfType<Cave>().Structure;
+            Unit artillery = Spawn(Prefabs.UsUnits[UnitType.TowedArtillery], CellManager.Instance.AllCells.First(c => c.Coordinate.DistanceTo(cave.Cell.Coordinate) == 3 && Free(c, c.TerrainType)));
+            var errors = new System.Collections.Generic.List<string>();
+            Application.LogCallback record = (message, trace, type) => { if (type == LogType.Exception) errors.Add(message); };
+            Application.logMessageReceived += record;
+            try
+            {
+                Order(artillery, artillery.GetComponent<IndirectCombatAction>(), cave.Cell);
+            }
+            finally
+            {
+                Application.logMessageReceived -= record;
+            }
+
+            Assert.Equal(cave.Health.MaxHealth - 1, cave.Health.CurrentHealth);
+            Assert.Empty(errors);
+        }
+
+        [Fact]
         public void AmbushStanceRaisesStrengthAndEndsWhenTheUnitMoves()
         {
             StartSkirmish();
