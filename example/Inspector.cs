@@ -34,15 +34,23 @@ namespace Example
             object owner = component;
             string[] names = words[2].Split('.');
             FieldInfo field = Field(component.GetType(), names[0]);
+            List<KeyValuePair<object, FieldInfo>> chain = new List<KeyValuePair<object, FieldInfo>>(); // the outer fields, to store a struct back
             for (int i = 1; field != null && i < names.Length; i++)
+            {
+                chain.Add(new KeyValuePair<object, FieldInfo>(owner, field));
                 field = Field((owner = field.GetValue(owner)).GetType(), names[i]);
+            }
             PropertyInfo property = component is Transform ? typeof(Transform).GetProperty(words[2]) : null; // the Transform's "position"
             if (field != null || property != null)
             {
                 if (words.Count > 3)
                 {
                     if (field != null)
+                    {
                         field.SetValue(owner, Value(field.FieldType, words[3]));
+                        for (int i = chain.Count - 1; i >= 0; i--)
+                            chain[i].Value.SetValue(chain[i].Key, i == chain.Count - 1 ? owner : chain[i + 1].Key);
+                    }
                     else
                         property.SetValue(component, Value(property.PropertyType, words[3]));
                     Validate(component);
