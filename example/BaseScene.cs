@@ -105,7 +105,7 @@ namespace Example
 
             var enemy = Wiring.Child(manager, "EnemyPlayer");
             enemy.AddComponent<A11EnemyPlayer>()
-                .Set("_militiaSpawnProbability", 50)
+                .Set("_militiaSpawnProbability", -50)
                 .Set("_talibanSpawnProbability", 30)
                 .Set("_militiaMissionProbabilities", Wiring.PerEnum(typeof(MilitiaMissionType), 1f))
                 .Set("_militiaIEDTargetProbabilities", Wiring.PerEnum(typeof(TargetLocation), 1f))

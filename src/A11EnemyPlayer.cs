@@ -193,7 +193,7 @@ public class A11EnemyPlayer : EnemyPlayer
             UnitMission mission;
             foreach (var m in _militiaMissionQueue)
             {
-                spawnedUnit = null;
+                spawnedUnit = m.unit;
                 switch (m.missionType)
                 {
                     case MilitiaMissionType.IED:
@@ -203,13 +203,13 @@ public class A11EnemyPlayer : EnemyPlayer
                         mission = LaunchMilitiaIntimidationMission(ref spawnedUnit, CellManager.Instance.GetCellAtPosition(m.coordinate));
                         break;
                     case MilitiaMissionType.Opium:
-                        mission = LaunchMilitiaIntimidationMission(ref spawnedUnit, CellManager.Instance.GetCellAtPosition(m.coordinate));
+                        mission = LaunchMilitiaOpiumMission(ref spawnedUnit, CellManager.Instance.GetCellAtPosition(m.coordinate));
                         break;
                 }
                 yield return null;
             }
             _militiaMissionQueue.Clear();
-            float probabilityOfNewMilitiaMission = Mathf.Clamp01(1 - (((SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.AverageHeartsAndMinds) - ModifiedMilitiaSpawnProbability) * _militiaHMWeight + _militiaSpawnProbability) / 100f);
+            float probabilityOfNewMilitiaMission = Mathf.Clamp01(1 - (((SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.AverageHeartsAndMinds) - ModifiedMilitiaSpawnProbability) * _militiaHMWeight - _militiaSpawnProbability) / 100f);
             for (int i = 0; i < ModifiedMilitiaSpawnAttempts; i++)
             {
                 spawnedUnit = null;
@@ -250,7 +250,7 @@ public class A11EnemyPlayer : EnemyPlayer
             UnitMission mission;
             foreach (var m in _talibanMissionQueue)
             {
-                spawnedUnit = null;
+                spawnedUnit = m.unit;
                 switch (m.missionType)
                 {
                     case TalibanMissionType.Ambush:
@@ -767,6 +767,23 @@ public class A11EnemyPlayer : EnemyPlayer
             return new MilitiaOpiumMission(unit, targetCell);
         }
 
+        Debug.Log("Null Opium Mission");
+        return null;
+    }
+
+    private UnitMission LaunchMilitiaOpiumMission(ref Unit unit, Cell targetCell)
+    {
+        if (targetCell != null)
+        {
+            if (unit == null)
+            {
+                unit = SpawnUnit(_militiaInfantryPrefab, targetCell.Coordinate, false);
+            }
+            if (unit != null)
+            {
+                return new MilitiaOpiumMission(unit, targetCell);
+            }
+        }
         Debug.Log("Null Opium Mission");
         return null;
     }

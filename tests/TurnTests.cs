@@ -350,7 +350,7 @@ namespace Tests
         public void EnemyMissionsPlantIedsAndOpiumIntimidateVillagesAndAttackWaterworksAndBrokenDownVehicles()
         {
             StartSkirmish("15");
-            A11EnemyPlayer enemy = A11EnemyPlayer.Instance.Set("_militiaSpawnProbability", -50).Set("_militiaSpawnAttempts", 1).Set("_talibanSpawnProbability", 50)
+            A11EnemyPlayer enemy = A11EnemyPlayer.Instance.Set("_militiaSpawnProbability", 50).Set("_militiaSpawnAttempts", 1).Set("_talibanSpawnProbability", 50)
                 .Set("_talibanMissionProbabilities", new[] { 0f, 0f, 1f }).Set("_talibanInfrastructureTargetProbabilities", new[] { 1f, 0f, 0f });
             Village village = Object.FindObjectsOfType<Village>().OrderBy(v => v.transform.position.x).Last(); // the Taliban come from the east
             Cell[] east = CellManager.Instance.GetNeighbours(village.Structure.Cell).Where(c => Free(c, TerrainType.Plains)).ToArray();
