@@ -88,7 +88,7 @@ public class AirstrikeAction : RangedUnitAction, IMouseOverInfo, IRangedAttacker
         duration = handle.instance.length * 0.5f;
 
         if (SingletonBehaviour<CommandManager>.Instance.InstantExecution == false)
-            while (handle.instance.normalizedTime < 0.5f || Reduce(ref duration))
+            while (handle.instance.normalizedTime < 0.5f && !Reduce(ref duration))
                 yield return null;
 
         SingletonBehaviour<Scenario>.Instance.UseAirstrike();
