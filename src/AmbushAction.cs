@@ -204,6 +204,7 @@ public class AmbushAction : SelfTargetingUnitAction, ICombatStrengthModifier, ID
                     if (target.Cell.Coordinate.DistanceTo(_unit.Cell.Coordinate) <= _directCombatAmbushRange)
                     {
                         SingletonBehaviour<CommandManager>.Instance.StartCoroutine(AmbushRoutine(target, true));
+                        return;
                     }
                 }
                 // Then try indirect
