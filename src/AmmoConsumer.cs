@@ -74,6 +74,8 @@ public class AmmoConsumer : GoodsConsumer, ICellObjectOccupationListener
 
     private void GetParentAmmoSource()
     {
+        _ammoStorage = null;
+
         if(_ammoSource == AmmoStorageSource.ParentAmmoStorage && this.Unit.Cell.HasStructure)
         {
             _ammoStorage = Unit.Cell.Structure.GetComponent<AmmoStorage>();
