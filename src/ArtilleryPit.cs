@@ -55,7 +55,10 @@ public class ArtilleryPit : StructureBehaviour, IFOBExtensionListener, ICellMove
 
     public void UnloadArtillery(Unit artilleryUnit)
     {
-        _childStructure.UnsetContainedUnit(artilleryUnit);
+        if (_childStructure != null)
+        {
+            _childStructure.UnsetContainedUnit(artilleryUnit);
+        }
 
         if (ArtilleryUnit == artilleryUnit)
         {
