@@ -105,16 +105,17 @@ public class AuthorLevel : LevelBuilder
                         HexCoordinate coordinate = _grid.GetCoordinate(x, y);
                         ProceduralLevelBuilder.ProceduralCell cell = null;
                         cell = _allCells.Find(c => c.coordinate == coordinate);
+                        bool isPadding = x < _padding || x >= (width - (1 + _padding)) || y < paddingH || y >= (height - (1 + paddingH));
                         if (cell == null)
                         {
                             cell = new ProceduralLevelBuilder.ProceduralCell(coordinate, 1f);
-                            if (x < _padding || x >= (width - (1 + _padding)) || y < paddingH || y >= (height - (1 + paddingH)))
+                            if (isPadding)
                                 cell.edgeCost++;
-                            else
-                                _activeCells.Add(cell);
 
                             _allCells.Add(cell);
                         }
+                        if (!isPadding)
+                            _activeCells.Add(cell);
                         _grid.SetCell(coordinate, cell);
                     }
                 }
