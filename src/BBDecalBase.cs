@@ -761,8 +761,10 @@ public class BBDecalBase : MonoBehaviour
 		{
 			SplitTrianglesBySourceRenderer(triangles, fragments, this);
 		}
-
-		GetComponent<Renderer>().lightmapIndex = -1;
+		else
+		{
+			GetComponent<Renderer>().lightmapIndex = -1;
+		}
 	}
 
 	public virtual void BuildMeshFromTriangles(Mesh targetMesh, List<BBDecalTriangle> triangles)
