@@ -66,7 +66,7 @@ public class BBDecalCylinder : BBDecalBase
 
     private Vector3 Scale(Vector3 value)
     {
-        return value * radius;
+        return new Vector3(value.x * radius, value.y * radius, value.z * length);
     }
 
     public override void CalculateLocalDecal()

@@ -303,7 +303,7 @@ namespace Tests
             var flowers = Wiring.Add<DetailCloudMeshDistribute>(trapezoid.gameObject, "Flowers").Set("_distributionMethod", DetailCloudMeshDistribute.DistributionMethod.Mesh).Set("_sampleTexture", mask);
             flowers.targetMesh = grass.targetMesh;
             var cylinder = Decal<BBDecalCylinder>(batch);
-            cylinder.radius = 2f; // reaches the ground from 1.5 up only at this radius
+            cylinder.length = 2f; // reaches the ground from 1.5 up only at this length
             cylinder.transform.position = new Vector3(3f, 1.5f, 2f);
             PlayerLoop.RunFrames(2);
 
