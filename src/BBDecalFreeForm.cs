@@ -142,7 +142,7 @@ public class BBDecalFreeForm : BBDecalBase
         if (uvOperations[channel] == BBDecalUVOperation.TransformUV)
         {
             Vector2 u, v;
-            if (BBDecalFunctions.InverseBilerp(points[0], points[1], points[3], points[2], localVertexPosition, out u, out v) > 0)
+            if (points.Length == 4 && BBDecalFunctions.InverseBilerp(points[0], points[1], points[3], points[2], localVertexPosition, out u, out v) > 0)
             {
                 result = GetUVTransform(channel).TransformUV(u);
             } else
