@@ -140,6 +140,10 @@ public class BBDecalOrthogonal : BBDecalBase
             }
 
             Vector3[] normals = decalMesh.normals;
+            if (normals.Length == 0)
+            {
+                return;
+            }
             Vector3 average = new Vector3();
             for (int i = 0; i < normals.Length; i++)
             {
