@@ -29,6 +29,16 @@ public class BadgeNotificationElement : MonoBehaviour
 		_animator = GetComponent<Animator>();
 		PlayerProfile.Instance.onAwardAchieved.AddListener(OnAwardAchieved);
 	}
+
+	void OnEnable()
+	{
+		Show();
+	}
+
+	void OnDisable()
+	{
+		_isShowing = false;
+	}
 	
 	public void Show()
 	{
