@@ -239,7 +239,7 @@ public class BuildCellObjectAction : PathedUnitAction, IPreviewAction
 
         // Spawn the structure or other entity onto the map.
         CellObject cellObject = (CellObject)GameObject.Instantiate<CellObject>(_prefab, targetPosition, Quaternion.identity);
-        cellObject.name = _structurePrefab.name;
+        cellObject.name = _prefab.name;
 
         // Spawn any particle effects.
         if (_constructionParticleEffect != null)
