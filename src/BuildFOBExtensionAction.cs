@@ -52,7 +52,7 @@ public class BuildFOBExtensionAction : BuildCellObjectAction, ITooltipCost
 
 	public override string GetTooltipText ()
 	{
-		return "Construct " + _structurePrefab.name + " Extension";
+		return "Construct " + _prefab.name + " Extension";
 	}
 
 	public string GetCostTooltip()
