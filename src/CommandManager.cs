@@ -211,6 +211,7 @@ public class CommandManager : SingletonBehaviour<CommandManager>
 
 	void SaveLogFile()
 	{
+		#if DEBUG
 		string saveFolder = Application.dataPath + "/../Logs";
 		if(!System.IO.Directory.Exists(saveFolder))
 		{
@@ -229,6 +230,7 @@ public class CommandManager : SingletonBehaviour<CommandManager>
 		}
 		
 		Debug.Log("Log File Created: " + saveFolder + "/" + saveFileName + ".log");
+		#endif
 	}
 	
 	[ContextMenu("Print Command Logs")]
@@ -251,6 +253,7 @@ public class CommandManager : SingletonBehaviour<CommandManager>
 
 	public void PrintLogs(LogLevel logLevelMask)
 	{
+		#if DEBUG
 		// Iterate the logs in reverse so that they are printed in the correct order
 		for(int i = _eventLog.Count - 1; i >= 0; i--)
 		{
@@ -259,6 +262,7 @@ public class CommandManager : SingletonBehaviour<CommandManager>
 				_eventLog[i].Log();
 			}
 		}
+		#endif
 	}
 
 	IEnumerator ExecutionRoutine()
@@ -319,6 +323,7 @@ public class CommandManager : SingletonBehaviour<CommandManager>
 	[System.Diagnostics.Conditional("DEBUG")]
 	public void LogEvent(string message, LogLevel logLevel, Object context = null) 
 	{
+		#if DEBUG
 		string stackTrace = System.Environment.StackTrace;
 		
 		//Log with name
@@ -326,11 +331,13 @@ public class CommandManager : SingletonBehaviour<CommandManager>
 		stackTrace = stackTrace.Substring(stackTrace.IndexOf(System.Environment.NewLine) + 1);
 		
 		_eventLog.Push(new EventRecord(message, stackTrace, context, logLevel));
+		#endif
 	}
 	
 	[System.Diagnostics.Conditional("DEBUG")]
 	void RecordCommand(Command command, Object context)
 	{
+		#if DEBUG
 		string stackTrace = System.Environment.StackTrace;
 		
 		//Log with name
@@ -343,5 +350,6 @@ public class CommandManager : SingletonBehaviour<CommandManager>
 		{
 			_eventLog[0].Log();
 		}
+		#endif
 	}
 }
