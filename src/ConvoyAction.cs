@@ -214,7 +214,7 @@ public class ConvoyAction : TargetableUnitAction, ITraversalRateOverride, IOmiss
 
             List<ConvoyAction> followers = ListPool<ConvoyAction>.Get();
             GetConvoy(followers);
-            if (!followers.Contains(follower))
+            if (!followers.Contains(follower) && follower != GetConvoyLeader())
             {
                 ConvoyAction tail = GetConvoyTail();
 
