@@ -28,7 +28,7 @@ public abstract class CustomLoadingRule : UnitBehaviour
 		if (_overrideUnloadingAdjacencyRule)
 		{
 			var r = GetUnloadAdjacencyRuleOverride(unloadAction, targetCell);
-			return r == AdjacencyRule.NeighbouringCellsOnly || r == AdjacencyRule.SameCellOrNeighbouringCell;
+			return r == AdjacencyRule.AnyCell || r == AdjacencyRule.NeighbouringCellsOnly || r == AdjacencyRule.SameCellOrNeighbouringCell;
 		}
 		else
 		{
