@@ -51,7 +51,7 @@ public class DecalDetailObjects : MonoBehaviour
             return baseScale.GetHashCode() ^ minScale.GetHashCode() ^maxScale.GetHashCode() << 1 ^ instanceCount.GetHashCode() << 2 ^ 
                 baseAngle.GetHashCode()^minAngle.GetHashCode()^maxAngle.GetHashCode()<<4 ^ gravitation.GetHashCode() ^ seed.GetHashCode()<<8 ^ 
                 normalTurbulence.GetHashCode()<<16 ^ falloffDistance.GetHashCode()<<0 ^ useDistanceSizeFalloff.GetHashCode() <<0 ^ 
-                distanceSizeFalloff.GetHashCode()<<0 ^ material.GetHashCode()<<0 ^ prototypeMesh.GetHashCode()<<0 ^ _xScaleMask.GetHashCode()<<0 ^ 
+                distanceSizeFalloff.GetHashCode()<<0 ^ (material != null ? material.GetHashCode() : 0)<<0 ^ prototypeMesh.GetHashCode()<<0 ^ _xScaleMask.GetHashCode()<<0 ^ 
                 _yScaleMask.GetHashCode()<<0 ^ _zScaleMask.GetHashCode() << 0;
         }
 
