@@ -78,7 +78,7 @@ public class DecalsDistribution : MonoBehaviour
 	{
 		for(int i = 0; i < DecalsAmount; i++)
 		{
-			GameObject DecalObj = DecalList[Random.Range(0, DecalList.Length - 1)];
+			GameObject DecalObj = DecalList[Random.Range(0, DecalList.Length)];
 			float scale = Random.Range(MinScale, MaxScale);
 			Vector3 tmp = GetRandomSpawnLocation();
 			Vector3 v3 = new Vector3(tmp.x, 80, tmp.z);
