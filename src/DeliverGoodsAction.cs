@@ -407,6 +407,7 @@ public class DeliverGoodsAction : PathedUnitAction
                         else
                         {
                             target = null;
+                            yield break;
                         }
                     }
                 }
