@@ -115,15 +115,7 @@ public class DetailCloudMeshDistribute : DetailCloud {
 			sampledPoints = new Vector2[numInstances];
 			pointCutoffAlphas = new float[numInstances];
 
-			//can't access the texture pixels directly, so this copies it to a readable format
-			if( _readableSampleTexture == null ) {
-				RenderTexture temp = RenderTexture.GetTemporary( _sampleTexture.width, _sampleTexture.height );
-				Graphics.Blit( _sampleTexture, temp );
-				_readableSampleTexture = new Texture2D( _sampleTexture.width, _sampleTexture.height, TextureFormat.ARGB32, false );
-				RenderTexture.active = temp;
-				_readableSampleTexture.ReadPixels( new Rect( 0, 0, _sampleTexture.width, _sampleTexture.height ), 0, 0 );
-				RenderTexture.ReleaseTemporary( temp );
-			}
+			CreateReadableSampleTexture();
 
 			int pointCounter = 0;
 			Color[] pixels = _readableSampleTexture.GetPixels();
@@ -315,7 +307,8 @@ public class DetailCloudMeshDistribute : DetailCloud {
 			sampleUV = uvs[tris[tri]] * bary.x + uvs[tris[tri + 1]] * bary.y + uvs[tris[tri + 2]] * bary.z;
 
 			if( _sampleTexture != null ) {
-				Color anAlpha = _sampleTexture.GetPixelBilinear( sampleUV.x, sampleUV.y );
+				CreateReadableSampleTexture();
+				Color anAlpha = _readableSampleTexture.GetPixelBilinear( sampleUV.x, sampleUV.y );
 				if( anAlpha.a < _sampleTextureCutoff ) {
 					continue;
 				} else {
@@ -351,7 +344,7 @@ public class DetailCloudMeshDistribute : DetailCloud {
 
 
 		if( _useForcedDirection && !Mathf.Approximately( _forcedDirection.sqrMagnitude, 0 ) ) {
-			norm = Vector3.Lerp( norm, transform.InverseTransformDirection( _forcedDirection ).normalized, _forcedDirectionWeight );
+			norm = Vector3.Lerp( transform.InverseTransformDirection( norm ), transform.InverseTransformDirection( _forcedDirection ).normalized, _forcedDirectionWeight );
 		} else {
 			norm = transform.InverseTransformDirection( norm );
 		}
@@ -385,6 +378,18 @@ public class DetailCloudMeshDistribute : DetailCloud {
 
 		hash = GetHashCode();
 		if( buildDetailMesh != null ) buildDetailMesh();
+	}
+
+	//can't access the texture pixels directly, so this copies it to a readable format
+	void CreateReadableSampleTexture() {
+		if( _readableSampleTexture == null ) {
+			RenderTexture temp = RenderTexture.GetTemporary( _sampleTexture.width, _sampleTexture.height );
+			Graphics.Blit( _sampleTexture, temp );
+			_readableSampleTexture = new Texture2D( _sampleTexture.width, _sampleTexture.height, TextureFormat.ARGB32, false );
+			RenderTexture.active = temp;
+			_readableSampleTexture.ReadPixels( new Rect( 0, 0, _sampleTexture.width, _sampleTexture.height ), 0, 0 );
+			RenderTexture.ReleaseTemporary( temp );
+		}
 	}
 
 	void Reset() {
