@@ -53,7 +53,7 @@ public class DetectedParticleEmission : MonoBehaviour, ISpawnable
     void Awake()
     {
         _initialized = false;
-        _particleSystems = new List<ParticleSystem>();
+        if (_particleSystems == null) _particleSystems = new List<ParticleSystem>();
 
         Detectable detectable = GetComponentInParent<Detectable>();
 
