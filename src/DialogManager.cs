@@ -91,7 +91,8 @@ public class DialogManager : SingletonBehaviour<DialogManager>
 
     public bool TryGetDialog<T>(out T dialog) where T : Dialog
     {
-        dialog  = GetDialog(typeof(T).Name) as T;
+        Dialog found;
+        dialog = _dialogRegistry.TryGetValue(typeof(T).Name, out found) ? found as T : null;
         return dialog != null;
     }
 
