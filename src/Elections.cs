@@ -161,7 +161,7 @@ public class Elections : SingletonBehaviour<Elections>, ICustomSavable, ISavable
     }
     IEnumerator ElectionRoutine()
     {
-        if (_electionsHeld > _maxElections || _electionInProgress)
+        if (_electionsHeld >= _maxElections || _electionInProgress)
         {
             yield break;
         }
@@ -484,13 +484,13 @@ public class Elections : SingletonBehaviour<Elections>, ICustomSavable, ISavable
             }
         }
         List<Sprite> portraits = new List<Sprite>(_liberalPortraits);
-        _liberalDeck = candidates.FindAll(c => electionData.liberalDeck.Contains(c.name));
-        _liberalPortraitDeck = portraits.FindAll(p => electionData.liberalPortraitDeck.Contains(p.name));
+        _liberalDeck = electionData.liberalDeck.ConvertAll(n => candidates.Find(c => c.name == n));
+        _liberalPortraitDeck = electionData.liberalPortraitDeck.ConvertAll(n => portraits.Find(p => p.name == n));
         portraits.AddRange(_conservativePortraits);
-        _conservativeDeck = candidates.FindAll(c => electionData.conservativeDeck.Contains(c.name));
-        _conservativePortraitDeck = portraits.FindAll(p => electionData.conservativePortraitDeck.Contains(p.name));
-        _electionCandidates = candidates.FindAll(c => electionData.electionCandidates.Contains(c.name));
-        List<Sprite> candidatePortraits = portraits.FindAll(p => electionData.electionCandidatePortraits.Contains(p.name));
+        _conservativeDeck = electionData.conservativeDeck.ConvertAll(n => candidates.Find(c => c.name == n));
+        _conservativePortraitDeck = electionData.conservativePortraitDeck.ConvertAll(n => portraits.Find(p => p.name == n));
+        _electionCandidates = electionData.electionCandidates.ConvertAll(n => candidates.Find(c => c.name == n));
+        List<Sprite> candidatePortraits = electionData.electionCandidatePortraits.ConvertAll(n => portraits.Find(p => p.name == n));
         for (int i = 0; i < _electionCandidates.Count; i++)
         {
             _electionCandidates[i].Portrait = candidatePortraits[i];
