@@ -208,6 +208,11 @@ public class EnemyUnitAI : UnitAI, IDetectableListener, IDetectorListener, ICell
 					}
 				}
 			}
+
+			if (validTargets.Count > 0)
+			{
+				return validTargets[0];
+			}
 		}
 
 		return null;
@@ -344,7 +349,7 @@ public class EnemyUnitAI : UnitAI, IDetectableListener, IDetectorListener, ICell
 			if (canDirectAttack)
 			{
 				// Instant attack trick for when one of the parts isn't visible
-				if (this.Unit.Army == ArmyType.Taliban && _ambush.Active && unitTarget.Cell.HasStructure && unitTarget.Cell.Structure.StructureType == StructureType.Road)
+				if (this.Unit.Army == ArmyType.Taliban && _ambush != null && _ambush.Active && unitTarget != null && unitTarget.Cell.HasStructure && unitTarget.Cell.Structure.StructureType == StructureType.Road)
 				{
 					var road = unitTarget.Cell.Structure.GetComponent<Road>();
 					if (road != null && !road.IsHighway)
