@@ -298,7 +298,7 @@ public class FollowAction : TargetableUnitAction, IPathMovementListener, IUnitSt
 							}
 						}
 					}
-					else if (_stopped)
+					if (waitForOpenCell && (_stopped || _interrupted))
 					{
 						stopFollowing = true;
 						break;
@@ -452,7 +452,8 @@ public class FollowAction : TargetableUnitAction, IPathMovementListener, IUnitSt
 			ClearFollower(_follower);
 		}
 
-		ClearLeader(this);
+		if (_leader != null)
+			ClearLeader(_leader);
 	}
 
 	public void OnUnstored(Cell newCell) { }
