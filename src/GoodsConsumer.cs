@@ -145,7 +145,7 @@ public abstract class GoodsConsumer : UnitBehaviour, IStatusIconDisplayer, IGood
 	{
 		if (GoodsType != GoodsType.Null)
 		{
-			info = string.Format("<color={2}>{0}/{1}</color>", _currentStockAmount, _maxStockAmount, _currentStockAmount > 0 ? new Color(1f, 1f, 1f, 0.5f) : Color.red);
+			info = string.Format("<color=#{2}>{0}/{1}</color>", _currentStockAmount, _maxStockAmount, ColorUtility.ToHtmlStringRGBA(_currentStockAmount > 0 ? new Color(1f, 1f, 1f, 0.5f) : Color.red));
 		}
 	}
 }
