@@ -80,6 +80,10 @@ public class GoodsLoader : UnitBehaviour, IGarrisonOption, ITooltip
             {
                 goodsStorage.ProxyStorage.AddGoods(1);
             }
+            else if (!goodsStorage.InfiniteStorage)
+            {
+                goodsStorage.AddGoods(1);
+            }
             _goodsTransport.UnstoreGoods();
         }
     }
