@@ -65,7 +65,7 @@ namespace Example
             mrap.gameObject.AddComponent<MineDetector>().Set("_detectionRange", 1).Set("_detectionType", DetectionType.Intel);
             mrap.gameObject.AddComponent<MineResistance>().Set("_avoidDamageProbability", 50).Set("_disarmDetected", true).Set("_rewardPoliticalPoints", true);
             mrap.gameObject.AddComponent<MineSweepAction>().Set("_icon", Wiring.Sprite()).Set("_sweepRadius", 1);
-            mrap.gameObject.AddComponent<HealAction>().Set("_icon", Wiring.Sprite()).Set("_politicalPointsCost", 100).Set("_canRepairStructures", true).Set("_repairStructureCost", 100).Set("_adjacencyRule", AdjacencyRule.NeighbouringCellsOnly);
+            mrap.gameObject.AddComponent<HealAction>().Set("_icon", Wiring.Sprite()).Set("_politicalPointsCost", 100).Set("_canRepairStructures", true).Set("_repairStructureCost", 100).Set("_canRepairWaterworks", true).Set("_adjacencyRule", AdjacencyRule.NeighbouringCellsOnly);
             mrap.gameObject.AddComponent<FollowAction>().Set("_canFollow", true).Set("_canLead", true);
             mrap.gameObject.AddComponent<ConvoyAction>().Set("_icon", Wiring.Sprite());
             mrap.gameObject.AddComponent<RefuelUnitAction>().Set("_icon", Wiring.Sprite()).Set("_adjacencyRule", AdjacencyRule.NeighbouringCellsOnly);

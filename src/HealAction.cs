@@ -101,7 +101,7 @@ public class HealAction : PathedUnitAction
 		if (targetCell.HasStructure)
 		{
 			Waterworks waterworks = targetCell.Structure.GetComponent<Waterworks>();
-			if (waterworks != null && waterworks.IsBroken)
+			if (_canRepairWaterworks && waterworks != null && waterworks.IsBroken)
 				return targetCell.Structure;
 
 			if (targetCell.Structure.HasGarrison && targetCell.Structure.Garrison.HasStoredUnits)
