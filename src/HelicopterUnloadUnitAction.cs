@@ -51,7 +51,7 @@ public class HelicopterUnloadUnitAction : UnloadUnitAction
 		for (int n = 0; n < neighbours.Count; ++n)
 		{
 			UnitOrder order = new UnitOrder(this, _unit.Cell, neighbours[n], target, false, false);
-			if (order != null)
+			if (order != null && order.IsValid)
 				orderList.Add(order);
 		}
 
@@ -69,7 +69,7 @@ public class HelicopterUnloadUnitAction : UnloadUnitAction
 				}
 			}
 
-			return _order.IsValid;
+			return _order != null && _order.IsValid;
 		}
 
 		if (CanPerformFromSameCell(target.GetCell()))
