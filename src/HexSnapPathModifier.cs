@@ -123,11 +123,11 @@ public class HexSnapPathModifier : ExtrusionBehaviour, IPathModifier
         {
             if (index == 0)
             {
-                prev = path.Count - 2;
+                prev = path.Count - 1;
             }
             if (index >= path.Count - 1)
             {
-                next = 1;
+                next = 0;
             }
         }
         else
