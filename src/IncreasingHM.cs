@@ -17,7 +17,7 @@ public class IncreasingHM : AwardCondition
 			{
 				turns = 0;
 			}
-			else if (turns >= _turnCount)
+			else if (turns + 1 >= _turnCount)
 			{
 				return true;
 			}
