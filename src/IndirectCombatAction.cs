@@ -238,6 +238,11 @@ public class IndirectCombatAction : RangedUnitAction, ICombatAction, ITurnListen
 
             if (targetStructure != null)
             {
+                if (_ammoConsumer != null)
+                {
+                    _ammoConsumer.ConsumeGoods(1);
+                }
+
                 RevealWhileAtLocation.TryAdd(_unit.Detectable, DetectionType.Combat, targetStructure.Player);
 
                 // Go to the performing unit if necessary
