@@ -341,8 +341,8 @@ public class InfantryAnimator : MecanimAnimator
     {
         if (CommandManager.Instance.InstantExecution)
         {
-            transform.rotation = Quaternion.LookRotation((point - transform.position).WithY(0));
-            transform.position = point.WithY(TerrainManager.Instance.GetHeightAtPoint(transform.position));
+            transform.rotation = Quaternion.LookRotation(-(point - transform.position).WithY(0));
+            transform.position = point.WithY(TerrainManager.Instance.GetHeightAtPoint(point));
 
             yield break;
         }
