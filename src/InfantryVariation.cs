@@ -221,11 +221,13 @@ public class InfantryVariation : MonoBehaviour
     {
         int variations = 1; // Start with 1, to count the being naked scenario
         List<GameObject> group;
+        List<string> existingGroups = new List<string>();
         for (int i = 0; i < groups.Length; i++)
         {
             if (_variationGroups.TryGetValue(groups[i], out group))
             {
                 variations += group.Count;
+                existingGroups.Add(groups[i]);
             }
             else
             {
@@ -249,7 +251,7 @@ public class InfantryVariation : MonoBehaviour
             return;
         }
 
-        PickOneOf(groups);
+        PickOneOf(existingGroups.ToArray());
     }
 
     private int PickOneOf(params string[] groups)
