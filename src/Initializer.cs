@@ -71,7 +71,7 @@ public static class Initializer
 
         for (int i = 0; i < _insertIndex.Length; i++)
         {
-            if (_insertIndex[i] > 0 && _insertIndex[i] >= index)
+            if (_insertIndex[i] > 0 && _insertIndex[i] > index)
             {
                 _insertIndex[i]--;
             }
