@@ -75,12 +75,12 @@ public class InkPot : SingletonBehaviour<InkPot>
         {
             case ArmyType.USArmy:
             case ArmyType.AfghanArmy:
-                if (rank > 0 && rank < _playerRanks.Count)
+                if (rank > 0 && rank <= _playerRanks.Count)
                     return _playerRanks[rank - 1];
                 break;
             case ArmyType.Militia:
             case ArmyType.Taliban:
-                if (rank > 0 && rank < _enemyRanks.Count)
+                if (rank > 0 && rank <= _enemyRanks.Count)
                     return _enemyRanks[rank - 1];
                 break;
         }
