@@ -52,6 +52,10 @@ public class InstructionDisplay : MonoBehaviour
         {
             PlayerManager.Instance.HumanPlayer.onTurnEnd.AddListener(ClearInstructions);
         }
+        else if (!clearOnTurnEnd && _clearOnTurnEnd)
+        {
+            PlayerManager.Instance.HumanPlayer.onTurnEnd.RemoveListener(ClearInstructions);
+        }
         _clearOnTurnEnd = clearOnTurnEnd;
 
         ShowPage(0);
