@@ -123,7 +123,7 @@ public class IntelMapIconDisplay : MonoBehaviour
 
 		if (_flagImage.sprite != null)
 		{
-			_flagLayoutElement.preferredHeight = AspectFromSprite(_flagImage.sprite) * (_flagLayoutElement.transform as RectTransform).GetLocalWidth();
+			_flagLayoutElement.preferredHeight = (_flagLayoutElement.transform as RectTransform).GetLocalWidth() / AspectFromSprite(_flagImage.sprite);
 		}
 	}
 
