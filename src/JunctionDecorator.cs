@@ -106,8 +106,10 @@ public abstract class JunctionDecorator : Decorator
 
         foreach (KeyValuePair<HexCoordinate.Direction, BBDecalBase> kvp in _overlaps)
         {
-            Destroy(kvp.Value);
+            if (kvp.Value != null)
+                Destroy(kvp.Value.gameObject);
         }
+        _overlaps.Clear();
     }
 
     public void OnDestroy()
@@ -198,7 +200,8 @@ public abstract class JunctionDecorator : Decorator
         BBDecalBase overlap = null;
         if (_overlaps.TryGetValue(direction, out overlap))
         {
-            Destroy(overlap);
+            if (overlap != null)
+                Destroy(overlap.gameObject);
             _overlaps.Remove(direction);
         }
     }
