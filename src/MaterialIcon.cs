@@ -78,8 +78,11 @@ public class MaterialIcon
             }
             else if ( fetchOp != null && fetchOp.isDone )
             {
-                _image = fetchOp.textureNonReadable;
-                File.WriteAllBytes( imagePath, fetchOp.texture.EncodeToPNG() );
+                if ( string.IsNullOrEmpty( fetchOp.error ) )
+                {
+                    _image = fetchOp.textureNonReadable;
+                    File.WriteAllBytes( imagePath, fetchOp.texture.EncodeToPNG() );
+                }
                 fetchOp = null;
             }
         }
