@@ -20,7 +20,7 @@ public class MineDetector : Detector, IDetectorListener
         if (cellObject is Mine)
         {
             Mine detectedMine = cellObject as Mine;
-            if (BitField.Contains(_detectableMineTypes, detectedMine.MineType))
+            if (_autoDisarmMines && BitField.Contains(_detectableMineTypes, detectedMine.MineType))
             {
                 (cellObject as Mine).Disarm();
             }
