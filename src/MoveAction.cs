@@ -301,6 +301,7 @@ public class MoveAction : PathedUnitAction, IOmissionSource, IMouseOverInfo, IIn
                     }
 
                     _isMoving = false;
+                    _movementListeners.ForEach(l => l.MovementEnded(_isInterrupted));
 
                     Debug.LogFormat("Consume accumulated points (Interrupted {1}): {0}", accumulatedActionPoints, _isInterrupted);
                     _unit.ActionPoints.ConsumePoints(Mathf.CeilToInt(accumulatedActionPoints));
