@@ -20,7 +20,7 @@ namespace QuariVik {
         [Header("Color")]
         public float colorPower = 2f;
         public float colorLift = 0f;
-        [FormerlySerializedAs("color")]
+        [SerializeField, FormerlySerializedAs("color")]
         private Color _color = Color.white;
         public Color color {
             get { return _color; }
@@ -325,7 +325,9 @@ namespace QuariVik {
                 ListPool<ExtrusionProfilePoint>.Release(profile);
                 return;
             }
-            if(closedPath) 
+            if(closedPath && !HasPathBuilder && !HasPathModifier)
+                path.Add(path[0]);
+            else if(closedPath) 
                 path[path.Count - 1] = path[0];
             if(closedProfile) 
                 profile[profile.Count - 1] = profile[0];
@@ -351,7 +353,7 @@ namespace QuariVik {
             Vector3 right = Vector3.up;
             Vector3 binorm, tang;
             bool firstTangent = false;
-            float v = 1f / PATH_POINTS.Length, u = 1f / ringLength;
+            float v = 1f / (PATH_POINTS.Length - 1), u = 1f / (ringLength - 1);
             float y;
             int i;
 
@@ -487,7 +489,7 @@ namespace QuariVik {
 
                         if(capPathEnd) {
                             //Make face for end cap
-                            int _endIdx = vertices.Length - (ringLength + 1);
+                            int _endIdx = vertices.Length - ringLength;
                             MeshFunctions.Triangles(vertices, _endIdx, ringLength - 1, 1, ctr: _endIdx, faces: capFaces);
                             allFaces.AddRange(capFaces);
                         }
