@@ -38,7 +38,8 @@ public class RagdollJoint : MonoBehaviour, IRagdollJoint
             positionVelocity = (transform.position - lastPosition) / Time.deltaTime;
             Quaternion diff = Quaternion.identity;
             diff.SetFromToRotation(lastRotation * Vector3.up, transform.rotation * Vector3.up);
-            rotationVelocity = diff.eulerAngles / Time.deltaTime;
+            Vector3 e = diff.eulerAngles;
+            rotationVelocity = new Vector3(Mathf.DeltaAngle(0f, e.x), Mathf.DeltaAngle(0f, e.y), Mathf.DeltaAngle(0f, e.z)) * Mathf.Deg2Rad / Time.deltaTime;
 
             lastRotation = transform.rotation;
             lastPosition = transform.position;
