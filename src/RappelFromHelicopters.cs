@@ -37,13 +37,13 @@ public class RappelFromHelicopters : CustomLoadingRule
 	public override AdjacencyRule GetUnloadAdjacencyRuleOverride(UnloadUnitAction unloadAction, Cell targetCell)
 	{
 		UnloadRule unloadRule = _unloadRules.Find((UnloadRule r) => r.CanUnloadOnCell(targetCell));
-		return unloadRule.UnloadAdjacenctRuleOverride;
+		return unloadRule != null ? unloadRule.UnloadAdjacenctRuleOverride : AdjacencyRule.None;
 	}
 
 	public bool CanRappelIntoCell(Cell targetCell)
 	{
 		UnloadRule unloadRule = _unloadRules.Find((UnloadRule r) => r.CanUnloadOnCell(targetCell));
-		return unloadRule.UnloadAdjacenctRuleOverride == AdjacencyRule.SameCellOnly;
+		return unloadRule != null && unloadRule.UnloadAdjacenctRuleOverride == AdjacencyRule.SameCellOnly;
 	}
 
 	public override bool CanUnloadOnCell(Cell cell)
