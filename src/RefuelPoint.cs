@@ -40,10 +40,10 @@ public class RefuelPoint : StructureBehaviour, ITurnListener
     public bool CanRefuelUnit(Unit unit, bool consume, bool resupplierNeedsSupplies = true)
     {
         FOBExtension fob = GetComponent<FOBExtension>();
-        return (fob == null || !resupplierNeedsSupplies || fob.ForwardOperatingBase.ResupplyPoint.TryUseResupply(unit, _refuelSupplyCost, consume)) &&
-            (_refuelableUnitCategories.Contains(unit.UnitCategory)               // unit category is refuel-able
+        return (_refuelableUnitCategories.Contains(unit.UnitCategory)               // unit category is refuel-able
             && unit.HasGoodsConsumer && unit.GoodsConsumer.GoodsType == GoodsType.Fuel          // unit has fuel
-            && !unit.GoodsConsumer.IsGoodsFull);                                                 // unit isn't already full
+            && !unit.GoodsConsumer.IsGoodsFull) &&                                               // unit isn't already full
+            (fob == null || !resupplierNeedsSupplies || fob.ForwardOperatingBase.ResupplyPoint.TryUseResupply(unit, _refuelSupplyCost, consume));
     }
 
     private void TryRefuelUnit(Unit unit)

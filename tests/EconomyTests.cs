@@ -84,6 +84,10 @@ namespace Tests
             Assert.Equal(dry.GoodsConsumer.MaxGoodsAmount - 1, dry.GoodsConsumer.CurrentGoodsAmount); // filled at the yard's turn end, then the turn's fuel used
             Assert.Equal(stock - 1, supply.CurrentGoodsAmount);
             Assert.Equal(stock - 1, Crates(site.Structure)); // the FOB shows a crate per ration in stock
+
+            dry.GoodsConsumer.SetStockAmount(dry.GoodsConsumer.MaxGoodsAmount);
+            Play.EndTurn();
+            Assert.Equal(stock - 1, supply.CurrentGoodsAmount); // a full tank takes nothing from the supply
         }
 
         [Fact]
