@@ -509,6 +509,7 @@ public class ReliefMap : MonoBehaviour
 				{
 					closed = false;
 					first = last;
+					first.Use();
 					break;
 				}
 				if (last.prevSegment == first)
