@@ -115,7 +115,9 @@ namespace Example
             if (field != null)
             {
                 field.text = text;
+                Input.SetKey(KeyCode.Return, true);
                 field.onEndEdit.Invoke(field.text);
+                Input.SetKey(KeyCode.Return, false);
             }
             else
                 target.GetComponent<Slider>().value = Number(text);

@@ -14,7 +14,13 @@ public class RenameUnitPanel : MonoBehaviour, IRenameDialog
     private void Awake()
     {
         _confirmButton.onClick.AddListener(Confirm);
-        _nameInput.onEndEdit.AddListener(text => Confirm());
+        _nameInput.onEndEdit.AddListener(text =>
+        {
+            if (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))
+            {
+                Confirm();
+            }
+        });
     }
 
     public void ShowRename(INamable namable)
