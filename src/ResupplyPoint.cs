@@ -157,10 +157,13 @@ public class ResupplyPoint : StructureBehaviour, ITurnListener
             return true;
         }
 
-        if (_rationStorage.CurrentGoodsAmount >= amount && consumeSupply)
+        if (_rationStorage.CurrentGoodsAmount >= amount)
         {
-            _unitsSuppliedThisTurn.Add(targetUnit);
-            _rationStorage.RemoveGoods(amount);
+            if (consumeSupply)
+            {
+                _unitsSuppliedThisTurn.Add(targetUnit);
+                _rationStorage.RemoveGoods(amount);
+            }
             return true;
         }
 
@@ -173,9 +176,12 @@ public class ResupplyPoint : StructureBehaviour, ITurnListener
     /// <param name="amount"></param>
     public bool TryUseResupply(int amount, bool consumeSupply)
     {
-        if (_rationStorage.CurrentGoodsAmount >= amount && consumeSupply)
+        if (_rationStorage.CurrentGoodsAmount >= amount)
         {
-            _rationStorage.RemoveGoods(amount);
+            if (consumeSupply)
+            {
+                _rationStorage.RemoveGoods(amount);
+            }
             return true;
         }
 
