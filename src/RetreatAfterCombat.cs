@@ -40,7 +40,7 @@ public class RetreatAfterCombat : UnitBehaviour, ICellObjectOccupationListener, 
 
 	public Coroutine TryRetreat(Unit attackingUnit)
 	{
-		if (_unit.TryGetComponent<EnemyUnitAI>(out var component))
+		if ((attackingUnit == _unit || _retreatWhenAttacked) && _unit.TryGetComponent<EnemyUnitAI>(out var component))
 		{
 			component.AbandonPrimaryMission();
 		}
