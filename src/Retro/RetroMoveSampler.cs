@@ -97,6 +97,9 @@ namespace Retro
 				case RetroTweenTransformType.ToTarget:
 					start = transform.localPosition;
 					break;
+				case RetroTweenTransformType.FromTarget:
+					end = transform.localPosition;
+					break;
 				case RetroTweenTransformType.Offset:
 					throw new ArgumentOutOfRangeException();
 				case RetroTweenTransformType.Reverse:
@@ -140,7 +143,7 @@ namespace Retro
 
 		void MoveProcessLocalRigidbody(float time)
 		{
-			body.position = transform.parent.TransformPoint(RetroMath.Lerp(start, end, time));
+			body.position = transform.parent == null ? RetroMath.Lerp(start, end, time) : transform.parent.TransformPoint(RetroMath.Lerp(start, end, time));
 		}
 	}
 }
