@@ -20,6 +20,7 @@ namespace Retro
 			transform = gameObject.transform;
 			body = tweenObject.GetComponent<Rigidbody>();
 			SetAsWorld();
+			this.start = start;
 			end = target;
 		}
 
@@ -147,7 +148,7 @@ namespace Retro
 		{
 			if (body != null)
 			{
-				body.rotation = transform.parent.rotation * Quaternion.Euler(RetroMath.Lerp(start, end, time));
+				body.rotation = (transform.parent != null ? transform.parent.rotation : Quaternion.identity) * Quaternion.Euler(RetroMath.Lerp(start, end, time));
 			}
 		}
 	}
