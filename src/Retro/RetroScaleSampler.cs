@@ -62,6 +62,9 @@ namespace Retro
 				case RetroTweenTransformType.ToTarget:
 					start = transform.localScale;
 					break;
+				case RetroTweenTransformType.FromTarget:
+					end = transform.localScale;
+					break;
 				case RetroTweenTransformType.Offset:
 					throw new ArgumentOutOfRangeException();
 				case RetroTweenTransformType.Reverse:
@@ -79,7 +82,7 @@ namespace Retro
 					start = transform.localScale;
 					break;
 				case RetroTweenTransformType.FromTarget:
-					start = transform.localScale;
+					end = transform.localScale;
 					break;
 				case RetroTweenTransformType.Offset:
 					throw new NotImplementedException();
