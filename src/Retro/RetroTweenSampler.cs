@@ -295,7 +295,7 @@ namespace Retro
         public RetroTweenSampler AppendEase(AnimationCurve easeCurve)
         {
             _curve = easeCurve;
-            _ease = EaseCurve;
+            _ease += EaseCurve;
             return this;
         }
 
@@ -309,7 +309,7 @@ namespace Retro
         public RetroTweenSampler AppendEase(string namedEaseCurve)
         {
             _curve = RetroTween.Instance.GetCurve(namedEaseCurve);
-            _ease = EaseCurve;
+            _ease += EaseCurve;
             return this;
         }
 
@@ -320,7 +320,7 @@ namespace Retro
 
         public RetroTweenSampler AppendEase(RetroEaseType easeType)
         {
-            return Ease(RetroEase.Get(easeType));
+            return AppendEase(RetroEase.Get(easeType));
         }
 
         private float EaseCurve(ref float alphaValue)
