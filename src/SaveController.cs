@@ -427,6 +427,10 @@ public class SaveController : SingletonBehaviour<SaveController> {
                 }
             }
 
+            if (saveTarget == null) {
+                continue;
+            }
+
             if (!appliedData.ContainsKey(saveTarget)) {
                 appliedData.Add(saveTarget, objects[i]);
             } else {
@@ -473,14 +477,13 @@ public class SaveController : SingletonBehaviour<SaveController> {
         FieldInfo[] infos = null;
 
         while (baseType != typeof(MonoBehaviour)) {
-            infos = baseType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            infos = baseType.GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.DeclaredOnly);
             for (int i = 0; i < infos.Length; i++) {
                 if (infos[i].GetCustomAttributes(typeof(SaveValueAttribute), true).Length > 0 && !fields.Contains(infos[i])) {
                     fields.Add(infos[i]);
                 }
             }
             baseType = baseType.BaseType;
-            break;
         }
 
         return fields;
