@@ -60,7 +60,7 @@ public class SaveTarget : MonoBehaviour, IInitializable, ICellObjectLifetime {
     }
 
     public void Save(SaveObject saveObject) {
-        ISavable[] saves = GetComponentsInChildren<ISavable>();
+        ISavable[] saves = GetComponentsInChildren<ISavable>(true);
 
         List<SaveData> saveData = new List<SaveData>(saves.Length);
 
@@ -108,7 +108,7 @@ public class SaveTarget : MonoBehaviour, IInitializable, ICellObjectLifetime {
     }
 
     public void Load(SaveObject saveObject) {
-        ISavable[] saves = GetComponentsInChildren<ISavable>();
+        ISavable[] saves = GetComponentsInChildren<ISavable>(true);
 
         SaveData data;
         for (int i = 0; i < saves.Length; i++) {
