@@ -299,6 +299,8 @@ public class Scenario : SingletonBehaviour<Scenario>, IInitializable, ICustomSav
     {
         _mapGridWidth = width;
         _mapGridHeight = height;
+        _staticGridWidth = width;
+        _staticGridHeight = height;
     }
 
     public void Initialize()
