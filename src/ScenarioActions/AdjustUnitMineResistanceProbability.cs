@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace ScenarioActions
@@ -22,13 +23,14 @@ namespace ScenarioActions
                 }
             }
             UnitBuilder[] builders = SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.GetStructureBehaviours<UnitBuilder>();
+            HashSet<MineResistance> adjusted = new HashSet<MineResistance>();
             for (int j = 0; j < builders.Length; j++)
             {
                 var l = builders[j].BuildablePrefabs;
                 foreach (var p in l)
                 {
                     MineResistance mr = p.GetComponent<MineResistance>();
-                    if (mr != null && mr.GetComponent<Unit>().UnitType == this._unitType)
+                    if (mr != null && mr.GetComponent<Unit>().UnitType == this._unitType && adjusted.Add(mr))
                     {
                         mr.AvoidDamageProbability += amount;
                     }
