@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 namespace ScenarioActions
@@ -16,13 +17,14 @@ namespace ScenarioActions
                 unitBuildAction[i].PoliticalPointsCost += amount;
             }
             UnitBuilder[] builders = SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.GetStructureBehaviours<UnitBuilder>();
+            HashSet<BuildWaterworksAction> adjusted = new HashSet<BuildWaterworksAction>();
             for (int i = 0; i < builders.Length; i++)
             {
                 var l = builders[i].BuildablePrefabs;
                 foreach (var p in l)
                 {
                     BuildWaterworksAction bwa = p.GetComponent<BuildWaterworksAction>();
-                    if (bwa != null)
+                    if (bwa != null && adjusted.Add(bwa))
                     {
                         bwa.PoliticalPointsCost += amount;
                     }
