@@ -21,6 +21,7 @@ namespace ScenarioActions
                 {
                     Debug.LogWarningFormat(targetGoodsTransport, "{0} can't be loaded into {1}", _goodsType,
                                            targetGoodsTransport.name);
+                    continue;
                 }
 
                 if (!targetGoodsTransport.IsEmpty)
