@@ -38,7 +38,10 @@ namespace ScenarioActions
                             .Wait(1)
                             .Action((RetroTweenSequence obj) =>
                             {
-                                storage.InstantlyStore(unit, false);
+                                if (storage.CanStoreUnit(unit, false))
+                                    storage.InstantlyStore(unit, false);
+                                else
+                                    GameObject.Destroy(unit.gameObject);
                             })
                             .Execute();
 
