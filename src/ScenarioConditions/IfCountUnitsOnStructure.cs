@@ -15,10 +15,12 @@ namespace ScenarioConditions
 
             List<Unit> units = new List<Unit>();
             _unitFilter.GetCellObjects(units);
+            List<Structure> structures = new List<Structure>();
+            _structureFilter.GetCellObjects(structures);
             for (int i = 0; i < units.Count; ++i)
             {
                 Structure structure = units[i].GetCell().Structure;
-                if (structure != null && units[i].GetCell().Structure.StructureType == StructureType.FieldHospital)
+                if (structure != null && structures.Contains(structure))
                 {
                     ++count;
                 }
