@@ -93,15 +93,16 @@ public abstract class ScenarioEvent : MonoBehaviour, IInitializable, ISavable
                 _executeListeners[i].OnMyScenarioEventExecuteCompleted();
             }
 
-            if (_disableAfterExecute)
-            {
-                enabled = false;
-            }
         }
 
         for (int i = 0; i < _cleanupListeners.Count; i++)
         {
             _cleanupListeners[i].OnMyScenarioEventCleanup();
+        }
+
+        if (canExecute && _disableAfterExecute)
+        {
+            enabled = false;
         }
     }
 
