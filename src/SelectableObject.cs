@@ -28,6 +28,7 @@ public class SelectableObject : MonoBehaviour, ICellObjectLifetime
     [SerializeField]
     private bool _showUIPanel = true;
     private List<ISelectable> _selectables = new List<ISelectable>();
+    private int _selectVersion;
 
     /// <summary>
     /// Tells this object and all its ISelectable children that they are selected.
@@ -50,10 +51,12 @@ public class SelectableObject : MonoBehaviour, ICellObjectLifetime
         }
         GameCamera.Instance.StrategyCamera.PanTo(this.transform.position);
 
+        int version = ++_selectVersion;
         RetroTween.New(this, "soundWait")
             .Wait(1)
             .Action((o) =>
             {
+                if (version != _selectVersion) return;
                 _selectHandle = SoundFactory.Prefetch(_onSelectSound)
                                             .SetTransform(transform, Vector3.zero)
                                             .PlayLoop()
@@ -73,6 +76,7 @@ public class SelectableObject : MonoBehaviour, ICellObjectLifetime
         }
 
         UIManager.Instance.SelectedObjectDisplay.Hide();
+        _selectVersion++;
 
         if (_selectHandle != null && _selectHandle.IsValid())
         {
