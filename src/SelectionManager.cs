@@ -170,6 +170,7 @@ public class SelectionManager : SingletonBehaviour<SelectionManager>
     public void SelectPlayerAbility(PlayerAbility ability)
     {
         DeselectObject();
+        DeselectPlayerAbility();
         _selectedPlayerAbility = ability;
         if (_selectedPlayerAbility is ISelectable)
             (_selectedPlayerAbility as ISelectable).OnSelected();
@@ -396,6 +397,8 @@ public class SelectionManager : SingletonBehaviour<SelectionManager>
                         return;
                     }
                 }
+                if (selectables.Count > 0)
+                    SelectObject(selectables[0]);
             }
         }
     }
