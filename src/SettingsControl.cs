@@ -216,7 +216,9 @@ public class SettingsControl : MonoBehaviour
             }
             else
             {
-                _field.SetValue(referenceObject, int.Parse(_inputField.text));
+                int parsedInt;
+                if (int.TryParse(_inputField.text, out parsedInt))
+                    _field.SetValue(referenceObject, parsedInt);
             }
         }
         else if (_field.FieldType == typeof(float))
@@ -236,7 +238,9 @@ public class SettingsControl : MonoBehaviour
                 }
                 else
                 {
-                    _field.SetValue(referenceObject, float.Parse(_inputField.text));
+                    float parsedFloat;
+                    if (float.TryParse(_inputField.text, out parsedFloat))
+                        _field.SetValue(referenceObject, parsedFloat);
                 }
             }
         }
