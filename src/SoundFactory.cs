@@ -217,6 +217,7 @@ public class SoundFactory : MonoBehaviour
 	
 	private void OnEnable() {
 		AddFactory(this);
+		_channels = null;
 		
 		Mute = Mute;
 		
@@ -242,6 +243,7 @@ public class SoundFactory : MonoBehaviour
 			soundFactories.RemoveAll( s=> s == this);
 		}
 		dirty = true;
+		_channels = null;
 		prototypes = null;
 	}
 
