@@ -138,7 +138,8 @@ public class SquadAnimator : MonoBehaviour, IMoveAnimator, IAmbushAnimator, IDir
 			while (AnyAnimating())
 				yield return null;
 
-			this._soundboard.OnEndMovement();
+			if (this._soundboard != null)
+				this._soundboard.OnEndMovement();
 		}
 		else
 		{
@@ -162,7 +163,8 @@ public class SquadAnimator : MonoBehaviour, IMoveAnimator, IAmbushAnimator, IDir
 	{
 		for (int i = 0; i < this._infantryAnimators.Count; i++)
 			this._infantryAnimators[i].InteruptMove();
-		this._soundboard.OnEndMovement();
+		if (this._soundboard != null)
+			this._soundboard.OnEndMovement();
 	}
 
 	public void SnapToTerrainHeight()
@@ -352,7 +354,7 @@ public class SquadAnimator : MonoBehaviour, IMoveAnimator, IAmbushAnimator, IDir
 
 	private void SoldierInjured(int injuredSoldier)
 	{
-		if (IsInjured && _injuredSoldier == null)
+		if (IsInjured && _injuredSoldier == null && _infantryAnimators.FindAll(i => i != null).Count > 1)
 		{
 			if (injuredSoldier < 0)
 			{
