@@ -36,7 +36,7 @@ public class StorageSocketActivator : CellObjectBehaviour, IUnitStorageListener,
 			{
 				if (_renderers == null)
 				{
-					_renderers = _sockets.ConvertAll((TransformSocket s) => s.GetTransform().GetComponent<Renderer>());
+					_renderers = _sockets.FindAll((TransformSocket s) => s.GetTransform() != null).ConvertAll((TransformSocket s) => s.GetTransform().GetComponent<Renderer>());
 					_mainTexHash = Shader.PropertyToID("_MainTex");
 				}
 				foreach (Renderer renderer in _renderers)
@@ -126,6 +126,10 @@ public class StorageSocketActivator : CellObjectBehaviour, IUnitStorageListener,
 			s.Show(show: false);
 		});
 		_infantryArmySockets.ForEach(delegate(ArmySocket s)
+		{
+			s.Show(show: false);
+		});
+		_injuredSockets.ForEach(delegate(UnitSocket s)
 		{
 			s.Show(show: false);
 		});
