@@ -85,7 +85,7 @@ public class StrategyCamera : MonoBehaviour, IInitializable
         // Allow zoom by scrolling
         if (_zoomSettings.allowZooming)
         {
-            float delt = Mathf.Clamp(Input.GetAxis("Mouse ScrollWheel"), -1.0f, 1.0f) * _zoomSettings.zoomSpeed;
+            float delt = Mathf.Clamp(_scrollDelta, -1.0f, 1.0f) * _zoomSettings.zoomSpeed;
 
             if (delt != 0.0f && Mathf.Sign(delt) == Mathf.Sign(_zoomVelocity))
                 _zoomVelocity = 0.0f;
@@ -140,7 +140,7 @@ public class StrategyCamera : MonoBehaviour, IInitializable
         // Allow mouse drag panning
         if (Input.GetMouseButton(2) && _panSettings.allowMouseDragPanning)
         {
-            if (Input.GetMouseButtonDown(2))
+            if (_middleMousePressed)
             {
                 _lastMousePosition = Input.mousePosition;
                 _allowEdgePanning = false;
@@ -334,6 +334,13 @@ public class StrategyCamera : MonoBehaviour, IInitializable
             _snapping = false;
     }
 
+    void Update()
+    {
+        _scrollDelta += Input.GetAxis("Mouse ScrollWheel");
+        if (Input.GetMouseButtonDown(2))
+            _middleMousePressed = true;
+    }
+
     void FixedUpdate()
     {
         if (!CellManager.HasInstance || !Scenario.HasInstance)
@@ -346,6 +353,9 @@ public class StrategyCamera : MonoBehaviour, IInitializable
             SnappingMovement();
         else
             RegularMovement();   
+
+        _scrollDelta = 0.0f;
+        _middleMousePressed = false;
 
         // Restrain movement to visible world
         if (_panSettings.constrainToBoundary)
@@ -416,6 +426,8 @@ public class StrategyCamera : MonoBehaviour, IInitializable
     Vector3 _lastMousePosition;
     bool _allowEdgePanning = false;
     float _panTime = 0;
+    float _scrollDelta = 0.0f;
+    bool _middleMousePressed = false;
 
     Camera _camera;
 
