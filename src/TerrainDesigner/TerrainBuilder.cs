@@ -215,7 +215,10 @@ namespace TerrainDesigner
             }
 
 
-            BuildAdditionalMaps(_resultTexture);
+            if (_terrain != null)
+            {
+                BuildAdditionalMaps(_resultTexture);
+            }
 
             Random.state = oldState;
         }
