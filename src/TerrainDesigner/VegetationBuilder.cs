@@ -127,6 +127,11 @@ namespace TerrainDesigner
                 List<MeshRenderer> renderers = new List<MeshRenderer>();
                 for (int i = 0; i < _prototypes.Count; i++)
                 {
+                    if (_prototypes[i] == null)
+                    {
+                        continue;
+                    }
+
                     _prototypes[i].GetComponentsInChildren(true, renderers);
                     for (int j = 0; j < renderers.Count; j++)
                     {
@@ -529,7 +534,7 @@ namespace TerrainDesigner
                                     {
                                         resolved = true;
                                         magnitude = Mathf.Sqrt(magnitude);
-                                        delta /= magnitude;
+                                        delta = magnitude > 0f ? delta / magnitude : Vector3.right;
                                         delta *= (this._minDistributionDistance - magnitude) * 0.5f;
                                         localPositions[k] += delta;
                                         localPositions[i] -= delta;
