@@ -40,7 +40,7 @@ public class ToggleButtonBehaviour : MonoBehaviour
     public void SetToggledOnColours(ColorBlock colours)
     {
         _toggledOnColours = colours;
-        if (_button != null)
+        if (_button != null && !_isOn)
         {
             _toggledOffColours = _button.colors;
         }
