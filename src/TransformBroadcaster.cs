@@ -34,8 +34,8 @@ public class TransformBroadcaster : MonoBehaviour
 	{
 		if (transform.hasChanged)
 		{
-			if (_useInEditor || (_useWhilePlaying && Application.isPlaying)) {
-				if (!_editorOnly || !Application.isEditor) {
+			if ((_useInEditor && !Application.isPlaying) || (_useWhilePlaying && Application.isPlaying)) {
+				if (!_editorOnly || Application.isEditor) {
 					Broadcast ();
 					transform.hasChanged = false;
 				}
