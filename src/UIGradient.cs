@@ -60,7 +60,7 @@ public class UIGradient : BaseMeshEffect
     public override void ModifyMesh(VertexHelper vh)
     {
         int count = vh.currentVertCount;
-        if (count == 0)
+        if (!IsActive() || count == 0)
         {
             return;
         }
