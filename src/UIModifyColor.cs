@@ -6,6 +6,8 @@ public class UIModifyColor : BaseMeshEffect {
 	[SerializeField] private Color _modifyColor;
 
 	public override void ModifyMesh (VertexHelper helper) {
+		if (!IsActive ())
+			return;
 		UIVertex tempVertex = new UIVertex ();
 		for (int i = 0; i < helper.currentVertCount; i++) {
 			helper.PopulateUIVertex (ref tempVertex, i);
