@@ -613,7 +613,7 @@ public class Unit : CellObject, ISelectable, ITargetable, IHealthListener, IDete
     public void InterruptAction()
     {
         bool hasCommand = SingletonBehaviour<CommandManager>.Instance.HasActionCommand(this);
-        bool hasAIMission = _ai.HasMission;
+        bool hasAIMission = _ai != null && _ai.HasMission;
         if (hasCommand || hasAIMission)
         {
             Debug.LogFormat(this, "INTERRUPTION: {0}", name);
