@@ -25,6 +25,7 @@ public class UnitActionButton : ButtonBehaviour
         {
             // Added while the bar is hidden (a popup is open): not awake yet.
             GetReferences();
+            _hotkey = GetComponent<HudButtonHotkey>();
         }
         _action = action;
         _icon.sprite = action.GetIcon();
