@@ -238,6 +238,11 @@ public class UnitStorage : CellObjectBehaviour, IStatusIconDisplayer, IOmissionS
     {
         InstantlyUnstore(unit, cell);
 
+        if (_storedUnits.Contains(unit))
+        {
+            yield break;
+        }
+
         // Play storage animation in-place if one exists, and instant execution is not enabled.
         if (!SingletonBehaviour<CommandManager>.Instance.InstantExecution)
         {
