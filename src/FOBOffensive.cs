@@ -80,7 +80,7 @@ public class FOBOffensive : ScriptableObject, IOffensive
                 enemyPlayer.SendTalibanVehicleToAmbush(ref unitSpawned);
             }
         }
-        return false;
+        return true;
     }
 
     #endregion

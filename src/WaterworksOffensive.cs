@@ -81,7 +81,7 @@ public class WaterworksOffensive : ScriptableObject, IOffensive
                 enemyPlayer.SendTalibanVehicleToAmbush(ref unitSpawned);
             }
         }
-        return false;
+        return true;
     }
 
     #endregion
