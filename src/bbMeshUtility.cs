@@ -362,9 +362,10 @@ public class bbMeshUtility
                       uv[triangles[hitPoint.triangleIndex + 2]] * hitPoint.barycentricCoordinate[2];
 
         Vector2[] uv2 = mesh.uv2;
-        hitPoint.uv2 = uv2[triangles[hitPoint.triangleIndex]] * hitPoint.barycentricCoordinate[0] +
-                       uv2[triangles[hitPoint.triangleIndex + 1]] * hitPoint.barycentricCoordinate[1] +
-                       uv2[triangles[hitPoint.triangleIndex + 2]] * hitPoint.barycentricCoordinate[2];
+        if (uv2.Length > 0)
+            hitPoint.uv2 = uv2[triangles[hitPoint.triangleIndex]] * hitPoint.barycentricCoordinate[0] +
+                           uv2[triangles[hitPoint.triangleIndex + 1]] * hitPoint.barycentricCoordinate[1] +
+                           uv2[triangles[hitPoint.triangleIndex + 2]] * hitPoint.barycentricCoordinate[2];
 		
 		hitPoint.triangleIndex /= 3;
         hitPoint.distance = Mathf.Sqrt(hitPoint.distance);
