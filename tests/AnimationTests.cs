@@ -1,4 +1,4 @@
-// Jobs 62 (unit animation and combat effects), 16 (structure decals), 61 (listener, detected sounds), 53 (detected particles), 70 (campfire emitters menu).
+// Unit animation and combat effects, structure decals, the listener and detected sounds, detected particles, the campfire emitters menu.
 using System.Collections.Generic;
 using System.Linq;
 using Example;

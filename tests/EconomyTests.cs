@@ -1,4 +1,4 @@
-// Jobs 42-45, 49-51, 53, 58, 62, 65, 68-70, 72 (goods, supply, political points, defeat, abilities and their effects, villages, fog, modifiers, pooling, cheats, console) and the rules beneath them.
+// Goods, supply, political points, defeat, abilities and their effects, villages, fog, modifiers, pooling, cheats, console, and the rules beneath them.
 using System.Linq;
 using Example;
 using UnityEngine;

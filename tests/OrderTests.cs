@@ -1,4 +1,4 @@
-// Jobs 26-41 (unit orders): each order given as a player gives it, through SelectionManager and the action's target click, run until the CommandManager is idle.
+// Unit orders: each order given as a player gives it, through SelectionManager and the action's target click, run until the CommandManager is idle.
 using System.Linq;
 using Example;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 33 (FOB extensions, artillery pit), 35 (convoy), 36 (repair, refuel), 38 (upgrade), 28 (snipe), 39/40 (base dialog: train ANA, degarrison), 44 (instant resupply, breakdown), 34 (transport: rappel, slung gun, cargo shown): orders given as OrderTests gives them, through SelectionManager and the action's target click.
+// FOB extensions and the artillery pit, convoy, repair and refuel, upgrade, snipe, the base dialog (train ANA, degarrison), instant resupply and breakdown, transport (rappel, slung gun, cargo shown): orders given as OrderTests gives them, through SelectionManager and the action's target click.
 using System.Linq;
 using Example;
 using UnityEngine;

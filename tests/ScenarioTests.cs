@@ -1,4 +1,4 @@
-// Jobs 32 (build preview), 46-48, 52, 54-57 (elections, newspapers, handover, storm and time of day, intel map, scenario scripting) and the Play helper that drives a mission from the menus.
+// Build preview, elections, newspapers, handover, storm and time of day, intel map, scenario scripting, and the Play helper that drives a mission from the menus.
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;

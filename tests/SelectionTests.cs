@@ -1,4 +1,4 @@
-// Jobs 19 and 50: selecting and ordering with the mouse through PlayerInput and with the action bar's keys, the drone recon ability.
+// Selecting and ordering with the mouse through PlayerInput and with the action bar's keys, the drone recon ability.
 using System.Linq;
 using Example;
 using UnityEngine;

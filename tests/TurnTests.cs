@@ -1,4 +1,4 @@
-// Jobs 18-25, 60, 61: the turn loop (human, enemy, neutral), orders across turns, autosave and load, game over, camera and sound.
+// The turn loop (human, enemy, neutral), orders across turns, autosave and load, game over, camera and sound.
 using System.Linq;
 using Example;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 11-17 (loading and building a mission), 63, 64, 66 (decals, extrusions, relief maps), 67 and 71 (editor tools), and the hex and initializer rules.
+// Loading and building a mission, decals, extrusions, relief maps, editor tools, and the hex and initializer rules.
 using System.Collections.Generic;
 using System.Linq;
 using Example;
