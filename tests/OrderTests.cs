@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Tests
 {
-    public class OrderTests : GameTest
+    public partial class OrderTests : GameTest
     {
         [Fact]
         public void MoveOrderWalksThePathAndPaysPoliticalPointsPerCell()

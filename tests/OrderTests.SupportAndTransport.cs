@@ -4,11 +4,10 @@ using Example;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
-using static Tests.OrderTests;
 
 namespace Tests
 {
-    public class OrderTests2 : GameTest
+    public partial class OrderTests : GameTest
     {
         [Fact]
         public void RepairOrderMendsADamagedVehicleForPoliticalPoints()
