@@ -189,13 +189,13 @@ namespace Tests
             enemy.onMineExploded.AddListener(m => exploded++);
             enemy.onMineDisarmed.AddListener(m => disarmed++);
 
-            Cell mc = mine.Cell;
+            Cell mineCell = mine.Cell;
             Order(unit, unit.MoveAction, mine.Cell);
 
             Assert.Equal(1, exploded);
             Assert.Equal(unit.Health.MaxHealth - 1, unit.Health.CurrentHealth);
             Assert.Null(unit.Cell.Mine);
-            Assert.Contains(Effects("ExplosionMine"), e => e == mc.Position); // MineEffect on the mine
+            Assert.Contains(Effects("ExplosionMine"), e => e == mineCell.Position); // MineEffect on the mine
 
             Unit sweeper = Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], FreeCell(TerrainType.Plains));
             Cell hidden = Neighbour(sweeper.Cell);

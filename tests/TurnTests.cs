@@ -404,7 +404,7 @@ namespace Tests
             EndTurn(2);
             // No coalition waterworks to strike: the offensive sends one fighter and one technical to lie in ambush.
             Unit[] sent = PlayerManager.Instance.EnemyPlayer.AllUnits.OrderBy(u => u.name).ToArray();
-            Assert.Equal(new[] { "Taliban Fighters", "Technical" }, sent.Select(u => u.GetComponent<Unit>().Title));
+            Assert.Equal(new[] { "Taliban Fighters", "Technical" }, sent.Select(u => u.Title));
             Assert.All(sent, u => Assert.IsType<EnemyAmbushMission>(u.AI.Get("_primaryMission")));
         }
 

@@ -70,8 +70,7 @@ namespace UnityEngine
             }
             foreach (Transform child in src.transform.m_children)
             {
-                GameObject cc = CloneTree(child.gameObject, map);
-                cc.transform.SetParent(go.transform, false);
+                CloneTree(child.gameObject, map).transform.SetParent(go.transform, false);
             }
             return go;
         }

@@ -205,8 +205,7 @@ namespace UnityEngine
         {
             if (string.IsNullOrEmpty(json)) return null;
             if (IsEngineObject(type)) throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-            object obj = NewInstance(type);
-            return Fill(obj, ParseRoot(json));
+            return Fill(NewInstance(type), ParseRoot(json));
         }
 
         public static void FromJsonOverwrite(string json, object objectToOverwrite)
