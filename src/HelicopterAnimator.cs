@@ -230,8 +230,7 @@ public class HelicopterAnimator : MecanimAnimator, IMoveAnimator, IDirectCombatA
 		}
 		_animator.SetFloat("Pitch", _pitch);
 		_animator.SetFloat("Roll", _roll);
-		Quaternion lhs = Quaternion.RotateTowards(_origin.rotation, _targetRotation, _turnSpeed * Time.deltaTime);
-		_origin.rotation = lhs;
+		_origin.rotation = Quaternion.RotateTowards(_origin.rotation, _targetRotation, _turnSpeed * Time.deltaTime);
 	}
 
 	public IEnumerator LandAnimation(bool changeOccupancy)

@@ -29,8 +29,8 @@ public class MeshModifier : MeshBuilderBehaviour {
 	 **/
 	public override void BuildMesh() {
 
-		MeshFilter sourceMesh = (MeshFilter)GetComponent<MeshFilter>();
-		MeshRenderer meshRenderer = (MeshRenderer)GetComponent<MeshRenderer>();
+		MeshFilter sourceMesh = GetComponent<MeshFilter>();
+		MeshRenderer meshRenderer = GetComponent<MeshRenderer>();
 		if (sourceMesh == null || meshRenderer == null) {
 			return;
 		}
