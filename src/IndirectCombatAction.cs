@@ -17,7 +17,7 @@ public class IndirectCombatAction : RangedUnitAction, ICombatAction, ITurnListen
 
     [SerializeField]
     [BitField(typeof(StructureType))]
-    int _structureAttackMask = -1;
+    int _structureAttackMask = BitField.Everything;
 
     [Tooltip("The number of cells in a radius around this unit that can be targeted by indirect combat.")]
     [MinValue(1)]
