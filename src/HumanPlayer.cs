@@ -384,8 +384,8 @@ public class HumanPlayer : Player
             var unit = _unitsWithPendingMissions[0];
             _unitsWithPendingMissions.RemoveAt(0);
 
-            var wait25ms = new WaitForSeconds(0.125f);
-            var wait50ms = new WaitForSeconds(0.500f);
+            var wait125ms = new WaitForSeconds(0.125f);
+            var wait500ms = new WaitForSeconds(0.500f);
             while (_waitingForContinueSequenceConfirmation && unit.AI.HasMission &&
                 unit.AI.CurrentMissionStatus == UnitMission.MissionStatus.Pending)
             {
@@ -401,18 +401,18 @@ public class HumanPlayer : Player
             if (unit.AI.HasMission && unit.AI.CurrentMissionStatus == UnitMission.MissionStatus.Pending)
             {
                 // view on unit the continue will affect
-                float deltaTime = Time.time;
+                float startTime = Time.time;
                 yield return FollowCamera.Instance.View(unit.transform.position, 0.5f);
-                if ((Time.time - deltaTime) > 0.25f)
+                if ((Time.time - startTime) > 0.25f)
                 {
-                    yield return wait25ms;
+                    yield return wait125ms;
                 }
 
                 // cleared to continue, do it
                 yield return unit.AI.Continue();
 
                 // wait for a moment, in order to see the changes and dont be in a hurry
-                yield return wait50ms;
+                yield return wait500ms;
             }
         }
 

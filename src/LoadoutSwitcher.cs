@@ -195,17 +195,17 @@ public class LoadoutSwitcher : CellObjectBehaviour, IUnitStorageListener, IUnitS
             modifiers[index].ClearTexture();
         }
 
-        public void Validate(LoadoutSwitcher loadout)
+        public void Validate(LoadoutSwitcher switcher)
         {
             if (modifiers == null)
             {
-                modifiers = new List<Modifier>(loadout._sockets.Count);
+                modifiers = new List<Modifier>(switcher._sockets.Count);
             }
-            while (modifiers.Count < loadout._sockets.Count)
+            while (modifiers.Count < switcher._sockets.Count)
             {
                 modifiers.Add(new Modifier());
             }
-            while (modifiers.Count > loadout._sockets.Count)
+            while (modifiers.Count > switcher._sockets.Count)
             {
                 modifiers.RemoveAt(modifiers.Count - 1);
             }
