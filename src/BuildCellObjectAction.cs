@@ -238,7 +238,7 @@ public class BuildCellObjectAction : PathedUnitAction, IPreviewAction
         yield return null;
 
         // Spawn the structure or other entity onto the map.
-        CellObject cellObject = (CellObject)GameObject.Instantiate<CellObject>(_prefab, targetPosition, Quaternion.identity);
+        CellObject cellObject = GameObject.Instantiate<CellObject>(_prefab, targetPosition, Quaternion.identity);
         cellObject.name = _prefab.name;
 
         // Spawn any particle effects.

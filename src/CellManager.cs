@@ -422,7 +422,7 @@ public class CellManager : SingletonBehaviour<CellManager>
 	
 	public bool GetRaycastPoint(out Vector3 result, Ray ray)
 	{
-		RaycastHit[] hits = Physics.RaycastAll(ray, 1000.0f, (int)LayerMasks.Mountains);
+		RaycastHit[] hits = Physics.RaycastAll(ray, 1000.0f, LayerMasks.Mountains);
 		if(hits.Length > 0)
 		{
 			result = hits[0].point;

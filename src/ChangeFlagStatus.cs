@@ -8,7 +8,7 @@ public class ChangeFlagStatus : MonoBehaviour, IArmyListener {
     }
 
     public void OnSetArmy(ArmyType army) {
-        FlagRenderer flag = _flag.GetComponent<FlagRenderer>() as FlagRenderer;
+        FlagRenderer flag = _flag.GetComponent<FlagRenderer>();
         flag.OnSetArmy(army);
     }
 }

@@ -32,7 +32,7 @@ public class DamagePenalty : CellObjectBehaviour, IHealthListener
 				var nearestDistance = int.MaxValue;
 
 				// Source cell -> detach source cell from storage if necessary.
-				var sourceCell = _cellObject as CellObject;
+				var sourceCell = _cellObject;
 				if (sourceCell.Cell == null)
 				{
 					if (sourceCell is Unit)

@@ -133,7 +133,7 @@ public static class GameSettings
 
             if (_qualityChangeListeners != null)
             {
-                _qualityChangeListeners((QualityLevel)qualityLevel);
+                _qualityChangeListeners(qualityLevel);
             }
         }
     }

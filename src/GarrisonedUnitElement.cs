@@ -24,8 +24,7 @@ public class GarrisonedUnitElement : MonoBehaviour
         _optionButtons = new ChildPool<GarrisonedUnitOptionButton>(_optionButtonParent, _optionButtonPrefab, 2);
         GetComponentsInChildren<IUnitInfo>(true, _unitIconDisplays);
 
-        var temp = Instantiate(_optionButtonPrefab, _rotateButtonParent);
-        _rotateButton = temp.GetComponent<GarrisonedUnitOptionButton>();
+        _rotateButton = Instantiate(_optionButtonPrefab, _rotateButtonParent).GetComponent<GarrisonedUnitOptionButton>();
 
         _optionButtonPrefab.SetActive(false);
     }

@@ -231,7 +231,7 @@ public class ReliefMap : MonoBehaviour
 			}
 		}
 
-		_camera.cullingMask = (int)LayerMasks.Mountains;
+		_camera.cullingMask = LayerMasks.Mountains;
 		_camera.targetTexture = rt;
 		_camera.orthographic = true;
 		_camera.orthographicSize = _bounds.size.y * 0.5f;

@@ -188,7 +188,7 @@ public class SquadAnimator : MonoBehaviour, IMoveAnimator, IAmbushAnimator, IDir
 		cellPosition.y = TerrainManager.Instance.GetHeightAtPoint(cellPosition);
 		for (int i = 0; i < 10; i++)
 		{
-			if (Physics.OverlapSphere(cellPosition, 2f, (int)LayerMasks.InfantryAvoidance).Length == 0)
+			if (Physics.OverlapSphere(cellPosition, 2f, LayerMasks.InfantryAvoidance).Length == 0)
 				return cellPosition;
 			cellPosition = cell.Position + new Vector3(3.5f * Mathf.Sin(angle * infantryIndex), 0f, 3.5f * Mathf.Cos(angle * infantryIndex)) + Random.insideUnitCircle.ToVector3XZ() * _cellPositionVariation;
 			cellPosition.y = TerrainManager.Instance.GetHeightAtPoint(cellPosition);

@@ -474,7 +474,7 @@ public class VehicleAnimator : MecanimAnimator, IMoveAnimator, IReversibleMoveAn
 
         RaycastHit hitResult;
 
-        if (Physics.Raycast(new Ray(positivePoint, Vector3.down), out hitResult, 110.0f, (int)LayerMasks.Mountains))
+        if (Physics.Raycast(new Ray(positivePoint, Vector3.down), out hitResult, 110.0f, LayerMasks.Mountains))
         {
             positivePoint = hitResult.point;
             positiveNormal = hitResult.normal;
@@ -484,7 +484,7 @@ public class VehicleAnimator : MecanimAnimator, IMoveAnimator, IReversibleMoveAn
             positivePoint = positivePoint.WithY(0.0f);
         }
 
-        if (Physics.Raycast(new Ray(negativePoint, Vector3.down), out hitResult, 110.0f, (int)LayerMasks.Mountains))
+        if (Physics.Raycast(new Ray(negativePoint, Vector3.down), out hitResult, 110.0f, LayerMasks.Mountains))
         {
             negativePoint = hitResult.point;
             negativeNormal = hitResult.normal;
