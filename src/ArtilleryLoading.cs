@@ -16,7 +16,7 @@ public class ArtilleryLoading : CustomLoadingRule
 	[SerializeField]
 	private AdjacencyRule _defaultOverride;
 
-	private static AdjacencyTest yo;
+	private static AdjacencyTest _adjacencyTest;
 
 	public override void HighlightCells(Unit unit)
 	{

@@ -409,7 +409,7 @@ public class BBDecalBase : MonoBehaviour
 		// Convert origin of space
 		Matrix4x4 worldToLocal = transform.worldToLocalMatrix;
 		Matrix4x4 localToWorld = targetTransform.localToWorldMatrix;
-		Vector4 penor;
+		Vector4 tangent;
 
 		for(int i = 0; i < vertices.Count; i ++)
 		{
@@ -419,9 +419,9 @@ public class BBDecalBase : MonoBehaviour
 			// Safety first
 			if(tangents != null && tangents.Count > 0)
 			{
-				penor = worldToLocal.MultiplyVector(localToWorld.MultiplyVector(tangents[i]));
-				penor.w = tangents[i].w;
-				tangents[i] = penor;
+				tangent = worldToLocal.MultiplyVector(localToWorld.MultiplyVector(tangents[i]));
+				tangent.w = tangents[i].w;
+				tangents[i] = tangent;
 			}
 		}
 

@@ -26,7 +26,7 @@ public class BridgeDecorator : Decorator
         if (Cell == null || Cell.WorldCell == null || !Cell.WorldCell.HasStructure)
             return;
         
-        var hqTransform = Cell.WorldCell.Structure.transform;
+        var structureTransform = Cell.WorldCell.Structure.transform;
         var neighbours = new List<DecoratorCell>(6);
         SingletonBehaviour<DecoratorManager>.Instance.GetNeighbours(Cell, neighbours);
 
@@ -50,7 +50,7 @@ public class BridgeDecorator : Decorator
             if (_showBuildAnimation && !_wasBuilt)
             {
                 instance.transform.position = transform.position + new Vector3(0, -10, 0);
-                Build(instance, hqTransform);
+                Build(instance, structureTransform);
             }
             else
                 instance.transform.position = transform.position;

@@ -175,17 +175,17 @@ public class DeliverGoodsAction : PathedUnitAction
         if (CanPerformFromAdjacentCells(targetCell) || _moveAction.CanOccupyCell(targetCell, false))
         {
             // Check if allied units can recieve goods.
-            List<Unit> enemyUnits = targetCell.GetAllUnits(Unit.Player);
-            for (int i = 0; i < enemyUnits.Count; i++)
+            List<Unit> alliedUnits = targetCell.GetAllUnits(Unit.Player);
+            for (int i = 0; i < alliedUnits.Count; i++)
             {
-                if (enemyUnits[i] != Unit)
+                if (alliedUnits[i] != Unit)
                 {
-                    IGoodsReciever[] goodsRecievers = enemyUnits[i].GetComponents<IGoodsReciever>();
+                    IGoodsReciever[] goodsRecievers = alliedUnits[i].GetComponents<IGoodsReciever>();
                     for (int j = 0; j < goodsRecievers.Length; j++)
                     {
                         if (goodsRecievers[j].CanRecieveGoodsNow(_goodsType))
                         {
-                            return enemyUnits[i];
+                            return alliedUnits[i];
                         }
                     }
                 }

@@ -362,9 +362,9 @@ public class EnemyUnitAI : UnitAI, IDetectableListener, IDetectorListener, ICell
 
 				Debug.LogFormat("{0} DirectAttack on {1} from TryAttackRightNow", name, structureTarget.name);
 
-				bool instantExecution = !CommandManager.Instance.GetInstantExecution() ||
+				bool showAttack = !CommandManager.Instance.GetInstantExecution() ||
 										(_unit.HasDetectable && _unit.Detectable.IsDetectedBy(PlayerType.Human)) || (unitTarget != null && unitTarget.PlayerType == PlayerType.Human);
-				CommandManager.Instance.SetInstantExecution(!instantExecution);
+				CommandManager.Instance.SetInstantExecution(!showAttack);
 
 				CommandManager.Instance.AddCommand(new TargetableUnitActionCommand(_directCombat, target), _unit.Player);
 				return true;

@@ -242,7 +242,7 @@ public class FollowAction : TargetableUnitAction, IPathMovementListener, IUnitSt
 		}
     }
 	private Coroutine _followRoutine;
-	private int _dreg;
+	private int _waitCount;
     private Cell _startCell;
 	private Cell _endCell;
 
@@ -255,7 +255,7 @@ public class FollowAction : TargetableUnitAction, IPathMovementListener, IUnitSt
 			_index = i;
 			while (i > _maxCell)
 			{
-				status = String.Format("Waiting for cell i: {0} maxCell: {1} ({2})", i, _maxCell, _dreg++);
+				status = String.Format("Waiting for cell i: {0} maxCell: {1} ({2})", i, _maxCell, _waitCount++);
 				if(_interrupted)
 				{
 					stopFollowing = true;
@@ -287,7 +287,7 @@ public class FollowAction : TargetableUnitAction, IPathMovementListener, IUnitSt
 
 					if (anyOpenCells)
 					{
-						status = String.Format("Waiting for open cell {0}", _dreg);
+						status = String.Format("Waiting for open cell {0}", _waitCount);
 
 						for (int n = i; n <= _maxCell && n < cells.Count; ++n)
 						{
