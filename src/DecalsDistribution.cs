@@ -54,7 +54,7 @@ public class DecalsDistribution : MonoBehaviour
 	#region DECALS OBJECT    
 	public void SpawnDecal(Vector3 SpawnPos, GameObject Decal, Vector3 DecalScale, Vector3 DecalRot)
 	{
-		GameObject decalObj = Instantiate(Decal, SpawnPos, Quaternion.Euler(90, Random.Range(-1000f, 1000f), 0)) as GameObject;
+		GameObject decalObj = Instantiate(Decal, SpawnPos, Quaternion.Euler(90, Random.Range(-1000f, 1000f), 0));
 		Vector3 sc_ref = decalObj.transform.localScale;
 		sc_ref.z = 10;
 		if (DecalScale.x != 0)
@@ -92,7 +92,7 @@ public class DecalsDistribution : MonoBehaviour
 	{
 		if(decalObj.name == "Soil03 Decal")
 		{
-			GameObject dust = Instantiate(EnvDust01, decalPos, Quaternion.Euler(90, 0, 0))as GameObject;
+			GameObject dust = Instantiate(EnvDust01, decalPos, Quaternion.Euler(90, 0, 0));
 			dust.transform.parent = ParentDistribution.transform.FindChild("EnvDust").gameObject.transform;
 			Vector3 v3 = dust.transform.localScale;
 			v3 *= (decalScale/5);

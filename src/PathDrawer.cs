@@ -24,7 +24,7 @@ public class PathDrawer : MonoBehaviour
         _multiTurnPath = NewSegment();
         _adjacencyPath = NewSegment();
 
-        _adjacentMarker = Instantiate(_multiTurnMarkerPrefab, new Vector3(0,-5,0), Quaternion.identity) as TurnMarker;
+        _adjacentMarker = Instantiate(_multiTurnMarkerPrefab, new Vector3(0,-5,0), Quaternion.identity);
 
         transform.position = Vector3.zero;
         transform.rotation = Quaternion.identity;
@@ -32,7 +32,7 @@ public class PathDrawer : MonoBehaviour
 
     UnitPathBuilder NewSegment()
     {
-        var obj = Instantiate(_lineSegmentPrefab) as UnitPathBuilder;
+        var obj = Instantiate(_lineSegmentPrefab);
         obj.transform.SetParent(transform);
         obj.transform.Reset();
         return obj;
@@ -187,7 +187,7 @@ public class PathDrawer : MonoBehaviour
     {
         while(_multiTurnMarkers.Count <= _currentMultiTurnMarkerIndex)
         {
-            var go = Instantiate(_multiTurnMarkerPrefab, new Vector3(0,-5,0), Quaternion.identity) as TurnMarker;
+            var go = Instantiate(_multiTurnMarkerPrefab, new Vector3(0,-5,0), Quaternion.identity);
             go.transform.parent = transform;
             _multiTurnMarkers.Add(go);
         }

@@ -6,7 +6,7 @@ public class PlaceFlag : MonoBehaviour {
 
 	void Awake() 
 	{
-		GameObject flag = Instantiate(flag_prefab, transform.position, Quaternion.identity, this.transform) as GameObject;
+		GameObject flag = Instantiate(flag_prefab, transform.position, Quaternion.identity, this.transform);
 		ChangeFlagStatus changeFlagStatus = GetComponentInParent<ChangeFlagStatus>();
 		if( null != changeFlagStatus)
 		{

@@ -211,7 +211,7 @@ public class PropsDistribution : MonoBehaviour {
                 Quaternion rot = Quaternion.Euler (Random.Range (-TreeRandomRotationAngle, TreeRandomRotationAngle), Random.Range (-1000f, 1000f), Random.Range (-TreeRandomRotationAngle, TreeRandomRotationAngle));
 
                 //Instantiate the prop <random item on TreeList>
-                GameObject CurrentProp = GameObject.Instantiate (TreeList[Random.Range (0, TreeList.Length)], NewRandomLocationCheck, rot) as GameObject;
+                GameObject CurrentProp = GameObject.Instantiate (TreeList[Random.Range (0, TreeList.Length)], NewRandomLocationCheck, rot);
 
                 // Scale it up or down based on object type
                 CurrentProp.transform.localScale = CurrentProp.transform.localScale * ScaleProp (CurrentProp);

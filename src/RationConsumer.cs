@@ -20,7 +20,6 @@ public class RationConsumer : TurnBasedGoodsConsumer
 	public override void RecieveGoods(GoodsType goods, int amount)
 	{
 		base.RecieveGoods(goods, amount);
-		Health component = GetComponent<Health>();
-		component.RepairBreakdown();
+		GetComponent<Health>().RepairBreakdown();
 	}
 }

@@ -236,7 +236,7 @@ public class SkirmishMenu : Dialog
 
             for (int i = 0; i < _toggleButtons.Length; i++)
             {
-                SkirmishToggleButton newToggle = (SkirmishToggleButton) GameObject.Instantiate(togglePrefab);
+                SkirmishToggleButton newToggle = GameObject.Instantiate(togglePrefab);
                 _toggleButtons[i] = newToggle;
 
                 newToggle.transform.SetParent(container);

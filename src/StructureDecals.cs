@@ -40,7 +40,7 @@ public class StructureDecals : MonoBehaviour {
     }
 
     public void SpawnDecal(Transform VillageParentTrasform, Vector3 SpawnPos, GameObject Decal, Vector3 DecalScale,  Vector3 DecalRot) {
-        GameObject CurrentProp = GameObject.Instantiate(Decal, SpawnPos, Quaternion.Euler(90, UnityEngine.Random.Range(-1000f, 1000f), 0)) as GameObject;
+        GameObject CurrentProp = GameObject.Instantiate(Decal, SpawnPos, Quaternion.Euler(90, UnityEngine.Random.Range(-1000f, 1000f), 0));
         Vector3 NewScale = CurrentProp.transform.localScale;
         NewScale.z = 10;
 

@@ -233,7 +233,7 @@ namespace Retro
 
 
             //Default
-            return (RetroEaseFunction)EaseLinear;
+            return EaseLinear;
         }
 
         // Linear

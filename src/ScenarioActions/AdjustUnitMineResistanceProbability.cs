@@ -26,8 +26,7 @@ namespace ScenarioActions
             HashSet<MineResistance> adjusted = new HashSet<MineResistance>();
             for (int j = 0; j < builders.Length; j++)
             {
-                var l = builders[j].BuildablePrefabs;
-                foreach (var p in l)
+                foreach (var p in builders[j].BuildablePrefabs)
                 {
                     MineResistance mr = p.GetComponent<MineResistance>();
                     if (mr != null && mr.GetComponent<Unit>().UnitType == this._unitType && adjusted.Add(mr))

@@ -20,8 +20,7 @@ namespace ScenarioActions
             HashSet<BuildWaterworksAction> adjusted = new HashSet<BuildWaterworksAction>();
             for (int i = 0; i < builders.Length; i++)
             {
-                var l = builders[i].BuildablePrefabs;
-                foreach (var p in l)
+                foreach (var p in builders[i].BuildablePrefabs)
                 {
                     BuildWaterworksAction bwa = p.GetComponent<BuildWaterworksAction>();
                     if (bwa != null && adjusted.Add(bwa))
