@@ -5,8 +5,8 @@ public class PoliticalEventData : MonoBehaviour
 {
     public PoliticalEvent GetRandomEvent()
     {
-        var hasGoodEvent = RandomUtils.Chance(1f - (SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.AverageHeartsAndMinds / 100f));
-        return GetRandomEvent(hasGoodEvent ? PoliticalEventType.Bad : PoliticalEventType.Good);
+        var isBadEvent = RandomUtils.Chance(1f - (SingletonBehaviour<PlayerManager>.Instance.HumanPlayer.AverageHeartsAndMinds / 100f));
+        return GetRandomEvent(isBadEvent ? PoliticalEventType.Bad : PoliticalEventType.Good);
     }
 
     public PoliticalEvent GetRandomEvent(PoliticalEventType politcalEventType)

@@ -1321,13 +1321,13 @@ public class ProceduralLevel : LevelBuilder
             return;
 
         int count = 0;
-        List<ProceduralLevelBuilder.ProceduralCell> addedMountains = new List<ProceduralLevelBuilder.ProceduralCell>();
-        List<ProceduralLevelBuilder.ProceduralCell> addedPlains = new List<ProceduralLevelBuilder.ProceduralCell>();
+        List<ProceduralLevelBuilder.ProceduralCell> toPlains = new List<ProceduralLevelBuilder.ProceduralCell>();
+        List<ProceduralLevelBuilder.ProceduralCell> toMountains = new List<ProceduralLevelBuilder.ProceduralCell>();
 
         for (int w = 0; w < iterations; w++)
         {
-            addedMountains.Clear();
-            addedPlains.Clear();
+            toPlains.Clear();
+            toMountains.Clear();
 
             for (int i = 0; i < _allCells.Count; i++)
             {
@@ -1357,20 +1357,20 @@ public class ProceduralLevel : LevelBuilder
                 }
 
                 if (count > adjacentMountainRatio)
-                    addedPlains.Add(_allCells[i]);
+                    toMountains.Add(_allCells[i]);
 
                 if (count < adjacentMountainRatio)
-                    addedMountains.Add(_allCells[i]);
+                    toPlains.Add(_allCells[i]);
             }
 
-            for (int i = 0; i < addedPlains.Count; i++)
+            for (int i = 0; i < toMountains.Count; i++)
             {
-                addedPlains[i].type = ProceduralCellType.Mountains;
+                toMountains[i].type = ProceduralCellType.Mountains;
             }
 
-            for (int j = 0; j < addedMountains.Count; j++)
+            for (int j = 0; j < toPlains.Count; j++)
             {
-                addedMountains[j].type = ProceduralCellType.Plains;
+                toPlains[j].type = ProceduralCellType.Plains;
             }
         }
     }

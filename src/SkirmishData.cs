@@ -152,20 +152,20 @@ public class SkirmishData
 
 	int GetValue(BitArray bitArray, ref int index, int bitCount)
 	{
-		int mapSeed = 0;
+		int value = 0;
 
 		for (int i = 0; i < bitCount; i++)
 		{
 			var mask = 1 << bitCount - i - 1;
 			if (bitArray[index + i])
 			{
-				mapSeed |= mask;
+				value |= mask;
 			}
 		}
 
 		index += bitCount;
 
-		return mapSeed;
+		return value;
 	}
 
 	public string GetTitle()

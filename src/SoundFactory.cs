@@ -50,9 +50,9 @@ public class SoundFactory : MonoBehaviour
     	get {
     		if (listener == null || !listener.enabled) {
 	        	AudioListener[] listeners = (AudioListener[]) FindObjectsOfType(typeof (AudioListener));
-	    	    foreach (AudioListener variable in listeners) {
-	        	    if (variable.enabled) {
-	            	    listener = variable;
+	    	    foreach (AudioListener candidate in listeners) {
+	        	    if (candidate.enabled) {
+	            	    listener = candidate;
 	                	break;
 	            	}
 	        	}
@@ -103,7 +103,7 @@ public class SoundFactory : MonoBehaviour
     		// still nothing, let's see if there's one in Resources
     		factory = Resource;
     		if (factory != null) {
-    			AddFactory((SoundFactory) Instantiate(factory));
+    			AddFactory(Instantiate(factory));
     		}
     	}
     	

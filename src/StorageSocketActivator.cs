@@ -183,7 +183,7 @@ public class StorageSocketActivator : CellObjectBehaviour, IUnitStorageListener,
 	public void UpdateStorage()
 	{
 		HideAll();
-		bool flag = false;
+		bool socketShown = false;
 		if (_storage.HasStoredUnits)
 		{
 			for (int i = 0; i < _storage.StoredUnits.Count; i++)
@@ -192,23 +192,23 @@ public class StorageSocketActivator : CellObjectBehaviour, IUnitStorageListener,
 				{
 					ShowTransform(_injuredSocket.GetTransform(), show: true);
 					Show(_injuredSockets, _storage.StoredUnits[i].UnitType, show: true);
-					flag = true;
+					socketShown = true;
 					break;
 				}
-				flag |= Show(_unitsSockets, _storage.StoredUnits[i].UnitType, show: true);
-				flag |= Show(_infantryArmySockets, _storage.StoredUnits[i].UnitType, _storage.StoredUnits[i].Army, show: true);
+				socketShown |= Show(_unitsSockets, _storage.StoredUnits[i].UnitType, show: true);
+				socketShown |= Show(_infantryArmySockets, _storage.StoredUnits[i].UnitType, _storage.StoredUnits[i].Army, show: true);
 			}
 		}
 		else
 		{
-			GoodsTransport component = GetComponent<GoodsTransport>();
-			if (component != null && component.HasAnyStoredGoods)
+			GoodsTransport goodsTransport = GetComponent<GoodsTransport>();
+			if (goodsTransport != null && goodsTransport.HasAnyStoredGoods)
 			{
-				_goodsSockets[(int)component.StoredGoodsType].Show(show: true);
-				flag = true;
+				_goodsSockets[(int)goodsTransport.StoredGoodsType].Show(show: true);
+				socketShown = true;
 			}
 		}
-		if (!flag)
+		if (!socketShown)
 		{
 			_defaultSockets.ForEach(delegate(TransformSocket s)
 			{

@@ -60,8 +60,7 @@ public class StorageTextureChanger : CellObjectBehaviour, IUnitStorageListener, 
 	private void Awake()
 	{
 		_storage = GetComponent<UnitStorage>();
-		Transform transform = _rendererSocket.GetTransform();
-		_targetRenderer = transform.GetComponent<Renderer>();
+		_targetRenderer = _rendererSocket.GetTransform().GetComponent<Renderer>();
 		if (_targetRenderer != null)
 		{
 			_material = _targetRenderer.material;
@@ -116,7 +115,7 @@ public class StorageTextureChanger : CellObjectBehaviour, IUnitStorageListener, 
 		{
 			return;
 		}
-		bool flag = false;
+		bool textureChosen = false;
 		if (_storage.HasStoredUnits)
 		{
 			for (int i = 0; i < _storage.StoredUnits.Count; i++)
@@ -124,17 +123,17 @@ public class StorageTextureChanger : CellObjectBehaviour, IUnitStorageListener, 
 				if ((_storage.StoredUnits[i].UnitType == UnitType.Infantry || _storage.StoredUnits[i].UnitType == UnitType.SpecialForces) && _storage.StoredUnits[i].HasHealth && _storage.StoredUnits[i].Health.IsDamaged)
 				{
 					_material.mainTexture = _injuredTexture;
-					flag = true;
+					textureChosen = true;
 					break;
 				}
-				if (!flag)
+				if (!textureChosen)
 				{
 					for (int j = 0; j < _unitsSockets.Count; j++)
 					{
 						if (_unitsSockets[j].Type == _storage.StoredUnits[i].UnitType)
 						{
 							_unitsSockets[j].Show(_material);
-							flag = true;
+							textureChosen = true;
 							break;
 						}
 					}
@@ -143,14 +142,14 @@ public class StorageTextureChanger : CellObjectBehaviour, IUnitStorageListener, 
 		}
 		else
 		{
-			GoodsTransport component = GetComponent<GoodsTransport>();
-			if (component != null && component.HasAnyStoredGoods)
+			GoodsTransport goodsTransport = GetComponent<GoodsTransport>();
+			if (goodsTransport != null && goodsTransport.HasAnyStoredGoods)
 			{
-				_material.mainTexture = _goodsTextures[(int)component.StoredGoodsType];
-				flag = true;
+				_material.mainTexture = _goodsTextures[(int)goodsTransport.StoredGoodsType];
+				textureChosen = true;
 			}
 		}
-		if (!flag || _material.mainTexture == null)
+		if (!textureChosen || _material.mainTexture == null)
 		{
 			_material.mainTexture = _defaultTexture;
 		}

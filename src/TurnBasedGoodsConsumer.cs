@@ -31,13 +31,13 @@ public abstract class TurnBasedGoodsConsumer : GoodsConsumer, ITurnListener, IIn
 			{
 				ResupplyPoint[] structureBehaviours = _unit.Player.GetStructureBehaviours<ResupplyPoint>();
 				ResupplyPoint resupplyPoint = null;
-				int num = int.MaxValue;
+				int nearestDistance = int.MaxValue;
 				for (int i = 0; i < structureBehaviours.Length; i++)
 				{
-					int num2 = _unit.Cell.Coordinate.DistanceTo(structureBehaviours[i].Structure.Cell.Coordinate);
-					if (structureBehaviours[i].EmergencyResupplyRadius > 0 && num2 <= structureBehaviours[i].EmergencyResupplyRadius && structureBehaviours[i].HasRations && num2 < num && EnumMask.Contains(structureBehaviours[i].EmergencyResupplyTypes, GoodsType))
+					int distance = _unit.Cell.Coordinate.DistanceTo(structureBehaviours[i].Structure.Cell.Coordinate);
+					if (structureBehaviours[i].EmergencyResupplyRadius > 0 && distance <= structureBehaviours[i].EmergencyResupplyRadius && structureBehaviours[i].HasRations && distance < nearestDistance && EnumMask.Contains(structureBehaviours[i].EmergencyResupplyTypes, GoodsType))
 					{
-						num = num2;
+						nearestDistance = distance;
 						resupplyPoint = structureBehaviours[i];
 					}
 				}

@@ -149,11 +149,11 @@ public class UnitTrainer : UnitBehaviour, IGarrisonOption, ITurnListener, IOmiss
         {
             if (Unit.IsStored)
             {
-                Base bbb = Unit.CurrentStorage.GetComponent<Base>();
-                if (bbb != null)
+                Base trainingBase = Unit.CurrentStorage.GetComponent<Base>();
+                if (trainingBase != null)
                 {
                     // This is a storage onto a base! Store it
-                    _currentTrainingBase = bbb;
+                    _currentTrainingBase = trainingBase;
                 }
             }
         }
@@ -265,12 +265,12 @@ public class UnitTrainer : UnitBehaviour, IGarrisonOption, ITurnListener, IOmiss
                 var cell = SingletonBehaviour<CellManager>.Instance.GetCellAtPosition(transform.position);
                 if (cell.HasStructure)
                 {
-                    Base bbb = cell.Structure.GetComponent<Base>();
+                    Base trainingBase = cell.Structure.GetComponent<Base>();
 
-                    if (bbb != null)
+                    if (trainingBase != null)
                     {
                         // This is a storage onto a base! Store it
-                        _currentTrainingBase = bbb;
+                        _currentTrainingBase = trainingBase;
                         _currentTrainingBase.RegisterUnitBeingTrained(_trainableUnit);
                     }
                 }

@@ -148,11 +148,11 @@ public class Village : StructureBehaviour, ICellMovementListener, ITurnListener,
             return 0;
         }
 
-        var delta = _heartsAndMinds;
+        var previousHeartsAndMinds = _heartsAndMinds;
         _heartsAndMinds = Mathf.Clamp(heartsAndMinds, 0, 100);
         _maxHM = Mathf.Max(_maxHM, _heartsAndMinds);
         _hmCounter.text = _heartsAndMinds.ToString();
-        return _heartsAndMinds - delta;
+        return _heartsAndMinds - previousHeartsAndMinds;
     }
 
     [ContextMenu("Increase Hearts And Minds")]

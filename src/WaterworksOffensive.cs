@@ -40,26 +40,26 @@ public class WaterworksOffensive : ScriptableObject, IOffensive
 
         A11EnemyPlayer enemyPlayer = PlayerManager.Instance.EnemyPlayer as A11EnemyPlayer;
 
-        var targetBases = new List<Waterworks>(PlayerManager.Instance.HumanPlayer.GetStructureBehaviours<Waterworks>());
-        targetBases.Shuffle();
+        var targetWaterworks = new List<Waterworks>(PlayerManager.Instance.HumanPlayer.GetStructureBehaviours<Waterworks>());
+        targetWaterworks.Shuffle();
 
-        while (targetBases.Count > 0 && count > 0)
+        while (targetWaterworks.Count > 0 && count > 0)
         {
-            var fobToAttack = targetBases[0];
-            targetBases.Remove(fobToAttack);
+            var waterworksToAttack = targetWaterworks[0];
+            targetWaterworks.Remove(waterworksToAttack);
 
             // Issue infantry spawn events
             for (int i = 0; i < countInfantry; ++i)
             {
                 Unit unitSpawned = null;
-                enemyPlayer.SendTalibanInfantryToAttackTarget(ref unitSpawned, fobToAttack.Structure);
+                enemyPlayer.SendTalibanInfantryToAttackTarget(ref unitSpawned, waterworksToAttack.Structure);
             }
 
             // Issue vehicle spawn events
             for (int i = 0; i < countVehicles; ++i)
             {
                 Unit unitSpawned = null;
-                enemyPlayer.SendTalibanVehicleToAttackTarget(ref unitSpawned, fobToAttack.Structure);
+                enemyPlayer.SendTalibanVehicleToAttackTarget(ref unitSpawned, waterworksToAttack.Structure);
             }
 
             --count;

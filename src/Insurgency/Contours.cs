@@ -114,13 +114,13 @@ namespace Insurgency
                 _resultTexture = new Texture2D(_resolution, _resolution);
 
             Camera cam = GetComponent<Camera>();
-            Vector3 position2 = bounds.center.ToVector3XZ();
+            Vector3 boundsCenter = bounds.center.ToVector3XZ();
             cam.orthographicSize = bounds.size.y * 0.5f;
             cam.nearClipPlane = _nearClip;
             cam.farClipPlane = _farClip;
             cam.aspect = bounds.size.x / bounds.size.y;
 
-            cam.transform.position = base.transform.position + position2;
+            cam.transform.position = base.transform.position + boundsCenter;
             cam.transform.forward = Vector3.down;
 
             RenderTexture result = RenderTexture.GetTemporary(_resolution, _resolution, 32, RenderTextureFormat.ARGBFloat, RenderTextureReadWrite.Default);

@@ -75,10 +75,10 @@ namespace QuariVik {
         private static Converter<ExtrusionProfilePoint, Vector3> FromProfilePoint = delegate(ExtrusionProfilePoint p) {
             return p.position;
         };
-        private static Predicate<IPathModifier> PathModifierEnabled = delegate(IPathModifier p) {
+        private static Predicate<IPathModifier> PathModifierDisabled = delegate(IPathModifier p) {
             return !p.IsActive;
         };
-        private static Predicate<IProfileModifier> ProfileModifierEnabled = delegate(IProfileModifier p) {
+        private static Predicate<IProfileModifier> ProfileModifierDisabled = delegate(IProfileModifier p) {
             return !p.IsActive;
         };
         private static Converter<ExtrusionProfilePoint, Vector2> ProfileUV = delegate(ExtrusionProfilePoint pt) {
@@ -186,14 +186,14 @@ namespace QuariVik {
 
         public bool HasPathBuilder {
             get {
-                IPathBuilder b = (IPathBuilder)GetComponent<IPathBuilder>();
+                IPathBuilder b = GetComponent<IPathBuilder>();
                 return b != null && b.IsActive;
             }
         }
 
         public bool HasProfileBuilder {
             get {
-                IProfileBuilder b = (IProfileBuilder)GetComponent<IProfileBuilder>();
+                IProfileBuilder b = GetComponent<IProfileBuilder>();
                 return b != null && b.IsActive;
             }
         }
@@ -202,7 +202,7 @@ namespace QuariVik {
             get {
                 if(_pathModifiers.Count == 0) {
                     GetComponents<IPathModifier>(_pathModifiers);
-                    _pathModifiers.RemoveAll(PathModifierEnabled);
+                    _pathModifiers.RemoveAll(PathModifierDisabled);
                 }
                 return _pathModifiers.Count > 0;
             }
@@ -212,7 +212,7 @@ namespace QuariVik {
             get {
                 if(_profileModifiers.Count == 0) {
                     GetComponents<IProfileModifier>(_profileModifiers);
-                    _profileModifiers.RemoveAll(ProfileModifierEnabled);
+                    _profileModifiers.RemoveAll(ProfileModifierDisabled);
                 }
                 return _profileModifiers.Count > 0;
             }
@@ -267,7 +267,7 @@ namespace QuariVik {
         public void GetBuildPath(List<ExtrusionPathPoint> path) {
             path.Clear();
             if(HasPathBuilder) {
-                IPathBuilder builder = (IPathBuilder)GetComponent<IPathBuilder>();
+                IPathBuilder builder = GetComponent<IPathBuilder>();
                 builder.BuildPath(this.closedPath, path);
             } else {
                 Copy(_path, path, Copy);
@@ -289,7 +289,7 @@ namespace QuariVik {
         public void GetBuildProfile(List<ExtrusionProfilePoint> profile) {
             profile.Clear();
             if(HasProfileBuilder) {
-                IProfileBuilder builder = (IProfileBuilder)GetComponent<IProfileBuilder>();
+                IProfileBuilder builder = GetComponent<IProfileBuilder>();
                 builder.BuildProfile(closedProfile, profile);
             } else {
                 Copy(_profile, profile, Copy);

@@ -27,10 +27,10 @@ namespace ScenarioActions
         {
         }
 
-        private IEnumerator DelayedSetStatus(ScenarioStatus _status, ScenarioObjective objective)
+        private IEnumerator DelayedSetStatus(ScenarioStatus status, ScenarioObjective objective)
         {
             yield return new WaitForSeconds(_delayTime);
-            objective.SetStatus(_status);
+            objective.SetStatus(status);
         }
     }
 }

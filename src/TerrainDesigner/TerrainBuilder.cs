@@ -254,21 +254,21 @@ namespace TerrainDesigner
             if (_normal == null || _normal.width != Mathf.ClosestPowerOfTwo(texture.width))
                 _normal = new Texture2D(Mathf.ClosestPowerOfTwo(texture.width), Mathf.ClosestPowerOfTwo(texture.height), TextureFormat.ARGB32, false);
 
-            var baseMap2 = RenderTexture.GetTemporary(_normal.width, _normal.height);
+            var mountainMask = RenderTexture.GetTemporary(_normal.width, _normal.height);
 
             SharpenBlit.SetFloat("_Min", _baseMapRemapMin);
             SharpenBlit.SetFloat("_Max", _baseMapRemapMax);
 
-            Graphics.Blit(_referenceMap, baseMap2, SharpenBlit);
+            Graphics.Blit(_referenceMap, mountainMask, SharpenBlit);
 
-            TerrainBlur.BlurMap(baseMap2, _baseMapBlur.iterations, _baseMapBlur.blurAmount, _baseMapBlur.downsize, _baseMapBlur.mode);
+            TerrainBlur.BlurMap(mountainMask, _baseMapBlur.iterations, _baseMapBlur.blurAmount, _baseMapBlur.downsize, _baseMapBlur.mode);
 
             var saveRenderTexture = RenderTexture.active;
 
             var aoRT = RenderTexture.GetTemporary(_normal.width, _normal.height);
 
             TerrainDataMaterial.SetTexture("_Terrain", texture);
-            TerrainDataMaterial.SetTexture("MountainMask", baseMap2);
+            TerrainDataMaterial.SetTexture("MountainMask", mountainMask);
             TerrainDataMaterial.SetFloat("_TerrainScale", _terrain.terrainData.size.y);
             TerrainDataMaterial.SetFloat("_NormalStrength", _normalStrength);
             TerrainDataMaterial.SetFloat("_AOStrength", _aoStrength);
@@ -288,7 +288,7 @@ namespace TerrainDesigner
 
             RenderTexture.active = saveRenderTexture;
             RenderTexture.ReleaseTemporary(aoRT);
-            RenderTexture.ReleaseTemporary(baseMap2);
+            RenderTexture.ReleaseTemporary(mountainMask);
         }
 
         public static void SetupRenderTexture(ref RenderTexture renderTexture, int mapResolution)
