@@ -66,7 +66,7 @@ public class ProfileData : ISerializationCallbackReceiver
         {
             if(_campaignProgress.Count <= i)
             {
-                _campaignProgress.Add(0);
+                _campaignProgress.Add(MIN_CAMPAIGN_PROGRESS);
             }
             else
             {

@@ -13,7 +13,7 @@ public class StatusIconDisplay : MonoBehaviour
     [SerializeField]
     private AnimationCurve _iconZoomScale = AnimationCurve.Linear( 0.0f, 1.0f, 1.0f, 1.0f );
     [SerializeField, BitField( typeof( StatusType ) )]
-    private int _filter = -1;
+    private int _filter = BitField.Everything;
 
     private Dictionary<Unit, UnitStatusIcon[]> _statusIcons = new Dictionary<Unit, UnitStatusIcon[]>();
 

@@ -120,9 +120,9 @@ public class Structure : CellObject, ITargetable, IHealthListener, INamable, IDe
 
     public void SetTitle(string title)
     {
-        if (title.Length > 25)
+        if (title.Length > MaxNameLength)
         {
-            title = title.Substring(0, 25);
+            title = title.Substring(0, MaxNameLength);
         }
 
         _title = title;

@@ -587,11 +587,9 @@ public class Unit : CellObject, ISelectable, ITargetable, IHealthListener, IDete
     // Sets the name of the unit with no name replacement
     public void SetTitle(string title)
     {
-        const int MAXIMUM_CHARACTERS = 25;
-
-        if (title.Length > MAXIMUM_CHARACTERS)
+        if (title.Length > MaxNameLength)
         {
-            title = title.Substring(0, MAXIMUM_CHARACTERS);
+            title = title.Substring(0, MaxNameLength);
         }
 
         _title = title;
