@@ -28,7 +28,6 @@ public class SelectableObject : MonoBehaviour, ICellObjectLifetime
     [SerializeField]
     private bool _showUIPanel = true;
     private List<ISelectable> _selectables = new List<ISelectable>();
-    private int _selectVersion;
 
     /// <summary>
     /// Tells this object and all its ISelectable children that they are selected.
@@ -51,12 +50,10 @@ public class SelectableObject : MonoBehaviour, ICellObjectLifetime
         }
         GameCamera.Instance.StrategyCamera.PanTo(this.transform.position);
 
-        int version = ++_selectVersion;
-        RetroTween.New(this, "soundWait")
+        RetroTween.Single(this, "soundWait")
             .Wait(1)
             .Action((o) =>
             {
-                if (version != _selectVersion) return;
                 _selectHandle = SoundFactory.Prefetch(_onSelectSound)
                                             .SetTransform(transform, Vector3.zero)
                                             .PlayLoop()
@@ -76,7 +73,7 @@ public class SelectableObject : MonoBehaviour, ICellObjectLifetime
         }
 
         UIManager.Instance.SelectedObjectDisplay.Hide();
-        _selectVersion++;
+        RetroTween.Instance.StopAll(this, "soundWait");
 
         if (_selectHandle != null && _selectHandle.IsValid())
         {
