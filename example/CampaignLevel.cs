@@ -284,7 +284,8 @@ namespace Example
         {
             GameObject lost = Event<OnStructureDestroyed>(events, "HeadquartersLost").GetComponent<OnStructureDestroyed>()
                 .Set("_byArmyMask", EnumMask.GetMask(ArmyType.USArmy))
-                .Set("_byStructureMask", (StructureType)EnumMask.Everything).gameObject;
+                .Set("_byStructureMask", (StructureType)EnumMask.Everything)
+                .Set("_byZone", new OptionalZone().Set("_useValue", true).Set("_value", Zone("HeadquartersZone", HqCell, 0).GetComponent<Zone>())).gameObject;
             lost.AddComponent<SetObjectiveStatus>().Set("_objectiveKey", objectiveKey).Set("_status", ScenarioStatus.Failed);
             lost.AddComponent<LogMessage>().Set("_message", "The headquarters has fallen.");
         }

@@ -42,7 +42,7 @@ public class BBDecalBase : MonoBehaviour
 
 	#region UVTransforms
 	[SerializeField]
-	protected Dictionary<int, BBDecalUVTransform> uvTransforms = new Dictionary<int, BBDecalUVTransform>();
+	protected BBDecalUVTransform[] uvTransforms = new BBDecalUVTransform[4];
 
 	public BBDecalUVTransform Uv1Transform
 	{
@@ -344,23 +344,16 @@ public class BBDecalBase : MonoBehaviour
 	
 	protected void SetUVTransform(int index, BBDecalUVTransform transform)
 	{
-		if(uvTransforms.ContainsKey(index))
-		{
-			uvTransforms[index] = transform;
-		}
-		else
-		{
-			uvTransforms.Add(index, transform);
-		}
+		uvTransforms[index] = transform;
 
 		Validate();
 	}
 
 	protected BBDecalUVTransform GetUVTransform(int index)
 	{
-		BBDecalUVTransform transform = null;
+		BBDecalUVTransform transform = uvTransforms[index];
 
-		if(uvTransforms.TryGetValue(index, out transform))
+		if(transform != null)
 		{
 			return transform;
 		}

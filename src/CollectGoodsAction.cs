@@ -233,7 +233,7 @@ public class CollectGoodsAction : PathedUnitAction, IGarrisonOption, ITooltip
 
     public void TryUnstoreGoods(Garrison garrison)
     {
-        GoodsStorage goods = GetGoodsIntersection(garrison);
+        GoodsStorage goods = garrison.CellObject.GetGoodsStorage(_goodsTransport.StoredGoodsType);
         if (_goodsTransport.HasAnyStoredGoods)
         {
             if (goods != null && !goods.InfiniteStorage)

@@ -108,7 +108,7 @@ public class DecalsDistribution : MonoBehaviour
 		float DMapLimitZ = GetComponent<PropsDistribution>().BoundryLimitZ;
 		Vector3 v3 = new Vector3(0f, 0f, 0f);
 		bool test = true;
-		while (test)
+		for (int tries = 0; test && tries < 1000; tries++)
 		{
 			v3 = new Vector3(Random.Range(-DMapLimitX, DMapLimitX), 0f, Random.Range(-DMapLimitZ, DMapLimitZ));
 			test = false;

@@ -47,6 +47,8 @@ public abstract class Decorator: MonoBehaviour, ISpawnable
     private void OnDisable ()
     {
         _decorators.RemoveAll(s => s == null || s == this);
+        if (SingletonBehaviour<DecoratorManager>.HasInstance)
+            SingletonBehaviour<DecoratorManager>.Instance.Remove(this);
     }
 
     public virtual void OnAddedToMyCell(Decorator decorator)

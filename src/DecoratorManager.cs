@@ -95,6 +95,11 @@ public class DecoratorManager : SingletonBehaviour<DecoratorManager>
         return decorator;
     }
 
+    public void Remove(Decorator decorator)
+    {
+        _decorators.Remove(decorator);
+    }
+
     public void MarkDirty()
     {
         _decoratorsAreDirty = true;

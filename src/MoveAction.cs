@@ -495,6 +495,7 @@ public class MoveAction : PathedUnitAction, IOmissionSource, IMouseOverInfo, IIn
         Pathfinder.Instance.GetReachableAndAttackableCells(this, false, reachableCells, attackableCells);
         reachableCells.RemoveAll(c => !CanStopOnCell(c) || attackableCells.Contains(c));
 
+        GameCamera.Instance.HighlightWorld.AddMarkers(reachableCells, CellMarkerType.Target);
         GameCamera.Instance.HighlightWorld.AddMarkers(attackableCells, CellMarkerType.Attack);
 
         ListPool<Cell>.Release(reachableCells);

@@ -418,6 +418,11 @@ public class ObjectFactory : MonoBehaviour
             objectFactoryInstance = objectFactory.AddComponent<ObjectFactory>();
             ObjectFactory.AddFactory(objectFactoryInstance);
         }
+        else
+        {
+            // Instantiate the factory placed in Resources
+            ObjectFactory.AddFactory(Instantiate(objectFactoryInstance));
+        }
 
         if (objectFactories == null || objectFactories.Count == 0)
             return false;
@@ -620,6 +625,10 @@ public class ObjectFactory : MonoBehaviour
                     objectInstance = pool[prototype.name][0];
                 else if (prototype.maxCountBehaviour == MaxCountBehaviour.RecycleYoungest)
                     objectInstance = pool[prototype.name][pool[prototype.name].Count - 1];
+
+                // Move the recycled instance into the requested position
+                if (objectInstance != null)
+                    objectInstance.transform.position = position;
             }
         }
         else

@@ -17,7 +17,7 @@ public class RoadDecorator : JunctionDecorator
     {
         get
         {
-            return _junctionType == JunctionType.Highway || _junctionType == JunctionType.Highway;
+            return _junctionType == JunctionType.Highway || _junctionType == JunctionType.BridgeHighway;
         }
     }
 }

@@ -101,6 +101,11 @@ namespace Tests
             var transport = helicopter.GetComponent<GoodsTransport>();
             helicopter.GetComponents<CollectGoodsAction>().First(a => a.GoodsType == GoodsType.Aid).OnGarrisonOptionButtonPressed();
             Assert.True(transport.HasStoredGoods(GoodsType.Aid));
+            var aid = hq.GetComponent<AidStorage>().Set("_infiniteStorage", false).Set("_maxAmount", 5);
+            aid.SetCurrentGoodsAmount(2);
+            helicopter.GetComponents<CollectGoodsAction>().First(a => a.GoodsType == GoodsType.Supply).OnGarrisonOptionButtonPressed();
+            Assert.Equal(3, aid.CurrentGoodsAmount); // the aid aboard goes back to the aid store
+            Assert.True(transport.HasStoredGoods(GoodsType.Supply));
 
             SelectionManager.Instance.SelectObject(hq.SelectableObject);
             PlayerLoop.RunFrames(2);
@@ -250,6 +255,12 @@ namespace Tests
             Assert.False(hard.activeSelf);
             Assert.Equal(militia, Scenario.Instance.MilitiaSpawnProbabilityModifier);
 
+            ObjectFactory.ObjectFactoryPrototype mine = ObjectFactory.Prototypes["ExplosionMine"];
+            mine.maxCount = 1;
+            mine.maxCountBehaviour = ObjectFactory.MaxCountBehaviour.RecycleOldest;
+            ObjectFactory.Prefetch("ExplosionMine", new Vector3(1f, 0f, 1f), -1).Spawn();
+            Assert.Equal(new Vector3(9f, 0f, 9f), ObjectFactory.Prefetch("ExplosionMine", new Vector3(9f, 0f, 9f), -1).Spawn().gameObject.transform.position); // the oldest, moved
+
             GameObject crate = ObjectFactory.Prefetch("SupplyCrate").Spawn().gameObject;
             Assert.True(crate.activeSelf);
             Assert.True(ObjectFactory.RecycleAllInCategory("Effects") > 0);
@@ -266,6 +277,14 @@ namespace Tests
             spawner.enabled = false;
             spawner.OnSpawn();
             Assert.Equal(1, holder.transform.childCount);
+
+            // With no factory registered, the one placed in Resources is instantiated and registered.
+            var asset = PlayerLoop.CreatePrefab("ObjectFactory").AddComponent<ObjectFactory>();
+            Resources.Register("ObjectFactory", asset);
+            ObjectFactory.objectFactories = null;
+            Assert.True(ObjectFactory.Validate());
+            Assert.True(ObjectFactory.objectFactories[0].gameObject.scene.IsValid());
+            Resources.Register("ObjectFactory", null);
         }
 
         [Fact]

@@ -38,6 +38,23 @@ namespace Tests
         }
 
         [Fact]
+        public void OnlyTheHeadquartersFallingLosesTheMission()
+        {
+            Play.Campaign(1);
+            Structure hq = Object.FindObjectOfType<Headquarters>().Structure;
+            Unit mrap = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], OrderTests.FreeCell(TerrainType.Plains,
+                c => Object.FindObjectsOfType<Structure>().All(s => s.GetComponent<Village>() == null && s != hq || s.Cell.Coordinate.DistanceTo(c.Coordinate) > 6)));
+            Cell site = OrderTests.Neighbour(mrap.Cell);
+            OrderTests.Order(mrap, mrap.GetComponent<BuildFOBAction>(), site);
+            Menu(site.Structure.Health, "Kill");
+            Play.Settle();
+            Assert.Equal(ScenarioStatus.Pending, Scenario.Instance.GetObjective("hold").ScenarioStatus);
+            Menu(hq.Health, "Kill");
+            Play.Settle();
+            Assert.Equal(ScenarioStatus.Failed, Scenario.Instance.GetObjective("hold").ScenarioStatus);
+        }
+
+        [Fact]
         public void LongNightIsWonByAnApacheThatFliesToTheCaveAndStrikesItEachTurn()
         {
             Play.Campaign(2);

@@ -17,6 +17,8 @@ namespace Tests
             Assert.NotNull(platoon);
             Assert.Equal(new HexCoordinate(-32, 45, -13), platoon.Cell.Coordinate);
             Cell target = CellManager.Instance.GetCellAtPosition(new HexCoordinate(-30, 43, -13));
+            PlayerLoop.RunFrame();
+            Assert.Equal(CellMarkerType.Target, GameCamera.Instance.HighlightWorld.Markers[target]); // the move marks the cells it reaches
 
             MouseClick(target.Position);
             InputLines.Perform("wait 300");

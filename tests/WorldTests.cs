@@ -101,6 +101,9 @@ namespace Tests
             foreach (Transform decal in placed)
                 Assert.All(placed.Cast<Transform>().Where(d => d != decal), d => Assert.True(Vector3.Distance(d.position.WithY(0f), decal.position.WithY(0f)) >= 30f));
             Assert.NotEmpty(props);
+            decals.MinDistanceFromOther = 1000; // no spot is that far from the others: the decals still come
+            decals.SpawnRandomDecals();
+            Assert.Equal(markers.childCount + 8, placed.childCount);
             foreach (Transform prop in props)
             {
                 Assert.Equal(Terrain.activeTerrain.SampleHeight(prop.position), prop.position.y, 1);
@@ -192,6 +195,13 @@ namespace Tests
             }
             Assert.Contains(villages, v => v.IsConnectedToHighway);
             Assert.Contains(villages, v => !v.IsConnectedToHighway);
+
+            JunctionDecorator cleared = Object.FindObjectOfType<Highway>().DecoratorInstance;
+            Decorator.RemoveAllFromCell(cleared.Cell);
+            PlayerLoop.RunFrame();
+            var decorators = new List<Decorator>();
+            DecoratorManager.Instance.GetDecorators(decorators);
+            Assert.DoesNotContain(decorators, d => ReferenceEquals(d, cleared)); // nor updates it
         }
 
         [Fact]
@@ -280,6 +290,9 @@ namespace Tests
             Assert.Equal(4f, projected.Max(v => v.z), 3);
             Assert.Equal(10, pebbles.instanceData.Count);
             Assert.All(pebbles.instanceData, d => Assert.Equal(0f, pebbles.transform.TransformPoint(d.position).y, 2));
+
+            decal.Uv1Transform = new BBDecalUVTransform { scale = new Vector2(2f, 1f) };
+            Assert.Equal(new Vector2(2f, 1f), Object.Instantiate(decal).Uv1Transform.scale); // a UV transform is kept with the decal's other serialized fields
         }
 
         [Fact]

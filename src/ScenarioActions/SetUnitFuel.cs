@@ -18,9 +18,12 @@ namespace ScenarioActions
 
             List<FuelConsumer> fuelConsumers = new List<FuelConsumer>();
             _unitFilter.GetCellObjectComponents(fuelConsumers);
-            for (int i = 0; i < fuelConsumers.Count; ++i)
+            if (_stockAmount.UseValue)
             {
-                fuelConsumers[i].SetStockAmount(_stockAmount.Value.SampleInteger());
+                for (int i = 0; i < fuelConsumers.Count; ++i)
+                {
+                    fuelConsumers[i].SetStockAmount(_stockAmount.Value.SampleInteger());
+                }
             }
         }
 
