@@ -42,8 +42,8 @@ namespace Tests
         {
             Play.Campaign(1);
             Structure hq = Object.FindObjectOfType<Headquarters>().Structure;
-            Unit mrap = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], OrderTests.FreeCell(TerrainType.Plains,
-                c => Object.FindObjectsOfType<Structure>().All(s => s.GetComponent<Village>() == null && s != hq || s.Cell.Coordinate.DistanceTo(c.Coordinate) > 6)));
+            var bases = Object.FindObjectsOfType<Structure>().Where(s => s.GetComponent<Village>() != null || s == hq).Select(s => s.Cell.Coordinate).ToList();
+            Unit mrap = OrderTests.Spawn(Prefabs.UsUnits[UnitType.MineProtectedPersonnelCarrierVehicle], OrderTests.FreeCell(TerrainType.Plains, c => bases.All(b => b.DistanceTo(c.Coordinate) > 6)));
             Cell site = OrderTests.Neighbour(mrap.Cell);
             OrderTests.Order(mrap, mrap.GetComponent<BuildFOBAction>(), site);
             Menu(site.Structure.Health, "Kill");
